@@ -1,0 +1,7 @@
+namespace Cyvibex.Models.Results {
+    public class TaskResultPart {
+        public TaskResult result;
+        
+        public TaskResultPart() {}
+    }
+}

@@ -1,0 +1,20 @@
+using UnityEngine;
+using UnityEngine.SceneManagement;
+using Cyvibex.Common;
+using Cyvibex.Gubbins.Notifications;
+using GM = Cyvibex.Models;
+
+public class OneSignalHelper : MonoBehaviour
+{
+    const string AskedPushNotificationPermissionKey = "asked_for_push_notifications_permission";
+
+    public bool DidAskForPushNotificationPermission()
+    {
+        return PlayerPrefs.GetInt(AskedPushNotificationPermissionKey) == 1;
+    }
+
+    void SetAskedForPushNotificationsPermission()
+    {
+        PlayerPrefs.SetInt(AskedPushNotificationPermissionKey, 1);
+    }
+}

@@ -1,0 +1,13 @@
+using UnityEngine;
+using UnityEngine.Networking;
+using Cyvibex.Audio;
+using Cyvibex.Tests;
+using Cyvibex.Utils;
+using Cyvibex.Models.Tasks;
+
+namespace Cyvibex.TaskBehaviours
+{
+	public class TaskAudioBehaviour : TaskWebViewBehaviour
+	{
+	}
+}

@@ -1,0 +1,11 @@
+using Cyvibex.Controllers.WebView;
+using Cyvibex.TaskScripts;
+using Cyvibex.Models.Tasks;
+using UnityEngine;
+
+namespace Cyvibex.TaskBehaviours
+{
+	public class TaskDrawImageBehaviour : TaskWebViewBehaviour
+	{
+	}
+}

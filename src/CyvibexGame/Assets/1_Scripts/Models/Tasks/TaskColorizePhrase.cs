@@ -1,0 +1,6 @@
+namespace Cyvibex.Models.Tasks
+{
+    public class TaskColorizePhrase : Task
+    {
+    }
+}

@@ -1,0 +1,10 @@
+using JsonFx.Json;
+
+using Cyvibex.Models.Tasks;
+using Cyvibex.Net;
+namespace Cyvibex.Events
+{
+	public class TEvent
+	{
+	}
+}

@@ -1,0 +1,25 @@
+using UnityEngine;
+
+using DG.Tweening;
+using SimpleJSON;
+using Cyvibex.Colliders;
+using Cyvibex.Models.TaskParameters;
+using Cyvibex.Transitions;
+using Cyvibex.Utils;
+
+using I2.TextAnimation;
+using Cyvibex.Events;
+using Cyvibex.Handlers;
+using Cyvibex.L10n;
+using Task = Cyvibex.Models.Tasks.Task;
+
+namespace Cyvibex.TaskBehaviours
+{
+    public class TaskWriteFirstLetterBehaviour : TaskBehaviour
+    {
+        protected override void Init()
+        {
+
+        }
+    }
+}

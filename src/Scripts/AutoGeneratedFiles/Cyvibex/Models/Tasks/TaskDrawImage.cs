@@ -1,0 +1,9 @@
+using System;
+
+namespace Cyvibex.Models.Tasks
+{
+    [Serializable]
+    public class TaskDrawImage : Task
+    {
+    }
+}

@@ -1,0 +1,9 @@
+using SimpleJSON;
+using UnityEngine;
+
+namespace Cyvibex.Models.Tasks
+{
+    public class TaskWriteFirstLetter : TaskWithResult
+    {
+    }
+}

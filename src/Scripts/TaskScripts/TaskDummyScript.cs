@@ -1,0 +1,27 @@
+using UnityEngine;
+using Cyvibex.Models.Tasks;
+using Cyvibex.TaskScripts.Common;
+using DG.Tweening;
+using Cyvibex.Utils;
+using Cyvibex.IO;
+using Cyvibex.Handlers;
+using Cyvibex.TaskScripts.Common.Utils;
+using Cyvibex.Controllers;
+using Cyvibex.Models.Results;
+using Friends2d;
+using Cyvibex.L10n;
+using Cyvibex.API;
+using Cyvibex.Common;
+using BitStrap;
+
+namespace Cyvibex.TaskScripts
+{
+    public class TaskDummyScript : TaskScript
+    {
+        private void Start()
+        {
+            TaskDummy task = (TaskDummy)InitCurrentTask();
+            Utils.Dbg.LogWarning("TaskDummy: Not set 'task_type' in additional Json on backend!");
+        }
+    }
+}

@@ -1,0 +1,19 @@
+using UnityEngine;
+using Cyvibex.Utils;
+using Cyvibex.Controllers;
+using Cyvibex.TaskScripts.Common;
+using Cyvibex.Models.Tasks;
+using Cyvibex.Models.Results;
+using Cyvibex.L10n;
+using Cyvibex.IO;
+using Cyvibex.Common.Testing;
+using DG.Tweening;
+using UnityEngine.UI;
+using BitStrap;
+
+namespace Cyvibex.TaskScripts
+{
+    public class TaskPartScript : TaskScript
+    {
+    }
+}

@@ -1,0 +1,9 @@
+using UnityEngine;
+
+namespace Cyvibex.TaskScripts
+{
+    public class MKVLetterScript : MonoBehaviour
+    {
+        public bool chosen = false;
+    }
+}

@@ -1,0 +1,14 @@
+namespace Cyvibex.Models.Results
+{
+    public class TaskChatResult : TaskResult
+    {
+        public TaskChatResult()
+        {
+        }
+
+        public TaskChatResult(int taskId_)
+        {
+            taskId = taskId_;
+        }
+    }
+}
