@@ -7,7 +7,7 @@ using Cyvibex.Controllers;
 using Cyvibex.Handlers;
 using Cyvibex.L10n;
 using Cyvibex.Models;
-using Cyvibex.Net.Backend;
+using static Cyvibex.Net.Backend;
 using Cyvibex.TaskScripts.Common;
 using Cyvibex.Utils;
 using UnityEngine;

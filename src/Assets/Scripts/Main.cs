@@ -24,7 +24,7 @@ using Cyvibex.Common;
 using Cyvibex.Scenes;
 using Cyvibex.L10n;
 using Cyvibex.TaskScripts.Common;
-using Cyvibex.Models.Account;
+using static Cyvibex.Models.Account;
 using Cyvibex.Models.Results;
 using Cyvibex.Models.Tasks;
 using Cyvibex.PaperInvite;

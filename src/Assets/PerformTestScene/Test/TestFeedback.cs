@@ -1,7 +1,7 @@
 using Cyvibex.Common;
 using Cyvibex.Handlers;
 using Cyvibex.Models;
-using Cyvibex.Net.Backend;
+using static Cyvibex.Net.Backend;
 using System;
 using UnityEngine;
 

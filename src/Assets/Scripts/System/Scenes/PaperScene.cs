@@ -15,7 +15,7 @@ using Cyvibex.Models.Results;
 using Cyvibex.Models;
 using Cyvibex.Models.Tasks;
 using Cyvibex.Models.TaskParts;
-using Cyvibex.Net.Backend;
+using static Cyvibex.Net.Backend;
 using Cyvibex.Utils;
 using TaskUtils = Cyvibex.TaskScripts.Common.TaskUtils;
 using Color = UnityEngine.Color;

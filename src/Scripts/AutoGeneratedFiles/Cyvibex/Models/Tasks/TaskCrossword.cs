@@ -1,6 +1,6 @@
 using System;
 using Cyvibex.Common;
-using Cyvibex.Common.CustomKeyboard;
+using static Cyvibex.Common.CustomKeyboard;
 using Cyvibex.Models.TaskParts;
 using DG.Tweening;
 

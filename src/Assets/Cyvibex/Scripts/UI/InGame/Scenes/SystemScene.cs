@@ -11,7 +11,7 @@ using Cyvibex.Models.TaskParts;
 using Cyvibex.Models.Tasks;
 using Cyvibex.TaskScripts;
 using Cyvibex.TaskScripts.Common;
-using Cyvibex.TaskScripts.Common.SpineLoader;
+using static Cyvibex.TaskScripts.Common.SpineLoader;
 using UnityEngine;
 using Task = Cyvibex.Models.Tasks.Task;
 

@@ -8,7 +8,7 @@ using Cyvibex.Models.Results;
 using Cyvibex.Models.TaskParts;
 using Cyvibex.Models.Tasks;
 using Cyvibex.TaskScripts.Common;
-using Cyvibex.TaskScripts.Common.SpineLoader;
+using static Cyvibex.TaskScripts.Common.SpineLoader;
 using Cyvibex.Utils;
 using UnityEngine;
 using Task = Cyvibex.Models.Tasks.Task;
