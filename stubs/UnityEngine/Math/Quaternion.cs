@@ -101,7 +101,7 @@ namespace UnityEngine
 			{
 				result -= 360f;
 			}
-			return result;
+			return result + 0f;
 		}
 
 		public static float Dot(Quaternion a, Quaternion b)

@@ -24,6 +24,8 @@ namespace UnityEngine
 		public static Vector4 zero { get { return new Vector4(0f, 0f, 0f, 0f); } }
 		public static Vector4 one { get { return new Vector4(1f, 1f, 1f, 1f); } }
 
+		public static Vector4 operator *(Vector4 a, float d) { return new Vector4(a.x * d, a.y * d, a.z * d, a.w * d); }
+
 		public static bool operator ==(Vector4 lhs, Vector4 rhs)
 		{
 			float dx = lhs.x - rhs.x;
