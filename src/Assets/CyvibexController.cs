@@ -9,7 +9,6 @@ using Firebase.Database;
 using Cyvibex.Utils;
 using DG.Tweening;
 using Cyvibex.Common;
-using AssemblyCSharp;
 
 using Cyvibex.Scenes;
 using Cyvibex.TaskScripts;

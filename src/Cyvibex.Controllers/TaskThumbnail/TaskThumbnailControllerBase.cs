@@ -8,7 +8,6 @@ using System.Threading.Tasks;
 using UnityEngine.UI;
 using Cyvibex.Models.Results;
 using Cyvibex.Common;
-using Cyvibex.UI;
 using Cyvibex.IO;
 
 

@@ -5,7 +5,6 @@ using Cyvibex.Models;
 using Cyvibex.Models.Results;
 using Cyvibex.Common;
 using Cyvibex.TaskScripts.Common;
-using Cyvibex.UI;
 using Cyvibex.Handlers;
 using DG.Tweening;
 

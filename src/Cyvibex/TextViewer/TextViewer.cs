@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Text;
 using System.Text.RegularExpressions;
-using Cyvibex.ImagesLoader;
 using Cyvibex.TaskScripts.Common;
 using Spine.Unity;
 using Spine;

@@ -5,7 +5,6 @@ using System.Text.RegularExpressions;
 using SimpleJSON;
 using Cyvibex.Common;
 using Cyvibex.IO;
-using Cyvibex.Models.GA;
 using Cyvibex.Models.Tasks;
 using Cyvibex.TaskScripts;
 using Cyvibex.Utils;

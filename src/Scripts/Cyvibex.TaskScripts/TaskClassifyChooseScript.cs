@@ -13,7 +13,6 @@ using Cyvibex.IO;
 using Cyvibex.Utils;
 
 using Cyvibex.Models.Tasks;
-using Cyvibex.Models.Custom;
 
 using Spine.Unity;
 

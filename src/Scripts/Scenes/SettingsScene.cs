@@ -9,8 +9,6 @@ using Cyvibex.TaskScripts.Common;
 using Cyvibex.Controllers;
 using Cyvibex.Models;
 using Cyvibex.Models.Results;
-using Cyvibex.Models.Tests;
-using Cyvibex.Models.Tests.G4k;
 using TaskUtils = Cyvibex.TaskScripts.Common.TaskUtils;
 
 

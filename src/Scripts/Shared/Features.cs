@@ -3,7 +3,6 @@ using UnityEngine;
 using SimpleJSON;
 
 using Cyvibex.Utils;
-using Cyvibex.WriteMe;
 using L10n = Cyvibex.L10n.Localization;
 
 

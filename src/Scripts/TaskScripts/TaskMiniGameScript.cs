@@ -8,7 +8,6 @@ using Cyvibex.IO;
 using Cyvibex.Models.Results;
 using Cyvibex.Models.Tasks;
 using Cyvibex.TaskScripts.Common;
-using Cyvibex.UI;
 using Cyvibex.Utils;
 using UnityEngine;
 

@@ -1,7 +1,6 @@
 using Firebase.Auth;
 using Cyvibex;
 using Cyvibex.Common;
-using Cyvibex.Common.Interfaces;
 using Cyvibex.Handlers;
 using Cyvibex.Models.Results;
 using Cyvibex.Models.Tasks;

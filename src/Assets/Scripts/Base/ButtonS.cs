@@ -1,5 +1,4 @@
 using UnityEngine;
-using Classes;
 using System;
 using System.Collections;
 using System.Linq;

@@ -1,7 +1,5 @@
 using UnityEngine;
 using Cyvibex.Common;
-using Cyvibex.Save;
-using Cyvibex.Common.UI;
 using Cyvibex.TaskScripts.Common;
 using Cyvibex.Utils;
 

@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using UnityEngine;
-using IO;
 using Cyvibex.Common;
 using Cyvibex.IO;
 using Cyvibex.Models;

@@ -10,7 +10,6 @@ using UnityEngine;
 using UnityEngine.Networking;
 
 using Cyvibex.Common;
-using Cyvibex.Common.Data;
 using Cyvibex.Controllers;
 using Cyvibex.L10n;
 using Cyvibex.Models;

@@ -1,7 +1,4 @@
 using System;
-using Cyvibex.Config;
-using Cyvibex.Data;
-using Cyvibex.Exceptions;
 using UnityEngine;
 
 namespace Cyvibex.Handlers

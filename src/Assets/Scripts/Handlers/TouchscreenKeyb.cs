@@ -1,4 +1,3 @@
-using Cyvibex.Head;
 using Cyvibex.Utils;
 using UnityEngine;
 using UnityEngine.UI;

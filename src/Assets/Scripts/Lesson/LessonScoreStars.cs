@@ -8,7 +8,6 @@ using Cyvibex.L10n;
 using Cyvibex.Utils;
 using Cyvibex.Models.Tasks;
 using Cyvibex.Models.Results;
-using Cyvibex.Models.Users;
 using Cyvibex.TaskScripts.Common;
 
 

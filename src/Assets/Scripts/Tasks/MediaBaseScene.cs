@@ -7,7 +7,6 @@ using Cyvibex.Models.Tasks;
 using Cyvibex.Utils;
 using Cyvibex.Common;
 using Cyvibex.IO;
-using Cyvibex.SplashScripts;
 using Cyvibex.L10n;
 using Cyvibex.Controllers;
 using Cyvibex.Models.Results;

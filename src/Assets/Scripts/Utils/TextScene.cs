@@ -4,11 +4,9 @@ using UnityEngine;
 using System.Collections.Generic;
 using Cyvibex.Controllers;
 using Cyvibex.Handlers;
-using Cyvibex.TaskScripts.ButtonClasses;
 using Cyvibex.TaskScripts.Common;
 using static CyvibexController;
 using Cyvibex.Scenes;
-using Cyvibex.Helpers;
 using DG.Tweening;
 using Cyvibex.Common;
 

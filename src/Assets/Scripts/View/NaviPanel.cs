@@ -10,7 +10,6 @@ using Cyvibex.TaskScripts;
 using Cyvibex.TaskScripts.Common;
 using Cyvibex.Utils;
 using UnityEngine.Networking;
-using Cyvibex.Custom;
 using DG.Tweening;
 
 /// <summary>

@@ -5,7 +5,6 @@ using Cyvibex.Common;
 using Cyvibex.Utils;
 using Cyvibex.Handlers;
 using Cyvibex.L10n;
-using Cyvibex.Predefined;
 using Cyvibex.TaskScripts.Common;
 using Dbg = Cyvibex.Utils.Dbg;
 

@@ -13,7 +13,6 @@ using Cyvibex.Models;
 using Cyvibex.Scenes;
 using Cyvibex.TaskScripts.Common;
 using Cyvibex.Utils;
-using Cyvibex.Views;
 using Dbg = Cyvibex.Utils.Dbg;
 
 namespace Cyvibex.Controllers

@@ -10,7 +10,6 @@ using UnityEngine.SceneManagement;
 using Cyvibex;
 using Cyvibex.IO;
 using Cyvibex.L10n;
-using Cyvibex.CRM;
 
 using Cyvibex.Common;
 using static Cyvibex.Common.Settings;

@@ -4,29 +4,13 @@ using Cyvibex;
 using Cyvibex.Controllers;
 using Cyvibex.Handlers;
 using Cyvibex.Common;
-using Cyvibex.Common.WWW;
-using Cyvibex.Common.WWW.Unity;
-using Cyvibex.Common.WWW.Requests;
-using Cyvibex.Common.WWW.Responses;
-using Cyvibex.Common.Data.Accounts;
-using Cyvibex.Common.Data.Tasks;
 using Cyvibex.Utils;
 using Cyvibex.IO;
 
 
 using Cyvibex.Models;
-using Cyvibex.Models.Config;
-using Cyvibex.Models.RemoteData;
-using Cyvibex.Models.Schedules;
 using Cyvibex.Models.Results;
-using Cyvibex.Models.Knowledge;
-using Cyvibex.Models.Tasks.Settings;
-using Cyvibex.Models.Dashboards.Settings;
-using Cyvibex.Models.Services;
-using Cyvibex.Models.Services.Settings;
 using Cyvibex.Models.Tasks;
-using Cyvibex.Models.Knowledge.Settings;
-using Cyvibex.Models.Exceptions;
 
 namespace Cyvibex.TaskScripts {
 	public class MusicScene : MediaBaseScene 

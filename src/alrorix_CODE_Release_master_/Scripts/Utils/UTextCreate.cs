@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Text.RegularExpressions;
 using DG.Tweening;
-using Cyvibex.Unity.UI;
 namespace alrorix
 {
     using System.Collections.Generic;

@@ -6,11 +6,8 @@ using Cyvibex.Models.Results;
 using System.Collections.Generic;
 using Cyvibex.Common;
 using Cyvibex.L10n;
-using Cyvibex.Widgets;
-using DesignModels.Progress;
 using Cyvibex.Models.Tasks;
 using Cyvibex.TaskScripts;
-using Cyvibex.Quiz;
 using Cyvibex.IO;
 
 namespace Cyvibex.Utils

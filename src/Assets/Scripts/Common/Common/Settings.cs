@@ -6,7 +6,6 @@ namespace Cyvibex.Common {
 	using Cyvibex.L10n;
 	using Cyvibex.Models.LessonParts;
 	using Cyvibex.Utils;
-	using Cyvibex.Backend;
 	using Cyvibex.Models;
 	using Cyvibex.IO;
 	

@@ -12,7 +12,6 @@ using Cyvibex.IO;
 using static Cyvibex.Utils.Utils;
 using static Cyvibex.Utils.ColorUtils;
 using static Cyvibex.TaskScripts.Common.TaskUtils;
-using Cyvibex.Analytics;
 
 namespace Cyvibex
 {

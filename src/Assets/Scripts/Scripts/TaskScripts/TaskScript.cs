@@ -16,8 +16,6 @@ using Cyvibex.Models.Results;
 using Cyvibex.Models.Tasks;
 using Cyvibex.IO;
 using Cyvibex.TaskScripts.Common;
-using Cyvibex.BibleTexts;
-using Cyvibex.Characters;
 
 namespace Cyvibex.TaskScripts
 {

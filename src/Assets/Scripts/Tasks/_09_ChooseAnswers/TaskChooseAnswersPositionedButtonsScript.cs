@@ -4,8 +4,6 @@ using UnityEngine;
 using Cyvibex.Models.Tasks;
 using Cyvibex.Models.Results;
 using Cyvibex.Utils;
-using Cyvibex.Utils.Variables;
-using Cyvibex.Utils.Decorators;
 using Cyvibex.TaskScripts.Common;
 using Cyvibex.IO;
 

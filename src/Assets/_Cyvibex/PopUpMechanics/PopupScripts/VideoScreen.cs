@@ -1,5 +1,4 @@
 using System;
-using Cyvibex.SaveLoad;
 using Cyvibex.Utils;
 using Cyvibex.TaskScripts.Common;
 using System.Collections;

@@ -5,11 +5,7 @@ using UnityEngine;
 using DG.Tweening;
 using Cyvibex.Utils;
 using Cyvibex.Handlers;
-using Cyvibex.Analytics;
-using Cyvibex.Tasks;
 using Cyvibex.TaskScripts.Common;
-using Cyvibex.TaskScripts.Common.TaskUtils;
-using Cyvibex.MediaFx;
 using Cyvibex.IO;
 
 

@@ -1,4 +1,3 @@
-using Cyvibex.Extentions;
 using System.Collections.Generic;
 
 public class DBUser

@@ -10,7 +10,6 @@ using Cyvibex.Common;
 using Cyvibex.Handlers;
 using Cyvibex.IO;
 using Cyvibex.Models.Tasks;
-using Cyvibex.Models.TaskParameters;
 namespace Cyvibex.TaskBehaviours
 {
 	public class TaskWebViewBehaviour : TaskBehaviour

@@ -5,7 +5,6 @@ using DG.Tweening;
 
 using Cyvibex.Utils;
 using Cyvibex.Common;
-using Cyvibex.DBase;
 using Cyvibex.Handlers;
 using Cyvibex.Models;
 using Cyvibex.Models.Results;

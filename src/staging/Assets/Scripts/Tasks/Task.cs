@@ -5,16 +5,13 @@ using System.Collections;
 using System.Collections.Generic;
 using Cyvibex.Events;
 using System;
-using Cyvibex.Views;
 using Cyvibex.Common;
 using Cyvibex.IO;
 using Cyvibex.Utils;
 using Cyvibex.Models.LessonParts;
 using Cyvibex.Models.TaskParts;
 using Cyvibex.TaskScripts.Common;
-using Cyvibex.Audio;
 using SimpleJSON;
-using Cyvibex.Models.Tasks.TestTask;
 using Anchor = Cyvibex.TaskScripts.Common.TaskUtils.Anchor;
 
 namespace Cyvibex.Models.Tasks

@@ -10,9 +10,6 @@ using Cyvibex.Handlers;
 using Cyvibex.Utils;
 using Cyvibex.Common;
 using Cyvibex.Models.TaskParts;
-using Cyvibex.UI;
-using Cyvibex.Views;
-using Cyvibex.Views.ChildCtrls;
 using Cyvibex.IO;
 
 using static Cyvibex.Utils.Utils;

@@ -1,7 +1,5 @@
 using UnityEngine;
 using UnityEngine.Networking;
-using Cyvibex.Audio;
-using Cyvibex.Tests;
 using Cyvibex.Utils;
 using Cyvibex.Models.Tasks;
 

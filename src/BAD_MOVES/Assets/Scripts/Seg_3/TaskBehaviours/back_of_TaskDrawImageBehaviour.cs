@@ -1,4 +1,3 @@
-using Cyvibex.Controllers.WebView;
 using Cyvibex.TaskScripts;
 using Cyvibex.Models.Tasks;
 using UnityEngine;

@@ -5,7 +5,6 @@ using UnityEngine;
 using DG.Tweening;
 using Cyvibex.Models.Tasks;
 using Cyvibex.TaskScripts.Common;
-using Cyvibex.TaskScripts.MathActions;
 using Cyvibex.Utils;
 using Cyvibex.Handlers;
 

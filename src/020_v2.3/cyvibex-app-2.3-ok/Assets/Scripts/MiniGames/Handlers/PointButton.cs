@@ -1,7 +1,5 @@
 using UnityEngine;
-using TaskScripts.Utils;
 using DG.Tweening;
-using Cyvibex.Common.TaskUtils;
 
 namespace Cyvibex.Handlers
 {

@@ -1,8 +1,6 @@
 using UnityEngine;
 using DG.Tweening;
 using Cyvibex.Utils;
-using TaskScripts.Common;
-using TaskScripts.Utils;
 using Cyvibex.TaskScripts.Common;
 using static Cyvibex.TaskScripts.Common.TaskUtils;
 

@@ -1,7 +1,6 @@
 using UnityEngine;
 
 using DG.Tweening;
-using TaskScripts.Utils;
 using System;
 
 namespace Cyvibex.Handlers

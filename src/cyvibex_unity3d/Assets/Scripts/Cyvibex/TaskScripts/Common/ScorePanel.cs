@@ -1,4 +1,3 @@
-using Assets.Scripts.Handlers;
 using Spine.Unity;
 using Cyvibex.Utils;
 using TMPro;

@@ -3,7 +3,6 @@ using DG.Tweening;
 using System.Collections;
 using System.Collections.Generic;
 using Cyvibex.TaskScripts.Common;
-using Cyvibex.Constants;
 using Cyvibex.L10n;
 using Cyvibex.Handlers;
 using Cyvibex.Utils;
