@@ -4,7 +4,7 @@ using System.Globalization;
 
 namespace UnityEngine
 {
-	public partial struct Color : IEquatable<Color>, IFormattable
+	public partial struct Color : IEquatable<Color>
 	{
 		public float r;
 		public float g;
@@ -167,7 +167,6 @@ namespace UnityEngine
 			return retval;
 		}
 
-		public static implicit operator Vector4(Color c) { return new Vector4(c.r, c.g, c.b, c.a); }
 		public static implicit operator Color(Vector4 v) { return new Color(v.x, v.y, v.z, v.w); }
 
 		public override bool Equals(object other)
@@ -187,20 +186,8 @@ namespace UnityEngine
 
 		public override string ToString()
 		{
-			return ToString(null, null);
-		}
-
-		public string ToString(string format, IFormatProvider formatProvider)
-		{
-			if (string.IsNullOrEmpty(format))
-			{
-				format = "F3";
-			}
-			if (formatProvider == null)
-			{
-				formatProvider = CultureInfo.InvariantCulture.NumberFormat;
-			}
-			return "RGBA(" + r.ToString(format, formatProvider) + ", " + g.ToString(format, formatProvider) + ", " + b.ToString(format, formatProvider) + ", " + a.ToString(format, formatProvider) + ")";
+			IFormatProvider p = CultureInfo.InvariantCulture.NumberFormat;
+			return "RGBA(" + r.ToString("F3", p) + ", " + g.ToString("F3", p) + ", " + b.ToString("F3", p) + ", " + a.ToString("F3", p) + ")";
 		}
 	}
 }

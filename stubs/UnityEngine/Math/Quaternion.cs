@@ -4,7 +4,7 @@ using System.Globalization;
 
 namespace UnityEngine
 {
-	public partial struct Quaternion : IEquatable<Quaternion>, IFormattable
+	public partial struct Quaternion : IEquatable<Quaternion>
 	{
 		public const float kEpsilon = 1e-6f;
 
@@ -223,20 +223,8 @@ namespace UnityEngine
 
 		public override string ToString()
 		{
-			return ToString(null, null);
-		}
-
-		public string ToString(string format, IFormatProvider formatProvider)
-		{
-			if (string.IsNullOrEmpty(format))
-			{
-				format = "F1";
-			}
-			if (formatProvider == null)
-			{
-				formatProvider = CultureInfo.InvariantCulture.NumberFormat;
-			}
-			return "(" + x.ToString(format, formatProvider) + ", " + y.ToString(format, formatProvider) + ", " + z.ToString(format, formatProvider) + ", " + w.ToString(format, formatProvider) + ")";
+			IFormatProvider p = CultureInfo.InvariantCulture.NumberFormat;
+			return "(" + x.ToString("F1", p) + ", " + y.ToString("F1", p) + ", " + z.ToString("F1", p) + ", " + w.ToString("F1", p) + ")";
 		}
 	}
 }

@@ -4,7 +4,7 @@ using System.Globalization;
 
 namespace UnityEngine
 {
-	public partial struct Vector2 : IEquatable<Vector2>, IFormattable
+	public partial struct Vector2 : IEquatable<Vector2>
 	{
 		public const float kEpsilon = 1e-5f;
 		public const float kEpsilonNormalSqrt = 1e-15f;
@@ -28,29 +28,6 @@ namespace UnityEngine
 		public float magnitude { get { return (float)Math.Sqrt(x * x + y * y); } }
 		public float sqrMagnitude { get { return x * x + y * y; } }
 
-		public Vector2 normalized
-		{
-			get
-			{
-				Vector2 v = new Vector2(x, y);
-				v.Normalize();
-				return v;
-			}
-		}
-
-		public void Normalize()
-		{
-			float mag = magnitude;
-			if (mag > kEpsilon)
-			{
-				this = this / mag;
-			}
-			else
-			{
-				this = zero;
-			}
-		}
-
 		public static float Dot(Vector2 lhs, Vector2 rhs)
 		{
 			return lhs.x * rhs.x + lhs.y * rhs.y;
@@ -72,12 +49,6 @@ namespace UnityEngine
 			}
 			float dot = Mathf.Clamp(Dot(from, to) / denominator, -1f, 1f);
 			return (float)Math.Acos(dot) * Mathf.Rad2Deg;
-		}
-
-		public static Vector2 Lerp(Vector2 a, Vector2 b, float t)
-		{
-			t = Mathf.Clamp01(t);
-			return new Vector2(a.x + (b.x - a.x) * t, a.y + (b.y - a.y) * t);
 		}
 
 		public static Vector2 operator +(Vector2 a, Vector2 b) { return new Vector2(a.x + b.x, a.y + b.y); }
@@ -119,25 +90,8 @@ namespace UnityEngine
 
 		public override string ToString()
 		{
-			return ToString(null, null);
-		}
-
-		public string ToString(string format)
-		{
-			return ToString(format, null);
-		}
-
-		public string ToString(string format, IFormatProvider formatProvider)
-		{
-			if (string.IsNullOrEmpty(format))
-			{
-				format = "F1";
-			}
-			if (formatProvider == null)
-			{
-				formatProvider = CultureInfo.InvariantCulture.NumberFormat;
-			}
-			return "(" + x.ToString(format, formatProvider) + ", " + y.ToString(format, formatProvider) + ")";
+			IFormatProvider p = CultureInfo.InvariantCulture.NumberFormat;
+			return "(" + x.ToString("F1", p) + ", " + y.ToString("F1", p) + ")";
 		}
 	}
 }

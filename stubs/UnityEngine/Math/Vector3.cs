@@ -4,7 +4,7 @@ using System.Globalization;
 
 namespace UnityEngine
 {
-	public partial struct Vector3 : IEquatable<Vector3>, IFormattable
+	public partial struct Vector3 : IEquatable<Vector3>
 	{
 		public const float kEpsilon = 1e-5f;
 		public const float kEpsilonNormalSqrt = 1e-15f;
@@ -40,11 +40,6 @@ namespace UnityEngine
 		public float sqrMagnitude { get { return x * x + y * y + z * z; } }
 		public Vector3 normalized { get { return Normalize(this); } }
 
-		public void Normalize()
-		{
-			this = Normalize(this);
-		}
-
 		public static Vector3 Normalize(Vector3 value)
 		{
 			float mag = value.magnitude;
@@ -53,11 +48,6 @@ namespace UnityEngine
 				return value / mag;
 			}
 			return zero;
-		}
-
-		public static float Dot(Vector3 lhs, Vector3 rhs)
-		{
-			return lhs.x * rhs.x + lhs.y * rhs.y + lhs.z * rhs.z;
 		}
 
 		public static float Distance(Vector3 a, Vector3 b)
@@ -130,25 +120,8 @@ namespace UnityEngine
 
 		public override string ToString()
 		{
-			return ToString(null, null);
-		}
-
-		public string ToString(string format)
-		{
-			return ToString(format, null);
-		}
-
-		public string ToString(string format, IFormatProvider formatProvider)
-		{
-			if (string.IsNullOrEmpty(format))
-			{
-				format = "F1";
-			}
-			if (formatProvider == null)
-			{
-				formatProvider = CultureInfo.InvariantCulture.NumberFormat;
-			}
-			return "(" + x.ToString(format, formatProvider) + ", " + y.ToString(format, formatProvider) + ", " + z.ToString(format, formatProvider) + ")";
+			IFormatProvider p = CultureInfo.InvariantCulture.NumberFormat;
+			return "(" + x.ToString("F1", p) + ", " + y.ToString("F1", p) + ", " + z.ToString("F1", p) + ")";
 		}
 	}
 }

@@ -26,20 +26,6 @@ namespace UnityEngine
 
 		public static Vector4 operator *(Vector4 a, float d) { return new Vector4(a.x * d, a.y * d, a.z * d, a.w * d); }
 
-		public static bool operator ==(Vector4 lhs, Vector4 rhs)
-		{
-			float dx = lhs.x - rhs.x;
-			float dy = lhs.y - rhs.y;
-			float dz = lhs.z - rhs.z;
-			float dw = lhs.w - rhs.w;
-			return dx * dx + dy * dy + dz * dz + dw * dw < kEpsilon * kEpsilon;
-		}
-
-		public static bool operator !=(Vector4 lhs, Vector4 rhs)
-		{
-			return !(lhs == rhs);
-		}
-
 		public override bool Equals(object other)
 		{
 			return other is Vector4 v && Equals(v);

@@ -24,11 +24,6 @@ namespace UnityEngine
 			return !(lhs == rhs);
 		}
 
-		public static implicit operator Vector2(Vector2Int v)
-		{
-			return new Vector2(v.x, v.y);
-		}
-
 		public override bool Equals(object other)
 		{
 			return other is Vector2Int v && Equals(v);
@@ -65,14 +60,9 @@ namespace UnityEngine
 
 		public static Vector3Int zero { get { return new Vector3Int(0, 0, 0); } }
 
-		public static bool operator ==(Vector3Int lhs, Vector3Int rhs)
+		public static implicit operator Vector3(Vector3Int v)
 		{
-			return lhs.x == rhs.x && lhs.y == rhs.y && lhs.z == rhs.z;
-		}
-
-		public static bool operator !=(Vector3Int lhs, Vector3Int rhs)
-		{
-			return !(lhs == rhs);
+			return new Vector3(v.x, v.y, v.z);
 		}
 
 		public override bool Equals(object other)
