@@ -39,18 +39,8 @@ namespace UnityEngine
 		public static Color grey { get { return new Color(0.5f, 0.5f, 0.5f, 1f); } }
 		public static Color clear { get { return new Color(0f, 0f, 0f, 0f); } }
 
-		public static Color Lerp(Color a, Color b, float t)
-		{
-			t = Mathf.Clamp01(t);
-			return new Color(a.r + (b.r - a.r) * t, a.g + (b.g - a.g) * t, a.b + (b.b - a.b) * t, a.a + (b.a - a.a) * t);
-		}
-
-		public static Color operator +(Color a, Color b) { return new Color(a.r + b.r, a.g + b.g, a.b + b.b, a.a + b.a); }
-		public static Color operator -(Color a, Color b) { return new Color(a.r - b.r, a.g - b.g, a.b - b.b, a.a - b.a); }
 		public static Color operator *(Color a, Color b) { return new Color(a.r * b.r, a.g * b.g, a.b * b.b, a.a * b.a); }
 		public static Color operator *(Color a, float b) { return new Color(a.r * b, a.g * b, a.b * b, a.a * b); }
-		public static Color operator *(float b, Color a) { return new Color(a.r * b, a.g * b, a.b * b, a.a * b); }
-		public static Color operator /(Color a, float b) { return new Color(a.r / b, a.g / b, a.b / b, a.a / b); }
 
 		public static bool operator ==(Color lhs, Color rhs)
 		{
@@ -118,11 +108,6 @@ namespace UnityEngine
 
 		public static Color HSVToRGB(float H, float S, float V)
 		{
-			return HSVToRGB(H, S, V, true);
-		}
-
-		public static Color HSVToRGB(float H, float S, float V, bool hdr)
-		{
 			Color retval = white;
 			if (S == 0f)
 			{
@@ -156,12 +141,6 @@ namespace UnityEngine
 					case 5: retval.r = t_V; retval.g = var_1; retval.b = var_2; break;
 					case 6: retval.r = t_V; retval.g = var_3; retval.b = var_1; break;
 					case -1: retval.r = t_V; retval.g = var_1; retval.b = var_2; break;
-				}
-				if (!hdr)
-				{
-					retval.r = Mathf.Clamp(retval.r, 0f, 1f);
-					retval.g = Mathf.Clamp(retval.g, 0f, 1f);
-					retval.b = Mathf.Clamp(retval.b, 0f, 1f);
 				}
 			}
 			return retval;

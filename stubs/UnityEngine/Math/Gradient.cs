@@ -1,4 +1,4 @@
-// Stands in for Unity (UnityEngine): Gradient with its colour and alpha keys; Evaluate blends between the keys.
+// Stands in for Unity (UnityEngine): Gradient, which keeps the colour and alpha keys it is given (nothing is drawn).
 namespace UnityEngine
 {
 	public partial struct GradientColorKey
@@ -32,77 +32,8 @@ namespace UnityEngine
 
 		public void SetKeys(GradientColorKey[] colorKeys, GradientAlphaKey[] alphaKeys)
 		{
-			m_ColorKeys = Sorted(colorKeys);
-			m_AlphaKeys = Sorted(alphaKeys);
-		}
-
-		public Color Evaluate(float time)
-		{
-			Color c = EvaluateColor(time);
-			c.a = EvaluateAlpha(time);
-			return c;
-		}
-
-		Color EvaluateColor(float time)
-		{
-			if (m_ColorKeys.Length == 0)
-			{
-				return Color.white;
-			}
-			if (time <= m_ColorKeys[0].time)
-			{
-				return m_ColorKeys[0].color;
-			}
-			for (int i = 1; i < m_ColorKeys.Length; i++)
-			{
-				if (time <= m_ColorKeys[i].time)
-				{
-					GradientColorKey k0 = m_ColorKeys[i - 1];
-					GradientColorKey k1 = m_ColorKeys[i];
-					float span = k1.time - k0.time;
-					float t = span > 0f ? (time - k0.time) / span : 1f;
-					return Color.Lerp(k0.color, k1.color, t);
-				}
-			}
-			return m_ColorKeys[m_ColorKeys.Length - 1].color;
-		}
-
-		float EvaluateAlpha(float time)
-		{
-			if (m_AlphaKeys.Length == 0)
-			{
-				return 1f;
-			}
-			if (time <= m_AlphaKeys[0].time)
-			{
-				return m_AlphaKeys[0].alpha;
-			}
-			for (int i = 1; i < m_AlphaKeys.Length; i++)
-			{
-				if (time <= m_AlphaKeys[i].time)
-				{
-					GradientAlphaKey k0 = m_AlphaKeys[i - 1];
-					GradientAlphaKey k1 = m_AlphaKeys[i];
-					float span = k1.time - k0.time;
-					float t = span > 0f ? (time - k0.time) / span : 1f;
-					return Mathf.Lerp(k0.alpha, k1.alpha, t);
-				}
-			}
-			return m_AlphaKeys[m_AlphaKeys.Length - 1].alpha;
-		}
-
-		static GradientColorKey[] Sorted(GradientColorKey[] keys)
-		{
-			GradientColorKey[] copy = keys == null ? new GradientColorKey[0] : (GradientColorKey[])keys.Clone();
-			System.Array.Sort(copy, (p, q) => p.time.CompareTo(q.time));
-			return copy;
-		}
-
-		static GradientAlphaKey[] Sorted(GradientAlphaKey[] keys)
-		{
-			GradientAlphaKey[] copy = keys == null ? new GradientAlphaKey[0] : (GradientAlphaKey[])keys.Clone();
-			System.Array.Sort(copy, (p, q) => p.time.CompareTo(q.time));
-			return copy;
+			m_ColorKeys = (GradientColorKey[])colorKeys.Clone();
+			m_AlphaKeys = (GradientAlphaKey[])alphaKeys.Clone();
 		}
 	}
 }

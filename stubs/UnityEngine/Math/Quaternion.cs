@@ -6,7 +6,6 @@ namespace UnityEngine
 {
 	public partial struct Quaternion : IEquatable<Quaternion>
 	{
-		public const float kEpsilon = 1e-6f;
 
 		public float x;
 		public float y;
@@ -104,7 +103,7 @@ namespace UnityEngine
 			return result + 0f;
 		}
 
-		public static float Dot(Quaternion a, Quaternion b)
+		static float Dot(Quaternion a, Quaternion b)
 		{
 			return a.x * b.x + a.y * b.y + a.z * b.z + a.w * b.w;
 		}
@@ -124,7 +123,7 @@ namespace UnityEngine
 			return SlerpUnclamped(a, b, Mathf.Clamp01(t));
 		}
 
-		public static Quaternion SlerpUnclamped(Quaternion a, Quaternion b, float t)
+		static Quaternion SlerpUnclamped(Quaternion a, Quaternion b, float t)
 		{
 			a = Normalized(a);
 			b = Normalized(b);
@@ -194,16 +193,6 @@ namespace UnityEngine
 			res.y = (xy + wz) * point.x + (1f - (xx + zz)) * point.y + (yz - wx) * point.z;
 			res.z = (xz - wy) * point.x + (yz + wx) * point.y + (1f - (xx + yy)) * point.z;
 			return res;
-		}
-
-		public static bool operator ==(Quaternion lhs, Quaternion rhs)
-		{
-			return Dot(lhs, rhs) > 1f - kEpsilon;
-		}
-
-		public static bool operator !=(Quaternion lhs, Quaternion rhs)
-		{
-			return !(lhs == rhs);
 		}
 
 		public override bool Equals(object other)

@@ -46,12 +46,6 @@ namespace UnityEngine
 			set { m_Width = value.x; m_Height = value.y; }
 		}
 
-		public Vector2 center
-		{
-			get { return new Vector2(m_XMin + m_Width / 2f, m_YMin + m_Height / 2f); }
-			set { m_XMin = value.x - m_Width / 2f; m_YMin = value.y - m_Height / 2f; }
-		}
-
 		public float xMin
 		{
 			get { return m_XMin; }

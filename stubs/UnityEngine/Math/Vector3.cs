@@ -6,8 +6,8 @@ namespace UnityEngine
 {
 	public partial struct Vector3 : IEquatable<Vector3>
 	{
-		public const float kEpsilon = 1e-5f;
-		public const float kEpsilonNormalSqrt = 1e-15f;
+		const float kEpsilon = 1e-5f;
+		const float kEpsilonNormalSqrt = 1e-15f;
 
 		public float x;
 		public float y;

@@ -6,7 +6,7 @@ namespace UnityEngine
 {
 	public partial struct Vector4 : IEquatable<Vector4>
 	{
-		public const float kEpsilon = 1e-5f;
+		const float kEpsilon = 1e-5f;
 
 		public float x;
 		public float y;
