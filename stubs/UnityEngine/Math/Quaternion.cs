@@ -6,7 +6,6 @@ namespace UnityEngine
 {
 	public partial struct Quaternion : IEquatable<Quaternion>
 	{
-
 		public float x;
 		public float y;
 		public float z;
