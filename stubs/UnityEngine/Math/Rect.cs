@@ -46,6 +46,12 @@ namespace UnityEngine
 			set { m_Width = value.x; m_Height = value.y; }
 		}
 
+		public Vector2 center
+		{
+			get { return new Vector2(m_XMin + m_Width / 2f, m_YMin + m_Height / 2f); }
+			set { m_XMin = value.x - m_Width / 2f; m_YMin = value.y - m_Height / 2f; }
+		}
+
 		public float xMin
 		{
 			get { return m_XMin; }
@@ -68,6 +74,21 @@ namespace UnityEngine
 		{
 			get { return m_Height + m_YMin; }
 			set { m_Height = value - m_YMin; }
+		}
+
+		public bool Contains(Vector2 point)
+		{
+			return point.x >= xMin && point.x < xMax && point.y >= yMin && point.y < yMax;
+		}
+
+		public static bool operator ==(Rect lhs, Rect rhs)
+		{
+			return lhs.x == rhs.x && lhs.y == rhs.y && lhs.width == rhs.width && lhs.height == rhs.height;
+		}
+
+		public static bool operator !=(Rect lhs, Rect rhs)
+		{
+			return !(lhs == rhs);
 		}
 
 		public override bool Equals(object other)
