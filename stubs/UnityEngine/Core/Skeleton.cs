@@ -38,11 +38,6 @@ namespace UnityEngine
 	public static partial class Handheld { }
 	public static partial class JsonUtility { }
 	public static partial class Caching { }
-	public enum SystemLanguage { }
-	public enum LogType { }
-	public enum RuntimePlatform { }
-	public enum HideFlags { }
-	public enum NetworkReachability { }
 }
 namespace UnityEngine.SceneManagement
 {
