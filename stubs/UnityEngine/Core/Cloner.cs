@@ -134,7 +134,7 @@ namespace UnityEngine
 		// Unity copies (serializes) public or [SerializeField] fields of serializable types of the app's scripts
 		static bool IsSerializedField(FieldInfo f)
 		{
-			if (f.IsInitOnly || (f.Attributes & FieldAttributes.NotSerialized) != 0)
+			if (f.IsInitOnly || f.IsDefined(typeof(NonSerializedAttribute), false))
 			{
 				return false;
 			}
@@ -176,7 +176,7 @@ namespace UnityEngine
 
 		static bool IsMarkedSerializable(Type t)
 		{
-			return (t.Attributes & TypeAttributes.Serializable) != 0;
+			return t.IsDefined(typeof(SerializableAttribute), false);
 		}
 
 		static bool IsList(Type t)

@@ -89,6 +89,13 @@ namespace UnityEngine
 			{
 				throw new MissingReferenceException("The object of type 'GameObject' has been destroyed but you are still trying to access it.");
 			}
+			foreach (RequireComponent req in type.GetCustomAttributes(typeof(RequireComponent), true))
+			{
+				if (req.m_Type0 != null && (object)go.GetComponent(req.m_Type0) == null)
+				{
+					AddComponent(go, req.m_Type0);
+				}
+			}
 			Component c = (Component)Activator.CreateInstance(type, true);
 			if (c is Transform)
 			{
@@ -259,6 +266,18 @@ namespace UnityEngine
 			return FindMethod(c.GetType(), name, 0) != null;
 		}
 
+		// a message to a non-component (ScriptableObject's Awake/OnEnable)
+		internal static bool CallOn(object target, string name)
+		{
+			MethodInfo m = FindMethod(target.GetType(), name, 0);
+			if (m == null)
+			{
+				return false;
+			}
+			Invoke(target, m, null);
+			return true;
+		}
+
 		// calls a message with no argument; an IEnumerator result runs as a coroutine (as Start may)
 		internal static bool Call(Component c, string name)
 		{
@@ -289,7 +308,7 @@ namespace UnityEngine
 			return false;
 		}
 
-		static void Invoke(Component c, MethodInfo m, object[] args)
+		static void Invoke(object c, MethodInfo m, object[] args)
 		{
 			try
 			{

@@ -72,6 +72,8 @@ namespace UnityEngine
 			Time.Reset();
 			Resources.ClearCache();
 			Prefabs.Clear();
+			PlayerPrefs.Unload();
+			Random.Reseed(0);
 		}
 	}
 }

@@ -35,7 +35,6 @@ namespace UnityEngine
 	public static partial class Resources { }
 	public static partial class Random { }
 	public static partial class SystemInfo { }
-	public static partial class Handheld { }
 	public static partial class JsonUtility { }
 	public static partial class Caching { }
 }
