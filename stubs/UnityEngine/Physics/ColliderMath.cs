@@ -1,0 +1,99 @@
+// Stands in for Unity (UnityEngine): the geometry the collider stand-ins share (oriented boxes, world bounds); not Unity API.
+using System;
+namespace UnityEngine
+{
+	internal static class ColliderMath
+	{
+		internal static float Get(Vector3 v, int i)
+		{
+			return i == 0 ? v.x : (i == 1 ? v.y : v.z);
+		}
+
+		internal static Vector3 Axis(int i, float value)
+		{
+			return new Vector3(i == 0 ? value : 0f, i == 1 ? value : 0f, i == 2 ? value : 0f);
+		}
+
+		internal static bool HasZeroScale(Transform t)
+		{
+			Vector3 s = t.lossyScale;
+			return s.x == 0f || s.y == 0f || s.z == 0f;
+		}
+
+		// World axis-aligned bounds of a local box (center, size) under the transform.
+		internal static Bounds WorldBounds(Transform t, Vector3 center, Vector3 size)
+		{
+			Vector3 half = size * 0.5f;
+			Vector3 min = new Vector3(float.PositiveInfinity, float.PositiveInfinity, float.PositiveInfinity);
+			Vector3 max = new Vector3(float.NegativeInfinity, float.NegativeInfinity, float.NegativeInfinity);
+			for (int i = 0; i < 8; i++)
+			{
+				Vector3 corner = new Vector3(
+					center.x + ((i & 1) == 0 ? -half.x : half.x),
+					center.y + ((i & 2) == 0 ? -half.y : half.y),
+					center.z + ((i & 4) == 0 ? -half.z : half.z));
+				Vector3 w = t.TransformPoint(corner);
+				min = new Vector3(Math.Min(min.x, w.x), Math.Min(min.y, w.y), Math.Min(min.z, w.z));
+				max = new Vector3(Math.Max(max.x, w.x), Math.Max(max.y, w.y), Math.Max(max.z, w.z));
+			}
+			return new Bounds((min + max) * 0.5f, max - min);
+		}
+
+		// Ray against a local box (center, size) turned, moved and scaled by the transform: the ray is taken into the
+		// box's local space, where the distance along it is kept (affine map), and clipped against the three slabs.
+		internal static bool RaycastOrientedBox(Transform t, Vector3 center, Vector3 size, Ray ray, out float distance, out Vector3 normal)
+		{
+			distance = 0f;
+			normal = Vector3.zero;
+			if (HasZeroScale(t))
+				return false;
+			Vector3 lo = t.InverseTransformPoint(ray.origin);
+			Vector3 ld = t.InverseTransformPoint(ray.origin + ray.direction) - lo;
+			float tMin = float.NegativeInfinity;
+			float tMax = float.PositiveInfinity;
+			int hitAxis = -1;
+			float hitSign = 0f;
+			const float eps = 1e-5f;
+			for (int i = 0; i < 3; i++)
+			{
+				float o = Get(lo, i);
+				float d = Get(ld, i);
+				float half = Math.Abs(Get(size, i)) * 0.5f;
+				float mn = Get(center, i) - half;
+				float mx = Get(center, i) + half;
+				if (Math.Abs(d) < 1e-12f)
+				{
+					if (o < mn - eps || o > mx + eps)
+						return false;
+					continue;
+				}
+				float t1 = (mn - o) / d;
+				float t2 = (mx - o) / d;
+				float sign = -1f;
+				if (t1 > t2)
+				{
+					float tmp = t1;
+					t1 = t2;
+					t2 = tmp;
+					sign = 1f;
+				}
+				if (t1 > tMin)
+				{
+					tMin = t1;
+					hitAxis = i;
+					hitSign = sign;
+				}
+				if (t2 < tMax)
+					tMax = t2;
+				if (tMin > tMax + eps)
+					return false;
+			}
+			if (hitAxis < 0 || tMin < 0f)
+				return false;
+			distance = tMin;
+			float scaleOnAxis = Get(t.lossyScale, hitAxis);
+			normal = t.TransformDirection(Axis(hitAxis, hitSign * Math.Sign(scaleOnAxis))).normalized;
+			return true;
+		}
+	}
+}
