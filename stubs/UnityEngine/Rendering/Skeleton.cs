@@ -26,9 +26,6 @@ namespace UnityEngine
 	public partial class WWW { }
 	public partial class WWWForm { }
 	public enum AudioType { }
-	public enum TextureFormat { }
-	public enum FilterMode { }
-	public enum TextureWrapMode { }
 	public enum SpriteMeshType { }
 }
 namespace UnityEngine.Audio
