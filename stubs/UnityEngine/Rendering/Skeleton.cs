@@ -26,7 +26,6 @@ namespace UnityEngine
 	public partial class WWW { }
 	public partial class WWWForm { }
 	public enum AudioType { }
-	public enum SpriteMeshType { }
 }
 namespace UnityEngine.Audio
 {
