@@ -16,13 +16,11 @@ namespace UnityEngine
 	public partial class LineRenderer : Renderer { }
 	public partial class ParticleSystem : Component { }
 	public partial class MaterialPropertyBlock { }
-	public partial class Light : Behaviour { }
 	public partial class Animation : Behaviour { }
 	public partial class AudioClip : Object { }
 	public partial class AudioSource : Behaviour { }
 	public partial class AudioListener : Behaviour { }
 	public partial class AssetBundle : Object { }
-	public static partial class Graphics { }
 	public partial class WWW { }
 	public partial class WWWForm { }
 	public enum AudioType { }

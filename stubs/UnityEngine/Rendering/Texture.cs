@@ -580,19 +580,5 @@ namespace UnityEngine
 			}
 			return m_Pixels[y * m_Width + x];
 		}
-
-		// What Graphics.Blit writes: the source scaled to this size (nearest pixel).
-		internal void CopyFrom(Texture2D source)
-		{
-			Create();
-			for (int y = 0; y < m_Height; y++)
-			{
-				for (int x = 0; x < m_Width; x++)
-				{
-					m_Pixels[y * m_Width + x] = source == null ? default(Color32)
-						: source.PixelAtClamped(x * source.width / Math.Max(1, m_Width), y * source.height / Math.Max(1, m_Height));
-				}
-			}
-		}
 	}
 }
