@@ -13,6 +13,5 @@ namespace UnityEngine
 		{
 			this.name = name;
 		}
-
 	}
 }

@@ -23,7 +23,6 @@ namespace UnityEngine
 	public partial class AssetBundle : Object { }
 	public partial class WWW { }
 	public partial class WWWForm { }
-	public enum AudioType { }
 }
 namespace UnityEngine.Audio
 {
