@@ -35,6 +35,7 @@ namespace UnityEngine
 		int m_Frequency;
 		AudioDataLoadState m_LoadState;
 		AudioClipLoadType m_LoadType;
+		Func<byte[]> m_Pending;
 
 		// Blank placeholder (missing sound): an empty clip, zero seconds long.
 		AudioClip()
@@ -45,11 +46,11 @@ namespace UnityEngine
 			m_LoadState = AudioDataLoadState.Loaded;
 		}
 
-		public float length { get { return m_Frequency > 0 ? (float)m_Samples / m_Frequency : 0f; } }
-		public int samples { get { return m_Samples; } }
-		public int channels { get { return m_Channels; } }
-		public int frequency { get { return m_Frequency; } }
-		public AudioDataLoadState loadState { get { return m_LoadState; } }
+		public float length { get { Poll(); return m_Frequency > 0 ? (float)m_Samples / m_Frequency : 0f; } }
+		public int samples { get { Poll(); return m_Samples; } }
+		public int channels { get { Poll(); return m_Channels; } }
+		public int frequency { get { Poll(); return m_Frequency; } }
+		public AudioDataLoadState loadState { get { Poll(); return m_LoadState; } }
 		public AudioClipLoadType loadType { get { return m_LoadType; } }
 		public bool preloadAudioData { get { return m_LoadType != AudioClipLoadType.Streaming; } }
 
@@ -68,30 +69,62 @@ namespace UnityEngine
 			return clip;
 		}
 
+		// A clip whose data is still downloading: source answers null until the bytes are there.
+		internal static AudioClip FromPending(string name, AudioType type, bool stream, Func<byte[]> source)
+		{
+			var clip = new AudioClip();
+			clip.name = name ?? "";
+			clip.m_LoadType = stream ? AudioClipLoadType.Streaming : AudioClipLoadType.DecompressOnLoad;
+			clip.m_LoadState = AudioDataLoadState.Loading;
+			clip.m_Pending = source;
+			clip.Poll();
+			return clip;
+		}
+
+		void Poll()
+		{
+			if (m_Pending == null)
+			{
+				return;
+			}
+			byte[] data = m_Pending();
+			if (data == null)
+			{
+				return;
+			}
+			m_Pending = null;
+			Read(data);
+		}
+
 		// A clip from the bytes of a sound file (downloads, files); a clip whose data cannot be read has the Failed state.
 		internal static AudioClip FromData(string name, byte[] data, AudioType type, bool stream)
 		{
 			var clip = new AudioClip();
 			clip.name = name ?? "";
 			clip.m_LoadType = stream ? AudioClipLoadType.Streaming : AudioClipLoadType.DecompressOnLoad;
+			clip.Read(data);
+			return clip;
+		}
+
+		void Read(byte[] data)
+		{
 			bool ok = false;
 			if (data != null && data.Length > 12)
 			{
 				if (Ascii(data, 0, 4) == "RIFF" && Ascii(data, 8, 4) == "WAVE")
 				{
-					ok = clip.ReadWav(data);
+					ok = ReadWav(data);
 				}
 				else if (Ascii(data, 0, 4) == "OggS")
 				{
-					ok = clip.ReadOgg(data);
+					ok = ReadOgg(data);
 				}
 				else
 				{
-					ok = clip.ReadMp3(data);
+					ok = ReadMp3(data);
 				}
 			}
-			clip.m_LoadState = ok ? AudioDataLoadState.Loaded : AudioDataLoadState.Failed;
-			return clip;
+			m_LoadState = ok ? AudioDataLoadState.Loaded : AudioDataLoadState.Failed;
 		}
 
 		static string Ascii(byte[] d, int at, int n)

@@ -37,7 +37,6 @@ namespace UnityEngine.Networking
 {
 	public partial class UnityWebRequest { }
 	public partial class DownloadHandler { }
-	public partial class DownloadHandlerTexture : DownloadHandler { }
 }
 namespace UnityEngine.Rendering { }
 namespace Unity.VectorGraphics { }
