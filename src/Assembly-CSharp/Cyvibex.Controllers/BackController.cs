@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using UnityEngine;
 using UnityEngine.SceneManagement;
 
-using UnityEngine.Rendering;
 
 using Cyvibex.Utils;
 using Friends2d;

@@ -38,6 +38,4 @@ namespace UnityEngine.Networking
 	public partial class UnityWebRequest { }
 	public partial class DownloadHandler { }
 }
-namespace UnityEngine.Rendering { }
 namespace Unity.VectorGraphics { }
-namespace UnityStandardAssets.ImageEffects { }

@@ -9,7 +9,6 @@ using System.Globalization;
 using Cyvibex.Utils;
 using Cyvibex.Common;
 using Cyvibex.Scenes;
-using UnityEngine.Rendering;
 using SimpleJSON;
 	
 namespace Cyvibex.L10n {
