@@ -16,20 +16,13 @@ namespace UnityEngine
 	public partial class LineRenderer : Renderer { }
 	public partial class ParticleSystem : Component { }
 	public partial class MaterialPropertyBlock { }
-	public partial class Light : Behaviour { }
 	public partial class Animation : Behaviour { }
 	public partial class AudioClip : Object { }
 	public partial class AudioSource : Behaviour { }
 	public partial class AudioListener : Behaviour { }
 	public partial class AssetBundle : Object { }
-	public static partial class Graphics { }
 	public partial class WWW { }
 	public partial class WWWForm { }
-	public enum AudioType { }
-	public enum TextureFormat { }
-	public enum FilterMode { }
-	public enum TextureWrapMode { }
-	public enum SpriteMeshType { }
 }
 namespace UnityEngine.Audio
 {
@@ -44,8 +37,5 @@ namespace UnityEngine.Networking
 {
 	public partial class UnityWebRequest { }
 	public partial class DownloadHandler { }
-	public partial class DownloadHandlerTexture : DownloadHandler { }
 }
-namespace UnityEngine.Rendering { }
 namespace Unity.VectorGraphics { }
-namespace UnityStandardAssets.ImageEffects { }
