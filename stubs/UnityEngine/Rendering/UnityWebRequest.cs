@@ -177,8 +177,8 @@ namespace UnityEngine.Networking
 
 		public UnityWebRequest webRequest { get; private set; }
 
-		public override bool isDone { get { return webRequest.isDone; } }
-		public override float progress { get { return webRequest.downloadProgress; } }
+		internal override bool IsDone() { return webRequest.isDone; }
+		public float progress { get { return webRequest.downloadProgress; } }
 	}
 
 	public partial class UploadHandler : IDisposable
