@@ -6,7 +6,6 @@ using Cyvibex.Utils;
 using Cyvibex.TaskScripts.Common;
 using Cyvibex.Common;
 using UnityEngine;
-using UnityEngine.UI.Extensions;
 using static Cyvibex.TaskScripts.Common.TaskUtils;
 
 namespace Cyvibex.Handlers
