@@ -2,7 +2,6 @@ using System.Collections.Generic;
 
 using UnityEngine;
 using System;
-using JsonFx.Json;
 using SimpleJSON;
 
 using Cyvibex.Common;

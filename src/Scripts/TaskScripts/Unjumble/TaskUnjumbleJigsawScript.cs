@@ -1,5 +1,4 @@
 using DG.Tweening;
-using Google.MiniJSON;
 using Cyvibex.Common;
 using Cyvibex.IO;
 using Cyvibex.L10n;

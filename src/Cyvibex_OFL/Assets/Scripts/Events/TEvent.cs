@@ -1,4 +1,3 @@
-using JsonFx.Json;
 
 using Cyvibex.Models.Tasks;
 using Cyvibex.Net;

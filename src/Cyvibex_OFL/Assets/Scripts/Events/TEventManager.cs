@@ -1,4 +1,3 @@
-using JsonFx.Json;
 using Cyvibex.IO;
 using Cyvibex.Net;
 using Cyvibex.Utils;
