@@ -179,6 +179,16 @@ namespace SimpleJSON
 			return d == null ? null : d.Value;
 		}
 
+		public static implicit operator bool(JSONNode d)
+		{
+			return d == null ? false : d.AsBool;
+		}
+
+		public static implicit operator float(JSONNode d)
+		{
+			return d == null ? 0f : d.AsFloat;
+		}
+
 		public static implicit operator JSONNode(double n)
 		{
 			return new JSONNumber(n);
