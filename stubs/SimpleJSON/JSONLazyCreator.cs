@@ -83,7 +83,7 @@ namespace SimpleJSON
 
 		internal override void WriteToStringBuilder(StringBuilder aSB)
 		{
-			aSB.Append("\"\"");
+			aSB.Append("null");
 		}
 	}
 }
