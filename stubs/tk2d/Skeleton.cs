@@ -6,5 +6,4 @@ public partial class tk2dClippedSprite : tk2dBaseSprite { }
 public partial class tk2dTiledSprite : tk2dBaseSprite { }
 public partial class tk2dSpriteAnimator : UnityEngine.MonoBehaviour { }
 public partial class tk2dUIMask : UnityEngine.MonoBehaviour { }
-namespace tk2dRuntime.TileMap { }
 public partial class tk2dTileMap : UnityEngine.MonoBehaviour { }

@@ -12,7 +12,6 @@ using Friends2d;
 using Cyvibex.L10n;
 using Cyvibex.API;
 using Cyvibex.Common;
-using BitStrap;
 
 namespace Cyvibex.TaskScripts
 {

@@ -9,7 +9,6 @@ using Cyvibex.IO;
 using Cyvibex.Common.Testing;
 using DG.Tweening;
 using UnityEngine.UI;
-using BitStrap;
 
 namespace Cyvibex.TaskScripts
 {

@@ -1,6 +1,5 @@
 using System;
 using DG.Tweening;
-using InControl;
 using Cyvibex.Common;
 using Cyvibex.Dictionary;
 using Cyvibex.Handlers;

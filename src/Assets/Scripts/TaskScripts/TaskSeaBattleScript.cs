@@ -1,5 +1,4 @@
 using System.Collections;
-using MovementEffects;
 using UnityEngine;
 using Cyvibex.Common;
 using Cyvibex.Models.Tasks;

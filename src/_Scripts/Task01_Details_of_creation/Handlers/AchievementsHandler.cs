@@ -1,7 +1,6 @@
 using System.Collections.Generic;
 using System.Linq;
 using UnityEngine;
-using SCTools;
 using DG.Tweening;
 using Cyvibex.Utils;
 using Cyvibex.Utils.Extensions;

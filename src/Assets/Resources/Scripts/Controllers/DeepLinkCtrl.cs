@@ -4,7 +4,6 @@ using Cyvibex.Scenes;
 using Cyvibex.Common;
 using Cyvibex.IO;
 using Cyvibex.Utils;
-using I2.Loc;
 using System;
 using Cyvibex.L10n;
 using System.Collections.Generic;

@@ -1,6 +1,5 @@
 using System.Collections.Generic;
 using System.Linq;
-using CI.QuickSave;
 using DG.Tweening;
 using Cyvibex.Common;
 using Cyvibex.Event;

@@ -5,7 +5,6 @@ using DG.Tweening;
 using UnityEngine;
 using Spine.Unity;
 using Spine;
-using tk2dRuntime.TileMap;
 using Cyvibex.TaskScripts;
 using Cyvibex.TaskScripts.Common;
 using Cyvibex.Common;

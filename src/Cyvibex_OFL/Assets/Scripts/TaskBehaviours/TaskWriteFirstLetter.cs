@@ -7,7 +7,6 @@ using Cyvibex.Models.TaskParameters;
 using Cyvibex.Transitions;
 using Cyvibex.Utils;
 
-using I2.TextAnimation;
 using Cyvibex.Events;
 using Cyvibex.Handlers;
 using Cyvibex.L10n;
