@@ -1,0 +1,66 @@
+// Stands in for 2D Toolkit (tk2d): tk2dUIMask (its size, anchor, depth and box collider) and tk2dTileMap (its size in partitions); nothing is drawn.
+using UnityEngine;
+
+public partial class tk2dUIMask : MonoBehaviour
+{
+	public tk2dBaseSprite.Anchor anchor = tk2dBaseSprite.Anchor.MiddleCenter;
+	public Vector2 size = new Vector2(1, 1);
+	public float depth = 1;
+	public bool createBoxCollider = true;
+
+	void Awake()
+	{
+		Build();
+	}
+
+	/// <summary>Rebuilds the mask: when createBoxCollider, a BoxCollider covering its rect (placed by anchor) and its depth.</summary>
+	public void Build()
+	{
+		if (!createBoxCollider)
+		{
+			return;
+		}
+		BoxCollider boxCollider = GetComponent<BoxCollider>();
+		if (boxCollider == null)
+		{
+			boxCollider = gameObject.AddComponent<BoxCollider>();
+		}
+		float x = 0, y = 0;
+		switch (anchor)
+		{
+			case tk2dBaseSprite.Anchor.LowerLeft:
+			case tk2dBaseSprite.Anchor.MiddleLeft:
+			case tk2dBaseSprite.Anchor.UpperLeft:
+				x = size.x / 2;
+				break;
+			case tk2dBaseSprite.Anchor.LowerRight:
+			case tk2dBaseSprite.Anchor.MiddleRight:
+			case tk2dBaseSprite.Anchor.UpperRight:
+				x = -size.x / 2;
+				break;
+		}
+		switch (anchor)
+		{
+			case tk2dBaseSprite.Anchor.LowerLeft:
+			case tk2dBaseSprite.Anchor.LowerCenter:
+			case tk2dBaseSprite.Anchor.LowerRight:
+				y = size.y / 2;
+				break;
+			case tk2dBaseSprite.Anchor.UpperLeft:
+			case tk2dBaseSprite.Anchor.UpperCenter:
+			case tk2dBaseSprite.Anchor.UpperRight:
+				y = -size.y / 2;
+				break;
+		}
+		boxCollider.center = new Vector3(x, y, depth / 2);
+		boxCollider.size = new Vector3(size.x, size.y, depth);
+	}
+}
+
+public partial class tk2dTileMap : MonoBehaviour
+{
+	public int width = 128;
+	public int height = 128;
+	public int partitionSizeX = 32;
+	public int partitionSizeY = 32;
+}
