@@ -14,6 +14,7 @@ namespace Spine
 		public event TrackEntryDelegate Start, End, Complete;
 		public event TrackEntryEventDelegate Event;
 
+		readonly AnimationStateData data;
 		readonly SkeletonData skeletonData;
 		readonly ExposedList<TrackEntry> tracks = new ExposedList<TrackEntry>();
 		readonly List<Event> firedEvents = new List<Event>();
@@ -23,10 +24,17 @@ namespace Spine
 
 		const int StartKind = 0, EndKind = 1, CompleteKind = 2, EventKind = 3;
 
-		public AnimationState(SkeletonData skeletonData)
+		public AnimationState(AnimationStateData data)
 		{
-			this.skeletonData = skeletonData;
+			if (data == null)
+			{
+				throw new ArgumentNullException(nameof(data));
+			}
+			this.data = data;
+			skeletonData = data.skeletonData;
 		}
+
+		public AnimationStateData Data { get { return data; } }
 
 		public float TimeScale
 		{
@@ -335,6 +343,7 @@ namespace Spine
 							End?.Invoke(item.entry);
 							break;
 						case CompleteKind:
+							item.entry.OnComplete();
 							Complete?.Invoke(item.entry);
 							break;
 						case EventKind:
@@ -350,8 +359,33 @@ namespace Spine
 		}
 	}
 
+	/// <summary>The data an AnimationState plays from (mixes are not modelled).</summary>
+	public partial class AnimationStateData
+	{
+		public SkeletonData skeletonData;
+
+		public AnimationStateData(SkeletonData skeletonData)
+		{
+			if (skeletonData == null)
+			{
+				throw new ArgumentNullException(nameof(skeletonData));
+			}
+			this.skeletonData = skeletonData;
+		}
+
+		public SkeletonData SkeletonData { get { return skeletonData; } }
+	}
+
 	public partial class TrackEntry
 	{
+		/// <summary>Called when this entry completes a loop (or its animation, when it does not loop), before the state's Complete listeners.</summary>
+		public event AnimationState.TrackEntryDelegate Complete;
+
+		internal void OnComplete()
+		{
+			Complete?.Invoke(this);
+		}
+
 		public Animation animation;
 		public TrackEntry next;
 		public int trackIndex;

@@ -25,6 +25,18 @@ namespace Spine
 			Count = 0;
 		}
 
+		public bool Exists(Predicate<T> match)
+		{
+			for (int i = 0; i < Count; i++)
+			{
+				if (match(Items[i]))
+				{
+					return true;
+				}
+			}
+			return false;
+		}
+
 		public T this[int index]
 		{
 			get

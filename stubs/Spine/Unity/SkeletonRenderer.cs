@@ -123,7 +123,7 @@ namespace Spine.Unity
 				state = null;
 				return;
 			}
-			state = new AnimationState(skeleton.Data);
+			state = new AnimationState(new AnimationStateData(skeleton.Data));
 			if (!string.IsNullOrEmpty(_animationName))
 			{
 				Animation animation = skeleton.Data.FindAnimation(_animationName);
