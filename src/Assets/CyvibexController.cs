@@ -7,6 +7,7 @@ using UnityEngine.UI;
 using System.Threading.Tasks;
 using Firebase.Database;
 using Cyvibex.Utils;
+using Cyvibex.Utils.Configs;
 using DG.Tweening;
 using Cyvibex.Common;
 

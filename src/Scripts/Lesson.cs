@@ -15,6 +15,7 @@ using Cyvibex.Models.Results;
 using Cyvibex.Models.Tasks;
 using Cyvibex.TaskScripts;
 using Cyvibex.Utils;
+using Cyvibex.Utils.Configs;
 using UnityEngine;
 using SimpleJSON;
 

@@ -1,4 +1,5 @@
 using Cyvibex.Utils;
+using Cyvibex.Utils.Configs;
 using UnityEngine;
 using Cyvibex.L10n;
 using Cyvibex.Models;

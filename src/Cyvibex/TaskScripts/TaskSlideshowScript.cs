@@ -12,6 +12,7 @@ using Cyvibex.Models.Results;
 using Cyvibex.Models.Tasks;
 using Cyvibex.TaskScripts.Common;
 using Cyvibex.Utils;
+using Cyvibex.Utils.Configs;
 
 namespace Cyvibex.TaskScripts {
 

@@ -15,6 +15,7 @@ using Cyvibex.L10n;
 using Cyvibex.Models;
 using Cyvibex.Models.Results;
 using Cyvibex.Utils;
+using Cyvibex.Utils.Configs;
 
 using Dbg = Cyvibex.Utils.Dbg;
 

@@ -12,6 +12,7 @@ namespace Cyvibex.Handlers
     using Cyvibex.TaskScripts;
     using Cyvibex.TaskScripts.Common;
     using Cyvibex.Utils;
+    using Cyvibex.Utils.Configs;
     using Cyvibex.IO;
     using DG.Tweening;
 

@@ -6,6 +6,7 @@ using DG.Tweening;
 using Cyvibex.Common;
 using Cyvibex.L10n;
 using Cyvibex.Utils;
+using Cyvibex.Utils.Configs;
 using Cyvibex.Models.Tasks;
 using Cyvibex.Models.Results;
 using Cyvibex.TaskScripts.Common;

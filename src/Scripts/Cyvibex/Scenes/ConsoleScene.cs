@@ -16,6 +16,7 @@ using static Cyvibex.Common.Settings;
 using Cyvibex.Models;
 using Cyvibex.Models.Tasks;
 using Cyvibex.Utils;
+using Cyvibex.Utils.Configs;
 using Cyvibex.TaskScripts.Common;
 
 using Cyvibex.Handlers;
@@ -989,7 +990,7 @@ namespace Cyvibex.Scenes
 			RefreshSwServBtns();
 			DialogM.UnSubscribeToButtonClick();
 			CyvibexController.mainScript.TryToUpdateLessonsJson(true, true, 0, ss => {
-				if ((int)AppConfig.flavor == (int)Flavor.Us) {
+				if ((int)AppConfig.flavor == (int)AppConfig.Flavor.Us) {
 					StartCoroutine(CyvibexController.mainScript.GetLanguagesJsonIe());
 				}
 			});

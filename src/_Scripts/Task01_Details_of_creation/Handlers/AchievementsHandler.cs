@@ -3,6 +3,7 @@ using System.Linq;
 using UnityEngine;
 using DG.Tweening;
 using Cyvibex.Utils;
+using Cyvibex.Utils.Configs;
 using Cyvibex.Utils.Extensions;
 using Cyvibex.TaskScripts.Common;
 using Cyvibex.L10n;

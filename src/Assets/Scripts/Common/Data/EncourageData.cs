@@ -10,6 +10,7 @@ using Cyvibex.Models.TaskParts;
 using Cyvibex.Models.Tasks;
 using Cyvibex.TaskScripts;
 using Cyvibex.Utils;
+using Cyvibex.Utils.Configs;
 using UnityEngine;
 
 public class EncourageData : CyvibexController
@@ -145,13 +146,13 @@ public class EncourageData : CyvibexController
                     keyToSpeech = curKey.Substring(lastIndexOf + 1);
             }
 
-            string siexgKey = (isGirl && AppConfig.flavor == Flavor.IxvoDor ? "{g}" : string.Empty) + curKey;
+            string siexgKey = (isGirl && AppConfig.flavor == AppConfig.Flavor.IxvoDor ? "{g}" : string.Empty) + curKey;
             if (!string.IsNullOrEmpty(keyToSpeech)) {
 
                 audioKey = siexgKey;
 
                 // If this key isn't found then change g key
-                if (!taskD.dummyAudios.Keys.Contains(audioKey) && AppConfig.flavor == Flavor.IxvoDor) {
+                if (!taskD.dummyAudios.Keys.Contains(audioKey) && AppConfig.flavor == AppConfig.Flavor.IxvoDor) {
                     if (isGirl) {
                         audioKey = audioKey.Replace("{g}", string.Empty);
                         isGirl = false;
@@ -251,7 +252,7 @@ public class EncourageData : CyvibexController
                 }
             }
 
-            string keyToSpeech = (isGirl && AppConfig.flavor == Flavor.IxvoDor ? "[g]" : string.Empty) + textKey;
+            string keyToSpeech = (isGirl && AppConfig.flavor == AppConfig.Flavor.IxvoDor ? "[g]" : string.Empty) + textKey;
             if (!string.IsNullOrEmpty(curKey)) {
 
                 string key_n = keyToSpeech + curKey;
@@ -270,7 +271,7 @@ public class EncourageData : CyvibexController
                 }
 
                 // If this key isn't found then change g key
-                if (!isExist && AppConfig.flavor == Flavor.IxvoDor) {
+                if (!isExist && AppConfig.flavor == AppConfig.Flavor.IxvoDor) {
                     if (isGirl) {
                         for (int i = 0; i < keys.Count; i++)
                             keys[i] = keys[i].Replace("[g]", string.Empty);

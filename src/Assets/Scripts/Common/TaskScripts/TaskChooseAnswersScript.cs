@@ -10,6 +10,7 @@ using Cyvibex.Models.Tasks;
 using Cyvibex.TaskScripts.Common;
 using Cyvibex.TaskScripts.SubActions;
 using Cyvibex.Utils;
+using Cyvibex.Utils.Configs;
 using UnityEngine;
 
 namespace Cyvibex.TaskScripts

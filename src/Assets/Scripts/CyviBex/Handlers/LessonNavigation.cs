@@ -12,6 +12,7 @@ using System.Linq;
 using Cyvibex.L10n;
 using Cyvibex.Scenes;
 using Cyvibex.Utils;
+using Cyvibex.Utils.Configs;
 using Cyvibex.Common;
 using Cyvibex.TaskScripts;
 using Cyvibex.TaskScripts.Common;

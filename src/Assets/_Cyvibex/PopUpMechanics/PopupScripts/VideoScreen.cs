@@ -1,5 +1,6 @@
 using System;
 using Cyvibex.Utils;
+using Cyvibex.Utils.Configs;
 using Cyvibex.TaskScripts.Common;
 using System.Collections;
 using System.Collections.Generic;

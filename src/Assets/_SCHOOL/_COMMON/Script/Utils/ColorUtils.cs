@@ -4,6 +4,7 @@ using System.Globalization;
 using System.Text.RegularExpressions;
 using UnityEngine;
 using UnityEngine.UI;
+using Cyvibex.Utils.Configs;
 using Random = UnityEngine.Random;
 
 namespace Cyvibex.Utils {

@@ -1,5 +1,6 @@
 using Spine.Unity;
 using Cyvibex.Utils;
+using Cyvibex.Utils.Configs;
 using TMPro;
 using UnityEngine;
 
