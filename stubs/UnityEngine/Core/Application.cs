@@ -155,10 +155,10 @@ namespace UnityEngine
 
 		public static int loadedLevel { get; private set; }
 
-		// destroys the scene's objects (those not kept by DontDestroyOnLoad); the player lays out level FrameLoop.LevelToLoad
+		// destroys the scene's objects; the player lays out level FrameLoop.LevelToLoad again
 		public static void LoadLevel(int index)
 		{
-			Engine.DestroySceneObjects(false);
+			Engine.DestroySceneObjects();
 			loadedLevel = index;
 			FrameLoop.LevelToLoad = index;
 		}

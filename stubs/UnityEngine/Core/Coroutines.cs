@@ -109,21 +109,6 @@ namespace UnityEngine
 		}
 	}
 
-	public sealed partial class WaitWhile : CustomYieldInstruction
-	{
-		readonly Func<bool> m_predicate;
-
-		public WaitWhile(Func<bool> predicate)
-		{
-			m_predicate = predicate;
-		}
-
-		public override bool keepWaiting
-		{
-			get { return m_predicate(); }
-		}
-	}
-
 	public partial class AsyncOperation : YieldInstruction
 	{
 		internal bool m_isDone;

@@ -11,7 +11,7 @@ namespace UnityEngine
 		static readonly List<Component> s_components = new List<Component>();
 		static readonly List<KeyValuePair<Object, float>> s_pendingDestroy = new List<KeyValuePair<Object, float>>();
 		static readonly List<InvokeEntry> s_invokes = new List<InvokeEntry>();
-		static readonly Dictionary<string, MethodInfo> s_methods = new Dictionary<string, MethodInfo>();
+		static readonly Dictionary<(Type, string, int), MethodInfo> s_methods = new Dictionary<(Type, string, int), MethodInfo>();
 		static bool s_registryDirty;
 
 		sealed class InvokeEntry
@@ -236,7 +236,7 @@ namespace UnityEngine
 
 		static MethodInfo FindMethod(Type type, string name, int argCount)
 		{
-			string key = type.AssemblyQualifiedName + ":" + name + ":" + argCount;
+			(Type, string, int) key = (type, name, argCount);
 			MethodInfo found;
 			if (s_methods.TryGetValue(key, out found))
 			{
@@ -538,12 +538,12 @@ namespace UnityEngine
 			s_components.RemoveAll(c => c.m_destroyed);
 		}
 
-		// destroys every scene object that is not kept across scene loads (Application.LoadLevel)
-		internal static void DestroySceneObjects(bool all)
+		// destroys every scene object (Application.LoadLevel, FrameLoop.Reset)
+		internal static void DestroySceneObjects()
 		{
 			foreach (GameObject go in LiveGameObjects())
 			{
-				if (!go.m_destroyed && (object)go.m_transform.m_parent == null && (all || !go.m_dontDestroyOnLoad))
+				if (!go.m_destroyed && (object)go.m_transform.m_parent == null)
 				{
 					DestroyNow(go);
 				}
@@ -553,7 +553,7 @@ namespace UnityEngine
 
 		internal static void Reset()
 		{
-			DestroySceneObjects(true);
+			DestroySceneObjects();
 			s_gameObjects.Clear();
 			s_components.Clear();
 			s_pendingDestroy.Clear();

@@ -9,7 +9,6 @@ namespace UnityEngine
 		internal readonly List<Component> m_components = new List<Component>();
 		internal bool m_activeSelf = true;
 		internal bool m_isAsset;
-		internal bool m_dontDestroyOnLoad;
 		string m_tag = "Untagged";
 
 		public GameObject() : this("New Game Object")
@@ -140,30 +139,17 @@ namespace UnityEngine
 			return null;
 		}
 
-		public T[] GetComponents<T>()
+		// the component whose class has that name
+		public Component GetComponent(string type)
 		{
-			List<T> list = new List<T>();
 			foreach (Component c in m_components)
 			{
-				if (!c.m_destroyed && c is T)
+				if (!c.m_destroyed && c.GetType().Name == type)
 				{
-					list.Add((T)(object)c);
+					return c;
 				}
 			}
-			return list.ToArray();
-		}
-
-		public Component[] GetComponents(Type type)
-		{
-			List<Component> list = new List<Component>();
-			foreach (Component c in m_components)
-			{
-				if (!c.m_destroyed && type.IsInstanceOfType(c))
-				{
-					list.Add(c);
-				}
-			}
-			return list.ToArray();
+			return null;
 		}
 
 		public T GetComponentInChildren<T>()
@@ -176,12 +162,7 @@ namespace UnityEngine
 			return (T)(object)GetComponentInChildren(typeof(T), includeInactive);
 		}
 
-		public Component GetComponentInChildren(Type type)
-		{
-			return GetComponentInChildren(type, false);
-		}
-
-		public Component GetComponentInChildren(Type type, bool includeInactive)
+		internal Component GetComponentInChildren(Type type, bool includeInactive)
 		{
 			if (!includeInactive && !ActiveChain)
 			{
@@ -226,11 +207,6 @@ namespace UnityEngine
 			return list.ToArray();
 		}
 
-		public Component[] GetComponentsInChildren(Type type, bool includeInactive = false)
-		{
-			return ComponentsInChildren(type, includeInactive).ToArray();
-		}
-
 		List<Component> ComponentsInChildren(Type type, bool includeInactive)
 		{
 			List<Component> list = new List<Component>();
@@ -264,7 +240,7 @@ namespace UnityEngine
 			return (T)(object)GetComponentInParent(typeof(T));
 		}
 
-		public Component GetComponentInParent(Type type)
+		internal Component GetComponentInParent(Type type)
 		{
 			for (Transform t = m_transform; (object)t != null; t = t.m_parent)
 			{
@@ -275,11 +251,6 @@ namespace UnityEngine
 				}
 			}
 			return null;
-		}
-
-		public void SendMessage(string methodName)
-		{
-			SendMessage(methodName, null, SendMessageOptions.RequireReceiver);
 		}
 
 		public void SendMessage(string methodName, object value)
@@ -370,19 +341,6 @@ namespace UnityEngine
 				}
 			}
 			return null;
-		}
-
-		public static GameObject[] FindGameObjectsWithTag(string tag)
-		{
-			List<GameObject> list = new List<GameObject>();
-			foreach (GameObject go in Engine.LiveGameObjects())
-			{
-				if (go.activeInHierarchy && go.m_tag == tag)
-				{
-					list.Add(go);
-				}
-			}
-			return list.ToArray();
 		}
 	}
 }

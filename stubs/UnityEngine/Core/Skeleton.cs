@@ -17,7 +17,6 @@ namespace UnityEngine
 	public partial class CustomYieldInstruction { }
 	public partial class WaitForSecondsRealtime : CustomYieldInstruction { }
 	public partial class WaitUntil : CustomYieldInstruction { }
-	public partial class WaitWhile : CustomYieldInstruction { }
 	public partial class AsyncOperation : YieldInstruction { }
 	public partial class TextAsset : Object { }
 	public partial class PropertyAttribute : Attribute { }
@@ -25,9 +24,6 @@ namespace UnityEngine
 	public partial class SerializeField : Attribute { }
 	public partial class RequireComponent : Attribute { }
 	public partial class TextAreaAttribute : PropertyAttribute { }
-	public partial class HeaderAttribute : PropertyAttribute { }
-	public partial class RangeAttribute : PropertyAttribute { }
-	public partial class SpaceAttribute : PropertyAttribute { }
 	public static partial class Debug { }
 	public static partial class Application { }
 	public static partial class PlayerPrefs { }

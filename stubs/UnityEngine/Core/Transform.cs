@@ -110,20 +110,10 @@ namespace UnityEngine
 			return (object)m_parent == null ? p : m_parent.TransformPoint(p);
 		}
 
-		public Vector3 TransformPoint(float x, float y, float z)
-		{
-			return TransformPoint(new Vector3(x, y, z));
-		}
-
 		public Vector3 InverseTransformPoint(Vector3 position)
 		{
 			Vector3 p = (object)m_parent == null ? position : m_parent.InverseTransformPoint(position);
 			return Vector3.Scale(Inverse(m_localScale), Quaternion.Inverse(m_localRotation) * (p - m_localPosition));
-		}
-
-		public Vector3 InverseTransformPoint(float x, float y, float z)
-		{
-			return InverseTransformPoint(new Vector3(x, y, z));
 		}
 
 		public Vector3 TransformDirection(Vector3 direction)
@@ -131,39 +121,19 @@ namespace UnityEngine
 			return rotation * direction;
 		}
 
-		public Vector3 TransformDirection(float x, float y, float z)
-		{
-			return TransformDirection(new Vector3(x, y, z));
-		}
-
 		static Vector3 Inverse(Vector3 s)
 		{
 			return new Vector3(s.x == 0f ? 0f : 1f / s.x, s.y == 0f ? 0f : 1f / s.y, s.z == 0f ? 0f : 1f / s.z);
 		}
 
-		public void Translate(Vector3 translation)
-		{
-			position = position + TransformDirection(translation);
-		}
-
 		public void Translate(float x, float y, float z)
 		{
-			Translate(new Vector3(x, y, z));
-		}
-
-		public void Rotate(Vector3 eulers)
-		{
-			m_localRotation = m_localRotation * Quaternion.Euler(eulers);
+			position = position + TransformDirection(new Vector3(x, y, z));
 		}
 
 		public void Rotate(float xAngle, float yAngle, float zAngle)
 		{
-			Rotate(new Vector3(xAngle, yAngle, zAngle));
-		}
-
-		public void Rotate(Vector3 axis, float angle)
-		{
-			m_localRotation = m_localRotation * Quaternion.AngleAxis(angle, axis);
+			m_localRotation = m_localRotation * Quaternion.Euler(new Vector3(xAngle, yAngle, zAngle));
 		}
 
 		public void RotateAround(Vector3 point, Vector3 axis, float angle)
