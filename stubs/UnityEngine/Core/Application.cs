@@ -155,10 +155,10 @@ namespace UnityEngine
 
 		public static int loadedLevel { get; private set; }
 
-		// destroys the scene's objects; the player lays out level FrameLoop.LevelToLoad again
+		// destroys the scene's objects but those kept by DontDestroyOnLoad; the player lays out level FrameLoop.LevelToLoad again
 		public static void LoadLevel(int index)
 		{
-			Engine.DestroySceneObjects();
+			Engine.DestroySceneObjects(false);
 			loadedLevel = index;
 			FrameLoop.LevelToLoad = index;
 		}

@@ -538,12 +538,12 @@ namespace UnityEngine
 			s_components.RemoveAll(c => c.m_destroyed);
 		}
 
-		// destroys every scene object (Application.LoadLevel, FrameLoop.Reset)
-		internal static void DestroySceneObjects()
+		// destroys every scene object (FrameLoop.Reset), or those not kept by DontDestroyOnLoad (Application.LoadLevel)
+		internal static void DestroySceneObjects(bool all)
 		{
 			foreach (GameObject go in LiveGameObjects())
 			{
-				if (!go.m_destroyed && (object)go.m_transform.m_parent == null)
+				if (!go.m_destroyed && (object)go.m_transform.m_parent == null && (all || !go.m_dontDestroyOnLoad))
 				{
 					DestroyNow(go);
 				}
@@ -553,7 +553,7 @@ namespace UnityEngine
 
 		internal static void Reset()
 		{
-			DestroySceneObjects();
+			DestroySceneObjects(true);
 			s_gameObjects.Clear();
 			s_components.Clear();
 			s_pendingDestroy.Clear();

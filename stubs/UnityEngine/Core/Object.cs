@@ -115,6 +115,20 @@ namespace UnityEngine
 			Engine.DestroyNow(obj);
 		}
 
+		// kept when Application.LoadLevel clears the scene
+		public static void DontDestroyOnLoad(Object target)
+		{
+			GameObject go = target as GameObject;
+			if ((object)go == null && target is Component)
+			{
+				go = ((Component)target).gameObject;
+			}
+			if ((object)go != null)
+			{
+				go.transform.root.gameObject.m_dontDestroyOnLoad = true;
+			}
+		}
+
 		public static Object Instantiate(Object original)
 		{
 			return Cloner.Instantiate(original, null, false, null, null);
