@@ -6,12 +6,10 @@ namespace UnityEngine
 	{
 	}
 
-	[AttributeUsage(AttributeTargets.Field)]
 	public partial class HideInInspector : Attribute
 	{
 	}
 
-	[AttributeUsage(AttributeTargets.Field)]
 	public partial class SerializeField : Attribute
 	{
 	}
