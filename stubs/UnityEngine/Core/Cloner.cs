@@ -126,7 +126,7 @@ namespace UnityEngine
 					{
 						continue;
 					}
-					f.SetValue(dst, CopyValue(f.GetValue(src), map, engineType));
+					f.SetValue(dst, CopyValue(f.GetValue(src), map));
 				}
 			}
 		}
@@ -171,7 +171,7 @@ namespace UnityEngine
 			{
 				return t.Assembly == s_engineAssembly || IsMarkedSerializable(t);
 			}
-			return IsMarkedSerializable(t) && !t.IsAbstract && !typeof(Delegate).IsAssignableFrom(t);
+			return (IsMarkedSerializable(t) || t.Assembly == s_engineAssembly) && !t.IsAbstract && !typeof(Delegate).IsAssignableFrom(t);
 		}
 
 		static bool IsMarkedSerializable(Type t)
@@ -184,7 +184,7 @@ namespace UnityEngine
 			return t.IsGenericType && t.GetGenericTypeDefinition() == typeof(List<>);
 		}
 
-		static object CopyValue(object v, Dictionary<object, object> map, bool engineType)
+		static object CopyValue(object v, Dictionary<object, object> map)
 		{
 			if (v == null)
 			{
@@ -215,7 +215,7 @@ namespace UnityEngine
 				map[v] = copy;
 				for (int i = 0; i < a.Length; i++)
 				{
-					copy.SetValue(CopyValue(a.GetValue(i), map, engineType), i);
+					copy.SetValue(CopyValue(a.GetValue(i), map), i);
 				}
 				return copy;
 			}
@@ -225,7 +225,7 @@ namespace UnityEngine
 				map[v] = copy;
 				foreach (object o in (IList)v)
 				{
-					copy.Add(CopyValue(o, map, engineType));
+					copy.Add(CopyValue(o, map));
 				}
 				return copy;
 			}
@@ -235,11 +235,13 @@ namespace UnityEngine
 				map[v] = copy;
 				foreach (DictionaryEntry e in (IDictionary)v)
 				{
-					copy[e.Key] = CopyValue(e.Value, map, engineType);
+					copy[e.Key] = CopyValue(e.Value, map);
 				}
 				return copy;
 			}
-			if (IsMarkedSerializable(t) && (t.Namespace == null || !t.Namespace.StartsWith("System")) && !t.IsAbstract)
+			// an object the component owns: the engine's own (an event, a curve, a skeleton, ...) or a [Serializable] one of the app's
+			bool owned = t.Assembly == s_engineAssembly || IsMarkedSerializable(t) && (t.Namespace == null || !t.Namespace.StartsWith("System"));
+			if (owned)
 			{
 				object copy = t.GetConstructor(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic, null, Type.EmptyTypes, null) != null
 					? Activator.CreateInstance(t, true)
@@ -265,7 +267,7 @@ namespace UnityEngine
 					object v = f.GetValue(copy);
 					if (v is Array || v is IList || v is IDictionary)
 					{
-						f.SetValue(copy, CopyValue(v, map, true));
+						f.SetValue(copy, CopyValue(v, map));
 					}
 				}
 			}
