@@ -2,7 +2,6 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
-using System.Reflection;
 namespace UnityEngine
 {
 	public static partial class Resources
@@ -122,12 +121,28 @@ namespace UnityEngine
 			{
 				type = typeof(Texture2D);
 			}
-			return Placeholder(type, assetName, typeof(Texture2D).IsAssignableFrom(type) ? image : null);
+			return Placeholder(type, assetName, image);
 		}
 
-		// a blank asset of that type (missing art); a texture gets the image's pixels when the rendering stand-in can read them
+		// a blank asset of that type (missing art); a texture or sprite of an image file there gets its pixels
 		static Object Placeholder(Type type, string name, string imageFile)
 		{
+			if (imageFile != null && (type == typeof(Texture2D) || type == typeof(Sprite)))
+			{
+				Texture2D tex = (Texture2D)Activator.CreateInstance(typeof(Texture2D), true);
+				tex.name = name;
+				if (!tex.LoadImage(File.ReadAllBytes(imageFile)))
+				{
+					Debug.LogWarning("Resources: cannot read image " + imageFile);
+				}
+				if (type == typeof(Texture2D))
+				{
+					return tex;
+				}
+				Sprite sprite = Sprite.Create(tex, new Rect(0, 0, tex.width, tex.height), new Vector2(0.5f, 0.5f));
+				sprite.name = name;
+				return sprite;
+			}
 			Object o;
 			try
 			{
@@ -137,25 +152,9 @@ namespace UnityEngine
 			{
 				return null;
 			}
-			if ((object)o == null)
+			if ((object)o != null)
 			{
-				return null;
-			}
-			o.name = name;
-			if (imageFile != null)
-			{
-				MethodInfo loadImage = type.GetMethod("LoadImage", new[] { typeof(byte[]) });
-				if (loadImage != null)
-				{
-					try
-					{
-						loadImage.Invoke(o, new object[] { File.ReadAllBytes(imageFile) });
-					}
-					catch (Exception e)
-					{
-						Debug.LogWarning("Resources: cannot read image " + imageFile + ": " + (e.InnerException ?? e).Message);
-					}
-				}
+				o.name = name;
 			}
 			return o;
 		}
