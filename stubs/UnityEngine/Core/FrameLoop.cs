@@ -46,6 +46,7 @@ namespace UnityEngine
 			Coroutines.Run(Coroutines.Phase.EndOfFrame);
 			Engine.RunDestroys();
 			Engine.Compact();
+			PlayerPrefs.Flush();
 			Input.EndFrame();
 		}
 

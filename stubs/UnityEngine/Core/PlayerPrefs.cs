@@ -1,4 +1,4 @@
-// Stands in for Unity (UnityEngine): PlayerPrefs: ints, floats and strings by key, kept in Application.persistentDataPath/PlayerPrefs.json (read at first use, written at each change).
+// Stands in for Unity (UnityEngine): PlayerPrefs: ints, floats and strings by key, kept in Application.persistentDataPath/PlayerPrefs.json (read at first use; written by Save, at the end of each frame that changed them, and when the program ends).
 using System.Collections.Generic;
 using System.IO;
 using System.Text.Json;
@@ -7,6 +7,8 @@ namespace UnityEngine
 	public static partial class PlayerPrefs
 	{
 		static Dictionary<string, object> s_values;
+		static bool s_dirty;
+		static bool s_flushOnExit;
 
 		static string FilePath
 		{
@@ -20,6 +22,11 @@ namespace UnityEngine
 				if (s_values == null)
 				{
 					s_values = Read();
+					if (!s_flushOnExit)
+					{
+						s_flushOnExit = true;
+						System.AppDomain.CurrentDomain.ProcessExit += (sender, e) => Flush();
+					}
 				}
 				return s_values;
 			}
@@ -71,6 +78,7 @@ namespace UnityEngine
 
 		public static void Save()
 		{
+			s_dirty = false;
 			Dictionary<string, int> ints = new Dictionary<string, int>();
 			Dictionary<string, float> floats = new Dictionary<string, float>();
 			Dictionary<string, string> strings = new Dictionary<string, string>();
@@ -98,7 +106,16 @@ namespace UnityEngine
 		static void Set(string key, object value)
 		{
 			Values[key] = value;
-			Save();
+			s_dirty = true;
+		}
+
+		// writes the changes not saved yet (end of frame, end of program)
+		internal static void Flush()
+		{
+			if (s_dirty && s_values != null)
+			{
+				Save();
+			}
 		}
 
 		public static void SetInt(string key, int value)
@@ -158,19 +175,20 @@ namespace UnityEngine
 		{
 			if (Values.Remove(key))
 			{
-				Save();
+				s_dirty = true;
 			}
 		}
 
 		public static void DeleteAll()
 		{
 			Values.Clear();
-			Save();
+			s_dirty = true;
 		}
 
 		// the stand-in's own: forget what was read, so the next use reads the file again (FrameLoop.Reset)
 		internal static void Unload()
 		{
+			Flush();
 			s_values = null;
 		}
 	}
