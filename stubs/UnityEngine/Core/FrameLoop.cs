@@ -22,7 +22,7 @@ namespace UnityEngine
 		// the level number Application.LoadLevel asked for, or -1; the player lays the scene out again and clears it
 		public static int LevelToLoad { get; set; } = -1;
 
-		// runs frames: input, Start, FixedUpdate, Update, coroutines and Invoke, LateUpdate, end-of-frame coroutines, destroys
+		// runs frames: input, Start, FixedUpdate, Update, coroutines and Invoke, LateUpdate, OnGUI, end-of-frame coroutines, destroys
 		public static void Step(int frames = 1)
 		{
 			for (int i = 0; i < frames; i++)
@@ -43,6 +43,7 @@ namespace UnityEngine
 			Engine.RunInvokes();
 			Coroutines.Run(Coroutines.Phase.Update);
 			Engine.RunMessage("LateUpdate");
+			Engine.RunMessage("OnGUI");
 			Coroutines.Run(Coroutines.Phase.EndOfFrame);
 			Engine.RunDestroys();
 			Engine.Compact();
@@ -67,6 +68,7 @@ namespace UnityEngine
 		public static void Reset()
 		{
 			Engine.Reset();
+			Input.Reset();
 			FrameCount = 0;
 			QuitRequested = false;
 			LevelToLoad = -1;
