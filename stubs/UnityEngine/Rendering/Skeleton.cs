@@ -38,4 +38,3 @@ namespace UnityEngine.Networking
 	public partial class UnityWebRequest { }
 	public partial class DownloadHandler { }
 }
-namespace Unity.VectorGraphics { }

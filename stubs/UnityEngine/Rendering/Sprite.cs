@@ -45,6 +45,13 @@ namespace UnityEngine
 			name = "";
 		}
 
+		// A sprite of vector geometry (Unity.VectorGraphics): it has no texture, only its rectangle.
+		internal static Sprite FromGeometry(Rect rect, Vector2 pivot, float pixelsPerUnit)
+		{
+			var sprite = new Sprite(null, rect, pivot, pixelsPerUnit > 0 ? pixelsPerUnit : 100f, SpriteMeshType.Tight, Vector4.zero);
+			return sprite;
+		}
+
 		public static Sprite Create(Texture2D texture, Rect rect, Vector2 pivot)
 		{
 			return Create(texture, rect, pivot, 100f, 0, SpriteMeshType.Tight, Vector4.zero);
