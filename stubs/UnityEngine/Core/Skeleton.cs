@@ -35,14 +35,8 @@ namespace UnityEngine
 	public static partial class Resources { }
 	public static partial class Random { }
 	public static partial class SystemInfo { }
-	public static partial class Handheld { }
 	public static partial class JsonUtility { }
 	public static partial class Caching { }
-	public enum SystemLanguage { }
-	public enum LogType { }
-	public enum RuntimePlatform { }
-	public enum HideFlags { }
-	public enum NetworkReachability { }
 }
 namespace UnityEngine.SceneManagement
 {
