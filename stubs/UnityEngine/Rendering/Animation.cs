@@ -25,6 +25,7 @@ namespace UnityEngine
 		public WrapMode wrapMode { get; set; } = WrapMode.Default;
 	}
 
+	[System.Serializable]
 	public partial class AnimationState
 	{
 		internal float m_StartTime;

@@ -30,15 +30,27 @@ namespace UnityEngine
 		}
 	}
 
-	// The named values of a material or property block.
+	// The named values of a material or property block. The dictionaries belong to the material or block (as its own
+	// fields, so that Instantiate copies them); this only gathers them.
 	internal class MaterialProperties
 	{
-		public readonly Dictionary<string, Color> colors = new Dictionary<string, Color>();
-		public readonly Dictionary<string, float> floats = new Dictionary<string, float>();
-		public readonly Dictionary<string, Texture> textures = new Dictionary<string, Texture>();
-		public readonly Dictionary<string, Vector2> scales = new Dictionary<string, Vector2>();
-		public readonly Dictionary<string, Vector2> offsets = new Dictionary<string, Vector2>();
-		public readonly Dictionary<string, Vector4> vectors = new Dictionary<string, Vector4>();
+		public readonly Dictionary<string, Color> colors;
+		public readonly Dictionary<string, float> floats;
+		public readonly Dictionary<string, Texture> textures;
+		public readonly Dictionary<string, Vector2> scales;
+		public readonly Dictionary<string, Vector2> offsets;
+		public readonly Dictionary<string, Vector4> vectors;
+
+		public MaterialProperties(Dictionary<string, Color> colors, Dictionary<string, float> floats, Dictionary<string, Texture> textures,
+			Dictionary<string, Vector2> scales, Dictionary<string, Vector2> offsets, Dictionary<string, Vector4> vectors)
+		{
+			this.colors = colors;
+			this.floats = floats;
+			this.textures = textures;
+			this.scales = scales;
+			this.offsets = offsets;
+			this.vectors = vectors;
+		}
 
 		public void CopyFrom(MaterialProperties other)
 		{
@@ -69,8 +81,17 @@ namespace UnityEngine
 
 	public partial class Material : Object
 	{
-		internal readonly MaterialProperties m_Props = new MaterialProperties();
+		readonly Dictionary<string, Color> m_Colors = new Dictionary<string, Color>();
+		readonly Dictionary<string, float> m_Floats = new Dictionary<string, float>();
+		readonly Dictionary<string, Texture> m_Textures = new Dictionary<string, Texture>();
+		readonly Dictionary<string, Vector2> m_Scales = new Dictionary<string, Vector2>();
+		readonly Dictionary<string, Vector2> m_Offsets = new Dictionary<string, Vector2>();
+		readonly Dictionary<string, Vector4> m_Vectors = new Dictionary<string, Vector4>();
+
+		internal MaterialProperties m_Props { get { return new MaterialProperties(m_Colors, m_Floats, m_Textures, m_Scales, m_Offsets, m_Vectors); } }
 		Shader m_Shader;
+		// The renderer whose own copy this is (see Renderer.material).
+		internal Renderer m_Owner;
 
 		// Blank placeholder (missing art): a material of the default shader.
 		Material() : this(Shader.Find("Standard"))
@@ -196,7 +217,14 @@ namespace UnityEngine
 
 	public partial class MaterialPropertyBlock
 	{
-		internal readonly MaterialProperties m_Props = new MaterialProperties();
+		readonly Dictionary<string, Color> m_Colors = new Dictionary<string, Color>();
+		readonly Dictionary<string, float> m_Floats = new Dictionary<string, float>();
+		readonly Dictionary<string, Texture> m_Textures = new Dictionary<string, Texture>();
+		readonly Dictionary<string, Vector2> m_Scales = new Dictionary<string, Vector2>();
+		readonly Dictionary<string, Vector2> m_Offsets = new Dictionary<string, Vector2>();
+		readonly Dictionary<string, Vector4> m_Vectors = new Dictionary<string, Vector4>();
+
+		internal MaterialProperties m_Props { get { return new MaterialProperties(m_Colors, m_Floats, m_Textures, m_Scales, m_Offsets, m_Vectors); } }
 
 		public bool isEmpty { get { return m_Props.IsEmpty; } }
 

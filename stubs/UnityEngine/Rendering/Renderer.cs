@@ -14,7 +14,6 @@ namespace UnityEngine
 	public partial class Renderer : Component
 	{
 		Material[] m_Materials = new Material[0];
-		bool m_Instanced;
 		MaterialPropertyBlock m_Block;
 
 		public bool enabled { get; set; } = true;
@@ -35,18 +34,18 @@ namespace UnityEngine
 					m_Materials = new Material[1];
 				}
 				m_Materials[0] = value;
-				m_Instanced = false;
 			}
 		}
 
 		public Material[] sharedMaterials
 		{
 			get { return (Material[])m_Materials.Clone(); }
-			set { m_Materials = value == null ? new Material[0] : (Material[])value.Clone(); m_Instanced = false; }
+			set { m_Materials = value == null ? new Material[0] : (Material[])value.Clone(); }
 		}
 
-		// As in Unity: reading material(s) gives this renderer its own copies of the shared materials (a default
-		// material when it has none); setting it makes the given material this renderer's own.
+		// As in Unity: reading material(s) gives this renderer its own copies of the materials it does not own yet
+		// (shared ones, or ones Instantiate copied over; a default material when it has none); setting it makes the
+		// given material this renderer's own.
 		public Material material
 		{
 			get
@@ -57,7 +56,7 @@ namespace UnityEngine
 			set
 			{
 				sharedMaterial = value;
-				m_Instanced = true;
+				Own(value);
 			}
 		}
 
@@ -71,7 +70,18 @@ namespace UnityEngine
 			set
 			{
 				sharedMaterials = value;
-				m_Instanced = true;
+				foreach (var m in m_Materials)
+				{
+					Own(m);
+				}
+			}
+		}
+
+		void Own(Material m)
+		{
+			if ((object)m != null)
+			{
+				m.m_Owner = this;
 			}
 		}
 
@@ -80,22 +90,18 @@ namespace UnityEngine
 			if (m_Materials.Length == 0)
 			{
 				m_Materials = new Material[] { new Material(Shader.Find(DefaultShaderName)) };
-				m_Instanced = true;
-			}
-			if (m_Instanced)
-			{
-				return;
+				Own(m_Materials[0]);
 			}
 			for (int i = 0; i < m_Materials.Length; i++)
 			{
-				if (m_Materials[i] != null)
+				if (m_Materials[i] != null && !ReferenceEquals(m_Materials[i].m_Owner, this))
 				{
 					var copy = new Material(m_Materials[i]);
-					copy.name = m_Materials[i].name + " (Instance)";
+					copy.name = m_Materials[i].name.EndsWith(" (Instance)") ? m_Materials[i].name : m_Materials[i].name + " (Instance)";
+					Own(copy);
 					m_Materials[i] = copy;
 				}
 			}
-			m_Instanced = true;
 		}
 
 		internal virtual string DefaultShaderName { get { return "Standard"; } }
