@@ -13,9 +13,16 @@ namespace UnityEngine
 
 		public Vector2 textureCoord { get; internal set; }
 
+		// The transform of the hit collider's Rigidbody if it has one, else of the collider.
 		public Transform transform
 		{
-			get { return collider != null ? collider.transform : null; }
+			get
+			{
+				if (collider == null)
+					return null;
+				Rigidbody body = collider.attachedRigidbody;
+				return body != null ? body.transform : collider.transform;
+			}
 		}
 	}
 
@@ -29,9 +36,16 @@ namespace UnityEngine
 
 		public float distance { get; internal set; }
 
+		// The transform of the hit collider's Rigidbody2D if it has one, else of the collider.
 		public Transform transform
 		{
-			get { return collider != null ? collider.transform : null; }
+			get
+			{
+				if (collider == null)
+					return null;
+				Rigidbody2D body = collider.GetComponentInParent<Rigidbody2D>();
+				return body != null ? body.transform : collider.transform;
+			}
 		}
 
 		public static implicit operator bool(RaycastHit2D hit)
