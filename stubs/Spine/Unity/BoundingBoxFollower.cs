@@ -14,13 +14,27 @@ namespace Spine.Unity
 		BoundingBoxAttachment currentAttachment;
 		string currentAttachmentName;
 		PolygonCollider2D currentCollider;
-		readonly Dictionary<BoundingBoxAttachment, PolygonCollider2D> colliderTable = new Dictionary<BoundingBoxAttachment, PolygonCollider2D>();
-		readonly Dictionary<BoundingBoxAttachment, string> nameTable = new Dictionary<BoundingBoxAttachment, string>();
+		Dictionary<BoundingBoxAttachment, PolygonCollider2D> colliderTable = new Dictionary<BoundingBoxAttachment, PolygonCollider2D>();
+		Dictionary<BoundingBoxAttachment, string> nameTable = new Dictionary<BoundingBoxAttachment, string>();
+		Skeleton initializedSkeleton;
+		string initializedSlotName;
 
 		public Slot Slot { get { return slot; } }
 		public BoundingBoxAttachment CurrentAttachment { get { return currentAttachment; } }
 		public string CurrentAttachmentName { get { return currentAttachmentName; } }
 		public PolygonCollider2D CurrentCollider { get { return currentCollider; } }
+
+		void Awake()
+		{
+			slot = null;
+			currentAttachment = null;
+			currentAttachmentName = null;
+			currentCollider = null;
+			colliderTable = new Dictionary<BoundingBoxAttachment, PolygonCollider2D>();
+			nameTable = new Dictionary<BoundingBoxAttachment, string>();
+			initializedSkeleton = null;
+			initializedSlotName = null;
+		}
 
 		void OnEnable()
 		{
@@ -49,12 +63,9 @@ namespace Spine.Unity
 			{
 				return;
 			}
-			foreach (PolygonCollider2D collider in colliderTable.Values)
+			foreach (PolygonCollider2D collider in GetComponents<PolygonCollider2D>())
 			{
-				if (collider != null)
-				{
-					Destroy(collider);
-				}
+				DestroyImmediate(collider);
 			}
 			slot = null;
 			currentAttachment = null;
@@ -62,6 +73,8 @@ namespace Spine.Unity
 			currentCollider = null;
 			colliderTable.Clear();
 			nameTable.Clear();
+			initializedSkeleton = skeleton;
+			initializedSlotName = slotName;
 			slot = skeleton.FindSlot(slotName);
 			if (slot == null)
 			{
@@ -100,9 +113,10 @@ namespace Spine.Unity
 
 		void LateUpdate()
 		{
-			if (slot == null)
+			if (skeletonRenderer != null && skeletonRenderer.skeleton != null && !string.IsNullOrEmpty(slotName)
+				&& (skeletonRenderer.skeleton != initializedSkeleton || slotName != initializedSlotName))
 			{
-				Initialize(false);
+				Initialize(true);
 			}
 			if (slot != null && slot.Attachment != currentAttachment)
 			{

@@ -21,8 +21,11 @@ namespace Spine.Unity
 			}
 		}
 
+		/// <summary>Builds the skeleton (a copy made by Instantiate builds its own from the data asset, as Unity's serialization does).</summary>
 		public virtual void Awake()
 		{
+			valid = false;
+			skeleton = null;
 			Initialize(false);
 		}
 
