@@ -1,4 +1,5 @@
-// Stands in for Unity (UnityEngine): Ping: a real ICMP echo to the address (System.Net.NetworkInformation); time in ms, -1 when it failed.
+// Stands in for Unity (UnityEngine): Ping: a real ICMP echo (System.Net.NetworkInformation); time in ms, -1 when it failed.
+// The app names fixed public addresses; the echo goes to this machine instead (CYVIBEX_PING_TARGET, default 127.0.0.1).
 using System.Net.NetworkInformation;
 using System.Threading.Tasks;
 namespace UnityEngine
@@ -12,7 +13,7 @@ namespace UnityEngine
 			this.ip = address;
 			try
 			{
-				m_task = new System.Net.NetworkInformation.Ping().SendPingAsync(address, 5000);
+				m_task = new System.Net.NetworkInformation.Ping().SendPingAsync(System.Environment.GetEnvironmentVariable("CYVIBEX_PING_TARGET") ?? "127.0.0.1", 5000);
 			}
 			catch (System.Exception)
 			{
