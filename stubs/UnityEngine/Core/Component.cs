@@ -78,6 +78,11 @@ namespace UnityEngine
 			return m_gameObject.GetComponentInChildren<T>(includeInactive);
 		}
 
+		public T[] GetComponents<T>()
+		{
+			return m_gameObject.GetComponents<T>();
+		}
+
 		public T[] GetComponentsInChildren<T>()
 		{
 			return m_gameObject.GetComponentsInChildren<T>(false);

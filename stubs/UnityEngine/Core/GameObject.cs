@@ -193,6 +193,19 @@ namespace UnityEngine
 			return null;
 		}
 
+		public T[] GetComponents<T>()
+		{
+			List<T> list = new List<T>();
+			foreach (Component c in m_components)
+			{
+				if (!c.m_destroyed && c is T)
+				{
+					list.Add((T)(object)c);
+				}
+			}
+			return list.ToArray();
+		}
+
 		public T[] GetComponentsInChildren<T>()
 		{
 			return GetComponentsInChildren<T>(false);
