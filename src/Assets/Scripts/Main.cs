@@ -27,7 +27,6 @@ using Cyvibex.TaskScripts.Common;
 using static Cyvibex.Models.Account;
 using Cyvibex.Models.Results;
 using Cyvibex.Models.Tasks;
-using Cyvibex.PaperInvite;
 
 public class Main : AppStateController
 {

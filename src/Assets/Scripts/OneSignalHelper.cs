@@ -1,7 +1,6 @@
 using UnityEngine;
 using UnityEngine.SceneManagement;
 using Cyvibex.Common;
-using Cyvibex.Gubbins.Notifications;
 using GM = Cyvibex.Models;
 
 public class OneSignalHelper : MonoBehaviour

@@ -1,4 +1,3 @@
-using Cyvibex.GalacticTreasure;
 using Cyvibex.L10n;
 using Cyvibex.TaskScripts.Common;
 using Cyvibex.Utils;

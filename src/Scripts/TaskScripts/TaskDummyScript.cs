@@ -5,12 +5,10 @@ using DG.Tweening;
 using Cyvibex.Utils;
 using Cyvibex.IO;
 using Cyvibex.Handlers;
-using Cyvibex.TaskScripts.Common.Utils;
 using Cyvibex.Controllers;
 using Cyvibex.Models.Results;
 using Friends2d;
 using Cyvibex.L10n;
-using Cyvibex.API;
 using Cyvibex.Common;
 
 namespace Cyvibex.TaskScripts

@@ -6,7 +6,6 @@ using Cyvibex.Models.Tasks;
 using Cyvibex.Models.Results;
 using Cyvibex.L10n;
 using Cyvibex.IO;
-using Cyvibex.Common.Testing;
 using DG.Tweening;
 using UnityEngine.UI;
 

@@ -1,7 +1,6 @@
 using System;
 using DG.Tweening;
 using Cyvibex.Common;
-using Cyvibex.Dictionary;
 using Cyvibex.Handlers;
 using Cyvibex.L10n;
 using Cyvibex.Utils;

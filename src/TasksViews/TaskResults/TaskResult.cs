@@ -1,4 +1,3 @@
-using static Cyvibex.GlobalVars;
 using SimpleJSON;
 using Cyvibex.Models.LessonParts;
 using Cyvibex.Models.Tasks;

@@ -4,11 +4,7 @@ using System.Collections;
 using System.Linq;
 using Cyvibex.Handlers;
 using Cyvibex.Utils;
-using static Cyvibex.DataClass.DataClasses;
 using static Cyvibex.Common.Settings;
-using static Cyvibex.PrefabLoad.LoadPrefabs;
-using static Cyvibex.Handlers.SoundControl;
-using static Cyvibex.Common.Animations;
 using static Cyvibex.Utils.Extensions;
 using DG.Tweening;
 

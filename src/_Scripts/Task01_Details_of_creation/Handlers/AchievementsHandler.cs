@@ -8,7 +8,6 @@ using Cyvibex.TaskScripts.Common;
 using Cyvibex.L10n;
 using Cyvibex.Models.Tasks;
 using System;
-using Cyvibex.MainScripts.Common;
 using Vector4 = UnityEngine.Vector4;
 
 namespace Cyvibex.Handlers {

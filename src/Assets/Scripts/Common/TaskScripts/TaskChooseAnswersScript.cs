@@ -2,13 +2,11 @@ using System.Collections.Generic;
 using System.Linq;
 using DG.Tweening;
 using Cyvibex.Common;
-using Cyvibex.Event;
 using Cyvibex.Handlers;
 using Cyvibex.IO;
 using Cyvibex.Models.Results;
 using Cyvibex.Models.Tasks;
 using Cyvibex.TaskScripts.Common;
-using Cyvibex.TaskScripts.SubActions;
 using Cyvibex.Utils;
 using UnityEngine;
 

@@ -2,9 +2,6 @@ using UnityEngine;
 
 using DG.Tweening;
 using SimpleJSON;
-using Cyvibex.Colliders;
-using Cyvibex.Models.TaskParameters;
-using Cyvibex.Transitions;
 using Cyvibex.Utils;
 
 using Cyvibex.Events;

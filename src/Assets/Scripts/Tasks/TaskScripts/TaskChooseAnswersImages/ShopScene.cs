@@ -14,7 +14,6 @@ using Cyvibex.IO;
 
 using static Cyvibex.Utils.Utils;
 using static Cyvibex.TaskScripts.Common.TaskUtils;
-using static Cyvibex.Handlers.ButtonsPool;
 
 namespace Cyvibex.TaskScripts
  {
