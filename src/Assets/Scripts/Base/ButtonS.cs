@@ -122,7 +122,7 @@ namespace Cyvibex.Handlers {
 				_enabled = _enabledByTimer = value;
 			}
 			get {
-				if (enabledInDeveloperMode && Settings.DeveloperMode) {
+				if (enabledInDeveloperMode && DeveloperMode) {
 					return true;
 				}
 

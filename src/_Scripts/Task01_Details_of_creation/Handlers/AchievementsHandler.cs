@@ -4,7 +4,6 @@ using UnityEngine;
 using DG.Tweening;
 using Cyvibex.Utils;
 using Cyvibex.Utils.Configs;
-using Cyvibex.Utils.Extensions;
 using Cyvibex.TaskScripts.Common;
 using Cyvibex.L10n;
 using Cyvibex.Models.Tasks;

@@ -10,7 +10,6 @@ using Cyvibex.Controllers;
 using Cyvibex.Handlers;
 using Cyvibex.IO;
 
-using static Cyvibex.Utils.Utils;
 using static Cyvibex.Utils.ColorUtils;
 using static Cyvibex.TaskScripts.Common.TaskUtils;
 

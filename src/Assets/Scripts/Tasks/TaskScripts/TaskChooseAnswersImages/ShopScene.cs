@@ -12,7 +12,6 @@ using Cyvibex.Common;
 using Cyvibex.Models.TaskParts;
 using Cyvibex.IO;
 
-using static Cyvibex.Utils.Utils;
 using static Cyvibex.TaskScripts.Common.TaskUtils;
 
 namespace Cyvibex.TaskScripts
