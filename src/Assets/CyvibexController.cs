@@ -113,6 +113,7 @@ public class CyvibexController : MonoBehaviourS
         Lock = 32,
         Progress = 33,
         Unknown = 34,
+        Back = 35,
     };
 
 	// Achievement
@@ -241,6 +242,13 @@ public class CyvibexController : MonoBehaviourS
 
         MediaIconTitle, // task icons on mediastore
         MediaIconDescription, // task icons on mediastore
+
+        Step1,              // lesson score stars: first and second step of the progress
+        Step2,
+        SunIconAttention,
+        StrokeCold,
+        BrownCell,
+        BlueFeint,
     }
 
 	public enum ShowDoneMode
@@ -250,11 +258,14 @@ public class CyvibexController : MonoBehaviourS
 		DoneButtonClick,		// forces Done panel animation to fold down instead of faster, more simple fadeout
 		UpButtonClick,
 		ThumbnailEffect,		// Does not allow to catch "Next" event
+		Thumbnail,
+		WithThumbnailClear,
+		GoToNextLesson,
 	}
 	
 	public delegate void EffectCallback(bool value);
 	
-	public enum Fit { Best, Height, Width, Stretch }
+	public enum Fit { Best, Height, Width, Stretch, Canvas }
 
     public static Fit GetFitFromString(string fitStr)
     {
@@ -293,6 +304,8 @@ public class CyvibexController : MonoBehaviourS
         PanelText,
         PanelTextHighlighted,
         SwipeButton,
+        TextSelected,
+        TextUnselected,
     }
 
     public enum NaviMode
@@ -328,7 +341,9 @@ public class CyvibexController : MonoBehaviourS
         YellowDisabled,
         Gray,
         Black,
-        Brown
+        Brown,
+        Teal,
+        Dark
     };
     public enum ButtonTypes
     {
@@ -412,6 +427,18 @@ public class CyvibexController : MonoBehaviourS
         Stat,
         Star,
         Zoom,
+
+        Share,
+        Share2,
+        ShareForiOS,
+        SendT,
+        SendFile,
+        Upload,
+        FileList,
+        PDF,
+        Facebook,
+        Sound,
+        SmallStop,
     };
 
     public static bool unloadUnusedAssetsNewMode {get{return Cyvibex.Common.Features.HasFlag("unloadAssetsAfterInit");}}
@@ -758,7 +785,7 @@ public class CyvibexController : MonoBehaviourS
     protected Coroutine EffectTaskCoroutine;
 
     private CustomParticles customParticles = null;
-    public IEnumerator EffectStarsFlyCo (Transform parentTransf, EffectCallback callback)
+    public IEnumerator EffectStarsFlyCo (Transform parentTransf, EffectCallback callback = null)
     {
         customParticles = CustomParticles.CreateInstance(parentTransf != null ? parentTransf : mainScript.transform, "Textures/star");
         oStarsEffect = customParticles.gameObject;
@@ -805,10 +832,11 @@ public class CyvibexController : MonoBehaviourS
 		return padding;
 	}
 
+    public static bool isNavigation { get { return _NavigationBar != null && _NavigationBar.IsVisible; } }
     public static float NaviBarHeight { get { return ScreenHeight * 0.08f; } }
     public static float NaviBarTopYPos { get { return -ScreenHeight*0.5f + NaviBarHeight; } }
 
-    public static void SetScreenAutoRotation(bool value, bool forceLandscape = false)
+    public static void SetScreenAutoRotation(bool value = false, bool forceLandscape = false)
     {
         Screen.orientation = value ? 
             ScreenOrientation.AutoRotation

@@ -1113,7 +1113,7 @@ namespace Cyvibex.TaskScripts
                 }
                 else if (i == svgImages[selectedSlide].paths.Count - 1 && point.last)
                 {
-                    Cyvibex.CyvibexController._LessonNavigation.AnimHelperToFwd(0.1f, false);
+                    CyvibexController._LessonNavigation.AnimHelperToFwd(0.1f, false);
                 }
             }
 

@@ -88,6 +88,17 @@ namespace Cyvibex.Handlers
             {CyvibexController.ButtonTypes.Google,      SetButtonType("googleIcon", key:"SignIn", btnSize: new Vector2(45,45), iconScale: 1.2f)},//"Зарегистрироваться"	
             {CyvibexController.ButtonTypes.Zoom,        SetButtonType("zoomIcon", iconScale: 0.8f)},//"Лупа"	
             {CyvibexController.ButtonTypes.Star,        SetButtonType("starIcon", iconScale: 0.5f)},//"Звездочка"	
+            {CyvibexController.ButtonTypes.Share,       SetButtonType("shareAndroidIcon")},
+            {CyvibexController.ButtonTypes.Share2,      SetButtonType("shareAndroidIcon", key: "Share")},
+            {CyvibexController.ButtonTypes.ShareForiOS, SetButtonType("shareiOSIcon")},
+            {CyvibexController.ButtonTypes.SendT,       SetButtonType("sendIcon", key: "Send")},
+            {CyvibexController.ButtonTypes.SendFile,    SetButtonType("sendIcon")},
+            {CyvibexController.ButtonTypes.Upload,      SetButtonType("arrowIcon", rotate:1)},
+            {CyvibexController.ButtonTypes.FileList,    SetButtonType("listSearchIcon")},
+            {CyvibexController.ButtonTypes.PDF,         SetButtonType("paperIcon")},
+            {CyvibexController.ButtonTypes.Facebook,    SetButtonType("facebookIcon")},
+            {CyvibexController.ButtonTypes.Sound,       SetButtonType("soundOnIcon")},
+            {CyvibexController.ButtonTypes.SmallStop,   SetButtonType("stopIcon", iconScale: 0.7f)},
         };
 
         public struct Button_Type

@@ -477,7 +477,7 @@ namespace Cyvibex.Handlers
 			var viewSize = _Horizontal ? viewWidth : viewHeight;
 			var contentSize = _Horizontal ? contentWidth : contentHeight;
 
-			var tolerance = Common.CyvibexController.padding * 10.0f;
+			var tolerance = CyvibexController.padding * 10.0f;
 
 			if (contentSize > viewSize + tolerance)
 			{

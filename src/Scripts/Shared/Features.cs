@@ -68,8 +68,8 @@ namespace Cyvibex.Common {
 		}
 
 		private static void SetAppTextsFileNameFromJson(JSONNode addJsonObj) {
-			L10n.isEnableDevLang = HasFlag("enableDevLang");
-			L10n.ParseAppTextsFileNameFromJson(addJsonObj);
+			L10n.Localization.isEnableDevLang = HasFlag("enableDevLang");
+			L10n.Localization.ParseAppTextsFileNameFromJson(addJsonObj);
 		}
 
 		private static void readFromJsonToArray(JSONNode arrayObj, int[] a) {
@@ -284,7 +284,7 @@ namespace Cyvibex.Common {
 			var    pltfm   = PlatformAPIs.PlatformName();
             string locale  = "notavail";
             try {
-                if (L10n.IsLanguagesInit) {
+                if (L10n.Localization.IsLanguagesInit) {
                     locale = Settings.Language;
                 }
             } catch (System.Exception) {}
@@ -310,7 +310,7 @@ namespace Cyvibex.Common {
 			return null != MatchingKey(flags, flag);
 		}
 
-		public static int GetInt(string key, int defaultValue) {
+		public static int GetInt(string key, int defaultValue = 0) {
 			var matchingKey = MatchingKey(numbers, key);
 			if (null != matchingKey)
 				return (int)numbers[matchingKey];

@@ -644,7 +644,7 @@ namespace Cyvibex.Scenes
 
 		public static void OnToggleAutoTestCheckBox(bool isCheck) {
 			if ((!Settings.AutoTest && isCheck) || !isCheck) {
-				AutoTest.SwitchAutoTest(isCheck);
+				Utils.AutoTest.SwitchAutoTest(isCheck);
 			}
 			Dbg.LogDebug("OnToggleAutoTestCheckBox = " + isCheck, Color.green);
 		}
@@ -892,7 +892,7 @@ namespace Cyvibex.Scenes
 			switch (buttonId)
 			{
 				case 0:
-					AutoTest.SendCurrentAutoTestReport(AutoTest.isAllLangTested());
+					Utils.AutoTest.SendCurrentAutoTestReport(Utils.AutoTest.isAllLangTested());
 					break;
 				case 1:
 					break;

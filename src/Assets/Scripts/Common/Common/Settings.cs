@@ -32,6 +32,7 @@ namespace Cyvibex.Common {
 		public static string DisableBiblePanel = "DisableBiblePanel";
 		public static string EnableChat = "EnableChat";
 		public static string TeacherMode = "TeacherMode";
+		public static string AdjmalMode = "AdjmalMode";
 		public static string MovieMode = "MovieMode";
 		public static string SimulateSafeArea = "SimulateSafeArea";
 		public static string EnableDebugLogs = "EnableDebugLogs";

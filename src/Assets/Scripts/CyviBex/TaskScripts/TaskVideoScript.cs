@@ -24,7 +24,7 @@ namespace Cyvibex.TaskScripts
             TaskScripts.Common.StarScorePanel.Instance.SetFullHiddenMode(true);
             TaskScripts.Common.StarScorePanel.Instance.HidePanel();
 
-            CyvibexController.Fit FIT = (this.task.toFitWidth == true) ? CyvibexController.Fit.fullToWidth : CyvibexController.Fit.icon;
+            CyvibexController.Fit FIT = (this.task.toFitWidth == true) ? CyvibexController.Fit.Width : CyvibexController.Fit.Canvas;
             this.videoCtl = VideoScreen.CreateVideoScreen(this.transform, new Vector2(CyvibexController.ScreenWidth, CyvibexController.ScreenHeight),
                                 new Vector3(0f, 0f, -50), FIT, true, true, task.forceLandscapeOnStart);
             this.videoCtl.hideNaviBarOnDestroy = false;

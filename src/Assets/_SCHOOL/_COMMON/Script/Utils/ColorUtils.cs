@@ -34,6 +34,8 @@ namespace Cyvibex.Utils {
             {ButtonColors.Gray, HexToColor("#87827bff")},
             {ButtonColors.Black, HexToColor("#333333ff")},
             {ButtonColors.Brown, HexToColor("#85654Eff")},
+            {ButtonColors.Teal, HexToColor("#3BABA9ff")},
+            {ButtonColors.Dark, HexToColor("#333333ff")},
         };
 
         public static Dictionary<CyvibexColors, Color> cyvibexColors = new Dictionary<CyvibexColors, Color> {
@@ -79,7 +81,14 @@ namespace Cyvibex.Utils {
             {CyvibexColors.DrawMenuDefault,HexToColor("#85654eff")},
             {CyvibexColors.DrawMenuDisabled,HexToColor("#cfb099ff")},
             {CyvibexColors.MediaIconTitle,HexToColor("#ffffff")},
-            {CyvibexColors.MediaIconDescription ,HexToColor("#f8d7a3ff")}
+            {CyvibexColors.MediaIconDescription ,HexToColor("#f8d7a3ff")},
+            {CyvibexColors.ResultStarBorder,HexToColor("#fff0e3ff")},
+            {CyvibexColors.Step1,HexToColor("#FFE12Fff")},
+            {CyvibexColors.Step2,HexToColor("#F0B502ff")},
+            {CyvibexColors.SunIconAttention,HexToColor("#e25700ff")},
+            {CyvibexColors.StrokeCold,HexToColor("#818987ff")},
+            {CyvibexColors.BrownCell,HexToColor("#C8A887ff")},
+            {CyvibexColors.BlueFeint,HexToColor("#3eb3df80")}
         };
 
         public static Dictionary<ScoreColors, Color> scoreColors = new Dictionary<ScoreColors, Color> {
@@ -95,6 +104,8 @@ namespace Cyvibex.Utils {
             {DifficultySelectorColors.PanelText,cyvibexColors[CyvibexColors.TextDefault]},
             {DifficultySelectorColors.PanelTextHighlighted,cyvibexColors[CyvibexColors.Blue]},
             {DifficultySelectorColors.SwipeButton,cyvibexColors[CyvibexColors.Brown] * new Vector4(1, 1, 1, .5f)},
+            {DifficultySelectorColors.TextSelected,cyvibexColors[CyvibexColors.White]},
+            {DifficultySelectorColors.TextUnselected,cyvibexColors[CyvibexColors.TextDefault]},
         };
 
         public static void UpdateColorTheme() {

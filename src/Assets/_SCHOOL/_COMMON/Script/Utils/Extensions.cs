@@ -47,6 +47,14 @@ namespace Cyvibex.Utils {
             trf.gameObject.SmartDestroy();
         }
 
+        // the items of both arrays in one new array
+        public static string[] Concat(this string[] first, string[] second) {
+            var result = new string[first.Length + second.Length];
+            first.CopyTo(result, 0);
+            second.CopyTo(result, first.Length);
+            return result;
+        }
+
         public static void ShuffleArray<T>(this T[] array) {
             if (array == null) {
                 return;
