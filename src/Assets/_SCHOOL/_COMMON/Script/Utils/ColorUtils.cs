@@ -169,7 +169,7 @@ namespace Cyvibex.Utils {
             if (!isError)
                 isError = !OnlyHexInString(hex);
             if (isError) {
-                string taskId = Main.lastActiveTask;
+                string taskId = Main.lastActiveTask.ToString();
                 Dbg.LogDevWarning("HexToColor32 : string is not html Color! = '" + hex + "' taskId = " + tag, "strNotHtmlColor", hex);
                 return new Color32();
             }
@@ -244,7 +244,7 @@ namespace Cyvibex.Utils {
                 Random.Range(valRange.x, valRange.y));
         }
 
-        public static Color RainbowColor(Color from, float step) {
+        public static Color RainbowColor(Color from, float step = 0.1f) {
             Vector3 H = new Vector3();
             Color.RGBToHSV(from, out H.x, out H.y, out H.z);
 
