@@ -2,8 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Text.RegularExpressions;
 using DG.Tweening;
-namespace alrorix
-{
     using System.Collections.Generic;
     using UnityEngine;
     #region SunText UI
@@ -1040,10 +1038,9 @@ namespace alrorix
             }
             else
             {
-                isunTextInstance = resGO.GetComponent<StmText>();
+                isunTextInstance = resGO.GetComponent<ISunText>();
             }
             resGO.transform.localPosition = new Vector3(0, 0, -1);
             return isunTextInstance;
         }
     }
-}

@@ -368,7 +368,7 @@ namespace Cyvibex.Scenes
 
         ISunText CreateNote(GameObject parent, Vector3 pos, Vector2 dim, string caption, Color c = default(Color))
         {
-            ISunText text = parent.CreateUiTextGO("NoteText");
+            ISunText text = UTextCreate.CreateUiTextGO(parent, "NoteText");
             text.TextContainerSize = (dim);
             text.EnableCanvas = true;
             text.canvasOverrideSorting = true;
@@ -679,7 +679,7 @@ namespace Cyvibex.Scenes
                 backBtn.transform.localPosition = new Vector3(panelDim.x / 2.0f - 10, panelDim.y / 2.0f - 10, -50f);
                 if (header4 == null)
                 {
-                    header4 = gameObject.CreateUiTextGO("noteHeadTxt");
+                    header4 = UTextCreate.CreateUiTextGO(gameObject, "noteHeadTxt");
                     header4.EnableCanvas = true;
                     header4.canvasOverrideSorting = true;
                     header4.TextContainerSize = new Vector2(0.9f * panelObj.GetComponent<tk2dSlicedSprite>().dimensions.x, 0.15f * CyvibexController.ScreenHeight);
@@ -699,7 +699,7 @@ namespace Cyvibex.Scenes
                 {
                     if (note4 == null)
                     {
-                        note4 = panelObj.CreateUiTextGO("NoteText");
+                        note4 = UTextCreate.CreateUiTextGO(panelObj, "NoteText");
                         note4.TextContainerSize = new Vector2(0.83f * panelObj.GetComponent<tk2dSlicedSprite>().dimensions.x, 0.52f * CyvibexController.ScreenHeight);
                         note4.transf.localPosition = new Vector3(0, -0.02f * CyvibexController.ScreenHeight, -1);
                         note4.alignment = TextAnchor.MiddleLeft;
@@ -812,7 +812,7 @@ namespace Cyvibex.Scenes
             float gap = boardDimension.y * 0.04f;
 
             ISunText line = null;
-            line = board.CreateUiTextGO("scoreBoardLineHeader");
+            line = UTextCreate.CreateUiTextGO(board, "scoreBoardLineHeader");
             line.TextContainerSize = (new Vector2(boardDimension.x * 0.9f, lineHeight * 2));
             line.EnableCanvas = true;
             line.canvasOverrideSorting = true;
@@ -838,7 +838,7 @@ namespace Cyvibex.Scenes
 
             for (int i = 0; i < lines.Length; i++)
             {
-                line = board.CreateUiTextGO("scoreBoardLine" + i.ToString());
+                line = UTextCreate.CreateUiTextGO(board, "scoreBoardLine" + i.ToString());
                 line.TextContainerSize = new Vector2(200, lineHeight * 2);
                 line.EnableCanvas = true;
                 line.canvasOverrideSorting = true;
@@ -939,7 +939,7 @@ namespace Cyvibex.Scenes
                     var poly = spineTxtField.GetComponent<PolygonCollider2D>();
                     if (poly != null)
                     {
-                        spineText = gameObject.CreateUiTextGO("TextField_text");
+                        spineText = UTextCreate.CreateUiTextGO(gameObject, "TextField_text");
                         spineText.rectTransform.localPosition = new Vector3(poly.bounds.center.x, poly.bounds.center.y, -1);
                         spineText.TextContainerSize = new Vector2(poly.bounds.size.x, poly.bounds.size.y);
                         spineText.FontSize(45, 10);
