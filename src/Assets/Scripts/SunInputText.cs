@@ -466,7 +466,7 @@ public class SunInputText : CyvibexController
         return diffCharIdx;
     }
 
-    public void SetCursorIdlePos(Vector3 customPos) {
+    public void SetCursorIdlePos(Vector3 customPos = default(Vector3)) {
         if (customPos == default(Vector3)) {
             SetCursorStatus(false, 0, -1);
             cursorIdelPos = new Vector3(-Size.x, customPos.y, cursorObj.transform.position.z);

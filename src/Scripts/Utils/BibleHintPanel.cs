@@ -142,7 +142,7 @@ namespace Cyvibex.Utils
                 _wordsCount = 0;
                 foreach (TextViewer.Paragraph par in textViewer.ParagraphsList)
                 {
-                    if (par.type == TextViewer.Paragraph.Type.TEXT)
+                    if (par.type == TextViewer.ParagraphType.Text)
                     {
                         _wordsCount += par.words.Count;
                     }
@@ -909,7 +909,7 @@ namespace Cyvibex.Utils
             {
                 foreach (TextViewer.Paragraph par in textViewer.ParagraphsList)
                 {
-                    if (par.type == TextViewer.Paragraph.Type.TEXT && par.markSelections.Count > 0)
+                    if (par.type == TextViewer.ParagraphType.Text && par.markSelections.Count > 0)
                     {
                         result = bibleParts.FindLastIndex(p => p.paragraphIdx <= par.id && p.reference != "");
                         break;

@@ -1530,7 +1530,7 @@ namespace Cyvibex.Common
         /// </summary>
         /// <returns>The next letter.</returns>
         /// <param name="currLetIndex">Curr let index.</param>
-        public ItemAnim SelectNextLetter(int currLetIndex)
+        public ItemAnim SelectNextLetter(int currLetIndex = -1)
         {
             int idx = GetNextLetterIdx(currLetIndex);
             if (idx > -1)

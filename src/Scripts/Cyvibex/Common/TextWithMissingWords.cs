@@ -111,7 +111,7 @@ namespace Cyvibex.Common
 			if (isScrollable)
 			{
 				ScrollingHelper sh = gameObject.AddComponent<ScrollingHelper>();
-				scroller = sh.SetScrollController(DirectionMode.Vertical, dimensions, true, true, padding, background: null); 
+				scroller = sh.SetScrollController(DirectionMode.Vertical, dimensions, true, true, padding); 
 			}
 		}
 

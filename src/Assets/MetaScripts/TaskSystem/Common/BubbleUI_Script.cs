@@ -144,7 +144,7 @@ namespace Cyvibex.TaskScripts
             }
         }
 
-        public void DoFade(float endValue, float duration, System.Action callback = null)
+        public void DoFade(float endValue, float duration = 0, System.Action callback = null)
         {
             oBubbleSprite.GetComponent<Image>().DOFade(endValue, duration);
             oBubbleTail.GetComponent<Image>().DOFade(endValue, duration);
@@ -408,7 +408,7 @@ namespace Cyvibex.TaskScripts
         [HideInInspector]
         public Boolean NotBoxColliderForAllTextOnTextLink = false;
 
-        public void BubbleAllUpdate(string sText, string answerText, Vector2 fitSize = default, bool bNotSetPos = false)
+        public void BubbleAllUpdate(string sText, string answerText = "", Vector2 fitSize = default, bool bNotSetPos = false)
         {
             answerText = string.IsNullOrEmpty(answerText) ? string.Empty : answerText;
             Transform parTrans = scptTextUI.rectTransform.parent;
