@@ -1,4 +1,5 @@
 // Stands in for Unity (UnityEngine.UI): Selectable and Button; a click handed to the button (OnPointerClick) calls its onClick listeners.
+using System;
 using UnityEngine.Events;
 using UnityEngine.EventSystems;
 namespace UnityEngine.UI
@@ -7,6 +8,7 @@ namespace UnityEngine.UI
 
 	public partial class Button : Selectable, IPointerClickHandler
 	{
+		[Serializable]
 		public partial class ButtonClickedEvent : UnityEvent { }
 
 		ButtonClickedEvent m_OnClick = new ButtonClickedEvent();

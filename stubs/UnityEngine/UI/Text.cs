@@ -1,5 +1,6 @@
 // Stands in for Unity (UnityEngine.UI): Text, the UI text component; keeps its text and settings and lays them out with the plain
 // TextGenerator (preferred sizes, cached generator), draws nothing.
+using System.Runtime.CompilerServices;
 namespace UnityEngine.UI
 {
 	public partial class Text : Graphic
@@ -18,10 +19,9 @@ namespace UnityEngine.UI
 		int m_MaxSize = 40;
 		Font m_Font;
 
-		// The generator this component laid its own text out with, the component it belongs to (a copy made by Instantiate
-		// gets its own), and what it was laid out for.
-		TextGenerator m_Generator;
-		Text m_GeneratorOwner;
+		// The generator each component lays its own text out with (kept outside the component's fields, so that a copy made by
+		// Instantiate gets its own), and what it was last laid out for.
+		static readonly ConditionalWeakTable<Text, TextGenerator> generators = new ConditionalWeakTable<Text, TextGenerator>();
 		bool m_Dirty = true;
 		Vector2 m_BuiltExtents;
 
@@ -43,17 +43,11 @@ namespace UnityEngine.UI
 		{
 			get
 			{
-				if (m_Generator == null || m_GeneratorOwner != this)
-				{
-					m_Generator = new TextGenerator();
-					m_GeneratorOwner = this;
-					m_Dirty = true;
-				}
-				if (m_Dirty || rectTransform.rect.size != m_BuiltExtents)
+				if (!generators.TryGetValue(this, out _) || m_Dirty || rectTransform.rect.size != m_BuiltExtents)
 				{
 					Rebuild();
 				}
-				return m_Generator;
+				return generators.GetValue(this, _ => new TextGenerator());
 			}
 		}
 
@@ -94,13 +88,8 @@ namespace UnityEngine.UI
 		/// <summary>Lays the text out again in its rectangle (what Unity's canvas update does for a changed text).</summary>
 		internal void Rebuild()
 		{
-			if (m_Generator == null || m_GeneratorOwner != this)
-			{
-				m_Generator = new TextGenerator();
-				m_GeneratorOwner = this;
-			}
 			m_BuiltExtents = rectTransform.rect.size;
-			m_Generator.Populate(m_Text, GetGenerationSettings(m_BuiltExtents));
+			generators.GetValue(this, _ => new TextGenerator()).Populate(m_Text, GetGenerationSettings(m_BuiltExtents));
 			m_Dirty = false;
 		}
 
