@@ -155,7 +155,7 @@ namespace UnityEngine
 
 		public static int loadedLevel { get; private set; }
 
-		// destroys the scene's objects (those not kept by DontDestroyOnLoad); the player lays out level FrameLoop.LevelToLoad
+		// destroys the scene's objects but those kept by DontDestroyOnLoad; the player lays out level FrameLoop.LevelToLoad again
 		public static void LoadLevel(int index)
 		{
 			Engine.DestroySceneObjects(false);
