@@ -2,7 +2,6 @@ using UnityEngine;
 using Cyvibex.Handlers;
 using Cyvibex.L10n;
 using Cyvibex.IO;
-using TMPro;
 
 namespace Cyvibex.Scenes
 {

@@ -1,5 +1,4 @@
 using UnityEngine;
-using TMPro;
 using DG.Tweening;
 
 namespace Cyvibex.TaskScripts

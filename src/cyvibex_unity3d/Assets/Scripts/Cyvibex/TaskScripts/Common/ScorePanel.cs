@@ -1,6 +1,5 @@
 using Spine.Unity;
 using Cyvibex.Utils;
-using TMPro;
 using UnityEngine;
 
 namespace Cyvibex.TaskScripts.Common
