@@ -1,0 +1,190 @@
+// Stands in for the Unity player: lays out the first scene (a camera tagged MainCamera and a GameObject with the
+// `Main` component, or the component named by --scene), runs the frames until Application.Quit or the script's end,
+// and feeds the device's input from a script, one command a line:
+//   wait N | click X Y | tap NAME | drag X1 Y1 X2 Y2 | key NAME | type TEXT | dump | quit
+using System;
+using System.IO;
+using System.Linq;
+using System.Text;
+using UnityEngine;
+
+namespace Cyvibex.Player
+{
+	public static class Program
+	{
+		static string s_scene = "Main";
+
+		public static int Main(string[] args)
+		{
+			string script = null;
+			for (int i = 0; i < args.Length; i++)
+			{
+				if (args[i] == "--scene" && i + 1 < args.Length)
+				{
+					s_scene = args[++i];
+				}
+				else
+				{
+					script = args[i];
+				}
+			}
+			if (FindComponent(s_scene) == null)
+			{
+				Console.Error.WriteLine("No component named " + s_scene + " in the build.");
+				return 1;
+			}
+			LayOutScene();
+			if (script == null)
+			{
+				while (!FrameLoop.QuitRequested)
+				{
+					Step(1);
+				}
+			}
+			else
+			{
+				foreach (string line in File.ReadAllLines(script))
+				{
+					if (FrameLoop.QuitRequested || !Run(line.Trim()))
+					{
+						break;
+					}
+				}
+			}
+			FrameLoop.SendApplicationMessage("OnApplicationQuit");
+			PlayerPrefs.Save();
+			return 0;
+		}
+
+		static Type FindComponent(string name)
+		{
+			return System.Reflection.Assembly.Load("Assembly-CSharp").GetTypes()
+				.FirstOrDefault(t => (t.Name == name || t.FullName == name) && typeof(MonoBehaviour).IsAssignableFrom(t));
+		}
+
+		static void LayOutScene()
+		{
+			GameObject cam = new GameObject("Main Camera");
+			cam.tag = "MainCamera";
+			Camera camera = cam.AddComponent<Camera>();
+			camera.orthographic = true;
+			cam.transform.position = new Vector3(0f, 0f, -10f);
+			new GameObject(s_scene).AddComponent(FindComponent(s_scene));
+		}
+
+		static void Step(int frames)
+		{
+			for (int i = 0; i < frames && !FrameLoop.QuitRequested; i++)
+			{
+				FrameLoop.Step();
+				if (FrameLoop.LevelToLoad >= 0)
+				{
+					FrameLoop.LevelToLoad = -1;
+					LayOutScene();
+				}
+			}
+		}
+
+		// runs one command; false on quit
+		static bool Run(string line)
+		{
+			if (line.Length == 0 || line.StartsWith("#"))
+			{
+				return true;
+			}
+			string[] w = line.Split(' ', StringSplitOptions.RemoveEmptyEntries);
+			switch (w[0])
+			{
+				case "wait":
+					Step(int.Parse(w[1]));
+					break;
+				case "click":
+					Click(new Vector3(float.Parse(w[1]), float.Parse(w[2]), 0f));
+					break;
+				case "tap":
+					GameObject go = ActiveObjects().FirstOrDefault(g => g.name == line.Substring(4).Trim());
+					if (go == null)
+					{
+						Console.WriteLine("tap: no active object named " + line.Substring(4).Trim());
+						break;
+					}
+					Click(Camera.main.WorldToScreenPoint(go.transform.position));
+					break;
+				case "drag":
+					Vector3 from = new Vector3(float.Parse(w[1]), float.Parse(w[2]), 0f);
+					Vector3 to = new Vector3(float.Parse(w[3]), float.Parse(w[4]), 0f);
+					Input.SetMousePosition(from);
+					Input.SetMouseButton(0, true);
+					Step(1);
+					for (int i = 1; i <= 10; i++)
+					{
+						Input.SetMousePosition(Vector3.Lerp(from, to, i / 10f));
+						Step(1);
+					}
+					Input.SetMouseButton(0, false);
+					Step(1);
+					break;
+				case "key":
+					KeyCode key = (KeyCode)Enum.Parse(typeof(KeyCode), w[1], true);
+					Input.SetKey(key, true);
+					Step(1);
+					Input.SetKey(key, false);
+					Step(1);
+					break;
+				case "type":
+					Input.AddInputString(line.Substring(5).Replace("\\n", "\n"));
+					Step(1);
+					break;
+				case "dump":
+					Dump();
+					break;
+				case "quit":
+					return false;
+				default:
+					Console.WriteLine("unknown command: " + line);
+					break;
+			}
+			return true;
+		}
+
+		static void Click(Vector3 screenPoint)
+		{
+			Input.SetMousePosition(screenPoint);
+			Input.SetMouseButton(0, true);
+			Input.SetMouseButton(0, false);
+			Step(2);
+		}
+
+		static GameObject[] ActiveObjects()
+		{
+			return UnityEngine.Object.FindObjectsOfType<Transform>().Select(t => t.gameObject).Where(g => g.activeInHierarchy).ToArray();
+		}
+
+		// each active object: path, screen position, and its text if it shows one
+		static void Dump()
+		{
+			Console.WriteLine("== frame " + FrameLoop.FrameCount);
+			foreach (GameObject go in ActiveObjects())
+			{
+				StringBuilder path = new StringBuilder(go.name);
+				for (Transform p = go.transform.parent; p != null; p = p.parent)
+				{
+					path.Insert(0, p.name + "/");
+				}
+				Vector3 s = Camera.main != null ? Camera.main.WorldToScreenPoint(go.transform.position) : Vector3.zero;
+				string text = null;
+				foreach (Component c in go.GetComponents<Component>())
+				{
+					var p = c.GetType().GetProperty("text", typeof(string));
+					object f = p != null ? p.GetValue(c) : c.GetType().GetField("text")?.GetValue(c);
+					if (f is string t && t.Length > 0)
+					{
+						text = t;
+						break;
+					}
+				}
+				Console.WriteLine(path + " (" + Mathf.RoundToInt(s.x) + ", " + Mathf.RoundToInt(s.y) + ")" + (text != null ? " \"" + text.Replace("\n", "\\n") + "\"" : ""));
+			}
+		}
+	}
+}
