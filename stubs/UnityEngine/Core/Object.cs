@@ -115,6 +115,7 @@ namespace UnityEngine
 			Engine.DestroyNow(obj);
 		}
 
+		// kept when Application.LoadLevel clears the scene
 		public static void DontDestroyOnLoad(Object target)
 		{
 			GameObject go = target as GameObject;
