@@ -7,7 +7,6 @@ using UnityEngine.UI;
 using System.Threading.Tasks;
 using Firebase.Database;
 using Cyvibex.Utils;
-using Cyvibex.Utils.Configs;
 using DG.Tweening;
 using Cyvibex.Common;
 

@@ -10,7 +10,6 @@ using Cyvibex.Models;
 using static Cyvibex.Net.Backend;
 using Cyvibex.TaskScripts.Common;
 using Cyvibex.Utils;
-using Cyvibex.Utils.Configs;
 using UnityEngine;
 using UnityEngine.UI;
 

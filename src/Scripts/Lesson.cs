@@ -15,7 +15,6 @@ using Cyvibex.Models.Results;
 using Cyvibex.Models.Tasks;
 using Cyvibex.TaskScripts;
 using Cyvibex.Utils;
-using Cyvibex.Utils.Configs;
 using UnityEngine;
 using SimpleJSON;
 

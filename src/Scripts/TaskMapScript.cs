@@ -9,7 +9,6 @@ using Cyvibex.TaskScripts.Common;
 using Cyvibex.TaskScripts;
 using Cyvibex.Models.TaskParts;
 using Cyvibex.Utils;
-using Cyvibex.Utils.Configs;
 using ItemAnim = Cyvibex.TaskScripts.Common.ItemAnim;
 using TaskUtils = Cyvibex.TaskScripts.Common.TaskUtils;
 

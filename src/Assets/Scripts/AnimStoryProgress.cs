@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using DG.Tweening;
 using Cyvibex.L10n;
 using Cyvibex.Utils;
-using Cyvibex.Utils.Configs;
 using Cyvibex.TaskScripts.Common;
 using Cyvibex.Common;
 using UnityEngine;

@@ -7,7 +7,6 @@ using System;
 using System.Diagnostics;
 using SimpleJSON;
 using Cyvibex.Utils;
-using Cyvibex.Utils.Configs;
 using Cyvibex.IO;
 using AmplitudeSDK;
 using Consolation;

@@ -1,5 +1,4 @@
 using Cyvibex.Utils;
-using Cyvibex.Utils.Configs;
 using UnityEngine;
 using Cyvibex.L10n;
 using Cyvibex.Models;

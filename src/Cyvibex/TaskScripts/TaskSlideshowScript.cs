@@ -12,7 +12,6 @@ using Cyvibex.Models.Results;
 using Cyvibex.Models.Tasks;
 using Cyvibex.TaskScripts.Common;
 using Cyvibex.Utils;
-using Cyvibex.Utils.Configs;
 
 namespace Cyvibex.TaskScripts {
 

@@ -9,7 +9,6 @@ using Cyvibex.Models;
 using Cyvibex.Models.Tasks;
 using Cyvibex.Models.TaskParts;
 using Cyvibex.Utils;
-using Cyvibex.Utils.Configs;
 using Cyvibex.Models.Results;
 using Cyvibex.Events;
 using Cyvibex.IO;

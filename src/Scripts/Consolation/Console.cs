@@ -6,7 +6,6 @@ using System.Linq;
 using System.Collections;
 using Cyvibex.Common;
 using Cyvibex.Utils;
-using Cyvibex.Utils.Configs;
 using Cyvibex.IO;
 using Firebase.Crashlytics;
 using Cyvibex.Net;

@@ -4,7 +4,6 @@ using DG.Tweening;
 using Cyvibex.Common;
 using Cyvibex.L10n;
 using Cyvibex.Utils;
-using Cyvibex.Utils.Configs;
 using Cyvibex.Handlers;
 using Cyvibex.TaskScripts.Common;
 using Cyvibex.Controllers;

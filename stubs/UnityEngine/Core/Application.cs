@@ -63,6 +63,12 @@ namespace UnityEngine
 			get { return false; }
 		}
 
+		// the player is always playing (never in edit mode)
+		public static bool isPlaying
+		{
+			get { return true; }
+		}
+
 		public static string identifier
 		{
 			get { return Env("CYVIBEX_APP_ID", "com.cyvibex.app"); }

@@ -6,7 +6,6 @@ using Cyvibex.IO;
 using Cyvibex.Models;
 using Cyvibex.Scenes;
 using Cyvibex.Utils;
-using Cyvibex.Utils.Configs;
 using Cyvibex.Handlers;
 using Cyvibex.TaskScripts.Common;
 using Cyvibex.L10n;

@@ -3,7 +3,6 @@ using Cyvibex;
 using Cyvibex.Handlers;
 using Cyvibex.TaskScripts.Common;
 using Cyvibex.Utils;
-using Cyvibex.Utils.Configs;
 using System;
 using UnityEngine;
 

@@ -15,7 +15,6 @@ using Cyvibex.L10n;
 using Cyvibex.Models;
 using Cyvibex.Models.Results;
 using Cyvibex.Utils;
-using Cyvibex.Utils.Configs;
 
 using Dbg = Cyvibex.Utils.Dbg;
 

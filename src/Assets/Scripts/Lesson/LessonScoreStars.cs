@@ -6,7 +6,6 @@ using DG.Tweening;
 using Cyvibex.Common;
 using Cyvibex.L10n;
 using Cyvibex.Utils;
-using Cyvibex.Utils.Configs;
 using Cyvibex.Models.Tasks;
 using Cyvibex.Models.Results;
 using Cyvibex.TaskScripts.Common;

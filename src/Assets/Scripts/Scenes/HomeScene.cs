@@ -6,7 +6,6 @@ using System.IO;
 using UnityEngine;
 using DG.Tweening;
 using Cyvibex.Utils;
-using Cyvibex.Utils.Configs;
 using Cyvibex.L10n;
 using Cyvibex;
 using Cyvibex.Controllers;

@@ -20,7 +20,6 @@ using Cyvibex.Models.Tasks;
 using Cyvibex.Models.TaskParts;
 using Cyvibex.Models.Results;
 using Cyvibex.Utils;
-using Cyvibex.Utils.Configs;
 using Cyvibex.TaskScripts.Common;
 using Cyvibex.TaskScripts.FillBlanksWithImages;
 using Dbg = Cyvibex.Utils.Dbg;

@@ -9,7 +9,6 @@ using Cyvibex.Models.Tasks;
 using Cyvibex.TaskScripts;
 using Cyvibex.TaskScripts.Common;
 using Cyvibex.Utils;
-using Cyvibex.Utils.Configs;
 using UnityEngine.Networking;
 using DG.Tweening;
 

@@ -3,7 +3,6 @@ using UnityEngine;
 using Cyvibex.Controllers;
 using Cyvibex.Common;
 using Cyvibex.Utils;
-using Cyvibex.Utils.Configs;
 using Cyvibex.Handlers;
 using Cyvibex.L10n;
 using Cyvibex.TaskScripts.Common;

@@ -5,7 +5,6 @@ using DG.Tweening;
 using Cyvibex.Controllers;
 using Cyvibex.L10n;
 using Cyvibex.Utils;
-using Cyvibex.Utils.Configs;
 using Cyvibex.Handlers;
 using Cyvibex.TaskScripts;
 using Cyvibex.TaskScripts.Common;

@@ -16,7 +16,6 @@ using static Cyvibex.Common.Settings;
 using Cyvibex.Models;
 using Cyvibex.Models.Tasks;
 using Cyvibex.Utils;
-using Cyvibex.Utils.Configs;
 using Cyvibex.TaskScripts.Common;
 
 using Cyvibex.Handlers;

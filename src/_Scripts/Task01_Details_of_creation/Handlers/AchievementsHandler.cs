@@ -3,7 +3,6 @@ using System.Linq;
 using UnityEngine;
 using DG.Tweening;
 using Cyvibex.Utils;
-using Cyvibex.Utils.Configs;
 using Cyvibex.TaskScripts.Common;
 using Cyvibex.L10n;
 using Cyvibex.Models.Tasks;

@@ -5,7 +5,6 @@ using Cyvibex.Models.Results;
 using Cyvibex.TaskScripts;
 using Cyvibex.TaskScripts.Common;
 using Cyvibex.Utils;
-using Cyvibex.Utils.Configs;
 using UnityEngine;
 
 using Cyvibex.Common;

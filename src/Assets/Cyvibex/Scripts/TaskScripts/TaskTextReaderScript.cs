@@ -5,7 +5,6 @@ using Cyvibex.Models.Results;
 using Cyvibex.Models.Tasks;
 using Cyvibex.Models.TaskParts;
 using Cyvibex.Utils;
-using Cyvibex.Utils.Configs;
 using Cyvibex.TaskScripts.Common;
 using System.Collections.Generic;
 using UnityEngine;

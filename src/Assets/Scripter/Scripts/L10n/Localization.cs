@@ -7,7 +7,6 @@ using System.IO;
 using Cyvibex.IO;
 using System.Globalization;
 using Cyvibex.Utils;
-using Cyvibex.Utils.Configs;
 using Cyvibex.Common;
 using Cyvibex.Scenes;
 using SimpleJSON;

@@ -10,7 +10,6 @@ using Cyvibex.Models.TaskParts;
 using Cyvibex.Models.Tasks;
 using Cyvibex.TaskScripts;
 using Cyvibex.Utils;
-using Cyvibex.Utils.Configs;
 using UnityEngine;
 
 public class EncourageData : CyvibexController

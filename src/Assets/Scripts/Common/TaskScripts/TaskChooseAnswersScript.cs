@@ -8,7 +8,6 @@ using Cyvibex.Models.Results;
 using Cyvibex.Models.Tasks;
 using Cyvibex.TaskScripts.Common;
 using Cyvibex.Utils;
-using Cyvibex.Utils.Configs;
 using UnityEngine;
 
 namespace Cyvibex.TaskScripts

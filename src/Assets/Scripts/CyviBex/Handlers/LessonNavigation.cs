@@ -12,7 +12,6 @@ using System.Linq;
 using Cyvibex.L10n;
 using Cyvibex.Scenes;
 using Cyvibex.Utils;
-using Cyvibex.Utils.Configs;
 using Cyvibex.Common;
 using Cyvibex.TaskScripts;
 using Cyvibex.TaskScripts.Common;

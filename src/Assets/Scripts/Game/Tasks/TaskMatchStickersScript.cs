@@ -7,7 +7,6 @@ using Cyvibex.Models.Results;
 using Cyvibex.Common;
 using Cyvibex.TaskScripts.Common;
 using Cyvibex.Utils;
-using Cyvibex.Utils.Configs;
 using Cyvibex.IO;
 
 namespace Cyvibex.TaskScripts

@@ -2,7 +2,6 @@ using Cyvibex.Common;
 using Cyvibex.Models.Results;
 using Cyvibex.TaskScripts.Common;
 using Cyvibex.Utils;
-using Cyvibex.Utils.Configs;
 using System;
 using UnityEngine;
 using UnityEngine.UI;

@@ -6,7 +6,6 @@ using DG.Tweening;
 using Cyvibex;
 using Cyvibex.L10n;
 using Cyvibex.Utils;
-using Cyvibex.Utils.Configs;
 using Cyvibex.Common;
 using Cyvibex.TaskBehaviours;
 using Cyvibex.Handlers;

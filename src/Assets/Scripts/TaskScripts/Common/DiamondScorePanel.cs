@@ -2,7 +2,6 @@ using System;
 using UnityEngine;
 using Cyvibex.Handlers;
 using Cyvibex.Utils;
-using Cyvibex.Utils.Configs;
 
 namespace Cyvibex.TaskScripts.Common {
     public class DiamondScorePanel : ScorePanel {

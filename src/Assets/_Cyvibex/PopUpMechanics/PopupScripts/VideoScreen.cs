@@ -1,6 +1,5 @@
 using System;
 using Cyvibex.Utils;
-using Cyvibex.Utils.Configs;
 using Cyvibex.TaskScripts.Common;
 using System.Collections;
 using System.Collections.Generic;

@@ -4,7 +4,6 @@ using System.Collections.Generic;
 using UnityEngine;
 using DG.Tweening;
 using Cyvibex.Utils;
-using Cyvibex.Utils.Configs;
 using Cyvibex.Handlers;
 using Cyvibex.TaskScripts.Common;
 using Cyvibex.IO;

@@ -8,7 +8,6 @@ using System;
 using Cyvibex.Common;
 using Cyvibex.IO;
 using Cyvibex.Utils;
-using Cyvibex.Utils.Configs;
 using Cyvibex.Models.LessonParts;
 using Cyvibex.Models.TaskParts;
 using Cyvibex.TaskScripts.Common;

@@ -4,7 +4,6 @@ using System.Globalization;
 using System.Text.RegularExpressions;
 using UnityEngine;
 using UnityEngine.UI;
-using Cyvibex.Utils.Configs;
 using Random = UnityEngine.Random;
 
 namespace Cyvibex.Utils {

@@ -4,7 +4,6 @@ using Cyvibex.Handlers;
 using Cyvibex.L10n;
 using Cyvibex.TaskScripts;
 using Cyvibex.TaskScripts.Common;
-using Cyvibex.Utils.Configs;
 
 namespace Cyvibex.Utils
 {

@@ -1,3 +1,4 @@
+global using Cyvibex.Utils.Configs;
 using System;
 using SimpleJSON;
 using UnityEngine;

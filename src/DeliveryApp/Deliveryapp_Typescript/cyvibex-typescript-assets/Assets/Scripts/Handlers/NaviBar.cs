@@ -5,7 +5,6 @@ using Cyvibex.Models.Tasks;
 using Cyvibex.TaskScripts;
 using Cyvibex.TaskScripts.Common;
 using Cyvibex.Utils;
-using Cyvibex.Utils.Configs;
 using System;
 using System.Collections;
 using UnityEngine;

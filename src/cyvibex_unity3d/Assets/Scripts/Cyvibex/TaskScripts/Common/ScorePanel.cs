@@ -1,6 +1,5 @@
 using Spine.Unity;
 using Cyvibex.Utils;
-using Cyvibex.Utils.Configs;
 using UnityEngine;
 
 namespace Cyvibex.TaskScripts.Common
