@@ -73,7 +73,7 @@ public class Unzipper {
 
 
   public static bool Unzip_internal(byte[] bytes, string destinationDirectory, bool woDir = false, string aFileName = "") {
-    ZipConstants.DefaultCodePage = System.Text.Encoding.UTF8.CodePage;
+    ZipStrings.CodePage = System.Text.Encoding.UTF8.CodePage;
     ZipInputStream s = new ZipInputStream(new MemoryStream(bytes));
 
     ZipEntry theEntry;
