@@ -265,7 +265,7 @@ namespace Cyvibex.Scenes
         if ((UnityEngine.Object) texture2D != (UnityEngine.Object) null)
         {
           Vector2 size_3 = new Vector2(80f, 80f);
-          this.cantReadIcon = TaskUtils.CreateSpriteQuad(texture2D, size_3, (Shader) null, "").transform;
+          this.cantReadIcon = TaskUtils.CreateSpriteQuad(texture2D, size_3, null, "").transform;
           this.cantReadIcon.transform.SetParent(this.cantReadPanel);
           this.cantReadIcon.localPosition = new Vector3(0.0f, (float) ((double) size_1.y / 2.0 - (double) CyvibexController.padding), -1f);
           this.cantReadIcon.localScale = CyvibexController.nearZeroVector;

@@ -4,6 +4,7 @@ using Cyvibex.Common;
 using Cyvibex.Dictionary;
 using Cyvibex.Handlers;
 using Cyvibex.L10n;
+using Cyvibex.TaskScripts.Common;
 using Cyvibex.Utils;
 using UnityEngine;
 

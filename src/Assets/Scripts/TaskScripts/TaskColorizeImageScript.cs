@@ -186,7 +186,7 @@ namespace Cyvibex.TaskScripts
 				bgHeaderArea = TaskUtils.CreateAreaUI ("headerArea ", gameObject,
 				   8,
 				   height, out rectHeaderArea, new Vector3 (-CyvibexController.ScreenWidth, startPosY, -50f), new Vector3 (0f, startPosY, -50f), false);
-				TaskUtils.CreateBubble(sTitle, new Vector2 (rectHeaderArea.width, rectHeaderArea.height),  "BubbleObjUI", bgHeaderArea.transform, -10f, isParentUIElement: false, voicePosX: 0f, voicePosY: 0f, padding: new Vector4(CyvibexController.GetPadding(), CyvibexController.GetPadding(), CyvibexController.GetPadding(),CyvibexController.GetPadding()), preSetText: string.Empty, bkgColor: new Color(1f, 1f, 1f, 0f));
+				TaskUtils.CreateBubble(sTitle, new Vector2 (rectHeaderArea.width, rectHeaderArea.height),  "BubbleObjUI", bgHeaderArea.transform, -10f, followAspect: false, lSpacing: 0f, per: 0f, padding: new Vector4(CyvibexController.GetPadding(), CyvibexController.GetPadding(), CyvibexController.GetPadding(),CyvibexController.GetPadding()), audioPath: string.Empty, colorBg: new Color(1f, 1f, 1f, 0f));
 
 				bgHeaderArea.GetComponent<ItemAnim> ().setToTargetPos ();
 

@@ -158,7 +158,7 @@ namespace Cyvibex.TaskScripts
                     areaScrollable = areasData[i].isScrollable;
 
                     CreateTextWithBlank(oWorkArea2,
-                        AnchorToTextAlignment(areasData[i].itemsAlignment));
+                        AnhorToTextUiAnhor(areasData[i].itemsAlignment));
                 }
             }
 

@@ -278,7 +278,7 @@ namespace Cyvibex.Handlers {
 					iconSize,
 					"AchievementsIcon",
 					achievement.Id,
-					anchor_: TaskUtils.Anchor.MiddleCenter);
+					anchor: TaskUtils.Anchor.MiddleCenter);
 				icon.transform.localPosition = new Vector3(( -panelSize.x + iconSize.x ) / 2 + padding, -20f, -1f);
 
 				ISunText popupCaption = UTextCreate.CreateUiTextGO(popupPanelObj, "Caption", false);

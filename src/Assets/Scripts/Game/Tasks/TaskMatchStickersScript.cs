@@ -450,7 +450,7 @@ namespace Cyvibex.TaskScripts
                         oB[txtCunt] = TaskUtils.CreateBubble(task.matchItems[txtCunt].part1Text, new Vector2(bubblesW, bubblesHeight), "BubblePlaceholder_" + txtCunt,
                                                             oPlaceholdersAreas[txtCunt].transform, -5,
                                                             padding: new Vector4(CyvibexController.padding, CyvibexController.padding, CyvibexController.padding, CyvibexController.padding),
-                                                            bgColor: new Color(1, 1, 1, 0), textColor: itemTextColor, textEffectColor: itemTextEffectColor,
+                                                            colorBg: new Color(1, 1, 1, 0), textColor: itemTextColor, textEffectColor: itemTextEffectColor,
                                                             isSetSpriteCanvasSorting: true, alignment: itemsAlignment
                                                            );
                         oB[txtCunt].transform.Find("bubbleSprite").gameObject.AddComponent<Canvas>().overrideSorting = true;

@@ -137,7 +137,7 @@ namespace Cyvibex.Handlers
         {
             var brTextAnchor =
                 (flags.HasFlag(Flag.Inline)) ?
-                TaskUtils.Anchor.CenterRight :
+                TaskUtils.Anchor.MiddleRight :
                 TaskUtils.Anchor.MiddleCenter;
 
             var go =
