@@ -1283,6 +1283,16 @@ namespace Cyvibex.TaskScripts.Common
                     mark.transform.localPosition = new Vector3(cell.x / 2 - cell.x * 0.125f, cell.y / 2 - cell.x * 0.125f, -0.3f);
                     mark.SetActive(false);
                 }
+                if (itemType != TaskChooseAnswers.ItemType.Circle && go.GetComponent<AreaHelper>() == null)
+                {
+                    // the frame shown when the item is selected
+                    Vector2 frameSize = ObjSize(go) + new Vector2(padding, padding);
+                    var frame = CreateSpriteFromCollection("conturSel", go.transform, frameSize, DefaultCollection, "panelBorder", 0.3f);
+                    frame.transform.localPosition = new Vector3(0, 0, 0.05f);
+                    frame.GetComponent<tk2dSlicedSprite>().color = ColorUtils.cyvibexColors[CyvibexController.CyvibexColors.Yellow];
+                    frame.SetActive(false);
+                    go.AddComponent<AreaHelper>().conturSel = frame;
+                }
                 var anim = go.GetComponent<ItemAnim>();
                 if (anim != null && hasText)
                     anim.text = text;
