@@ -362,7 +362,7 @@ namespace Friends2d
 			});
 		}
 
-		public void ShowInventory(bool value)
+		public void ShowInventory(bool value = true)
 		{
 			inventorySpr.GetComponent<Renderer>().enabled = value;
 		}
