@@ -30,7 +30,7 @@ namespace Friends2d
             points = point;
             textMesh.text = point.ToString();
         }
-        heartUpSpr.ClipRect = new Rect(0f, 0f, 1f, 1f); // 100%
+        if( heartUpSpr != null ) heartUpSpr.ClipRect = new Rect(0f, 0f, 1f, 1f); // 100%
      }
 
 
