@@ -8,6 +8,7 @@ using UnityEngine.UI;
 using Cyvibex.Controllers;
 using Cyvibex.Handlers;
 using Cyvibex.IO;
+using Cyvibex.TaskScripts;
 
 using static Cyvibex.Utils.Utils;
 using static Cyvibex.Utils.ColorUtils;
