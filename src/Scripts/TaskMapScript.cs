@@ -297,7 +297,7 @@ namespace Cyvibex.TaskScripts
         #region keyboard
         float CreateButtonsByLettersObj(GameObject parentObj, string verseStrFormated, string textColorHex, bool isCircleBtn)
         {
-            CustomKeyboard.KeybType keybType = isCircleBtn ? CustomKeyboard.KeybType.Circle : CustomKeyboard.KeybType.Rect;
+            CustomKeyboard.KeybType keybType = isCircleBtn ? CustomKeyboard.KeybType.ColoredCircle : CustomKeyboard.KeybType.WoodenSquare;
 
             customKeyboard = CustomKeyboard.CreateInstance(parentObj.transform, keybType, verseStrFormated, true, Vector2.zero, CustomKeyboard.BackSpcPos.Default, true, Vector2.one * CyvibexController.padding * 0.9f);
 

@@ -317,7 +317,7 @@ public class DBChat
 			callback(null);
 			return;
 		}
-		LoginDialog.Mode mode = (currentUser.type == DBUser.UserType.Anonymous) ? LoginDialog.Mode.AnonymName : LoginDialog.Mode.RegName;
+		LoginDialog.Mode mode = (currentUser.type == DBUser.UserType.Anonymous) ? LoginDialog.Mode.AnonymName : LoginDialog.Mode.Name;
 		if (LoginDialog.IsInstance)
 			LoginDialog.Instance.SetDialogMode(mode);
 		else

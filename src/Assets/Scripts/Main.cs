@@ -2156,7 +2156,7 @@ public class Main : AppStateController
 										));
 
 		chat.SubscribeOnConfirmButton(new System.Action<string, string, ChatRoom.ConfirmMode>((messageId, msg, mode) => {
-			if(mode == ChatRoom.ConfirmMode.Create) {
+			if(mode == ChatRoom.ConfirmMode.Send) {
 				DBChat.InsertMessage(DBChat.currentRoom, msg, 0, "", DBMessage.MessageType.Text);
 			} else if(mode == ChatRoom.ConfirmMode.Edit) {
 				var message = chat.GetMessage(messageId).dbm;

@@ -177,7 +177,7 @@ namespace Cyvibex.TaskScripts
 
                     delay = 1.2f - (0.1f * Settings.LevelOfDifficulty);
                     task.hintsProp.RemoveAll(p =>
-                        p.name != HintsPanel.HintButtonName.Translate &&
+                        p.name != HintsPanel.HintButtonName.HelpText &&
                         p.name != HintsPanel.HintButtonName.BibleHint);
                     
                     result = LessonResult.GetTaskResult(task) as TaskChooseAnswersResult;

@@ -304,7 +304,7 @@ namespace Cyvibex.TaskScripts
 
                                             DrawingDot point_obj = p.GetComponent<DrawingDot>();
 
-                                            point_obj.highlightMode = dotByDot ? DrawingDot.Mode.DotOnly : DrawingDot.Mode.Normal;
+                                            point_obj.highlightMode = dotByDot ? DrawingDot.Mode.Scale : DrawingDot.Mode.PingPong;
                                             point_obj.pos = cNode.Shapes[0].Contours[0].Segments[pathIdx].P0;
                                             point_obj.pathId = newPath.id;
                                             point_obj.imageIdx = pointIdx;

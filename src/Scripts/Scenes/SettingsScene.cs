@@ -217,7 +217,7 @@ namespace Cyvibex.Scenes
             {
                 Vector2 sizeTg= new Vector2(80f, 45f);
                 teacherModeTg= ToggleS.Create(transform, new Vector3(buttonXpos, buttonPos.y-btnWithLabelSize.y/2f-sizeTg.y/2f-3*CyvibexController.padding, -1f), sizeTg,
-                                              togglerMode ? ToggleS.States.On : ToggleS.States.NoSet);
+                                              togglerMode ? ToggleS.States.On : ToggleS.States.Off);
                 var tgLabel= UTextCreate.CreateUiTextGO(gameObject, "TeacherModeLabel");
                                 tgLabel.color = ColorUtils.cyvibexColors[CyvibexController.CyvibexColors.TextDefault] * new Vector4(1f, 1f, 1f, teacherModeTg.State==ToggleS.States.On ? 1.0f : 0.55f);
                 tgLabel.TextContainerSize= new Vector2(CyvibexController.ScreenWidth/2 - 2*CyvibexController.padding, 70f);
@@ -230,7 +230,7 @@ namespace Cyvibex.Scenes
                 var collider= tgLabel.gameObj.AddComponent<BoxCollider>();
                 collider.size= new Vector3(tgLabel.TextContainerSize.x, tgLabel.TextContainerSize.y, 1f) / tgLabel.transf.localScale.x;
                 teacherModeTg.SubscribeOnToggling(()=>{
-                    Account.Current.role= teacherModeTg.State==ToggleS.States.On ? Account.Role.teacher : Account.Role.student;
+                    Account.Current.role= teacherModeTg.State==ToggleS.States.On ? Account.Role.teacher : Account.Role.child;
                     tgLabel.color = ColorUtils.cyvibexColors[CyvibexController.CyvibexColors.TextDefault] * new Vector4(1f, 1f, 1f, teacherModeTg.State==ToggleS.States.On ? 1.0f : 0.55f);
                     Settings.PlayerRole= Account.Current.role.ToString();
                 });

@@ -181,7 +181,11 @@ namespace Cyvibex.Models.Results
         {
             Opened,
             FullyViewed,
-            Done
+            Done,
+            // other names the task scripts give the same states (the saved value stays 0, 1 or 2)
+            NotInit = Opened, Unknown = Opened, New = Opened, Default = Opened, NotDone = Opened, OpenedNeverPlayed = Opened, Running = Opened, HalfViewed = Opened,
+            Viewed = FullyViewed, VIEWED = FullyViewed,
+            Completed = Done
         }
 	}
  }

@@ -129,7 +129,7 @@ namespace Cyvibex.Handlers
         private void Init(bool isResultScreen) 
         {
             _isResultScreen = isResultScreen;
-            screenType = isResultScreen ? ScreenType.LessonResult : ScreenType.Lesson;
+            screenType = isResultScreen ? ScreenType.ResultInfo : ScreenType.LessonInfo;
             CyvibexController._LessonScene.infoStr = " L:" + CyvibexController._LessonScene.lesson.number;
             SaveLastTaskId();
 

@@ -504,8 +504,8 @@ namespace Cyvibex.Scenes {
         scenePos.z = 700f;
         transform.localPosition = scenePos;
         HideDifficultySelector ();
-        DiamondScorePanel.Instance.SetVisibilityMode (ScorePanel.VisibilityMode.ShownTransparent);
-        StarScorePanel.Instance.SetVisibilityMode (ScorePanel.VisibilityMode.ShownTransparent);
+        DiamondScorePanel.Instance.SetVisibilityMode (ScorePanel.VISIBLE_ON_NEW_SCORE);
+        StarScorePanel.Instance.SetVisibilityMode (ScorePanel.VISIBLE_ON_NEW_SCORE);
         StarScorePanel.Instance.SetFullHiddenMode (true);
         StarScorePanel.Instance.SetTopBarPosition (true);
         DiamondScorePanel.ButtonScript.IsPaused = true;
@@ -519,8 +519,8 @@ namespace Cyvibex.Scenes {
         timeSinceLastHelper = curTime;
         timeSinceLastTouch = curTime;
 
-        DiamondScorePanel.Instance.SetVisibilityMode (ScorePanel.VisibilityMode.ShownWithContent);
-        StarScorePanel.Instance.SetVisibilityMode (ScorePanel.VisibilityMode.ShownWithContent);
+        DiamondScorePanel.Instance.SetVisibilityMode (ScorePanel.ALWAYS_VISIBLE);
+        StarScorePanel.Instance.SetVisibilityMode (ScorePanel.ALWAYS_VISIBLE);
         DiamondScorePanel.ButtonScript.IsPaused = false;
         StarScorePanel.ButtonScript.IsPaused = false;
 

@@ -104,7 +104,7 @@ namespace Cyvibex.TaskScripts
     {
       task = (TaskCrossword)InitCurrentTask();
       if (task == null) return;
-      isCustomKeyboard = task.keyboardType != CustomKeyboard.KeyboardType.TrueLetters;
+      isCustomKeyboard = task.keyboardType != CustomKeyboard.KeybType.None;
       isZoomMode = task.isZoomMode;
 
       isCustomKeyboard = false;

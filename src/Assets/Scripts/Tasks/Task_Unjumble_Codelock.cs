@@ -138,7 +138,7 @@ namespace Cyvibex.TaskScripts
             int i, j, k, a;
             string[] itemPointsLines = sText.Split(new[] { '\n' }, System.StringSplitOptions.RemoveEmptyEntries);
             char[] split = new[] { ']', '}' };
-            string selectionConnector = task.lineView == Task.LineView.GapFill ? TextUtils.spaceChar.ToString() : string.Empty;
+            string selectionConnector = task.lineView == TaskUnjumble.LineView.Words ? TextUtils.spaceChar.ToString() : string.Empty;
 
             itemPointsCount = itemPointsLines.Length;
             if (itemPointsCount < 4)
@@ -272,7 +272,7 @@ namespace Cyvibex.TaskScripts
             workAreaSize = new Vector2(workAreaSize.x - 1.8f * CyvibexController.padding, workAreaSize.y);
 
             codeLock = CodeLock.Create(areaParent.transform, new Vector3(0, 0, -1.5f), itemPoints, workAreaSize, codeLockTextColor, codeLockFrameColor, task.verticalMode, true);
-            if (task.lineView == Task.LineView.GapFill)
+            if (task.lineView == TaskUnjumble.LineView.Words)
             {
                 codeLock.selectionConnector = selectionConnector;
             }

@@ -18,8 +18,8 @@ namespace Cyvibex.Utils
         public string Verse { get { return verseStr; } }
         public string Refer { get { return referStr; } }
 
-        int ScoreBoardVisibilityMode = DiamondScorePanel.BoardMode.Closed;
-        int StarBoardVisibilityMode = StarScorePanel.BoardMode.Closed;
+        int ScoreBoardVisibilityMode = DiamondScorePanel.NEVER_VISIBLE;
+        int StarBoardVisibilityMode = StarScorePanel.NEVER_VISIBLE;
 
         ScrollArea.TitleProp titleProp;
 
@@ -39,10 +39,10 @@ namespace Cyvibex.Utils
         void Awake()
         {
             ScoreBoardVisibilityMode = DiamondScorePanel.Instance.CurrentVisibilityMode;
-            DiamondScorePanel.Instance.SetVisibilityMode(DiamondScorePanel.BoardMode.Closed);
+            DiamondScorePanel.Instance.SetVisibilityMode(DiamondScorePanel.NEVER_VISIBLE);
 
             StarBoardVisibilityMode = StarScorePanel.Instance.CurrentVisibilityMode;
-            StarScorePanel.Instance.SetVisibilityMode(StarScorePanel.BoardMode.Closed);
+            StarScorePanel.Instance.SetVisibilityMode(StarScorePanel.NEVER_VISIBLE);
         }
 
         public static TextScene CreateCustomArea(string scrollName, Transform parentTrf, Vector3 lpos, Vector2 sizeA, string sTitle = "", bool isPlayButton = false)

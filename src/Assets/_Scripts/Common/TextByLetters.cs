@@ -1349,7 +1349,7 @@ namespace Cyvibex.Common
             color = (verseColor == Color.clear) ? correctLetterColor : verseColor;
             FadeColor(letterObj.GetComponent<tk2dSlicedSprite>(), color);
 
-            if (isSetViewed && taskScript != null && taskScript.CurrStatus == TaskStatus.NA)
+            if (isSetViewed && taskScript != null && taskScript.CurrStatus == Models.Results.TaskResult.Status.Opened)
             {
                 taskScript.SetViewed();
             }

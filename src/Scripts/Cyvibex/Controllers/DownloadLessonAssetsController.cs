@@ -593,7 +593,7 @@ namespace Cyvibex.Controllers
             ctrl.SetStatus(LessonIconController.Status.BeingDownloaded);
       }
 
-      bool avoidZips = lesson.downloadMethod != Lesson.DownloadMethod.zip;
+      bool avoidZips = lesson.downloadMethod != Lesson.DownloadMethod.zips;
       for (retryCount = 0; retryCount < (avoidZips ? 2 : 3); retryCount++) {
         if (shouldRetry)
           Dbg.Log("Download retry #" + retryCount.ToString() + " for lesson #" +

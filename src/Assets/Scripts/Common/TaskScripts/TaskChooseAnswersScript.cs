@@ -388,7 +388,7 @@ namespace Cyvibex.TaskScripts
 
 			var scrollYshift = 0f;
 			// !!! главное !!!
-			if ((task.view == TaskChooseAnswers.View.Normal && isItemsScrollable) || task.view == TaskChooseAnswers.View.Toggle) {
+			if ((task.view == TaskChooseAnswers.View.Default && isItemsScrollable) || task.view == TaskChooseAnswers.View.Toggle) {
 				answerObjects = TaskUtils.CreateTextPanels(oPrefBg, parentArea.transform, parentSize, areaPadding, answerTxts,
 					areasColor, itemsAlignment, 3);
 			} else if (task.view == TaskChooseAnswers.View.Shop ||

@@ -39,7 +39,7 @@ namespace Cyvibex.TaskScripts.Common
 		/// <param name="startScale">The scale that being multiplied</param>
 		/// <param name="isParentAlignUP">True - if parent is aligned with UP</param>
 		/// <returns>Размер нового Scale для каждого объекта</returns>
-		public static float GetObjsScaleToFitArea(Vector2 objSize, int countColumn, int rowCount, Vector2 objsPadding, Rect rectParentArea, float startScale, bool isParentAlignUP)
+		public static float GetObjsScaleToFitArea(Vector2 objSize, int countColumn, int rowCount, Vector2 objsPadding, Rect rectParentArea, float startScale, bool isParentAlignUP = false)
 		{
 			fSumScale = 1;
 			maxHieghtIcon = 0;

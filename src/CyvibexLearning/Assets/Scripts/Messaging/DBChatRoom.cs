@@ -23,6 +23,7 @@ public class DBChatRoom
     {
         Task,
         Private,
-        Public
+        Public,
+        Johnny5
     }
 }

@@ -135,9 +135,9 @@ namespace Cyvibex.TaskBehaviours
 
 		void ShowWebViewDisabled () {
 			MessageBox.Show (
-				"WebView",
 					Localization.Translate("WebView disabled"),
-					MessageBox.Buttons.Defaults.Return,
+				"WebView",
+					0,
 					"",
 					false
 			);

@@ -201,7 +201,8 @@ namespace Cyvibex.Models.Tasks
         {
             Normal = 0,
             Preroll,
-            Postroll
+            Postroll,
+            Vertical
         }
 
         public string[] tags;

@@ -138,7 +138,7 @@ namespace Cyvibex.TaskScripts
             }
 
             // add enableBgMusicCheckBox
-            if (CurrentTask.isCustomized && Features.HasFlag("enableBgMusicCheckBox"))
+            if (task.isCustomized && Features.HasFlag("enableBgMusicCheckBox"))
             {
                 CreateBgMusicCheckBox();
             }

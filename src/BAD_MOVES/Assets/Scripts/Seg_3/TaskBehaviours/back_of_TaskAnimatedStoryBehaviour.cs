@@ -13,7 +13,7 @@ namespace Cyvibex.TaskBehaviours
 			TaskAnimatedStory tas = (TaskAnimatedStory) CurrentTask;
 			String name = "TaskAnimatedStory";
 
-			if (tas.view == TaskAnimatedStory.View.Default) {
+			if (tas.view == TaskAnimatedStory.View.AnimStory) {
 				taskObj = new GameObject(name, typeof(TaskAnimatedStoryScript));
 			} else if (tas.view == TaskAnimatedStory.View.ShareScene) {
 				taskObj = new GameObject();

@@ -14,7 +14,7 @@ namespace Cyvibex.TaskBehaviours
         taskObj = (GameObject)Instantiate(Resources.Load("Prefabs/Tasks/Unjumble/TaskUnjumbleWords"));
         taskObj.name = "TaskUnjumbleWords";
       }
-      else if (tu.view == TaskUnjumble.View.Default)
+      else if (tu.view == TaskUnjumble.View.Letters)
       {
         taskObj = (GameObject)Instantiate(Resources.Load("Prefabs/Tasks/Unjumble/TaskUnjumbleLetters"));
         taskObj.name = "TaskUnjumbleLetters";

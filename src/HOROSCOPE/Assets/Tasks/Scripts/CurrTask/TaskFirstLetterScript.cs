@@ -82,7 +82,7 @@ namespace Cyvibex.TaskScripts
             string toWords = string.Empty;
             for (int i = 0; task.flChars != null && i < task.flChars.Length; i++)
             {
-                if(task.flChars[i].kind == TaskFirstLetter.KindType.LETTER)
+                if(task.flChars[i].kind == Models.TaskParts.FlChar.Kind.Letter)
                     toWords += task.flChars[i].letter;
                 else
                     toWords += "\n";

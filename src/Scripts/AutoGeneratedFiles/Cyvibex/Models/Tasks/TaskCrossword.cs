@@ -43,7 +43,7 @@ namespace Cyvibex.Models.Tasks
                 switch (keyboardTypeStr)
                 {
                     case "system":
-                        keyboardType = CustomKeyboard.KeybType.System;
+                        keyboardType = CustomKeyboard.KeybType.None;
                         break;
                     default:
                         keyboardType = CustomKeyboard.KeybType.ColoredCircle;

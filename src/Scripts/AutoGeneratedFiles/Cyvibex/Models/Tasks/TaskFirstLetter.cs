@@ -41,7 +41,7 @@ namespace Cyvibex.Models.Tasks
             starCount = 0;            
             foreach (var ch in flChars)
             {
-                if (ch.kind == FlChar.Kind.Question)
+                if (ch.kind == FlChar.Kind.Letter)
                 {
                     starCount++;
                 }

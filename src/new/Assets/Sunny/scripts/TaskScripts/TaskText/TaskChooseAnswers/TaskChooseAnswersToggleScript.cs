@@ -137,7 +137,7 @@ namespace Cyvibex.TaskScripts {
     }
 
     protected override void RunAnimOnStart() {
-      if (scroller != null && currStatus == Status.Opened) {
+      if (scroller != null && currStatus == Models.Results.TaskResult.Status.Opened) {
         ScrollAnimOnStart(() => base.RunAnimOnStart());
       } else {
         base.RunAnimOnStart();
@@ -312,7 +312,7 @@ namespace Cyvibex.TaskScripts {
 
     protected void ScrollAnimOnStart(System.Action callback) {
       if (scroller != null) {
-        var sclPos = scroller.Position;
+        Vector3 sclPos = scroller.Position;
         float AnimOnStartHeight = CyvibexController.ScreenHeight / 10f;
         scroller.AnimToPos(new Vector3(sclPos.x, sclPos.y + AnimOnStartHeight, sclPos.z), 0.2f, false, Ease.Linear, () => {
           scroller.AnimToPos(new Vector3(sclPos.x, sclPos.y - CyvibexController.padding, sclPos.z), 0.2f, true, Ease.Linear, () => {
