@@ -139,7 +139,7 @@ namespace Cyvibex.TaskScripts
 
         protected override void RunAnimOnStart()
         {
-            if (scroller != null && currStatus == SolutionStatusType.Unsolved)
+            if (scroller != null && currStatus == Models.Results.TaskResult.Status.Opened)
             {
                 ScrollAnimOnStart(() => base.RunAnimOnStart());
             }

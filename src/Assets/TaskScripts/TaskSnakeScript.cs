@@ -19,6 +19,7 @@ namespace Cyvibex.TaskScripts
     public class TaskSnakeScript : TaskScript
     {
         private TaskChooseAnswers task;
+        enum MouseButton { Left = 0 }
 
         enum Direction
         {
