@@ -1,3 +1,4 @@
+using Cyvibex.Utils;
 using UnityEngine;
 
 namespace Cyvibex.TaskScripts

@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Text;
 using Cyvibex.Common;
+using Cyvibex.Utils;
 using UnityEngine;
 
 namespace Cyvibex.TaskScripts
@@ -209,9 +210,9 @@ namespace Cyvibex.TaskScripts
             Vector2Int[] dirs = selectionMode == SelectionMode.Angled ? angledDirs : straightDirs;
             Vector2Int best = dirs[0];
             float bestDot = float.MinValue;
-            Vector2 v = new Vector2(dx, dy).normalized;
+            float vLen = Mathf.Sqrt(dx * dx + dy * dy);
             foreach (Vector2Int d in dirs) {
-                float dot = Vector2.Dot(v, ((Vector2)d).normalized);
+                float dot = (dx * d.x + dy * d.y) / (vLen * Mathf.Sqrt(d.x * d.x + d.y * d.y));
                 if (dot > bestDot) {
                     bestDot = dot;
                     best = d;

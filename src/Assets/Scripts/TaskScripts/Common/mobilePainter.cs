@@ -106,7 +106,7 @@ namespace Cyvibex.TaskScripts.Common
                     int steps = Mathf.Max(1, Mathf.CeilToInt(dist / Mathf.Max(1f, brushSize * 0.5f)));
                     for (int s = 1; s <= steps; s++)
                     {
-                        PaintAt(Vector2.Lerp(lastPixel, px, (float)s / steps), false);
+                        PaintAt(lastPixel + (px - lastPixel) * ((float)s / steps), false);
                     }
                     lastPixel = px;
                 }
