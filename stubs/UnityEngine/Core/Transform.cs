@@ -128,7 +128,13 @@ namespace UnityEngine
 
 		public void Translate(float x, float y, float z)
 		{
-			position = position + TransformDirection(new Vector3(x, y, z));
+			Translate(x, y, z, Space.Self);
+		}
+
+		public void Translate(float x, float y, float z, Space relativeTo)
+		{
+			Vector3 move = new Vector3(x, y, z);
+			position = position + (relativeTo == Space.Self ? TransformDirection(move) : move);
 		}
 
 		public void Rotate(float xAngle, float yAngle, float zAngle)
