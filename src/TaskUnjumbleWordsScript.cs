@@ -63,7 +63,7 @@ namespace Cyvibex.TaskScripts
             if (task == null) return;
 
             if (!string.IsNullOrEmpty(task.text)) sText = task.text; else Debug.LogWarning("No text!");
-            TaskView tView = task.view;
+            TaskUnjumble.View tView = task.view;
 
             unjumObj = (GameObject)Resources.Load("Prefabs/Tasks/Common/prefUnjumble");
             unjum1Obj = (GameObject)Resources.Load("Prefabs/Tasks/Common/prefUnjumble1");

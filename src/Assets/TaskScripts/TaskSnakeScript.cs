@@ -20,6 +20,7 @@ namespace Cyvibex.TaskScripts
     {
         private TaskChooseAnswers task;
         enum MouseButton { Left = 0 }
+        private const Ease ANIM_APP = Ease.OutBack; // letters and bombs pop up on the grid
 
         enum Direction
         {

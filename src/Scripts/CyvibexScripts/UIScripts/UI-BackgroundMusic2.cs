@@ -81,7 +81,7 @@ namespace Cyvibex.TaskScripts {
 
 
             if (CyvibexController.backgroundAudio.audioSource != null) {
-                Common.Settings.BackgroundAudioTime = CyvibexController.backgroundAudio.audioSource.time;
+                Cyvibex.Common.Settings.BackgroundAudioTime = CyvibexController.backgroundAudio.audioSource.time;
             }
 
 			if(!isStory) {
@@ -106,7 +106,7 @@ namespace Cyvibex.TaskScripts {
 			CyvibexController.backgrdMusicController.SubscribeOnPlayStreamEvents(null, null, null, null, null, null, null, null);
 
 			if(isStory) {
-				Common.Settings.MusicOn = musicBtnOnLastState;
+				Cyvibex.Common.Settings.MusicOn = musicBtnOnLastState;
 				_StopAudio();
 			}
 			else {
@@ -123,12 +123,12 @@ namespace Cyvibex.TaskScripts {
 					
 				if(!CyvibexController.backgroundAudio.audioSource.isPlaying) {
 						if(musicTime>0) {
-							Common.Settings.BackgroundAudioTime = musicTime;
+							Cyvibex.Common.Settings.BackgroundAudioTime = musicTime;
 						}
 					forceStopAudio = true; 
 				} else if(playedMediaIdx>-1 && !mediaList[playedMediaIdx].isPurchased) {
 					// restore <MusicOn> state
-					Common.Settings.MusicOn = musicBtnOnLastState;
+					Cyvibex.Common.Settings.MusicOn = musicBtnOnLastState;
 				}
 				if(forceStopAudio) {
 					_StopAudio();
@@ -598,7 +598,7 @@ namespace Cyvibex.TaskScripts {
 					}
 				}
 				
-				if(!Common.Settings.MusicOn) {
+				if(!Cyvibex.Common.Settings.MusicOn) {
 					forceMusicOn = true;
 					forcePlay = true;
 				}

@@ -9,7 +9,6 @@ using System.Linq;
 using UnityEngine;
 using static Cyvibex.IO.Storage;
 using static Cyvibex.Utils.ColorUtils;
-using static Cyvibex.Utils.TouchDetector;
 
 
 namespace Cyvibex.Handlers
@@ -50,6 +49,8 @@ namespace Cyvibex.Handlers
     private string lastFrom = "";
     private bool chooseMode = false;
     private SunSprite[] _chooseItems = null;
+    private const float mz = -1f;   // messages, in front of the scroll content
+    private const float ubmz = -1f; // date bubbles, on the messages' plane
 
     private static readonly Color[] membersColors = {
       HexToColor("EBA80A"),

@@ -282,7 +282,7 @@ namespace Cyvibex.Handlers
             float yPos = 0;
             if (enable && chooseItems != null)
             {
-                if (shuffle) ShuffleArray(chooseItems);
+                if (shuffle) chooseItems.ShuffleArray();
 
                 int itemsCount = chooseItems.Length;
                 bool centerFirstIcon = false;

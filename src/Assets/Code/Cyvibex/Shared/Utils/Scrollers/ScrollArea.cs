@@ -10,6 +10,7 @@ namespace Cyvibex.Utils
     public class ScrollArea : CyvibexController
     {
         float audioButtonHeight = 40;
+        protected static readonly float baseZ = 0f;   // z the parts of a scroll area are placed from (toward the camera is negative)
 
         string titleStr = string.Empty;
         float titleWidth;
