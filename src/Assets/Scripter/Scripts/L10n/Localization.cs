@@ -715,6 +715,7 @@ namespace Cyvibex.L10n {
             availableLangShortCodes = showLangs[1].ToArray();
             availableLangFullCodes = showLangsFull[1].ToArray();
             localizedLocalesNames = showNames[1].ToArray();
+            if (availableLangShortCodes.Length > 0) { DefaultLanguage = availableLangShortCodes[0]; DefaultLanguageFullCode = availableLangFullCodes[0]; }
 
             availableDevLangShortCodes = showLangs[2].ToArray();
             availableDevLangFullCodes = showLangsFull[2].ToArray();
