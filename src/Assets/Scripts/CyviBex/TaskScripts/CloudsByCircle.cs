@@ -27,6 +27,11 @@ namespace Cyvibex.TaskScripts
         private bool isDragging;
         private bool buttonHit;
         private ItemAnim itemAnimSel;
+        private Action<string> OnCloudDownEvent;
+        private Action<int> OnCloudUpEvent;
+
+        public void SubscribeOnOnCloudDownEvent(Action<string> callback) { OnCloudDownEvent = callback; }
+        public void SubscribeOnOnCloudUpEvent(Action<int> callback) { OnCloudUpEvent = callback; }
 
         void Start()
         {
@@ -260,7 +265,7 @@ namespace Cyvibex.TaskScripts
                         if (_choiceSingle)
                         {
                             string cloudText = _isCarousel3D ? hit.collider.GetComponent<ItemAnim>().text : "\n- " + hit.collider.GetComponent<ItemAnim>().text;
-                            GetComponent<TaskChooseAnswersCarouselScript>().OnCloudDown(cloudText);
+                            if (OnCloudDownEvent != null) OnCloudDownEvent(cloudText);
                         }
                     }
                 }
@@ -317,7 +322,7 @@ namespace Cyvibex.TaskScripts
                 if (buttonHit)
                 {
                     buttonHit = false;
-                    GetComponent<TaskChooseAnswersCarouselScript>().OnCloudUp(itemAnimSel.idMark);
+                    if (OnCloudUpEvent != null) OnCloudUpEvent(itemAnimSel.idMark);
                 }
             }
             if (InputS.GetMouseButton(0))

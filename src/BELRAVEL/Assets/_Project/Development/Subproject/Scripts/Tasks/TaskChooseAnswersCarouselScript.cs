@@ -16,7 +16,7 @@ namespace Cyvibex.TaskScripts
         private string bubbleTitle = "No bubbleText found";
         private GameObject clouds;
         private GameObject oAnswerBubbleUI;
-        private CarouselController cloudsByCircle;
+        private CloudsByCircle cloudsByCircle;
         private Vector2 workAreaSize;
         private float _itemHeight;
 
@@ -100,7 +100,7 @@ namespace Cyvibex.TaskScripts
                 });
             if (cloudsByCircle == null)
             {
-                Quit(debugErrMsg);
+                Quit(carouselHelper.debugErrMsg);
                 return;
             }
             cloudsByCircle.SubscribeOnOnCloudDownEvent(OnCloudDown);
@@ -111,7 +111,7 @@ namespace Cyvibex.TaskScripts
 
         protected override void UpdateThis()
         {
-            isCanAnimHelper = cloudsByCircle.UpdateCarousel(posMouse, posDrag);
+            isCanAnimHelper = cloudsByCircle.UpdateAnswers(posMouse, posDrag);
             OnUpdateThis();
         }
 
