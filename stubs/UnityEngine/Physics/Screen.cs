@@ -27,6 +27,15 @@ namespace UnityEngine
 
 		public static bool fullScreen { get; set; } = true;
 
+		// SleepTimeout.NeverSleep or SystemSetting, kept
+		public static int sleepTimeout { get; set; } = SleepTimeout.SystemSetting;
+
+		// the whole screen: the stand-in's device has no notch
+		public static Rect safeArea
+		{
+			get { return new Rect(0f, 0f, width, height); }
+		}
+
 		public static void SetResolution(int width, int height, bool fullscreen)
 		{
 			s_Width = width;
@@ -131,5 +140,11 @@ namespace UnityEngine
 			this.width = width;
 			this.height = height;
 		}
+	}
+
+	public static class SleepTimeout
+	{
+		public const int NeverSleep = -1;
+		public const int SystemSetting = -2;
 	}
 }
