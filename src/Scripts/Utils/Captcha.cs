@@ -3,6 +3,7 @@ using DG.Tweening;
 using Cyvibex.Common;
 using Cyvibex.Handlers;
 using Cyvibex.L10n;
+using Cyvibex.TaskScripts.Common;
 using Cyvibex.Utils;
 using UnityEngine;
 

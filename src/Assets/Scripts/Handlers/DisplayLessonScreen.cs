@@ -12,6 +12,7 @@ namespace Cyvibex.Handlers
     using Cyvibex.TaskScripts;
     using Cyvibex.TaskScripts.Common;
     using Cyvibex.Utils;
+    using Cyvibex.Utils.Configs;
     using Cyvibex.IO;
     using DG.Tweening;
 
@@ -129,7 +130,7 @@ namespace Cyvibex.Handlers
         private void Init(bool isResultScreen) 
         {
             _isResultScreen = isResultScreen;
-            screenType = isResultScreen ? ScreenType.LessonResult : ScreenType.Lesson;
+            screenType = isResultScreen ? ScreenType.ResultInfo : ScreenType.LessonInfo;
             CyvibexController._LessonScene.infoStr = " L:" + CyvibexController._LessonScene.lesson.number;
             SaveLastTaskId();
 

@@ -1349,7 +1349,7 @@ namespace Cyvibex.Common
             color = (verseColor == Color.clear) ? correctLetterColor : verseColor;
             FadeColor(letterObj.GetComponent<tk2dSlicedSprite>(), color);
 
-            if (isSetViewed && taskScript != null && taskScript.CurrStatus == TaskStatus.NA)
+            if (isSetViewed && taskScript != null && taskScript.CurrStatus == Models.Results.TaskResult.Status.Opened)
             {
                 taskScript.SetViewed();
             }
@@ -1530,7 +1530,7 @@ namespace Cyvibex.Common
         /// </summary>
         /// <returns>The next letter.</returns>
         /// <param name="currLetIndex">Curr let index.</param>
-        public ItemAnim SelectNextLetter(int currLetIndex)
+        public ItemAnim SelectNextLetter(int currLetIndex = -1)
         {
             int idx = GetNextLetterIdx(currLetIndex);
             if (idx > -1)

@@ -643,7 +643,7 @@ namespace Cyvibex.Scenes
 
 		public static void OnToggleAutoTestCheckBox(bool isCheck) {
 			if ((!Settings.AutoTest && isCheck) || !isCheck) {
-				AutoTest.SwitchAutoTest(isCheck);
+				Utils.AutoTest.SwitchAutoTest(isCheck);
 			}
 			Dbg.LogDebug("OnToggleAutoTestCheckBox = " + isCheck, Color.green);
 		}
@@ -891,7 +891,7 @@ namespace Cyvibex.Scenes
 			switch (buttonId)
 			{
 				case 0:
-					AutoTest.SendCurrentAutoTestReport(AutoTest.isAllLangTested());
+					Utils.AutoTest.SendCurrentAutoTestReport(Utils.AutoTest.isAllLangTested());
 					break;
 				case 1:
 					break;
@@ -989,7 +989,7 @@ namespace Cyvibex.Scenes
 			RefreshSwServBtns();
 			DialogM.UnSubscribeToButtonClick();
 			CyvibexController.mainScript.TryToUpdateLessonsJson(true, true, 0, ss => {
-				if ((int)AppConfig.flavor == (int)Flavor.Us) {
+				if ((int)AppConfig.flavor == (int)AppConfig.Flavor.Us) {
 					StartCoroutine(CyvibexController.mainScript.GetLanguagesJsonIe());
 				}
 			});

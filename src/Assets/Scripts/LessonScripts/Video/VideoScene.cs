@@ -8,8 +8,8 @@ using UnityEngine.UI;
 using Cyvibex.Controllers;
 using Cyvibex.Handlers;
 using Cyvibex.IO;
+using Cyvibex.TaskScripts;
 
-using static Cyvibex.Utils.Utils;
 using static Cyvibex.Utils.ColorUtils;
 using static Cyvibex.TaskScripts.Common.TaskUtils;
 

@@ -12,7 +12,6 @@ using Cyvibex.Common;
 using Cyvibex.Models.TaskParts;
 using Cyvibex.IO;
 
-using static Cyvibex.Utils.Utils;
 using static Cyvibex.TaskScripts.Common.TaskUtils;
 
 namespace Cyvibex.TaskScripts
@@ -138,7 +137,7 @@ namespace Cyvibex.TaskScripts
             }
 
             // add enableBgMusicCheckBox
-            if (CurrentTask.isCustomized && Features.HasFlag("enableBgMusicCheckBox"))
+            if (task.isCustomized && Features.HasFlag("enableBgMusicCheckBox"))
             {
                 CreateBgMusicCheckBox();
             }
