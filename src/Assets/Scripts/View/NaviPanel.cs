@@ -257,7 +257,7 @@ public class NaviPanel : DraggablePanel
             // We are going to move to the next task
             if (gotoTaskFromThumb && taskIdx != currTaskIdx)
             {
-                CyvibexController._LessonNavigation.GoToTask((int)taskIdx, navigationLocked: true, fastwise: false, transition: CyvibexController.TransitionMode.Norm, usePanel: true);                
+                CyvibexController._LessonNavigation.GoToTask((int)taskIdx, true, false, CyvibexController.TransitionMode.Norm, true);                
                 willBackAnim = false;
             }
         }
@@ -727,7 +727,7 @@ public class NaviPanel : DraggablePanel
 					Vector3 buttonPos = new Vector3();
 					CyvibexController.ButtonTypes buttonType = Application.platform == RuntimePlatform.Android ? CyvibexController.ButtonTypes.Share : CyvibexController.ButtonTypes.ShareForiOS;
 					shareButtonScript = ButtonS_UI.CreateButtonS(transform, buttonPos, buttonType,CyvibexController.ButtonColors.Red);
-					ButtonS_UI.ButtonType buttonShareType = ButtonS_UI.buttonTypes[buttonType];
+					ButtonS_UI.Button_Type buttonShareType = ButtonS_UI.buttonTypes[buttonType];
 					buttonPos = new Vector3(125, 309f, -CyvibexController.padding);
 					shareButtonScript.transform.localPosition = buttonPos;
 					DoPingPongShareButton(true);
