@@ -46,11 +46,19 @@ namespace Cyvibex.Handlers
 
         public virtual void ShowPanel(float duration = 0.5f)
         {
+            if (State == StateOfShow.Shown && transform.localPosition == shownPos)
+            {
+                return;
+            }
             AnimToShowPanel(duration, false);
         }
 
         public virtual void HidePanel(float duration = 0.5f)
         {
+            if (State == StateOfShow.Hidden && transform.localPosition == hiddenPos)
+            {
+                return;
+            }
             AnimToHidePanel(duration);
         }
 
