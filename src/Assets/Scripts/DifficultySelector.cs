@@ -500,7 +500,7 @@ namespace Cyvibex.Scenes
                 // Close x button
                 btnSize = new Vector2(40, 40);
                 ButtonS_UI closeBtn = ButtonS_UI.CreateButtonS(infoBubble.transform, new Vector3(infoBubbleSize.x/2 - CyvibexController.padding, -CyvibexController.padding, -3), ButtonTypes.Close, btnSize, ButtonColors.Blue, "", 0, 45);
-                closeBtn.SubscribeOnButtonClick(delegate { DestroyBubble(); });
+                closeBtn.SubscribeOnButtonClick(delegate (string s) { DestroyBubble(); });
 
                 // Confirm Ok/select button
                 btnSize = new Vector2(170, 40);

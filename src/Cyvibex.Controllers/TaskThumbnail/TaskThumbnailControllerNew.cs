@@ -30,7 +30,7 @@ namespace Cyvibex.Controllers {
 			if(!isFirstScreenThumbnail && !isResultThumbnail) {
 				var shiftV= new Vector3(baseSpriteSize.x/2f - CyvibexController.padding, -baseSpriteSize.y * .05f, -1f);
 				statusBtnScript		= ButtonS_UI.CreateButtonS(baseSprite.transform, shiftV, ButtonTypes.Replay, new Vector2(50, 50), ButtonColors.Blue);
-				statusBtnScript.SubscribeOnButtonClick((_)=>OnReplayClick());
+				statusBtnScript.SubscribeOnButtonClick((string _)=>OnReplayClick());
 				statusBtnScript.ButtonSprite.color	= ColorUtils.cyvibexColors[CyvibexColors.Brown];
 			}
 

@@ -77,7 +77,7 @@ namespace Cyvibex.Scenes
             c1.center= new Vector2(0f, 0f);
 
             soundBtn= ButtonS_UI.CreateButtonS(scrollAreaTrf, new Vector3(-buttonPos.x, buttonPos.y, -1f), CyvibexController.ButtonTypes.SoundOn, buttonSize);
-            soundBtn.SubscribeOnButtonClick( id=> { soundOn= !soundOn; Settings.SoundOn= soundOn; UpdateButtons(); } );
+            soundBtn.SubscribeOnButtonClick( (int id)=> { soundOn= !soundOn; Settings.SoundOn= soundOn; UpdateButtons(); } );
 
             soundTextMesh= UTextCreate.CreateUiTextGO(scrollAreaTrf.gameObject, "SoundLabel");
             soundTextMesh.color= ColorUtils.cyvibexColors[CyvibexController.CyvibexColors.TextDefault];
@@ -248,7 +248,7 @@ namespace Cyvibex.Scenes
             }
 
             var naviButt= ButtonS_UI.CreateButtonS(scrollAreaTrf, new Vector3(naviBtnPosX - 2f*CyvibexController.padding, naviBtnPosY, -CyvibexController.padding), CyvibexController.ButtonTypes.Settings, Vector2.zero, CyvibexController.ButtonColors.Yellow);
-            naviButt.SubscribeOnButtonClick(id=> { CyvibexController.LoadSettings(); } );
+            naviButt.SubscribeOnButtonClick((int id)=> { CyvibexController.LoadSettings(); } );
 
             EnableSysSceneButtons();
 

@@ -105,7 +105,7 @@ namespace Cyvibex.TaskScripts
             txt = L10n.Localization.Translate("Start");
             startBtn = ButtonS_UI.CreateButtonS(workArea2.oArea.transform, btnPos, CyvibexController.ButtonTypes.NoIcon, btnSize, CyvibexController.ButtonColors.Blue, txt, 4, 45);
             startBtn.DoPingPong(PERCENT_WIDTH_TO_MOVE_IN);
-            startBtn.SubscribeOnButtonClick((id) => { LoadGame(); });
+            startBtn.SubscribeOnButtonClick((int id) => { LoadGame(); });
             var btnUpperPosY = btnDownPosY + btnSize.y / 2;
             var gameImage = task.GetFileByKey(TaskDummy.FileTypes.image, "game_image");
             if (!string.IsNullOrEmpty(gameImage))

@@ -78,7 +78,7 @@ namespace Cyvibex.Utils
                 ButtonTypes.NoIcon, new Vector2(buttonWidth, buttonHeight), ButtonColors.Blue, Localization.Translate(SomethingElseKey));
             somethingElseButton.SetNotScaleOnClick = true;
             somethingElseButton.name = SomethingElseKey;
-            somethingElseButton.SubscribeOnButtonClick(s =>
+            somethingElseButton.SubscribeOnButtonClick((string s) =>
             {
                 if (!InputDialog.isInstance)
                 {
@@ -99,7 +99,7 @@ namespace Cyvibex.Utils
             var closeButton = ButtonS_UI.CreateButtonS(_bugReportPanel.transform, new Vector3(_bugReportPanel.Size.x / 2f - 2 * padding, _bugReportPanel.Size.y / 2f - padding / 2f, -1), 
                 ButtonTypes.Close, ButtonColors.Red, "", 10);
             closeButton.BorderColor = ColorUtils.cyvibexColors[CyvibexColors.ShadeWhite];
-            closeButton.SubscribeOnButtonClick(n =>
+            closeButton.SubscribeOnButtonClick((string n) =>
             {
                 _instance.onClose?.Invoke();
                 _instance.DestroyInstance();
@@ -108,7 +108,7 @@ namespace Cyvibex.Utils
             //add cancel button
             var cancelButton = ButtonS_UI.CreateButtonS(_bugReportPanel.transform, new Vector3(0, shiftY, -1),
                 ButtonTypes.NoIcon, new Vector2(buttonWidth, buttonHeight), ButtonColors.Red, Localization.Translate("Cancel"));
-            cancelButton.SubscribeOnButtonClick(n =>
+            cancelButton.SubscribeOnButtonClick((string n) =>
             {
                 _instance.onClose?.Invoke();
                 _instance.DestroyInstance();

@@ -91,7 +91,7 @@ namespace Cyvibex.Utils
 
             // Create ButtonBack
             buttonBack = ButtonS_UI.CreateButtonS(_tr, new Vector3(size.x / 2 - 10, size.y / 2 - 10, -padding * 2), ButtonTypes.Close, ButtonColors.Red, "");
-            buttonBack.SubscribeOnButtonClick(n =>
+            buttonBack.SubscribeOnButtonClick((string n) =>
             {
                 callbackBack?.Invoke();
                 HideAndDestroy();
@@ -102,7 +102,7 @@ namespace Cyvibex.Utils
             Vector2 okSize =  new Vector2 (0.7f * size.x, 57);
             float okPosY = -size.y / 2 + okSize.y / 2 + padding * 2;
             buttonOk = ButtonS_UI.CreateButtonS(_tr, new Vector3(0, okPosY, -padding * 2), ButtonTypes.NoIcon, okSize, ButtonColors.Blue, buttonOkText, 0, 45);
-            buttonOk.SubscribeOnButtonClick(n =>
+            buttonOk.SubscribeOnButtonClick((string n) =>
             {
 				bool success = userAnswerTxt == answerTxt;
 				if (success)

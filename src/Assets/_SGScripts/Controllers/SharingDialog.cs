@@ -97,19 +97,19 @@ namespace Cyvibex.Handlers {
             shareMeButtonScpt = ButtonS_UI.CreateButtonS(mainPanel.transform,
                 new Vector3(-dialogSize.x / 4, -dialogSize.y / 2 + padding * 2 + buttonSize.y / 2, -padding / 5),
                 btnType);
-            shareMeButtonScpt.SubscribeOnButtonClick(index => {if (OnShareFile != null) OnShareFile(); });
+            shareMeButtonScpt.SubscribeOnButtonClick((int index) => {if (OnShareFile != null) OnShareFile(); });
 
             // Button: sendFile
             sendMeButtonScpt = ButtonS_UI.CreateButtonS(mainPanel.transform,
                             new Vector3(dialogSize.x / 4, -dialogSize.y / 2 + padding * 2 + buttonSize.y / 2, -padding / 5),
                             shareFromShopMode ? CyvibexController.ButtonTypes.SendFile : CyvibexController.ButtonTypes.Upload);
-            sendMeButtonScpt.SubscribeOnButtonClick(index => { if (OnSendFile != null) OnSendFile(); });
+            sendMeButtonScpt.SubscribeOnButtonClick((int index) => { if (OnSendFile != null) OnSendFile(); });
 
             // Button: closeButtonScpt
             closeButtonScpt = ButtonS_UI.CreateButtonS(mainPanel.transform,
                             new Vector3(dialogSize.x / 2 - 6, dialogSize.y / 2 - 6, -padding / 5),
                             CyvibexController.ButtonTypes.Close, CyvibexController.ButtonColors.Blue);
-            closeButtonScpt.SubscribeOnButtonClick(index => { ShowPanel(false, true); });
+            closeButtonScpt.SubscribeOnButtonClick((int index) => { ShowPanel(false, true); });
 
             // Texts
             // FileList (ShareMe)

@@ -81,7 +81,7 @@ public class ClearAssets : CyvibexController {
             ButtonTypes.NoIcon, ButtonSize, ButtonColors.Blue, offload + ConvertToMB(total), 0, 45);
         btnAll.transform.localScale = nearZeroVector;
         btnAll.Id = 0;
-        btnAll.SubscribeOnButtonClick(n => {
+        btnAll.SubscribeOnButtonClick((string n) => {
             progressCor = StartCoroutine(Lesson.ClearAllLessonsAssetsIE((p) => {
                 total = Lesson.GetAllLessonsSizeFromDict(false);
                 completed = Lesson.GetAllLessonsSizeFromDict(true);
@@ -112,7 +112,7 @@ public class ClearAssets : CyvibexController {
             ButtonTypes.NoIcon, ButtonSize, ButtonColors.Blue, offload + ConvertToMB(completed), 0, 45);
         btnCompleted.transform.localScale = nearZeroVector;
         btnCompleted.Id = 1;
-        btnCompleted.SubscribeOnButtonClick(n => {
+        btnCompleted.SubscribeOnButtonClick((string n) => {
             progressCor = StartCoroutine(Lesson.ClearAllLessonsAssetsIE((p) => {
                 total = Lesson.GetAllLessonsSizeFromDict(false);
                 completed = Lesson.GetAllLessonsSizeFromDict(true);
@@ -152,7 +152,7 @@ public class ClearAssets : CyvibexController {
         var closeBtn = ButtonS_UI.CreateButtonS(panel.transform, new Vector3(panelSize.x / 2 - padding, 0 - padding, -1),
             ButtonTypes.Close, ButtonColors.Blue, "");
         closeBtn.transform.localScale = nearZeroVector;
-        closeBtn.SubscribeOnButtonClick(n => {
+        closeBtn.SubscribeOnButtonClick((string n) => {
             if (progressCor != null) StopCoroutine(progressCor);
             Settings.SetFlag("clear_cache_auto", tog.State == ToggleS.States.On);
             panel.transform.DOLocalMoveY(hiddenPos.y, .3f).OnComplete(() => Destroy(panel.gameObject));

@@ -46,7 +46,7 @@ namespace Cyvibex
             var dist = Math.Abs(initPosX * 2) / (iconsNumber - 1);
             Vector3 naviPos = new Vector3(0, -CyvibexController.GetNaviBarHeight() / 2 - CyvibexController.padding / 6, -1);
             naviPos.x = initPosX;
-            ButtonS_UI.CreateButtonS(naviArea.transform, naviPos, CyvibexController.ButtonTypes.Backward, btnSize).SubscribeOnButtonClick((name) =>
+            ButtonS_UI.CreateButtonS(naviArea.transform, naviPos, CyvibexController.ButtonTypes.Backward, btnSize).SubscribeOnButtonClick((string name) =>
             {
                 GoBack();
             });

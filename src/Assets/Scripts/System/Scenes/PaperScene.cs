@@ -734,14 +734,14 @@ namespace Cyvibex.Scenes
                             new Vector2(300, 60), CyvibexController.ButtonColors.Blue, yesTxt, 0, 45);
                         yesBtn.gameObject.name = ("YesButton");
                         response = "accepted";
-                        yesBtn.SubscribeOnButtonClick((idx)=> { if (Features.HasFlag("okToPaperCaptcha")) ShowCaptcha();  else OnInputDialogOkButtonClick(); });
+                        yesBtn.SubscribeOnButtonClick((int idx)=> { if (Features.HasFlag("okToPaperCaptcha")) ShowCaptcha();  else OnInputDialogOkButtonClick(); });
                     }
                     if (laterBtn == null)
                     {
                         laterBtn = ButtonS_UI.CreateButtonS(slide[4].transform, new Vector3(0f, -110, -10), CyvibexController.ButtonTypes.NoIcon,
                             new Vector2(300, 60), CyvibexController.ButtonColors.Blue, laterTxt, 0, 45);
                         laterBtn.gameObject.name = ("LaterButton");
-                        laterBtn.SubscribeOnButtonClick((idx) =>
+                        laterBtn.SubscribeOnButtonClick((int idx) =>
                         {
                             StopAllCoroutines();
                             ClearState();

@@ -463,7 +463,7 @@ namespace Cyvibex.Controllers
                     ButtonTypes.Replay, btnSz, ButtonColors.Blue, "", 0, 45);
                 replayBtn.ButtonSprite.color = ColorUtils.cyvibexColors[CyvibexColors.White];
                 replayBtn.IconSprite.color = ColorUtils.cyvibexColors[CyvibexColors.Black];
-				replayBtn.SubscribeOnButtonClick((n) => {
+				replayBtn.SubscribeOnButtonClick((string n) => {
                     if (OnReplayClick != null)
                     {
 						OnReplayClick(this.iconIdx);
@@ -478,7 +478,7 @@ namespace Cyvibex.Controllers
 				rewindUpBtn.GetComponent<BoxCollider>().size *= 1.3f;
 				rewindUpBtn.GetComponent<BoxCollider>().size += new Vector3(20, 20, 0);
 				rewindUpBtn.GetComponent<BoxCollider>().center = new Vector3(10, 0, 0);
-				rewindUpBtn.SubscribeOnButtonClick((n) => {
+				rewindUpBtn.SubscribeOnButtonClick((string n) => {
                     if (OnRewindUpClick != null)
                     {
 						OnRewindUpClick(this.iconIdx);
@@ -493,7 +493,7 @@ namespace Cyvibex.Controllers
 				rewindDownBtn.GetComponent<BoxCollider>().size *= 1.3f;
 				rewindDownBtn.GetComponent<BoxCollider>().size += new Vector3(0, 20, 0);
 				rewindDownBtn.IconSprite.FlipX = true;
-				rewindDownBtn.SubscribeOnButtonClick((n) => {
+				rewindDownBtn.SubscribeOnButtonClick((string n) => {
                     if (OnRewindDownClick != null)
                     {
 						OnRewindDownClick(this.iconIdx);
