@@ -96,13 +96,13 @@ namespace Cyvibex.Handlers {
             // Button: shareMe
             shareMeButtonScpt = ButtonS_UI.CreateButtonS(mainPanel.transform,
                 new Vector3(-dialogSize.x / 4, -dialogSize.y / 2 + padding * 2 + buttonSize.y / 2, -padding / 5),
-                btnType);
+                btnType, CyvibexController.ButtonColors.Blue);
             shareMeButtonScpt.SubscribeOnButtonClick((int index) => {if (OnShareFile != null) OnShareFile(); });
 
             // Button: sendFile
             sendMeButtonScpt = ButtonS_UI.CreateButtonS(mainPanel.transform,
                             new Vector3(dialogSize.x / 4, -dialogSize.y / 2 + padding * 2 + buttonSize.y / 2, -padding / 5),
-                            shareFromShopMode ? CyvibexController.ButtonTypes.SendFile : CyvibexController.ButtonTypes.Upload);
+                            shareFromShopMode ? CyvibexController.ButtonTypes.SendFile : CyvibexController.ButtonTypes.Upload, CyvibexController.ButtonColors.Blue);
             sendMeButtonScpt.SubscribeOnButtonClick((int index) => { if (OnSendFile != null) OnSendFile(); });
 
             // Button: closeButtonScpt
