@@ -390,9 +390,8 @@ public class TaskUnjumbleJigsawScript : TaskScript
 			Destroy(oWorkArea2.GetComponent<BoxCollider>());
 			scroller = scrollerObj.AddComponent<ScrollingHelper>();
 			scroller.SetScrollController(CyvibexController.DirectionMode.Horizontal,
-							size: scrollAreaSize,
-							isBlurred: false, loopScrolling: false,
-							stepAmount: CyvibexController.ScreenWidth / 4f);
+							viewSize: scrollAreaSize,
+							isSetMasks: false);
 				
 			scroller.DoCheckIsScrollArea = false;
 			scrollerInit = true;

@@ -171,7 +171,7 @@ namespace Cyvibex.Utils
 
             scroller
                 = scrollingHelper
-                    .SetScrollController(DirectionMode.Vertical, viewSize, true, true, contentExt, parent: parent, isBotProtect: isBotProtect, isTopProtect: isTopProtect);
+                    .SetScrollController(DirectionMode.Vertical, viewSize, true, true, contentExt, parentBaseTrf: parent, isBotProtect: isBotProtect, isTopProtect: isTopProtect);
 
             viewHeight = viewSize.y;
         }
@@ -215,7 +215,7 @@ namespace Cyvibex.Utils
         {
             Vector3 pos = new Vector3(titleWidth / 2 + audioButtonHeight / 2 + padding / 2, size.y / 2 - 30, -2);
             var play_button = ButtonS_UI.CreateButtonS(_trf, pos, ButtonTypes.Play,
-                                                        new Vector2(audioButtonHeight, audioButtonHeight), ButtonColors.Blue, "", 0, fontSize: 45);
+                                                        new Vector2(audioButtonHeight, audioButtonHeight), ButtonColors.Blue, "", 0, fontMaxSize: 45);
 
             return play_button;
         }
@@ -223,7 +223,7 @@ namespace Cyvibex.Utils
         Cyvibex.Handlers.ButtonS_UI AddBackButton()
         {
             var backBtn = ButtonS_UI.CreateButtonS(_trf, new Vector3(-naviBtnPosX + padding / 12, naviBtnPosY, -20), ButtonTypes.Backward,
-                buttonSize, ButtonColors.Red, "", 0, fontSize: 45);
+                buttonSize, ButtonColors.Red, "", 0, fontMaxSize: 45);
             backBtn.SubscribeOnButtonClick(OnBackBtnClick);
             return backBtn;
         }
@@ -235,7 +235,7 @@ namespace Cyvibex.Utils
         Cyvibex.Handlers.ButtonS_UI AddHomeButton()
         {
             var homeBtn = ButtonS_UI.CreateButtonS(_trf, new Vector3(0, naviBtnPosY, -padding), ButtonTypes.Home,
-                                  buttonSize, ButtonColors.Red, "", 0, fontSize: 45);
+                                  buttonSize, ButtonColors.Red, "", 0, fontMaxSize: 45);
 
             homeBtn.name = "Home";
 
@@ -263,7 +263,7 @@ namespace Cyvibex.Utils
             pos.x = this.size.x/2f - 2*padding - size.x/2;
             pos.y = -this.size.y/2 + 2*padding + size.y/2;
             pos.z = -5;
-            var btn = ButtonS_UI.CreateButtonS(transform, pos, ButtonTypes.NoIcon, size, ButtonColors.Blue, Localization.Translate("AboutLessonsButton"), fontSize: 45);
+            var btn = ButtonS_UI.CreateButtonS(transform, pos, ButtonTypes.NoIcon, size, ButtonColors.Blue, Localization.Translate("AboutLessonsButton"), fontMaxSize: 45);
             return btn;
         }
 
@@ -290,7 +290,7 @@ namespace Cyvibex.Utils
 
             var annotationBtn = ButtonS_UI.CreateButtonS(scrollAreaTrf, lpos, btnType,
                                                          btnWithLabelSize, btnColor,
-                                                         Localization.Translate(keyForLocalization), fontSize: 45);
+                                                         Localization.Translate(keyForLocalization), fontMaxSize: 45);
 
             var textScpt = annotationBtn.gameObject.GetComponentInChildren<ISunText>();
             annotationBtn.name = btnType.ToString();
