@@ -605,14 +605,14 @@ namespace Cyvibex.TaskScripts
                     int[] idxs;
                     if (findWordsLetterGrid.Exist(questions[qi].answerWord, out idxs)) {
                         firstLettersIdxs[qi] = idxs[0];
-                        findWordsLetterGrid.LetterGrid[idxs[0]].GetComponentInChildren<ISunText>().DoColor(showColor);
+                        findWordsLetterGrid.LetterGrid[idxs[0]].GetComponentInChildren<ISunText>().DoColor(showColor, 0.5f);
                     }
                 }
                 yield return new WaitForSeconds(showTime);
             }
             if (showTime > 0)
                 for (int fi = 0; fi < firstLettersIdxs.Length; fi++)
-                    findWordsLetterGrid.LetterGrid[firstLettersIdxs[fi]].GetComponentInChildren<ISunText>().DoColor(hideColor);
+                    findWordsLetterGrid.LetterGrid[firstLettersIdxs[fi]].GetComponentInChildren<ISunText>().DoColor(hideColor, 1f);
         }
         #endregion Hints_Effects
     }

@@ -115,7 +115,7 @@ namespace Cyvibex.TaskScripts {
 			int len = textures.Length;
 			for (int i = 0; i < len; i++) {
 				float scale = textures[i].width > contentWidth ? contentWidth / textures[i].width : 1;
-				textViewerItems.Add(SunSprite.CreateSpriteFromTexture(task.fbImages[i].key, transform, new Vector2(textures[i].width, textures[i].height) * scale, textures[i], false, true, anchorType: TaskUtils.Anchor.MiddleCenter).gameObject);
+				textViewerItems.Add(SunSprite.CreateSpriteFromTexture(task.fbImages[i].key, transform, new Vector2(textures[i].width, textures[i].height) * scale, textures[i], false, true, anchor: TaskUtils.Anchor.MiddleCenter).gameObject);
 			}
 			//load spine
 			if (task.prSpines != null && task.prSpines.Length > 0) {

@@ -107,7 +107,7 @@ namespace Cyvibex.TaskScripts
                     Dbg.Log("-----------------puzzleIdx = " + idx + " ---------------------", Color.green);
 
                     SunSprite spr = SunSprite.CreateSpriteFromTexture("puzzleTexture", parentTrf, puzzleSize,
-                                                                      puzzleTextures[idx], isGameObjectColided: true);
+                                                                      puzzleTextures[idx], isCollider3d: true);
                     spr.name = "puzzleTexture_" + idx;
 
 
