@@ -100,7 +100,7 @@ namespace Cyvibex.Handlers
 		private Action<bool> OnScrollToEdges;
 		private bool onScrollToEdgesFired;
 
-		public void InitScroll(bool isHorizontal, Transform scrollTransform)
+		public void InitScroll(bool isHorizontal = false, Transform scrollTransform = null)
 		{
 			_Horizontal = isHorizontal;
 			_transform = scrollTransform;

@@ -491,7 +491,7 @@ namespace Cyvibex.Scenes {
       }
     }
 
-    public static void HideScene (bool value) {
+    public static void HideScene (bool value = true) {
       if (value && instance == null) {
         return;
       }

@@ -381,7 +381,7 @@ namespace Cyvibex.Scenes
 				scrollBox.size = new Vector2(scrollBox.size.x, curScrollObjHeight);
 				scrollBox.offset = new Vector2(scrollBox.size.x / 2f, -curScrollObjHeight/2f);
 			}
-			scroller.InitScroll(horizontal: false, infoObj.transform);
+			scroller.InitScroll(isHorizontal: false, infoObj.transform);
 			scroller.UpdateScroll(curScrollObjHeight, scrVertOffset, topLimitY, topbarHeight, 0, 0, 0, 0);
 
 			// Mask
@@ -586,7 +586,7 @@ namespace Cyvibex.Scenes
 			actBox.size = new Vector2(actBox.size.x, curScrollObjHeight);
 			actBox.offset = new Vector2(0, -curScrollObjHeight/2f);
 
-			scrollerA.InitScroll(horizontal: false, actionsObj.transform);
+			scrollerA.InitScroll(isHorizontal: false, actionsObj.transform);
 			scrollerA.UpdateScroll(curScrollObjHeight, 0, topbarHeight2, botbarHeight, 0, 0, 0, 0);
 
 			delimiterBTrf.localPosition = new Vector3(0f, topbarHeight2-botbarHeight, -50f);
