@@ -93,7 +93,7 @@ namespace Cyvibex.Handlers
 			buttonSpeaker.transform.localPosition = new Vector3(GetBtnSpeakerPosX(), 0, -padding * 0.83f);
 			var but = buttonSpeaker.GetComponent<ButtonAudioVisual>();
 			if (but != null) {
-				but.InitVisual();
+				but.InitVisual(true);
 				but.SoundOnVisual = true;
 			}
 			SetStorySpeakerButtonPos(true);
@@ -258,7 +258,7 @@ namespace Cyvibex.Handlers
 						SunSprite diamondSprite = SunSprite.CreateSpriteFromTexture("pr_almaz", starTrf.parent, 
 							dimonSize, diamondCustomTextures[i], false, true);
 						var border = SunSprite.CreateSpriteFromCollection("bgrd", diamondSprite.transform, dimonSize * 1.07f, 
-							"ButtonIconCollection", "circleR40", false, dscale: 0.5f);
+							"ButtonIconCollection", "circleR40", false, sprScale: 0.5f);
 						border.transform.localPosition = new Vector3(0, 0, padding * 0.05f);
 						diamondScrts[i] = diamondSprite.gameObject.AddComponent<CrystalScrt>();
 					} else {

@@ -144,7 +144,7 @@ namespace Cyvibex.Handlers
                 }
                 isMember = !isMember;
                 btn.ButtonCaptionText = isMember ? leave : join;
-                btn.FadeButtonColor(isMember ? CyvibexController.ButtonColors.Red : CyvibexController.ButtonColors.Blue);
+                btn.FadeButtonColor(isMember ? CyvibexController.ButtonColors.Red : CyvibexController.ButtonColors.Blue, 0.3f);
                 HideBottomArea(!isMember);
               });
 
