@@ -807,7 +807,7 @@ public class LessonIconController : CyvibexController
 			lessonNameText.FontSize(16);
 			lessonNameText.color = ColorUtils.cyvibexColors[CyvibexColors.WarmGray] * new Vector4(0.8f, 0.8f, 0.8f, 1f);
 			lessonNameText.text = !string.IsNullOrEmpty(lesson.iconTitle) && lesson.iconTitle != "null" ? lesson.iconTitle : string.Empty;
-			lessonNameText.text = lessonNameText.text.Replace(TextUtils.spaceNewLine, " " + TextUtils.dashEn + " ");
+			lessonNameText.text = lessonNameText.text.Replace(TextUtils.spaceNewLine.ToString(), " " + TextUtils.dashEn + " ");
 			while (lessonNameText.preferredHeight > nameContainerSize.y) {
 				lessonNameText.text = lessonNameText.text.Substring(0, lessonNameText.text.Length - 2) + TextUtils.ellipsisHorizontal;
 			}

@@ -62,7 +62,7 @@ namespace Cyvibex.TaskScripts.Common
 		/// <param name="texIn"></param>
 		/// <param name="pos">позиция задается относидьно ParentGO</param>
 		/// <param name="scale">scale for texture Quad</param>
-		public void CreateTextureQuad(Vector2 Size, Texture2D texIn, Vector2 pos, float scale)
+		public void CreateTextureQuad(Vector2 Size, Texture2D texIn, Vector2 pos, float scale = 1f)
 		{
 			GameObject quadTex = new GameObject
 			{

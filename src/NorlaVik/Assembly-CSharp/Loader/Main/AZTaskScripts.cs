@@ -1215,7 +1215,7 @@ namespace Cyvibex.TaskScripts.Common
 			return this.itemColor;
 		}
 
-		public void setCircleMotion(int AngleSetPosObj, Vector2 vCentr, float x_radius, float y_radius, float anim_speed, int stepAngle, int iShift, bool choiceSingle, float scaleMin, tk2dSlicedSprite slicedSprite, float colorMin = -1f)
+		public void setCircleMotion(int AngleSetPosObj, Vector2 vCentr, float x_radius, float y_radius, float anim_speed, int stepAngle, int iShift, bool choiceSingle, float scaleMin, tk2dSlicedSprite slicedSprite = null, float colorMin = -1f)
 		{
 			this.stepAngleDef = stepAngle;
 			this._x_radius = x_radius;
