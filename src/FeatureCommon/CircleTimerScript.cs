@@ -273,7 +273,7 @@ namespace Cyvibex.TaskScripts.Common
 
 
 		#region TIMER
-		public CircleTimerScript SetCircleTimer(int timeSec, bool isDoBtnPingPong = false, CyvibexController.ButtonTypes setBtnTypeOnEnd = CyvibexController.ButtonTypes.NoIcon)
+		public CircleTimerScript SetCircleTimer(int timeSec = 0, bool isDoBtnPingPong = false, CyvibexController.ButtonTypes setBtnTypeOnEnd = CyvibexController.ButtonTypes.NoIcon)
 		{
 			if (!isInit) Init();
 
