@@ -74,7 +74,7 @@ namespace Cyvibex.Utils
                 if (customObjs != null && customObjs.Count > value)
                 {
                     _selectedItemNum = value;
-                    iconsScroller.AnimToPos(new Vector2(value * customObjsStep,0));
+                    iconsScroller.AnimToPos(new Vector2(value * customObjsStep,0), 0.3f);
                 }
             }
         } 
@@ -772,7 +772,7 @@ namespace Cyvibex.Utils
             public bool state;
         }
 
-        public static void CreatePopup(Transform parentTrf, Vector2 size, string msg, float duration, Action<bool> callback)
+        public static void CreatePopup(Transform parentTrf, Vector2 size, string msg, float duration, Action<bool> callback = null)
         {
             if (!isShown())
             {

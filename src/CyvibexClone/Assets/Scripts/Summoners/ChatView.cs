@@ -473,7 +473,7 @@ namespace Cyvibex.Handlers
                 BottomHeight(newBottomAreaHeight);
 
                 Vector2 pos = chatScroller.Position;
-                chatScroller.AnimToPos(new Vector2(0, pos.y + (show ? panelHeight : -panelHeight)));
+                chatScroller.AnimToPos(new Vector2(0, pos.y + (show ? panelHeight : -panelHeight)), .18f);
                 _scrollViewSize = new Vector2(_scrollViewSize.x, _scrollViewSize.y + (show ? -panelHeight : panelHeight));
 
                 bottomPanelShown = show;
@@ -606,7 +606,7 @@ namespace Cyvibex.Handlers
 
             bottomAreaMaxHeight = bottomAreaSize.y + .25f * _scrollViewSize.y;
 
-            chatScroller.AnimToPos(new Vector2(0, chatScroller.ContentSize.y - _scrollViewSize.y));
+            chatScroller.AnimToPos(new Vector2(0, chatScroller.ContentSize.y - _scrollViewSize.y), .18f);
         }
 
         public void ResetChatHeight()
