@@ -74,7 +74,7 @@ public class VideoScreen : CyvibexController
     }
 
 
-    public static VideoScreen CreateVideoScreen(Transform parTrf, Vector2 size, Vector3 lpos, Fit fitVideo, 
+    public static VideoScreen CreateVideoScreen(Transform parTrf, Vector2 size, Vector3 lpos, Fit fitVideo = Fit.Best, 
                                                        bool isDiamondsOnProgress = true, bool isStarOnProgress = true, bool forceLandscape = false)
     {
         scrH = size.y;

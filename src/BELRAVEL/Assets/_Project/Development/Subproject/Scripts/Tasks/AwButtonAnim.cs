@@ -26,7 +26,7 @@ namespace Cyvibex.TaskScripts
 
         Transform parentTrans;
 
-        public void DoAnimEffect(System.Action OnComplete)
+        public void DoAnimEffect(System.Action OnComplete = null)
         {
             animTw = transform.DOLocalMove(targetPosition, 0.8f).SetLoops(2, LoopType.Yoyo).OnComplete(() => 
             {
