@@ -65,7 +65,7 @@ namespace Cyvibex.Utils
             public float titleHeight;
             public float titleExtAreaHeight;
         }
-        protected void CreateBaseObj(string scrollName, Transform parentTrf, Vector3 posA, Vector2 sizeA, string sTitle, bool isPlayButton, bool isBackButton,
+        protected void CreateBaseObj(string scrollName, Transform parentTrf, Vector3 posA, Vector2 sizeA, string sTitle, bool isPlayButton = false, bool isBackButton = false,
                                      bool isHomeButton = false, bool isLine = true, bool isBottomLine = false, TitleProp titleProp = new TitleProp())
         {
             this.gameObject.name = scrollName;
