@@ -376,7 +376,7 @@ namespace Cyvibex.TaskScripts {
 				isAutoPlayEnabled = task.isAutoPlayEnabled;
 				CurrStatus = TaskResult.Status.FullyViewed;
 				SelectedAnswCount = 1;
-				NotifyOnNewAnswerGiven(isFully: true, isCorrect: true);
+				NotifyOnNewAnswerGiven(isAllAnswerFinish: true, isResultLoading: true);
 				bShowStarScoreOnExit = false;
 				frwButtonTScript.SetCircleTimer();
 			}

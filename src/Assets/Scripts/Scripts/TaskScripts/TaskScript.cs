@@ -1955,7 +1955,7 @@ namespace Cyvibex.TaskScripts
             }
         }
 
-        protected void NotifyOnNewAnswerGiven(bool isAllAnswerFinish, bool isResultLoading = false)
+        protected void NotifyOnNewAnswerGiven(bool isAllAnswerFinish = false, bool isResultLoading = false)
         {
             SetCorrectState(isAllAnswerFinish, isResultLoading);
 
