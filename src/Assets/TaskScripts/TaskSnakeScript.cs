@@ -692,7 +692,7 @@ namespace Cyvibex.TaskScripts
                     }
                     else if (InputS.GetMouseButton((int) MouseButton.Left) && haveTap)
                     {
-                        deltaPos = InputS.mousePosition - firstPos;
+                        deltaPos = (Vector2)InputS.mousePosition - firstPos;
                         if (deltaPos.sqrMagnitude > moveTreshold)
                             UpdateDirection(deltaPos);
                     }

@@ -457,7 +457,7 @@ public class TaskClassifyChooseScript :  TaskScript
 	void Update () 
 	{
         // Base check
-        if (!InitBaseTaskUpdate(checkPress: false))
+        if (!InitBaseTaskUpdate())
             return;
 
         idle_time += Time.deltaTime;

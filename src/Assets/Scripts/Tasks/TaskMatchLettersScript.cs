@@ -246,7 +246,7 @@ namespace Cyvibex.TaskScripts {
         }
  
         void Update() {
-            if (!InitBaseTaskUpdate(checkIfAudioFinished: false, disableContinueButton: true)) {
+            if (!InitBaseTaskUpdate()) {
                 return;
             }
 

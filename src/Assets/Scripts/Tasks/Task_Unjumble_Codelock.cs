@@ -500,7 +500,7 @@ namespace Cyvibex.TaskScripts
             }
 
             // check if object is exists and game is not in pause
-            if (!InitBaseTaskUpdate(false, ignoreDraggeble: true)) { return; }
+            if (!InitBaseTaskUpdate(false)) { return; }
 
             isCanAnimHelper = !hitToTarget;
 

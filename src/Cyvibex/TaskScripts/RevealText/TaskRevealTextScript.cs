@@ -358,7 +358,7 @@ namespace Cyvibex.TaskScripts.RevealText
 
         public void Update()
         {
-            if (!InitBaseTaskUpdate(animateMask: false, dragging: true))
+            if (!InitBaseTaskUpdate())
             {
                 return;
             }
