@@ -469,7 +469,7 @@ public class TaskClassifyChooseScript :  TaskScript
             if (rand_idx != prev_idx) {
 
                 if (idle_flags[rand_idx]) {
-                    skeletonObjs[rand_idx].GetComponent<SpineAnimControl>().PlayAnim(0, "idle", loop: false, speed: 1.1f + Random.value * 0.4f);
+                    skeletonObjs[rand_idx].GetComponent<SpineAnimControl>().PlayAnim(0, "idle", bLoop: false, speed: 1.1f + Random.value * 0.4f);
                 } else {
                     string correct_ans = "" + cAnswers[rand_idx].textPartAnsw[0];
                     if(correct_ans.Length > 0) {
@@ -479,10 +479,10 @@ public class TaskClassifyChooseScript :  TaskScript
                         var current = skeletonObjs[rand_idx].GetComponent<SkeletonAnimation>().state.GetCurrent(0);
                         if (current == null) {
                             skeletonObjs[rand_idx].GetComponent<SkeletonAnimation>().state.ClearTracks();
-                            skeletonObjs[rand_idx].GetComponent<SpineAnimControl>().PlayAnim(0, new_mouth_anim, loop: false, speed: 1.5f);
+                            skeletonObjs[rand_idx].GetComponent<SpineAnimControl>().PlayAnim(0, new_mouth_anim, bLoop: false, speed: 1.5f);
                         } else if (current.IsComplete) {
                             skeletonObjs[rand_idx].GetComponent<SkeletonAnimation>().state.ClearTracks();
-                            skeletonObjs[rand_idx].GetComponent<SpineAnimControl>().PlayAnim(0, new_mouth_anim, loop: false, speed: 1.5f);
+                            skeletonObjs[rand_idx].GetComponent<SpineAnimControl>().PlayAnim(0, new_mouth_anim, bLoop: false, speed: 1.5f);
                         }
                     }
                 }
@@ -521,13 +521,13 @@ public class TaskClassifyChooseScript :  TaskScript
                                     for (int k = 0; k < task.itemGroups.Length; k++) {
                                         if(k != my_btn_index && !selected_flags[k]){
                                             idle_flags[k] = true;
-                                            skeletonObjs[k].GetComponent<SpineAnimControl>().PlayAnim(0, "idle",loop:false,speed:1000);
+                                            skeletonObjs[k].GetComponent<SpineAnimControl>().PlayAnim(0, "idle",bLoop:false,speed:1000);
                                         }
                                     }
 
                                 }
 
-                                my_area.GetChild(i).GetComponent<SpineAnimControl>().PlayNext2("question1_box", false, true, true, 0, speed: 1.5f);
+                                my_area.GetChild(i).GetComponent<SpineAnimControl>().PlayNext2("question1_box", false, true, true, 0, timeScaleForce: 1.5f);
                             }
                         }
 
@@ -554,7 +554,7 @@ public class TaskClassifyChooseScript :  TaskScript
 
                             
                             if(new_target_anim != "canvas"){
-                                my_parent.GetComponent<SpineAnimControl>().PlayNext2(new_target_anim, false, true, true, 0, speed: 1.5f);
+                                my_parent.GetComponent<SpineAnimControl>().PlayNext2(new_target_anim, false, true, true, 0, timeScaleForce: 1.5f);
                                 if(my_parent.GetComponent<SpineAnimControl>().isBoundBoxTextExist(new_target_anim))
                                 {
                                     cAnswers[my_spine_index].textPartAnsw[0] = new_target_anim;
@@ -577,7 +577,7 @@ public class TaskClassifyChooseScript :  TaskScript
                                 for (int k = 0; k < task.itemGroups.Length; k++) {
                                     if(k != my_spine_index && !selected_flags[k]){
                                         idle_flags[k] = true;
-                                        skeletonObjs[k].GetComponent<SpineAnimControl>().PlayAnim(0, "idle",loop:false,speed:1000);
+                                        skeletonObjs[k].GetComponent<SpineAnimControl>().PlayAnim(0, "idle",bLoop:false,speed:1000);
                                     }
                                 }
 

@@ -1039,9 +1039,9 @@ public class SpineAnimControl : MonoBehaviour
     /// </summary>
     /// <param name="animName">Name of animation (may be start from 0).</param>
     /// <param name="bLoop">if set to <c>true</c> [b loop].</param>
-    public float PlayAnim(int trackIndex, string animName, bool bLoop = false, float playTime = 0, float startTime = 0)
+    public float PlayAnim(int trackIndex, string animName, bool bLoop = false, float playTime = 0, float startTime = 0, float speed = 1)
     {
-        float m_timeScale = 1;
+        float m_timeScale = speed;
         if (CheckAnimExist(animName))
         {
 
