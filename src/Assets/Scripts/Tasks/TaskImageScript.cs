@@ -337,7 +337,7 @@ namespace Cyvibex.TaskScripts
             yield return new WaitForSeconds(0.5f);
             for (int i = 0; i < gos.Length; i++)
             {
-                gos[i].GetComponent<SpineAnimControl>().PlayNext();
+                gos[i].GetComponent<SpineAnimControl>().PlayNext(string.Empty);
             }
             Debug.Log("END  StartAnim(goAnims)");
         }
@@ -361,7 +361,7 @@ namespace Cyvibex.TaskScripts
                     {
                         if (hit.collider.transform.parent.name.IndexOf((goAnims[i].name)) > -1)
                         {
-                            goAnims[i].GetComponent<SpineAnimControl>().PlayNext();
+                            goAnims[i].GetComponent<SpineAnimControl>().PlayNext(hit.collider.name);
 
                             // test  - click on crystal
                             StartCoroutine(OnClickCrystal(hit.collider.transform.parent.Find("almaz")));
