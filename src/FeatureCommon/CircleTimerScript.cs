@@ -90,7 +90,7 @@ namespace Cyvibex.TaskScripts.Common
 			}
 			 isInit = true;
 		}
-		public void SetShowMode(bool _isShowAsPeriscop, bool _isShowText, float parentScale = 1f, float _radiusMaxShift = 16f, Color color = default(Color), float _radiusMinShift = 35)
+		public void SetShowMode(bool _isShowAsPeriscop = false, bool _isShowText = false, float parentScale = 1f, float _radiusMaxShift = 16f, Color color = default(Color), float _radiusMinShift = 35)
 		{
 			isShowText = _isShowText;
 			if (!isInit)

@@ -700,7 +700,7 @@ namespace Cyvibex.Handlers
         public CircleTimerScript AttachTimer(float parentScale = 1f, float radiusMaxShift = 16, CyvibexController.CyvibexColors color = CyvibexController.CyvibexColors.Red, float radiusMinShift = 35)
         {
             CircleTimerScript timer = gameObject.AddComponent<CircleTimerScript>();
-            timer.SetShowMode(radMaxShift: radiusMaxShift, color: ColorUtils.cyvibexColors[color],radMinShift: radiusMinShift, parScale: parentScale);
+            timer.SetShowMode(_radiusMaxShift: radiusMaxShift, color: ColorUtils.cyvibexColors[color],_radiusMinShift: radiusMinShift, parentScale: parentScale);
 
             return timer;
         }

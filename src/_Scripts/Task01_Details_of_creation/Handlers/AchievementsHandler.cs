@@ -474,7 +474,7 @@ namespace Cyvibex.Handlers {
 					circleObj.transform.localPosition = new Vector3(0, 0, -2f);
 					iconSprite.gameObject.AddComponent<BoxCollider>();
 					var circle = circleObj.AddComponent<CircleTimerScript>();
-					circle.SetShowMode(false, false, lineWidth_: 1f, scale_: 21f, color_: ColorUtils.cyvibexColors[CyvibexColors.TextAlternative], fontSize_: 35);
+					circle.SetShowMode(false, false, parentScale: 1f, _radiusMaxShift: 21f, color: ColorUtils.cyvibexColors[CyvibexColors.TextAlternative], _radiusMinShift: 35);
 					circle.SetCircleTimer(100, false);
 					circle.timStop();
 					circle.SetStartTime(100 - (int)obj.Progress, 0, "");

@@ -208,8 +208,8 @@ namespace Cyvibex.TaskScripts
             strokeQuadGo.transform.SetParent(imageTrf);
             strokeQuadGo.transform.localPosition = new Vector3(0, 0, -0.3f);
             musicCircleTimer = imageTrf.gameObject.AddComponent<CircleTimerScript>();
-            musicCircleTimer.SetShowMode(barScaleMode: false, usePreview: false, colorRange: 0.915f,
-            indicatorScale: 16, lineColor: ColorUtils.HexToColor("#e06934"), radius: 26);
+            musicCircleTimer.SetShowMode(_isShowAsPeriscop: false, _isShowText: false, parentScale: 0.915f,
+            _radiusMaxShift: 16, color: ColorUtils.HexToColor("#e06934"), _radiusMinShift: 26);
         }
 
         /// <summary>
@@ -237,11 +237,11 @@ namespace Cyvibex.TaskScripts
                     if (!isInitProgress)
                     {
                         isInitProgress = true;
-                        musicCircleTimer.UpdateProgress(-1, forceStart: false);
+                        musicCircleTimer.UpdateProgress(-1, isSector: false);
                     }
                     else
                     {
-                        musicCircleTimer.UpdateProgress(CyvibexController.backgroundAudio.playProgress, forceStart: false);
+                        musicCircleTimer.UpdateProgress(CyvibexController.backgroundAudio.playProgress, isSector: false);
                     }
                 }
             }
