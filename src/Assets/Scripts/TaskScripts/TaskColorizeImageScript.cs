@@ -1565,7 +1565,7 @@ namespace Cyvibex.TaskScripts
 				result = new TaskColorizeImageResult(task.taskId);
 			}
 			
-			result.AddImageData(imageId, imageBase64UnpaintedData:null, paintColors: null, imageBase64PaintedData: Convert.ToBase64String(bytes), isPainted: false);
+			result.AddImageData(imageId, svg:null, colors: null, png: Convert.ToBase64String(bytes), isPainted: false);
 			
 			LessonResult.AddTaskResult(this.task, result);
 		}

@@ -258,7 +258,7 @@ namespace Cyvibex.TaskScripts
                 if (task.belongsToGroupId > -1 && task.belongsToGroupId != task.taskId)
                 {
                     var goToId = CyvibexController._LessonScene.lesson.GetTaskIdxByTaskId(CyvibexController._LessonScene.TasksStackPop);
-                    CyvibexController._LessonNavigation.GoToTask(goToId, true, false, mode: CyvibexController.TransitionMode.ForceOverlay);
+                    CyvibexController._LessonNavigation.GoToTask(goToId, true, false, transMode: CyvibexController.TransitionMode.ForceOverlay);
                 }
                 else
                 {
