@@ -312,7 +312,7 @@ namespace Cyvibex.Controllers {
 			if(minAnswerCount != 0 && answerItems == null) {
 				float itemY			= -dimensions.y - dims_.y / 2f;
 
-				answerItems	= AnswerItems.CreateNewObj(this.transform, dims_, new Vector3(0f, itemY, -padding/5f), isStars: true);
+				answerItems	= AnswerItems.CreateNewObj(this.transform, dims_, new Vector3(0f, itemY, -padding/5f));
 
 				if(task != null) {
 					int correctAnswerCount = task.AnswerStarsCount;
