@@ -933,9 +933,9 @@ public class TaskUnjumbleJigsawScript : TaskScript
 			}
 
 			DialogM.CreateCheckBoxDialog(transform, dialogItem,
-												onToggleAction: OnToggleJigsawCheckBox,
-												onOkAction: (name) => { SetPause(false); },
-												onBugAction: (name) =>
+												onCheckbox: OnToggleJigsawCheckBox,
+												onOkBtn: (name) => { SetPause(false); },
+												onFlagBtn: (name) =>
 												{
 													DialogM.SetDialogZPos(100f);
 													BugSelectDialog.CreateObj(task.lesson);
@@ -948,7 +948,7 @@ public class TaskUnjumbleJigsawScript : TaskScript
 													{
 														DialogM.Destroy();
 													});
-												}, onResetAction: (name) => { DialogM.Destroy(); });
+												}, onCloseBtn: (name) => { DialogM.Destroy(); });
 		}
 	}
 
@@ -1011,8 +1011,7 @@ public class TaskUnjumbleJigsawScript : TaskScript
 
 					animKey = "move1(0.5);down(0.1);move2(0.3);up(0.1);call(check);";
 					HandHelper.Instance.AnimHelper(move1, move2, pos0, animKey,
-														repeat: true,
-														callback: s =>
+														cb: s =>
 														{
 															if (s == "check")
 															{
