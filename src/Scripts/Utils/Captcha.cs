@@ -117,7 +117,7 @@ namespace Cyvibex.Utils
 
             CustomKeyboard.BackSpcPos BackSpcPos = CustomKeyboard.BackSpcPos.InEnd;
             customKeyboard = CustomKeyboard.CreateInstance(transform, CustomKeyboard.KeybType.ColoredCircle, btnLabels,  false,
-                new Vector2(size.x / 2, size.x / 2 * 1.334f), BackSpcPos, true, Vector2.one * padding * 0.9f, inColumn:  6, minSize: false);
+                new Vector2(size.x / 2, size.x / 2 * 1.334f), BackSpcPos, true, Vector2.one * padding * 0.9f);
             customKeyboard.transform.localPosition = new Vector3(0, halfSizeY - offsetY - (size.y - offsetY - okSize.y) / 2, -padding * 0.1f);
 
             customKeyboard.SupscribeOnInputEvents(null, OnMouseUpBackSpBtn, OnMouseUpButton);
