@@ -10,7 +10,7 @@ namespace Cyvibex.Models.TaskParts
         public int      number;
         public string   word;
         public string   description;
-        public float    iCol, iRow;
+        public int      iCol, iRow;
         public bool     shown;
 
         public CwData() { }
@@ -24,8 +24,8 @@ namespace Cyvibex.Models.TaskParts
             description = TextUtils.PreprocessText(obj["description"].Value);
             shown       = obj["shown"].AsBool;
 
-            iCol        = obj["position"]["col"].AsFloat;
-            iRow        = obj["position"]["row"].AsFloat;
+            iCol        = obj["position"]["col"].AsInt;
+            iRow        = obj["position"]["row"].AsInt;
         }
     }
 }
