@@ -362,11 +362,11 @@ namespace Cyvibex.Scenes {
         foreach (var room in rooms) {
           if (room.type == DBChatRoom.ChatRoomType.Public && DBChat.currentUser.groups.ContainsKey (room.Id) && newMessageMark != null) {
             DBChat.OnNewMessage (room, 1, Int64.MaxValue, (msg) => {
-              if (DBChat.currentUser != null && msg.from != DBChat.currentUser.Id && msg.created_at > DBChat.currentUser.groups [room.Id]) {
+              if (DBChat.currentUser != null && msg.from != DBChat.currentUser.Id && msg.created_at > Convert.ToInt64 (DBChat.currentUser.groups [room.Id])) {
                 if (newMessageMark != null) newMessageMark.transform.localScale = Vector3.one;
               }
             });
-            if (room.last_update > 0 && DBChat.currentUser != null && DBChat.currentUser.groups [room.Id] < room.last_update) {
+            if (room.last_update > 0 && DBChat.currentUser != null && Convert.ToInt64 (DBChat.currentUser.groups [room.Id]) < room.last_update) {
               newMessageMark.transform.localScale = Vector3.one;
             } else {
               newMessageMark.transform.localScale = CyvibexController.nearZeroVector;

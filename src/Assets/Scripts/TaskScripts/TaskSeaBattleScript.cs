@@ -91,7 +91,7 @@ namespace Cyvibex.TaskScripts
         #region Override methods
         void Start()
         {
-            task = InitCurrentTask();
+            task = (Models.Tasks.TaskMemorizeKeyVerse)InitCurrentTask();
             if (task == null)
                 return;
             beepsPr = new BeepPr[5];
