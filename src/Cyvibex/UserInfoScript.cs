@@ -76,7 +76,7 @@ namespace Cyvibex.Scenes
       CyvibexController.HideLoadingIndicator();
       if (!Settings.AutoTest)
         HandHelper.AnimHelperStop(false);
-      this.showDifficultySelectorIntro = Settings.UserAge == 0UL;
+      this.showDifficultySelectorIntro = Settings.UserAge == 0;
       this.sceneBackgroundTrfm = new GameObject("UserInfoScene").transform;
       this.sceneBackgroundTrfm.SetParent(this.transform);
       this.sceneBackgroundTrfm.localPosition = new Vector3(0.0f, 0.0f, -10f);
@@ -199,7 +199,7 @@ namespace Cyvibex.Scenes
           strArray2 = this.languagesNames;
         }
         this.SetWheel(new Vector3(500f, 140f, 500f), wheelPointsCount, 26, strArray2, strArray1);
-        this.buttonOk.EnableButtonUI(true, (Color?) null);
+        this.buttonOk.EnableButtonUI(true);
         this.wheel3d.SetPoint(this.languageNameSelected);
         if ((UnityEngine.Object) this.lngSelectionCancel == (UnityEngine.Object) null)
           this.lngSelectionCancel = ButtonS_UI.CreateButtonS(this.transform, new Vector3(CyvibexController.ScreenWidth / 2f - CyvibexController.padding * 7f / 3f, (float) ((double) CyvibexController.ScreenHeight / 2.0 - (double) CyvibexController.padding * 7.0 / 3.0), -50f), CyvibexController.ButtonTypes.Close, CyvibexController.ButtonColors.Blue);
@@ -229,7 +229,7 @@ namespace Cyvibex.Scenes
     private void SetAgeControl()
     {
       this.viewMode = UserInfoScript.ViewMode.Age;
-      this.buttonOk.EnableButtonUI(true, (Color?) null);
+      this.buttonOk.EnableButtonUI(true);
       this.buttonOk.ButtonType = CyvibexController.ButtonTypes.Forward;
       this.buttonOk.transform.DOMoveX(-this.buttonLgObj.transform.localPosition.x, 0.3f, false);
       this.headerText.text = Localization.Translate("AgeQuestionText");
@@ -252,7 +252,7 @@ namespace Cyvibex.Scenes
       if (this.sAge == "-" && this.handShowCount == 0)
       {
         this.ShowHandHelperCo = this.StartCoroutine(this.wheel3d.ShowHandHelper());
-        this.buttonOk.EnableButtonUI(false, (Color?) null);
+        this.buttonOk.EnableButtonUI(false);
       }
       this.SetButtonLgImage();
       if ((UnityEngine.Object) this.cantReadPanel == (UnityEngine.Object) null)
@@ -288,7 +288,7 @@ namespace Cyvibex.Scenes
         }));
         this.cantReadPanelShownPos = this.cantReadPanelHiddenPos;
         this.cantReadPanelShownPos.y += (float) ((double) size_2.y + ((double) sunText.preferredHeight + 3.0 * (double) CyvibexController.padding) + ((UnityEngine.Object) this.cantReadIcon != (UnityEngine.Object) null ? 40.0 : 0.0));
-        if ((long) Settings.UserAge <= (long) this.cantReadTresholdAge && Settings.UserAge > 0UL && !this.cantReadPanelIsShown)
+        if ((long) Settings.UserAge <= (long) this.cantReadTresholdAge && Settings.UserAge > 0 && !this.cantReadPanelIsShown)
         {
           this.cantReadPanel.transform.DOLocalMove(this.cantReadPanelShownPos, 0.3f, false).SetEase<Tweener>(Ease.OutSine);
           if ((UnityEngine.Object) this.cantReadIcon != (UnityEngine.Object) null)
@@ -399,11 +399,11 @@ namespace Cyvibex.Scenes
           return;
         if (this.sAge != "" && this.sAge != "-")
         {
-          this.buttonOk.EnableButtonUI(true, (Color?) null);
+          this.buttonOk.EnableButtonUI(true);
         }
         else
         {
-          this.buttonOk.EnableButtonUI(false, (Color?) null);
+          this.buttonOk.EnableButtonUI(false);
         }
       }
       else
@@ -489,7 +489,7 @@ namespace Cyvibex.Scenes
       {
         if ((UnityEngine.Object) this.wheel3d != (UnityEngine.Object) null)
           UnityEngine.Object.Destroy((UnityEngine.Object) this.wheel3d.gameObject);
-        this.buttonOk.EnableButtonUI(false, (Color?) null);
+        this.buttonOk.EnableButtonUI(false);
         if ((UnityEngine.Object) this.lngSelectionCancel != (UnityEngine.Object) null)
         {
           this.lngSelectionCancel.enabled = false;
