@@ -74,11 +74,11 @@ namespace Cyvibex.Scenes
                 this.nevertxt = storyImg.textContent;
             if (storyImg.key == "DONT")
                 this.denytxt = storyImg.textContent;
-            if (storyImg.key == this.keyTitle && this.titleBubbleObj != null)
+            if (storyImg.key == keyTitle && this.titleBubbleObj != null)
             {
                 this.titleBubbleObj.GetComponentInChildren<BubbleUI_Script>().BubbleAllUpdate(storyImg.textContent, "", Vector2.zero, false);
             }
-            if (storyImg.key == this.keySubtitle && this.subTitleBubbleObj != null)
+            if (storyImg.key == keySubtitle && this.subTitleBubbleObj != null)
             {
                 this.subTitleBubbleObj.GetComponentInChildren<BubbleUI_Script>().BubbleAllUpdate(storyImg.textContent, "", Vector2.zero, false);
                 this.subTitleBubbleObj.GetComponentInChildren<ISunText>().FontSize(30f);
@@ -133,9 +133,9 @@ namespace Cyvibex.Scenes
             {
                 float wait = 0.0f;
                 yield return new WaitForSeconds(0.2f);
-                wait = CyvibexController.voiceOverAudio.PlayKeyAudio(this.movCamFrames, this.keyTitle);
+                wait = CyvibexController.voiceOverAudio.PlayKeyAudio(this.movCamFrames, keyTitle);
                 yield return new WaitForSeconds(wait + 2.2f);
-                CyvibexController.voiceOverAudio.PlayKeyAudio(this.movCamFrames, this.keySubtitle);
+                CyvibexController.voiceOverAudio.PlayKeyAudio(this.movCamFrames, keySubtitle);
             }
             yield return null;
         }

@@ -761,7 +761,7 @@ namespace Cyvibex.TaskScripts
                         Transform targetTransform = this.verseLettersObjs[startLetterIndex + i].transform;
                         NewCloneColoredObjs[i].GetComponentInChildren<ISunText>().canvasOverrideSorting = true;
                         NewCloneColoredObjs[i].GetComponent<ItemAnim>().MathMoveToTransform(targetTransform, 1f);
-                        anim.ScaleObjToDefault(3, this.PERCENT_WIDTH_TO_MOVE_IN);
+                        anim.ScaleObjToDefault(3, PERCENT_WIDTH_TO_MOVE_IN);
                         string str2 = anim.GetComponentInChildren<ISunText>().text;
                         int idxColor = -1;
                         foreach (GameObject obj2 in this.coloredLettersObjs)
