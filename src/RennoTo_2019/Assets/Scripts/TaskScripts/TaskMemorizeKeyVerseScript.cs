@@ -369,7 +369,7 @@ namespace Cyvibex.TaskScripts
                 {
                     if (diamondsReward > 0)
                     {
-                        bestResult.IncreaseCounter(diamondsBest, diamondsReward);
+                        bestResult.IncreaseCounter(diamondsBest, diamondsReward, 1.7f);
 
                         if (incCo != null)
                             StopCoroutine(incCo);

@@ -395,7 +395,7 @@ namespace Cyvibex.TaskScripts
             DOTween.To(() => sprite.color, x => sprite.color = x, color, PERCENT_WIDTH_TO_MOVE_IN);
         }
 
-        protected void AddScore(int itemScore, bool isFlyShow, Vector3 pos)
+        protected void AddScore(int itemScore, bool isFlyShow = false, Vector3 pos = default)
         {
             this.TextByLetters.AddScore(itemScore, isFlyShow, pos);
             
