@@ -65,7 +65,7 @@ namespace Cyvibex.TaskScripts.Common
             this.instrFillHlTrf.GetComponent<tk2dSprite>().SetSprite(spriteHLId);
             
             trPalleteMenu = transform.Find("PalleteMenu");;
-     		trPalleteMenu.GetComponent<Cyvibex.Handlers.AreaDrag>().Init(trInstrumMenu);
+     		trPalleteMenu.GetComponent<Cyvibex.Handlers.AreaDrag>().Init(trInstrumMenu, false);
         	this.ccontour=trPalleteMenu.Find("contour");
         	tk2dColors=trPalleteMenu.GetComponentsInChildren<tk2dSprite>();
 

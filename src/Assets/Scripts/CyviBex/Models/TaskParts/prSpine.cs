@@ -25,7 +25,7 @@ namespace Cyvibex.Models.TaskParts
 
         }
 
-        public prSpine(Task t, JSONNode spineObj, JSONNode animTsObj)
+        public prSpine(Task t, JSONNode spineObj, JSONNode animTsObj = null)
         {
             task = t;
 
