@@ -1033,7 +1033,7 @@ public class Lesson
 		return present;
 	}
 
-	public bool AreAllFilesForAssetTypePresent(AssetType type, List<String> list, bool verbose = false)
+	public bool AreAllFilesForAssetTypePresent(AssetType type, List<String> list = null, bool verbose = false)
     {
         if (this.isSynthetic)
             return true;
