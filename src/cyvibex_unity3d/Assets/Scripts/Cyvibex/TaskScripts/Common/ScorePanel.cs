@@ -434,7 +434,7 @@ namespace Cyvibex.TaskScripts.Common
             aminSprWidth = 3 * padding;
             if (scoreAnimation == null)
             {
-                SpineTask.CreateSkeletonObjFromLocal("Prefabs/Spine/scores_newNavi/" + spineName, this.gameObject);
+                SpineTask.CreateSkeletonObjFromLocal("Prefabs/Spine/scores_newNavi/" + spineName, this.gameObject, 1f);
                 scoreAnimation = this.gameObject.GetComponentInChildren<SkeletonAnimation>();
                 scoreAnimation.gameObject.transform.localScale *= 0.45f;
                 Transform s = scoreAnimation.transform.Find("canvas");
