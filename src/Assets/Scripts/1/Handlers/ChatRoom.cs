@@ -126,7 +126,7 @@ namespace Cyvibex.Handlers
                                      CyvibexController.ButtonTypes.NoIcon, btnSize,
                                      isMember ? CyvibexController.ButtonColors.Red : CyvibexController.ButtonColors.Blue,
                                      isMember ? leave : join);
-            btn.SubscribeOnButtonClick(n =>
+            btn.SubscribeOnButtonClick((string n) =>
             {
               if (isMember) DBChat.currentUser.groups.Remove(DBChat.currentRoom.Id);
               else if (!DBChat.currentUser.groups.ContainsKey(DBChat.currentRoom.Id))

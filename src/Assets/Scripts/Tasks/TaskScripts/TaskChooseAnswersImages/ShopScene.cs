@@ -253,7 +253,7 @@ namespace Cyvibex.TaskScripts
             Vector3 naviPos = new Vector3(0, -CyvibexController.ScreenHeight / 2 + btnSize.y / 2 + CyvibexController.padding * 0.7f, CyvibexController.naviBarPosZ);
 
             naviPos.x = -CyvibexController.ScreenWidth / 2 + CyvibexController.padding + btnSize.x / 2;
-            ButtonS_UI.CreateButtonS(transform, naviPos, CyvibexController.ButtonTypes.Backward, btnSize).SubscribeOnButtonClick((name) =>
+            ButtonS_UI.CreateButtonS(transform, naviPos, CyvibexController.ButtonTypes.Backward, btnSize).SubscribeOnButtonClick((string name) =>
             {
                 if (task.belongsToGroupId > -1 && task.belongsToGroupId != task.taskId)
                 {
