@@ -311,7 +311,7 @@ namespace Cyvibex.TaskScripts
 
             oWheelLetters = WheelAiming.CreateNewInstance("LettersAdj", oFooterArea.transform, new Vector3(180 * scaleY, 45, 180 * scaleY), Vector3.zero, true, false, (Material)Resources.Load("Materials/LineMeter"), false);
             oWheelLetters.transform.localPosition = new Vector3(-170 * scaleY, -80, 0);
-            oWheelLetters.CreatePointsW(8,  allLetters, new Color(0.95f, 0.95f, 0.95f, 0.99f), strSize: 40);
+            oWheelLetters.CreatePointsW(8,  Array.ConvertAll(allLetters.ToCharArray(), c => c.ToString()), new Color(0.95f, 0.95f, 0.95f, 0.99f), strSize: 40);
             oWheelLetters.WheelFrameSpriteName = "frame_small_wheel";
 
             oWheelCoorV = WheelAiming.CreateNewInstance("CoorVAdj", oFooterArea.transform, new Vector3(90f, 40 * scaleY, 90), new Vector3(0, 0, 90), false, false, (Material)Resources.Load("Materials/LineMeter"), false);
