@@ -90,7 +90,7 @@ namespace Cyvibex.TaskScripts.Common
 			}
 			 isInit = true;
 		}
-		public void SetShowMode(bool _isShowAsPeriscop, bool _isShowText, float parentScale = 1f, float _radiusMaxShift = 16f, Color color = default(Color), float _radiusMinShift = 35)
+		public void SetShowMode(bool _isShowAsPeriscop = false, bool _isShowText = false, float parentScale = 1f, float _radiusMaxShift = 16f, Color color = default(Color), float _radiusMinShift = 35)
 		{
 			isShowText = _isShowText;
 			if (!isInit)
@@ -273,7 +273,7 @@ namespace Cyvibex.TaskScripts.Common
 
 
 		#region TIMER
-		public CircleTimerScript SetCircleTimer(int timeSec, bool isDoBtnPingPong = false, CyvibexController.ButtonTypes setBtnTypeOnEnd = CyvibexController.ButtonTypes.NoIcon)
+		public CircleTimerScript SetCircleTimer(int timeSec = 0, bool isDoBtnPingPong = false, CyvibexController.ButtonTypes setBtnTypeOnEnd = CyvibexController.ButtonTypes.NoIcon)
 		{
 			if (!isInit) Init();
 

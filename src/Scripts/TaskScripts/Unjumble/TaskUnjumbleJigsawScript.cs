@@ -390,9 +390,8 @@ public class TaskUnjumbleJigsawScript : TaskScript
 			Destroy(oWorkArea2.GetComponent<BoxCollider>());
 			scroller = scrollerObj.AddComponent<ScrollingHelper>();
 			scroller.SetScrollController(CyvibexController.DirectionMode.Horizontal,
-							size: scrollAreaSize,
-							isBlurred: false, loopScrolling: false,
-							stepAmount: CyvibexController.ScreenWidth / 4f);
+							viewSize: scrollAreaSize,
+							isSetMasks: false);
 				
 			scroller.DoCheckIsScrollArea = false;
 			scrollerInit = true;
@@ -934,9 +933,9 @@ public class TaskUnjumbleJigsawScript : TaskScript
 			}
 
 			DialogM.CreateCheckBoxDialog(transform, dialogItem,
-												onToggleAction: OnToggleJigsawCheckBox,
-												onOkAction: (name) => { SetPause(false); },
-												onBugAction: (name) =>
+												onCheckbox: OnToggleJigsawCheckBox,
+												onOkBtn: (name) => { SetPause(false); },
+												onFlagBtn: (name) =>
 												{
 													DialogM.SetDialogZPos(100f);
 													BugSelectDialog.CreateObj(task.lesson);
@@ -949,7 +948,7 @@ public class TaskUnjumbleJigsawScript : TaskScript
 													{
 														DialogM.Destroy();
 													});
-												}, onResetAction: (name) => { DialogM.Destroy(); });
+												}, onCloseBtn: (name) => { DialogM.Destroy(); });
 		}
 	}
 
@@ -1012,8 +1011,7 @@ public class TaskUnjumbleJigsawScript : TaskScript
 
 					animKey = "move1(0.5);down(0.1);move2(0.3);up(0.1);call(check);";
 					HandHelper.Instance.AnimHelper(move1, move2, pos0, animKey,
-														repeat: true,
-														callback: s =>
+														cb: s =>
 														{
 															if (s == "check")
 															{
