@@ -14,6 +14,11 @@ namespace UnityEngine
 			this.y = y;
 		}
 
+		public static implicit operator Vector2(Vector2Int v)
+		{
+			return new Vector2(v.x, v.y);
+		}
+
 		public static bool operator ==(Vector2Int lhs, Vector2Int rhs)
 		{
 			return lhs.x == rhs.x && lhs.y == rhs.y;
