@@ -675,7 +675,7 @@ public class NaviPanel : DraggablePanel
 		}
 	}
 
-	public void SetDoneEffect(bool isEffect)
+	public void SetDoneEffect(bool isEffect = true)
     {
 		if(isStampEffectMode)
         {

@@ -35,7 +35,7 @@ public interface ISunText
 
     void Init(Vector2 textContainerSize, float FontSizeMin, float FontSizeMax, Color fontColor, string textStr, TextAnchor textAlignment = TextAnchor.MiddleCenter, Vector2 pivot = new Vector2());
     void Init(Vector2 textContainerSize, float fontSize, Color fontColor, string text, TextAnchor textAlignment = TextAnchor.MiddleCenter, Vector2 pivot = new Vector2());
-    void FontSize(float size);
+    void FontSize(float size = 0);
     void FontSize(float fontSizeMax, float fontSizeMin);
     void SetFont(string name);
     void SetShadow(Color color, Vector2 offset = default);
