@@ -127,7 +127,7 @@ namespace Cyvibex.Handlers
                                      CyvibexController.ButtonTypes.NoIcon, btnSize,
                                      isMember ? CyvibexController.ButtonColors.Red : CyvibexController.ButtonColors.Blue,
                                      isMember ? leave : join);
-            btn.SubscribeOnButtonClick(n =>
+            btn.SubscribeOnButtonClick((string n) =>
             {
               if (isMember) DBChat.currentUser.groups.Remove(DBChat.currentRoom.Id);
               else if (!DBChat.currentUser.groups.ContainsKey(DBChat.currentRoom.Id))
@@ -145,7 +145,7 @@ namespace Cyvibex.Handlers
                 }
                 isMember = !isMember;
                 btn.ButtonCaptionText = isMember ? leave : join;
-                btn.FadeButtonColor(isMember ? CyvibexController.ButtonColors.Red : CyvibexController.ButtonColors.Blue);
+                btn.FadeButtonColor(isMember ? CyvibexController.ButtonColors.Red : CyvibexController.ButtonColors.Blue, 0.3f);
                 HideBottomArea(!isMember);
               });
 
