@@ -1,0 +1,108 @@
+using System.Collections;
+using UnityEngine;
+
+using Cyvibex.TaskScripts.Common;
+using Cyvibex.Models.Results;
+
+namespace Cyvibex.TaskScripts
+{
+	/// <summary>
+	/// Image pairs (memory game): each answer's image is on two cards, shuffled and face down (TaskChooseAnswersScript lays them out).
+	/// A tap turns a card; two turned cards of the same answer stay open as a found pair, others turn back.
+	/// Done when every pair is found.
+	/// </summary>
+	public class TaskChooseAnswersImagePairsScript : TaskChooseAnswersScript 
+	{
+		private const float showMismatchTime = 1f;
+
+		private int firstOpenIdx = -1;
+		private bool isClosing;
+
+		public override void OnCreateAnswers()
+		{
+			for (var i = 0; i < answerObjects.Length; i++) {
+				SetFaceUp(i, false);
+			}
+		}
+
+		protected override void SelectButton(int idx, bool isLoad = false)
+		{
+			var itemAnim = answerObjects[idx].GetComponent<ItemAnim>();
+			if (isLoad) {
+				if (!itemAnim.isSelected) {
+					base.SelectButton(idx, true);
+				}
+				SetFaceUp(idx, true);
+				return;
+			}
+
+			// a found pair, a card already turned, or two cards still showing
+			if (itemAnim.isSelected || isClosing || idx == firstOpenIdx) {
+				return;
+			}
+
+			SetFaceUp(idx, true);
+			if (firstOpenIdx < 0) {
+				firstOpenIdx = idx;
+				return;
+			}
+
+			int first = firstOpenIdx;
+			firstOpenIdx = -1;
+			if (answerObjects[first].GetComponent<ItemAnim>().idMark == itemAnim.idMark) {
+				base.SelectButton(first);
+				base.SelectButton(idx);
+				PlayImageSound(itemAnim);
+				isAnswerGiven = true;
+				CheckAllCorrect();
+			} else {
+				StartCoroutine(CloseCardsIe(first, idx));
+			}
+		}
+
+		// a found pair stays open; an unfound card is turned back by CloseCardsIe
+		protected override void UnSelectButton(int idx, bool isLoad = false)
+		{
+		}
+
+		private IEnumerator CloseCardsIe(int idx1, int idx2)
+		{
+			isClosing = true;
+			yield return new WaitForSeconds(showMismatchTime);
+			SetFaceUp(idx1, false);
+			SetFaceUp(idx2, false);
+			isClosing = false;
+		}
+
+		/// <summary> Shows or hides the card's picture and text (its children); the card itself stays. </summary>
+		private void SetFaceUp(int idx, bool isFaceUp)
+		{
+			var cardTrf = answerObjects[idx].transform;
+			foreach (var rend in cardTrf.GetComponentsInChildren<Renderer>(true)) {
+				if (rend.transform != cardTrf) {
+					rend.enabled = isFaceUp;
+				}
+			}
+			foreach (var text in cardTrf.GetComponentsInChildren<ISunText>(true)) {
+				text.gameObj.SetActive(isFaceUp);
+			}
+		}
+
+		public override bool CheckAllCorrect(bool isLoad = false)
+		{
+			int foundCount = 0;
+			for (var i = 0; i < answerObjects.Length; i++) {
+				if (answerObjects[i].GetComponent<ItemAnim>().isSelected) {
+					foundCount++;
+				}
+			}
+			bool isAllFound = foundCount == answerObjects.Length;
+
+			currStatus = isAllFound ? TaskResult.Status.Done : TaskResult.Status.FullyViewed;
+			SelectedAnswCount = foundCount / 2;
+			showDonePanelDelayedForOldNav = true;
+			NotifyOnNewAnswerGiven(isAllFound, isLoad);
+			return isAllFound;
+		}
+	}
+}
