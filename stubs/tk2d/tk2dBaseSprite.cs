@@ -102,7 +102,7 @@ public partial class tk2dBaseSprite : MonoBehaviour
 		return collection != null && collection.IsValidSpriteId(newSpriteId);
 	}
 
-	/// <summary>Shows the collection's sprite of that name; a name the collection lacks is kept with no size (missing art) and returns false.</summary>
+	/// <summary>Shows the collection's sprite of that name; a name the collection lacks is missing art: kept as a blank sprite with no size, and returns false.</summary>
 	public bool SetSprite(string spriteName)
 	{
 		int id = GetSpriteIdByName(spriteName);
@@ -111,7 +111,6 @@ public partial class tk2dBaseSprite : MonoBehaviour
 			spriteId = id;
 			return true;
 		}
-		Debug.LogWarning("SetSprite - Sprite not found in collection: " + spriteName);
 		missingDefinition = new tk2dSpriteDefinition { name = spriteName };
 		Build();
 		return false;

@@ -6,7 +6,8 @@
 // Every key but "name" may be left out. "fields" sets fields or properties (public or not) by name: numbers, strings, booleans,
 // enums (name or number), vectors/colours/rects as arrays of numbers (or objects of their fields), arrays and lists as arrays,
 // other objects as objects; a reference to an engine object is a string: "#" (the prefab's root), "#Child/Grandchild"
-// (an object of the prefab: the GameObject, or its component of the field's type), or else a Resources path.
+// (an object of the prefab: the GameObject, or its component of the field's type), or else a Resources path; an engine
+// asset owned by the prefab (a mixer with its groups, ...) may be given as an object of its fields.
 // The GameObject built is an asset template (no Awake, not in the scene) that Instantiate copies.
 using System;
 using System.Collections;
@@ -190,7 +191,7 @@ namespace UnityEngine
 			{
 				return type.IsValueType ? Activator.CreateInstance(type) : null;
 			}
-			if (typeof(Object).IsAssignableFrom(type))
+			if (typeof(Object).IsAssignableFrom(type) && v.ValueKind == JsonValueKind.String)
 			{
 				string path = v.GetString();
 				if (path.StartsWith("#"))
