@@ -1,6 +1,8 @@
 // Stands in for 2D Toolkit (tk2d): tk2dBaseSprite and tk2dSprite: the sprite shown (collection, id), color, scale, flips and mesh bounds; no mesh is drawn.
 using UnityEngine;
 
+[RequireComponent(typeof(MeshRenderer))]
+[RequireComponent(typeof(MeshFilter))]
 public partial class tk2dBaseSprite : MonoBehaviour
 {
 	public enum Anchor
@@ -191,9 +193,20 @@ public partial class tk2dBaseSprite : MonoBehaviour
 		collider.size = new Vector3(bounds.size.x, bounds.size.y, depth);
 	}
 
-	/// <summary>Rebuilds the sprite after a change: here, fits its box collider.</summary>
+	/// <summary>Gives the sprite's mesh the sprite's bounds, so that its renderer's bounds are those of the sprite.</summary>
+	protected void FitMesh()
+	{
+		MeshFilter filter = GetComponent<MeshFilter>();
+		if (filter != null)
+		{
+			filter.mesh.bounds = GetBounds();
+		}
+	}
+
+	/// <summary>Rebuilds the sprite after a change: here, fits its mesh bounds and box collider.</summary>
 	public virtual void Build()
 	{
+		FitMesh();
 		FitCollider(boxCollider);
 	}
 

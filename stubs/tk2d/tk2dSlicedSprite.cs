@@ -73,6 +73,7 @@ public partial class tk2dSlicedSprite : tk2dBaseSprite
 				boxCollider = gameObject.AddComponent<BoxCollider>();
 			}
 		}
+		FitMesh();
 		FitCollider(boxCollider);
 	}
 }
