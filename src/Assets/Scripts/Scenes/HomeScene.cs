@@ -190,7 +190,7 @@ namespace Cyvibex.Scenes {
       btmbarObj = TaskUtils.CreateSpriteFromCollection (
         "BottomBar", transform, new Vector2 (
           CyvibexController.ScreenWidth + CyvibexController.padding, CyvibexController.GetNaviBarHeight()),
-        null, "128xNavibar", 0.5f, tk2dBaseSprite.Anchor.UpperCenter
+        null, "128xNavibar", 0.5f, tk2dBaseSprite.Anchor.UpperCenter, false, true
       );
 
       Vector3 barPos = btmbarObj.transform.localPosition;
