@@ -68,7 +68,10 @@ namespace Cyvibex.Player
 			cam.tag = "MainCamera";
 			Camera camera = cam.AddComponent<Camera>();
 			camera.orthographic = true;
-			cam.transform.position = new Vector3(0f, 0f, -10f);
+			// as the app's first scene has it: 1024 world units from the bottom of the screen to the top, in front of every layer (down to z -980)
+			camera.orthographicSize = 512f;
+			camera.farClipPlane = 2000f;
+			cam.transform.position = new Vector3(0f, 0f, -1000f);
 			new GameObject(s_scene).AddComponent(FindComponent(s_scene));
 		}
 

@@ -1135,6 +1135,7 @@ namespace Cyvibex.TaskScripts.Common
 
         /// <summary>
         /// Positions (out) of count items of sizes in a cols x rows grid fitted in areaSize with padding and spacing; returns their scale.
+        /// The positions are taken from the area's anchor point (its top center for UpperCenter, its center for MiddleCenter).
         /// </summary>
         public static float SetGridFitInArea(Vector2[] sizes, Vector2 areaSize, int count, int cols, int rows, out Vector2[] positions,
                                              Vector2 padding = default(Vector2), Vector2 spacing = default(Vector2),
@@ -1151,6 +1152,10 @@ namespace Cyvibex.TaskScripts.Common
             Vector2 cell = new Vector2((inner.x - (cols - 1) * spacing.x) / cols, (inner.y - (rows - 1) * spacing.y) / rows);
             float scale = Mathf.Max(0, Mathf.Min(cell.x / maxSize.x, cell.y / maxSize.y));
             positions = GridPositions(inner, cols, rows, count, maxSize * scale, spacing, anchor, centerLastRow);
+            Vector2 dir = AnchorToDir(anchor);
+            Vector2 anchorPoint = new Vector2(dir.x * areaSize.x / 2, dir.y * areaSize.y / 2);
+            for (int i = 0; i < count; i++)
+                positions[i] -= anchorPoint;
             return scale;
         }
 
