@@ -13,7 +13,7 @@ public partial class tk2dUIMask : MonoBehaviour
 		Build();
 	}
 
-	/// <summary>Rebuilds the mask: when createBoxCollider, a BoxCollider covering its rect (placed by anchor) and its depth.</summary>
+	/// <summary>Rebuilds the mask: when createBoxCollider, as tk2d does, a thin BoxCollider over its rect (placed by anchor), depth in front of it.</summary>
 	public void Build()
 	{
 		if (!createBoxCollider)
@@ -52,8 +52,8 @@ public partial class tk2dUIMask : MonoBehaviour
 				y = -size.y / 2;
 				break;
 		}
-		boxCollider.center = new Vector3(x, y, depth / 2);
-		boxCollider.size = new Vector3(size.x, size.y, depth);
+		boxCollider.center = new Vector3(x, y, -depth);
+		boxCollider.size = new Vector3(size.x, size.y, 0.0002f);
 	}
 }
 
