@@ -2,6 +2,9 @@
 // `Main` component, or the component named by --scene), runs the frames until Application.Quit or the script's end,
 // and feeds the device's input from a script, one command a line:
 //   wait N | click X Y | tap NAME | drag X1 Y1 X2 Y2 | key NAME | type TEXT | dump | quit
+// --server [FOLDER] starts the content server stand-in (stubs/ContentServer) on 127.0.0.1:3000 serving FOLDER (default
+// stubs/ContentServer/site) and sets the app's own server setting (PlayerPrefs "api-server") to Local before the scene;
+// frames are then paced to real time, as on a device, since the app's network timeouts count frame time.
 using System;
 using System.IO;
 using System.Linq;
@@ -13,15 +16,26 @@ namespace Cyvibex.Player
 	public static class Program
 	{
 		static string s_scene = "Main";
+		static System.Diagnostics.Stopwatch s_clock;
 
 		public static int Main(string[] args)
 		{
 			string script = null;
+			string server = null;
 			for (int i = 0; i < args.Length; i++)
 			{
 				if (args[i] == "--scene" && i + 1 < args.Length)
 				{
 					s_scene = args[++i];
+				}
+				else if (args[i] == "--server")
+				{
+					server = i + 1 < args.Length && Directory.Exists(args[i + 1]) ? args[++i] : ContentServer.Server.DefaultRoot();
+					if (server == null)
+					{
+						Console.Error.WriteLine("No content server folder: give one after --server.");
+						return 1;
+					}
 				}
 				else
 				{
@@ -32,6 +46,14 @@ namespace Cyvibex.Player
 			{
 				Console.Error.WriteLine("No component named " + s_scene + " in the build.");
 				return 1;
+			}
+			if (server != null)
+			{
+				var contentServer = new ContentServer.Server(server, 3000);
+				contentServer.Start();
+				Console.WriteLine("[content server] serving " + contentServer.Root + " on http://127.0.0.1:3000/");
+				Cyvibex.Common.Settings.ApiServer = Cyvibex.Common.Settings.ApiServerEnum.Local;
+				s_clock = System.Diagnostics.Stopwatch.StartNew();
 			}
 			LayOutScene();
 			if (script == null)
@@ -77,6 +99,16 @@ namespace Cyvibex.Player
 			for (int i = 0; i < frames && !FrameLoop.QuitRequested; i++)
 			{
 				FrameLoop.Step();
+				if (s_clock != null)
+				{
+					s_clock.Stop();
+					int ahead = (int)(FrameLoop.DeltaTime * 1000f - s_clock.ElapsedMilliseconds);
+					if (ahead > 0)
+					{
+						System.Threading.Thread.Sleep(ahead);
+					}
+					s_clock.Restart();
+				}
 				if (FrameLoop.LevelToLoad >= 0)
 				{
 					FrameLoop.LevelToLoad = -1;

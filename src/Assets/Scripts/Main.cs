@@ -843,9 +843,9 @@ public class Main : AppStateController
 		}
 
 		if(isFreshAppInstall || PlayerPrefs.GetInt("app_installed_event_sent") != 1) {
-			var requestUrl = "https://stage.api.lessons.example/api/app_installed";
+			var requestUrl = Settings.ApiServer == Settings.ApiServerEnum.Local ? Storage.GetUrlFromPath("/api/app_installed") : "https://stage.api.lessons.example/api/app_installed";
 
-			var requestUrlProd = "https://api.lessons.example/api/app_installed";
+			var requestUrlProd = Settings.ApiServer == Settings.ApiServerEnum.Local ? Storage.GetUrlFromPath("/api/app_installed") : "https://api.lessons.example/api/app_installed";
 
 			Debug.Log("Sending App Install event to " + requestUrlProd + "; isFreshAppInstal=" + isFreshAppInstall + "; isAppFreshUpdate=" + isFreshAppUpdate);
 
@@ -1655,7 +1655,7 @@ public class Main : AppStateController
 		}
 
 		bool isComplete = false;
-		if(Settings.ProductionServer) {
+		if(Settings.ProductionServer || Settings.ApiServer == Settings.ApiServerEnum.Local) {
 			// find host and download synchroneously
 			DownloadScript.DetectReachableHost(
 			delegate(string addJson) {

@@ -41,7 +41,7 @@ namespace Cyvibex.IO {
 
         public readonly static int apiVersion = 6;
 
-        public readonly static string webclientHost = "swc.webclient.example";
+        public static string webclientHost => Settings.ApiServer == Settings.ApiServerEnum.Local ? ApiHost : "swc.webclient.example";
 
         public static string ApiHost {
             get {
@@ -53,7 +53,7 @@ namespace Cyvibex.IO {
                 if(Settings.IsOffline) {
                     host = "foobar.cyvibex.org";
 
-                } else if(DownloadScript.IsCFNotReachable ||
+                } else if((DownloadScript.IsCFNotReachable && Settings.ApiServer == Settings.ApiServerEnum.Production) ||
                   (Settings.ApiServer == Settings.ApiServerEnum.Production && (Settings.DisableCloudFlare || Settings.DisableCache))) {
                     if(DownloadScript.IsCFNotReachable && DownloadScript.IsRuServerReachable) {
                         host = DownloadScript.allApiHosts[1];
@@ -151,6 +151,7 @@ namespace Cyvibex.IO {
 				for (int i = 0; i < DownloadScript.allApiHosts.Length; i++) {
 					url = url.Replace(DownloadScript.allApiHosts[i], String.Empty);
 				}
+				url = url.Replace(ApiHost, String.Empty);
 				url = GetPathWoTs(url);
 			}
 			return url;

@@ -514,6 +514,7 @@ namespace Cyvibex.IO
 
 				var apiHosts = new List<string>();
 				var apiProto = new List<string>();
+				var allApiHosts = Settings.ProductionServer ? DownloadScript.allApiHosts : new string[] { Storage.ApiHost, Storage.ApiHost, Storage.ApiHost };
 				apiProto.Add("http"); apiHosts.Add(allApiHosts[0]);
 				apiProto.Add("https"); apiHosts.Add(allApiHosts[0]);
 				apiProto.Add("http"); apiHosts.Add(allApiHosts[1]);
@@ -662,7 +663,7 @@ namespace Cyvibex.IO
 				for (int i = 0; i < pingHosts.Count; i++)
 					netStatsDict.Add(pingHosts[i], pingTime[i].ToString());
 				for (int i = 0; i < apiHosts.Count; i++)
-					netStatsDict.Add(apiProto[i] + ":" + apiHosts[i], respTime[i].ToString());
+					netStatsDict[apiProto[i] + ":" + apiHosts[i]] = respTime[i].ToString();
 
 				netStatsReportDict = netStatsDict;
 
