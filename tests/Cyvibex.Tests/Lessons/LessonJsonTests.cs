@@ -1,0 +1,44 @@
+using System;
+using System.IO;
+using System.Linq;
+using SimpleJSON;
+using UnityEngine;
+using Xunit;
+
+namespace Cyvibex.Tests.Lessons
+{
+	// The shipped lessons: the level list makes the lessons, and each lesson's JSON makes its tasks, one model a task type.
+	public class LessonJsonTests
+	{
+		internal static string Shipped(string path)
+		{
+			string dir = AppContext.BaseDirectory;
+			while (!Directory.Exists(Path.Combine(dir, "src/Assets/Resources")))
+			{
+				dir = Path.GetDirectoryName(dir);
+			}
+			return File.ReadAllText(Path.Combine(dir, "src/Assets/Resources/Preloaded/lessons-json", path));
+		}
+
+		[Fact]
+		public void EveryTaskOfTheShippedLessonsGetsTheModelOfItsType()
+		{
+			FrameLoop.Reset();
+			Assert.True(Lesson.InitializeLessonsFromJson(Shipped("api/v6/lessons/en-us/level1.json")));
+			Assert.Equal(2, Lesson.Count);
+			foreach (int number in new[] { 1, 2 })
+			{
+				string json = Shipped("lessons/json/" + number + "/en-us.json");
+				Lesson lesson = Lesson.GetLessonByNumber(number);
+				Assert.True(lesson.UpdateFromJson(json, Lesson.TaskParsing.FullTaskParsing));
+				JSONNode tasks = JSON.Parse(json)["tasks"];
+				Assert.True(tasks.Count > 10);
+				for (int i = 0; i < tasks.Count; i++)
+				{
+					string type = tasks[i]["type"].Value;
+					Assert.Equal("Task" + string.Concat(type.Split('_').Select(w => char.ToUpper(w[0]) + w.Substring(1))), lesson.GetTaskByIndex(i).GetType().Name);
+				}
+			}
+		}
+	}
+}
