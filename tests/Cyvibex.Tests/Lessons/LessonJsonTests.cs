@@ -1,6 +1,7 @@
 using System;
 using System.IO;
 using System.Linq;
+using Cyvibex.Models.Results;
 using SimpleJSON;
 using UnityEngine;
 using Xunit;
@@ -39,6 +40,28 @@ namespace Cyvibex.Tests.Lessons
 					Assert.Equal("Task" + string.Concat(type.Split('_').Select(w => char.ToUpper(w[0]) + w.Substring(1))), lesson.GetTaskByIndex(i).GetType().Name);
 				}
 			}
+		}
+
+		// a task's result is saved as JSON and read back on the next run: status, score and answer counts
+		[Fact]
+		public void TaskResultSurvivesItsJson()
+		{
+			FrameLoop.Reset();
+			Lesson.InitializeLessonsFromJson(Shipped("api/v6/lessons/en-us/level1.json"));
+			Lesson lesson = Lesson.GetLessonByNumber(1);
+			lesson.UpdateFromJson(Shipped("lessons/json/1/en-us.json"), Lesson.TaskParsing.FullTaskParsing);
+			int taskId = lesson.GetTaskByIndex(5).taskId;
+			TaskResult done = new TaskResult { taskId = taskId, lesson = lesson, selectedAnswCount = 4, correctAnswCount = 3 };
+			done.status = TaskResult.Status.Done;
+			done.a_score = 7;
+
+			TaskResult read = new TaskResult { lesson = lesson };
+			read.UpdateFromJson(done.ToJson());
+			Assert.Equal(taskId, read.taskId);
+			Assert.True(read.IsDone());
+			Assert.Equal(7, read.a_score);
+			Assert.Equal(4, read.selectedAnswCount);
+			Assert.Equal(3, read.correctAnswCount);
 		}
 	}
 }
