@@ -84,7 +84,7 @@ namespace Cyvibex.Player
 				.FirstOrDefault(t => (t.Name == name || t.FullName == name) && typeof(MonoBehaviour).IsAssignableFrom(t));
 		}
 
-		static void LayOutScene()
+		public static void LayOutScene()
 		{
 			GameObject cam = new GameObject("Main Camera");
 			cam.tag = "MainCamera";
@@ -121,7 +121,7 @@ namespace Cyvibex.Player
 		}
 
 		// runs one command; false on quit
-		static bool Run(string line)
+		public static bool Run(string line)
 		{
 			if (line.Length == 0 || line.StartsWith("#"))
 			{
