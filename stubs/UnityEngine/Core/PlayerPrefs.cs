@@ -9,6 +9,8 @@ namespace UnityEngine
 		static Dictionary<string, object> s_values;
 		static bool s_dirty;
 		static bool s_flushOnExit;
+		// the file the values were read from: they are written back there, even once persistentDataPath has moved on
+		static string s_file;
 
 		static string FilePath
 		{
@@ -21,6 +23,7 @@ namespace UnityEngine
 			{
 				if (s_values == null)
 				{
+					s_file = FilePath;
 					s_values = Read();
 					if (!s_flushOnExit)
 					{
@@ -98,7 +101,7 @@ namespace UnityEngine
 				}
 			}
 			string json = JsonSerializer.Serialize(new Dictionary<string, object> { { "ints", ints }, { "floats", floats }, { "strings", strings } }, new JsonSerializerOptions { WriteIndented = true });
-			string file = FilePath;
+			string file = s_file ?? FilePath;
 			File.WriteAllText(file + ".tmp", json);
 			File.Move(file + ".tmp", file, true);
 		}
