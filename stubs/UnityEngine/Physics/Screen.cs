@@ -1,5 +1,5 @@
 // Stands in for Unity (UnityEngine): Screen (the device's screen: its size in pixels is set by the player with
-// SetResolution, 1024x768 until then; orientation, fullScreen, the window on the desktop) and its types Resolution,
+// SetResolution, 1024x768 until then, on a 1024x768 display; orientation, fullScreen, the window on the desktop) and its types Resolution,
 // DisplayInfo, RectInt, ScreenOrientation, DeviceOrientation.
 namespace UnityEngine
 {
@@ -7,6 +7,9 @@ namespace UnityEngine
 	{
 		static int s_Width = 1024;
 		static int s_Height = 768;
+		// the display the window is on: SetResolution sizes the window, not the display
+		const int DisplayWidth = 1024;
+		const int DisplayHeight = 768;
 		static ScreenOrientation s_Orientation = ScreenOrientation.AutoRotation;
 		static Vector2Int s_WindowPosition;
 
@@ -58,7 +61,7 @@ namespace UnityEngine
 		// The display is the device's screen.
 		public static Resolution currentResolution
 		{
-			get { return new Resolution { width = s_Width, height = s_Height, refreshRate = 60 }; }
+			get { return new Resolution { width = DisplayWidth, height = DisplayHeight, refreshRate = 60 }; }
 		}
 
 		public static DisplayInfo mainWindowDisplayInfo
@@ -68,9 +71,9 @@ namespace UnityEngine
 				return new DisplayInfo
 				{
 					name = "Screen",
-					width = s_Width,
-					height = s_Height,
-					workArea = new RectInt(0, 0, s_Width, s_Height),
+					width = DisplayWidth,
+					height = DisplayHeight,
+					workArea = new RectInt(0, 0, DisplayWidth, DisplayHeight),
 				};
 			}
 		}
