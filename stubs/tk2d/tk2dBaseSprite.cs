@@ -188,7 +188,7 @@ public partial class tk2dBaseSprite : MonoBehaviour
 			return;
 		}
 		Bounds bounds = GetBounds();
-		float depth = collider.size.z > 0 ? collider.size.z : 1;
+		float depth = collider.size.z;
 		collider.center = new Vector3(bounds.center.x, bounds.center.y, collider.center.z);
 		collider.size = new Vector3(bounds.size.x, bounds.size.y, depth);
 	}

@@ -70,7 +70,9 @@ public partial class tk2dSlicedSprite : tk2dBaseSprite
 			boxCollider = GetComponent<BoxCollider>();
 			if (boxCollider == null)
 			{
+				// Unity fits a BoxCollider added to an object with a mesh to the mesh's bounds: the sprite's flat mesh, no depth
 				boxCollider = gameObject.AddComponent<BoxCollider>();
+				boxCollider.size = Vector3.zero;
 			}
 		}
 		FitMesh();
