@@ -130,6 +130,10 @@ namespace UnityEngine
 			{
 				((Behaviour)c).m_enabled = v.GetBoolean();
 			}
+			else if (c is Collider && ce.TryGetProperty("enabled", out v))
+			{
+				((Collider)c).enabled = v.GetBoolean();
+			}
 			if (ce.TryGetProperty("fields", out v))
 			{
 				SetFields(c, v, refs);
