@@ -162,7 +162,8 @@ namespace UnityEngine
 
 		public void SetParent(Transform parent, bool worldPositionStays)
 		{
-			if ((object)parent == (object)m_parent)
+			// the app parents a quad built on a transform to that transform itself: nothing to do
+			if ((object)parent == (object)m_parent || (object)parent == this)
 			{
 				return;
 			}
