@@ -141,6 +141,7 @@ namespace Cyvibex.Utils
                 string res = "Can't register a new user :(";
                 if( task.Exception.ToString().Contains("already in use") ) res = "This email already in use";
                 else if( task.Exception.ToString().Contains("The user may have been deleted") ) res = "Wrong email or password";
+                else if( task.Exception.ToString().Contains("The password is invalid") ) res = "Wrong email or password";
                 else if( task.Exception.ToString().Contains("email address is badly") ) res = "Bad email";
                 else if( task.Exception.ToString().Contains("email address is already in use by another") ) res = "This email is already in use by another account";
                 DialogM.CreatePopup(CyvibexController.objectsTrf, new Vector2(0.9f * CyvibexController.ScreenWidth, 100f),
