@@ -1,5 +1,4 @@
 using UnityEngine;
-using UnityEngine.SceneManagement;
 using Cyvibex.Common;
 using GM = Cyvibex.Models;
 

@@ -2,7 +2,6 @@ namespace Cyvibex.Scenes {
 	using System.Collections.Generic;
 	using L10n;
 	using UnityEngine;
-	using UnityEngine.SceneManagement;
 	using Common;
 	using Handlers;
 	using Controllers;

@@ -5,7 +5,6 @@ using System.Text;
 using UnityEngine;
 using Random = UnityEngine.Random;
 using UnityEngine.Networking;
-using UnityEngine.SceneManagement;
 
 using Cyvibex;
 using Cyvibex.IO;
