@@ -179,9 +179,10 @@ public partial class StreamingAudioSourceInterop
 			float end = endAt >= 0 && (float.IsNaN(length) || endAt < length) ? endAt : length;
 			if (!float.IsNaN(end) && playhead >= end)
 			{
-				if (loop && endAt < 0 && end > 0)
+				if (loop && endAt < 0)
 				{
-					playhead %= end;
+					// a looping source plays on until stopped (a blank clip, zero seconds long, stays at its start)
+					playhead = end > 0 ? playhead % end : 0;
 				}
 				else
 				{

@@ -296,7 +296,8 @@ namespace Cyvibex.Controllers
     {
       AudioControlBase bg = CyvibexController.backgroundAudio;
       string filePath = ResolvePath(path);
-      if (bg == null || string.IsNullOrEmpty(filePath)) {
+      bool isMainTheme = string.IsNullOrEmpty(filePath) && path == DEFAULT_MUSIC_PATH && CyvibexController.soundControl != null;
+      if (bg == null || (string.IsNullOrEmpty(filePath) && !isMainTheme)) {
         PlayStreamAudioCo = null;
         yield break;
       }
@@ -310,10 +311,18 @@ namespace Cyvibex.Controllers
 
         bool isLoaded = false;
         StreamingAudioSourceInterop source = null;
-        Storage.GetAudioSource(filePath, (StreamingAudioSourceInterop s) => {
-          source = s;
+        if (isMainTheme) {
+          // the DefaultMusic system lesson is not on the device yet: the app's main theme (Resources) is the default music
+          source = new StreamingAudioSourceInterop(null, CyvibexController.soundControl.gameObject, false);
+          source.clip = CyvibexController.soundControl.mainThemeLoop;
           isLoaded = true;
-        });
+        }
+        else {
+          Storage.GetAudioSource(filePath, (StreamingAudioSourceInterop s) => {
+            source = s;
+            isLoaded = true;
+          });
+        }
         float waited = 0f;
         while (!isLoaded && waited < 30f) {
           waited += Time.unscaledDeltaTime;
