@@ -620,7 +620,7 @@ namespace Cyvibex.TaskScripts.Common
         /// A sprite of color and size (at zero of parent) that catches the clicks behind it.
         /// </summary>
         public static SunSprite CreateOverlay(Transform parent, Vector2 size, Color color, string name = "Overlay",
-                                              bool isCollider3d = true, bool isCollider2d = false)
+                                              bool isCollider3d = true, bool isCollider2d = true)
         {
             SunSprite spr = SunSprite.CreateSpriteFromTexture(name, parent, size, CreateTexture2x2(Color.white), isCollider3d, isCollider2d);
             spr.Color = color;

@@ -1,0 +1,60 @@
+using System;
+using System.IO;
+using System.Threading;
+using Cyvibex.Common;
+using Cyvibex.Player;
+using UnityEngine;
+using Xunit;
+
+namespace Cyvibex.Tests
+{
+	// A lesson, as a child opens it from Home: the content server serves the lesson's download (as the player's --server does).
+	public class LessonTests
+	{
+		static void Run(params string[] commands)
+		{
+			foreach (string command in commands)
+			{
+				Program.Run(command);
+			}
+		}
+
+		// runs frames, with the device's time passing, until the condition holds or about 40 s have passed
+		static bool WaitFor(Func<bool> condition)
+		{
+			for (int i = 0; i < 400 && !condition(); i++)
+			{
+				Run("wait 10");
+				Thread.Sleep(100);
+			}
+			return condition();
+		}
+
+		[Fact]
+		public void LessonOneOpensFromHomeWithItsLessonScreen()
+		{
+			Environment.SetEnvironmentVariable("CYVIBEX_DATA", Path.Combine(Path.GetTempPath(), "cyvibex-lesson-" + Guid.NewGuid().ToString("N")));
+			FrameLoop.Reset();
+			var server = new ContentServer.Server(ContentServer.Server.DefaultRoot(), 3000);
+			server.Start();
+			try
+			{
+				Settings.ApiServer = Settings.ApiServerEnum.Local;
+				Program.LayOutScene();
+				Run("wait 1500", "tap ru", "wait 60", "tap ButtonOk", "wait 700", "drag 277 354 277 250", "wait 200", "tap ButtonOk", "wait 300", "tap Button", "wait 60");
+				Assert.NotNull(GameObject.Find("Icon_0"));
+
+				Run("tap Icon_0");
+				Assert.True(WaitFor(() => GameObject.Find("LessonScreen") != null), "the lesson screen did not open");
+				Run("wait 120");
+				Assert.Null(GameObject.Find("Icon_0"));
+				Assert.Contains("Сотворение мира", GameObject.Find("LessonScreen/TitleArea/BubbleObjUI/bubbleSprite/titleText").GetComponent<ISunText>().text);
+				Assert.NotNull(GameObject.Find("NaviPanelObj/ThumbnailsScrollingWidget/thumbDragArea/Thumb1"));
+			}
+			finally
+			{
+				server.Stop();
+			}
+		}
+	}
+}
