@@ -2,7 +2,9 @@
 // app texts, flags and lesson assets under /api/v6/..., /lessons/..., /media/...; and the POSTs the app sends: app_installed,
 // unity_exceptions, feedback). A small HTTP/1.1 server on 127.0.0.1 (a TcpListener loop) that serves a folder:
 // GET/HEAD of a file answers its bytes; GET of X.zip where only X exists answers X packed alone in a zip (the server's
-// .json.zip of each .json); anything else is 404. Every POST/PUT is read and answered 200 "OK". Each request is printed
+// .json.zip of each .json); anything else is 404. A POST to /api/session/start opens a session of a new account (a new
+// session key and account id); every other POST/PUT is read and answered 200 with an empty JSON object (nothing to
+// report: no error code). Each request is printed
 // to standard output as "[content server] METHOD /path -> STATUS (bytes)".
 // The default folder is stubs/ContentServer/site: links into src/Assets/Resources/Preloaded (the data shipped with the app).
 using System;
@@ -21,6 +23,7 @@ namespace ContentServer
 	{
 		readonly TcpListener m_Listener;
 		readonly string m_Root;
+		static int s_accounts;
 
 		public Server(string root, int port)
 		{
@@ -127,9 +130,16 @@ namespace ContentServer
 
 			int q = target.IndexOfAny(new[] { '?', '#' });
 			string path = Uri.UnescapeDataString(q >= 0 ? target.Substring(0, q) : target);
+			if (method == "POST" && path.EndsWith("/session/start"))
+			{
+				// a new session of a new account, as the app's Account.LogIn reads it
+				string session = "{\"session_key\":\"" + Guid.NewGuid().ToString("N") + "\",\"account\":{\"id\":" + Interlocked.Increment(ref s_accounts) + "}}";
+				Answer(stream, method, "200 OK", "application/json", Encoding.ASCII.GetBytes(session), close, path, body.Length);
+				return !close;
+			}
 			if (method == "POST" || method == "PUT")
 			{
-				Answer(stream, method, "200 OK", "text/plain", Encoding.ASCII.GetBytes("OK"), close, path, body.Length);
+				Answer(stream, method, "200 OK", "application/json", Encoding.ASCII.GetBytes("{}"), close, path, body.Length);
 				return !close;
 			}
 			if (method != "GET" && method != "HEAD")
