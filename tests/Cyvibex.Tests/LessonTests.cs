@@ -31,7 +31,7 @@ namespace Cyvibex.Tests
 		}
 
 		[Fact]
-		public void LessonOneOpensFromHomeWithItsLessonScreen()
+		public void LessonOneOpensFromHomeAndItsFirstTaskShowsItsSlideshow()
 		{
 			Environment.SetEnvironmentVariable("CYVIBEX_DATA", Path.Combine(Path.GetTempPath(), "cyvibex-lesson-" + Guid.NewGuid().ToString("N")));
 			FrameLoop.Reset();
@@ -50,6 +50,13 @@ namespace Cyvibex.Tests
 				Assert.Null(GameObject.Find("Icon_0"));
 				Assert.Contains("Сотворение мира", GameObject.Find("LessonScreen/TitleArea/BubbleObjUI/bubbleSprite/titleText").GetComponent<ISunText>().text);
 				Assert.NotNull(GameObject.Find("NaviPanelObj/ThumbnailsScrollingWidget/thumbDragArea/Thumb1"));
+
+				// the lesson screen's forward button starts the first task: a slideshow of the Creation
+				Run("tap btn4");
+				const string slide = "TaskSlideshow/Slides/Current/Background/BubbleTextUI/bubbleSprite/titleText";
+				Assert.True(WaitFor(() => GameObject.Find(slide) != null), "the slideshow did not show");
+				Assert.Equal("В начале сотворил Бог небо и землю.", GameObject.Find(slide).GetComponent<ISunText>().text.Trim());
+				Assert.Contains("Бог сотворил мир", GameObject.Find("TaskSlideshow/bubbleArea /BubbleUI/bubbleSprite/titleText").GetComponent<ISunText>().text);
 			}
 			finally
 			{
