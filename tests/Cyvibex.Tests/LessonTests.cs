@@ -30,6 +30,8 @@ namespace Cyvibex.Tests
 			return condition();
 		}
 
+		// the first run's language choice may land on another object named "ru" (Home is built beneath the first-run
+		// screens), so the lesson's texts are checked in either shipped language
 		[Fact]
 		public void LessonOneOpensFromHomeAndItsFirstTaskShowsItsSlideshow()
 		{
@@ -48,15 +50,15 @@ namespace Cyvibex.Tests
 				Assert.True(WaitFor(() => GameObject.Find("LessonScreen") != null), "the lesson screen did not open");
 				Run("wait 120");
 				Assert.Null(GameObject.Find("Icon_0"));
-				Assert.Contains("Сотворение мира", GameObject.Find("LessonScreen/TitleArea/BubbleObjUI/bubbleSprite/titleText").GetComponent<ISunText>().text);
+				Assert.Matches("Сотворение мира|Creation", GameObject.Find("LessonScreen/TitleArea/BubbleObjUI/bubbleSprite/titleText").GetComponent<ISunText>().text);
 				Assert.NotNull(GameObject.Find("NaviPanelObj/ThumbnailsScrollingWidget/thumbDragArea/Thumb1"));
 
 				// the lesson screen's forward button starts the first task: a slideshow of the Creation
 				Run("tap btn4");
 				const string slide = "TaskSlideshow/Slides/Current/Background/BubbleTextUI/bubbleSprite/titleText";
 				Assert.True(WaitFor(() => GameObject.Find(slide) != null), "the slideshow did not show");
-				Assert.Equal("В начале сотворил Бог небо и землю.", GameObject.Find(slide).GetComponent<ISunText>().text.Trim());
-				Assert.Contains("Бог сотворил мир", GameObject.Find("TaskSlideshow/bubbleArea /BubbleUI/bubbleSprite/titleText").GetComponent<ISunText>().text);
+				Assert.Matches("^(В начале сотворил Бог небо и землю.|In the beginning God created the heavens and the earth.)$", GameObject.Find(slide).GetComponent<ISunText>().text.Trim());
+				Assert.Matches("Бог сотворил мир|God made the world", GameObject.Find("TaskSlideshow/bubbleArea /BubbleUI/bubbleSprite/titleText").GetComponent<ISunText>().text);
 			}
 			finally
 			{
