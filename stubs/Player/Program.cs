@@ -49,11 +49,7 @@ namespace Cyvibex.Player
 			}
 			if (server != null)
 			{
-				var contentServer = new ContentServer.Server(server, 3000);
-				contentServer.Start();
-				Console.WriteLine("[content server] serving " + contentServer.Root + " on http://127.0.0.1:3000/");
-				Cyvibex.Common.Settings.ApiServer = Cyvibex.Common.Settings.ApiServerEnum.Local;
-				s_clock = System.Diagnostics.Stopwatch.StartNew();
+				StartServer(server);
 			}
 			LayOutScene();
 			if (script == null)
@@ -82,6 +78,23 @@ namespace Cyvibex.Player
 		{
 			return System.Reflection.Assembly.Load("Assembly-CSharp").GetTypes()
 				.FirstOrDefault(t => (t.Name == name || t.FullName == name) && typeof(MonoBehaviour).IsAssignableFrom(t));
+		}
+
+		// starts the content server on 127.0.0.1:3000 and points the app's own server setting at it; frames are then paced to real time
+		public static ContentServer.Server StartServer(string folder)
+		{
+			var contentServer = new ContentServer.Server(folder, 3000);
+			contentServer.Start();
+			Console.WriteLine("[content server] serving " + contentServer.Root + " on http://127.0.0.1:3000/");
+			Cyvibex.Common.Settings.ApiServer = Cyvibex.Common.Settings.ApiServerEnum.Local;
+			s_clock = System.Diagnostics.Stopwatch.StartNew();
+			return contentServer;
+		}
+
+		public static void StopServer(ContentServer.Server contentServer)
+		{
+			contentServer.Stop();
+			s_clock = null;
 		}
 
 		public static void LayOutScene()

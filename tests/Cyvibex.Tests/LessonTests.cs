@@ -1,6 +1,5 @@
 using System;
 using System.IO;
-using System.Threading;
 using Cyvibex.Common;
 using Cyvibex.Player;
 using UnityEngine;
@@ -19,13 +18,12 @@ namespace Cyvibex.Tests
 			}
 		}
 
-		// runs frames, with the device's time passing, until the condition holds or about 40 s have passed
+		// runs frames (paced to real time) until the condition holds or about a minute has passed
 		static bool WaitFor(Func<bool> condition)
 		{
 			for (int i = 0; i < 400 && !condition(); i++)
 			{
 				Run("wait 10");
-				Thread.Sleep(100);
 			}
 			return condition();
 		}
@@ -37,11 +35,10 @@ namespace Cyvibex.Tests
 		{
 			Environment.SetEnvironmentVariable("CYVIBEX_DATA", Path.Combine(Path.GetTempPath(), "cyvibex-lesson-" + Guid.NewGuid().ToString("N")));
 			FrameLoop.Reset();
-			var server = new ContentServer.Server(ContentServer.Server.DefaultRoot(), 3000);
-			server.Start();
+			// as the player's --server: the content server, the app's setting pointed at it, frames paced to real time
+			var server = Program.StartServer(ContentServer.Server.DefaultRoot());
 			try
 			{
-				Settings.ApiServer = Settings.ApiServerEnum.Local;
 				Program.LayOutScene();
 				Run("wait 1500", "tap ru", "wait 60", "tap ButtonOk", "wait 700", "drag 277 354 277 250", "wait 200", "tap ButtonOk", "wait 300", "tap Button", "wait 60");
 				Assert.NotNull(GameObject.Find("Icon_0"));
@@ -62,7 +59,7 @@ namespace Cyvibex.Tests
 			}
 			finally
 			{
-				server.Stop();
+				Program.StopServer(server);
 			}
 		}
 	}
