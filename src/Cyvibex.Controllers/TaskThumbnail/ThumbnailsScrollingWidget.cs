@@ -10,11 +10,7 @@ namespace Cyvibex.Controllers {
 
 		private		float				step;							// distance between the thumbs' centres
 		private		bool				isZoomOnSelect;
-		private		bool				isDragging;
-		private		float				dragStartX;
 		private		float				dragStartAreaX;
-		private		float				dragDistance;
-		private		const float			tapMaxDistance				= 10f;
 		private		const float			animDuration				= .3f;
 
 		public static ThumbnailsScrollingWidget	CreateInstance		(Transform parentTrf, int currentTaskIdx, bool isAnswerItems, float spacing, bool isZoomOnSelect, string dragAreaName) {
@@ -63,43 +59,20 @@ namespace Cyvibex.Controllers {
 			}
 		}
 
-		private float					PointerX					() {
-			Vector3 world				= Camera.main.ScreenToWorldPoint(InputS.mousePosition);
-			return transform.InverseTransformPoint(world).x;
+		protected override void			BeginDrag					() {
+			dragStartAreaX				= itemsTrf.localPosition.x;
 		}
 
-		void							Update						() {
-			if(!isEnabledInput || thumbControllers == null) {
-				isDragging				= false;
-				return;
-			}
+		protected override void			DragBy						(float dx) {
+			float minX					= -(thumbControllers.Length - 1) * step - step / 2f;
+			Vector3 pos					= itemsTrf.localPosition;
+			pos.x						= Mathf.Clamp(dragStartAreaX + dx, minX, step / 2f);
+			itemsTrf.localPosition		= pos;
+			ZoomThumbs					();
+		}
 
-			if(InputS.GetMouseButtonDown(0)) {
-				RaycastHit hit;
-				if(Physics.Raycast(Camera.main.ScreenPointToRay(InputS.mousePosition), out hit, RayDistance) && IsUnder(hit.transform, transform)) {
-					CompleteAnimToTask	();
-					isDragging			= true;
-					dragStartX			= PointerX();
-					dragStartAreaX		= itemsTrf.localPosition.x;
-					dragDistance		= 0f;
-				}
-			} else if(isDragging && InputS.GetMouseButton(0)) {
-				float dx				= PointerX() - dragStartX;
-				dragDistance			= Mathf.Max(dragDistance, Mathf.Abs(dx));
-				float minX				= -(thumbControllers.Length - 1) * step - step / 2f;
-				Vector3 pos				= itemsTrf.localPosition;
-				pos.x					= Mathf.Clamp(dragStartAreaX + dx, minX, step / 2f);
-				itemsTrf.localPosition	= pos;
-				ZoomThumbs				();
-			} else if(isDragging && InputS.GetMouseButtonUp(0)) {
-				isDragging				= false;
-				int idx					= Mathf.RoundToInt(-itemsTrf.localPosition.x / step);
-				if(dragDistance < tapMaxDistance) {
-					int tapped			= GetItemIdxAtScreenPoint(InputS.mousePosition);
-					if(tapped >= 0) { idx = tapped; }
-				}
-				SelectItem				(idx, true);
-			}
+		protected override int			NearestItemIdx				() {
+			return Mathf.RoundToInt(-itemsTrf.localPosition.x / step);
 		}
 
 		/// <summary> The thumb nearest the middle grows (ZoomOnSelect), the others go back. </summary>

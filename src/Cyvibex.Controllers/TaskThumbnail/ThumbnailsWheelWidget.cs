@@ -11,11 +11,7 @@ namespace Cyvibex.Controllers {
 		private		float				radius;
 		private		float				stepAngle;						// degrees between two thumbs
 		private		float				wheelAngle;					// the wheel's turn: thumb i is on top when wheelAngle == i * stepAngle
-		private		bool				isDragging;
-		private		float				dragStartX;
 		private		float				dragStartAngle;
-		private		float				dragDistance;
-		private		const float			tapMaxDistance				= 10f;
 		private		const float			animDuration				= .35f;
 
 		public static ThumbnailsWheelWidget	CreateInstance			(Transform parentTrf, int currentTaskIdx, bool isAnswerItems) {
@@ -75,40 +71,17 @@ namespace Cyvibex.Controllers {
 			}
 		}
 
-		private float					PointerX					() {
-			Vector3 world				= Camera.main.ScreenToWorldPoint(InputS.mousePosition);
-			return transform.InverseTransformPoint(world).x;
+		protected override void			BeginDrag					() {
+			dragStartAngle				= wheelAngle;
 		}
 
-		void							Update						() {
-			if(!isEnabledInput || thumbControllers == null) {
-				isDragging				= false;
-				return;
-			}
+		protected override void			DragBy						(float dx) {
+			wheelAngle					= Mathf.Clamp(dragStartAngle - dx / radius * Mathf.Rad2Deg, -stepAngle / 2f, (thumbControllers.Length - .5f) * stepAngle);
+			PlaceThumbs					();
+		}
 
-			if(InputS.GetMouseButtonDown(0)) {
-				RaycastHit hit;
-				if(Physics.Raycast(Camera.main.ScreenPointToRay(InputS.mousePosition), out hit, RayDistance) && IsUnder(hit.transform, transform)) {
-					CompleteAnimToTask	();
-					isDragging			= true;
-					dragStartX			= PointerX();
-					dragStartAngle		= wheelAngle;
-					dragDistance		= 0f;
-				}
-			} else if(isDragging && InputS.GetMouseButton(0)) {
-				float dx				= PointerX() - dragStartX;
-				dragDistance			= Mathf.Max(dragDistance, Mathf.Abs(dx));
-				wheelAngle				= Mathf.Clamp(dragStartAngle - dx / radius * Mathf.Rad2Deg, -stepAngle / 2f, (thumbControllers.Length - .5f) * stepAngle);
-				PlaceThumbs				();
-			} else if(isDragging && InputS.GetMouseButtonUp(0)) {
-				isDragging				= false;
-				int idx					= Mathf.RoundToInt(wheelAngle / stepAngle);
-				if(dragDistance < tapMaxDistance) {
-					int tapped			= GetItemIdxAtScreenPoint(InputS.mousePosition);
-					if(tapped >= 0) { idx = tapped; }
-				}
-				SelectItem				(idx, true);
-			}
+		protected override int			NearestItemIdx				() {
+			return Mathf.RoundToInt(wheelAngle / stepAngle);
 		}
 	}
 }

@@ -24,6 +24,10 @@ namespace Cyvibex.Controllers {
 		protected	Tweener				animTween;
 
 		private		Action<int, int>	OnSelectItemEvent;
+		private		bool				isDragging;
+		private		float				dragStartX;
+		private		float				dragDistance;
+		private		const float			tapMaxDistance				= 10f;
 
 		public int						CurrentSelectedIdx			{ get { return currentSelectedIdx; } }
 		public int						ThumbnailsCount				{ get { return thumbControllers != null ? thumbControllers.Length : 0; } }
@@ -177,6 +181,45 @@ namespace Cyvibex.Controllers {
 		}
 
 		protected abstract void			MoveToItem					(int idx, bool isAnim);
+		protected abstract void			BeginDrag					();					// keeps where the items are when a drag starts
+		protected abstract void			DragBy						(float dx);			// moves the items by the pointer's shift since then
+		protected abstract int			NearestItemIdx				();					// the item the drag left nearest the selected place
+
+		private float					PointerX					() {
+			Vector3 world				= Camera.main.ScreenToWorldPoint(InputS.mousePosition);
+			return transform.InverseTransformPoint(world).x;
+		}
+
+		/// <summary> A drag moves the items; on release the nearest one (or the one tapped) is selected. </summary>
+		void							Update						() {
+			if(!isEnabledInput || thumbControllers == null) {
+				isDragging				= false;
+				return;
+			}
+
+			if(InputS.GetMouseButtonDown(0)) {
+				RaycastHit hit;
+				if(Physics.Raycast(Camera.main.ScreenPointToRay(InputS.mousePosition), out hit, RayDistance) && IsUnder(hit.transform, transform)) {
+					CompleteAnimToTask	();
+					isDragging			= true;
+					dragStartX			= PointerX();
+					dragDistance		= 0f;
+					BeginDrag			();
+				}
+			} else if(isDragging && InputS.GetMouseButton(0)) {
+				float dx				= PointerX() - dragStartX;
+				dragDistance			= Mathf.Max(dragDistance, Mathf.Abs(dx));
+				DragBy					(dx);
+			} else if(isDragging && InputS.GetMouseButtonUp(0)) {
+				isDragging				= false;
+				int idx					= NearestItemIdx();
+				if(dragDistance < tapMaxDistance) {
+					int tapped			= GetItemIdxAtScreenPoint(InputS.mousePosition);
+					if(tapped >= 0) { idx = tapped; }
+				}
+				SelectItem				(idx, true);
+			}
+		}
 
 		void							OnDestroy					() {
 			CompleteAnimToTask			();
