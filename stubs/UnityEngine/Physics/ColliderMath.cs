@@ -1,9 +1,32 @@
-// Stands in for Unity (UnityEngine): the geometry the collider stand-ins share (oriented boxes, world bounds); not Unity API.
+// Stands in for Unity (UnityEngine): what the collider stand-ins share (oriented boxes, world bounds, trigger messages); not Unity API.
 using System;
+using System.Collections.Generic;
 namespace UnityEngine
 {
 	internal static class ColliderMath
 	{
+		// the trigger messages of one physics step (suffix "" for 3D, "2D" for 2D): OnTriggerExit for the pairs that parted
+		// while both stay live, then OnTriggerEnter or OnTriggerStay for the pairs touching now, sent to both objects
+		internal static void SendTriggerMessages<T>(HashSet<(T, T)> before, HashSet<(T, T)> now, List<T> live, string suffix) where T : Component
+		{
+			HashSet<T> liveSet = new HashSet<T>(live);
+			foreach ((T, T) pair in before)
+			{
+				if (!now.Contains(pair) && liveSet.Contains(pair.Item1) && liveSet.Contains(pair.Item2))
+					Send(pair, "OnTriggerExit" + suffix);
+			}
+			foreach ((T, T) pair in now)
+				Send(pair, (before.Contains(pair) ? "OnTriggerStay" : "OnTriggerEnter") + suffix);
+		}
+
+		static void Send<T>((T, T) pair, string message) where T : Component
+		{
+			if (pair.Item1 != null && pair.Item2 != null)
+				pair.Item1.gameObject.SendMessage(message, pair.Item2, SendMessageOptions.DontRequireReceiver);
+			if (pair.Item1 != null && pair.Item2 != null)
+				pair.Item2.gameObject.SendMessage(message, pair.Item1, SendMessageOptions.DontRequireReceiver);
+		}
+
 		internal static float Get(Vector3 v, int i)
 		{
 			return i == 0 ? v.x : (i == 1 ? v.y : v.z);

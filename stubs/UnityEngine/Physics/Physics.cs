@@ -114,23 +114,8 @@ namespace UnityEngine
 					}
 				}
 			}
-			HashSet<Collider> liveSet = new HashSet<Collider>(live);
-			foreach ((Collider, Collider) pair in s_Touching)
-			{
-				if (!now.Contains(pair) && liveSet.Contains(pair.Item1) && liveSet.Contains(pair.Item2))
-					Send(pair, "OnTriggerExit");
-			}
-			foreach ((Collider, Collider) pair in now)
-				Send(pair, s_Touching.Contains(pair) ? "OnTriggerStay" : "OnTriggerEnter");
+			ColliderMath.SendTriggerMessages(s_Touching, now, live, "");
 			s_Touching = now;
-		}
-
-		static void Send((Collider, Collider) pair, string message)
-		{
-			if (pair.Item1 != null && pair.Item2 != null)
-				pair.Item1.gameObject.SendMessage(message, pair.Item2, SendMessageOptions.DontRequireReceiver);
-			if (pair.Item1 != null && pair.Item2 != null)
-				pair.Item2.gameObject.SendMessage(message, pair.Item1, SendMessageOptions.DontRequireReceiver);
 		}
 
 		internal static void ResetState()

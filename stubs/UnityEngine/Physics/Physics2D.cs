@@ -110,23 +110,8 @@ namespace UnityEngine
 					}
 				}
 			}
-			HashSet<Collider2D> liveSet = new HashSet<Collider2D>(live);
-			foreach ((Collider2D, Collider2D) pair in s_Touching)
-			{
-				if (!now.Contains(pair) && liveSet.Contains(pair.Item1) && liveSet.Contains(pair.Item2))
-					Send(pair, "OnTriggerExit2D");
-			}
-			foreach ((Collider2D, Collider2D) pair in now)
-				Send(pair, s_Touching.Contains(pair) ? "OnTriggerStay2D" : "OnTriggerEnter2D");
+			ColliderMath.SendTriggerMessages(s_Touching, now, live, "2D");
 			s_Touching = now;
-		}
-
-		static void Send((Collider2D, Collider2D) pair, string message)
-		{
-			if (pair.Item1 != null && pair.Item2 != null)
-				pair.Item1.gameObject.SendMessage(message, pair.Item2, SendMessageOptions.DontRequireReceiver);
-			if (pair.Item1 != null && pair.Item2 != null)
-				pair.Item2.gameObject.SendMessage(message, pair.Item1, SendMessageOptions.DontRequireReceiver);
 		}
 
 		internal static void ResetState()
