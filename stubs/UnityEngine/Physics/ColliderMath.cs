@@ -32,11 +32,6 @@ namespace UnityEngine
 			return i == 0 ? v.x : (i == 1 ? v.y : v.z);
 		}
 
-		internal static float Dot(Vector3 a, Vector3 b)
-		{
-			return a.x * b.x + a.y * b.y + a.z * b.z;
-		}
-
 		internal static Vector3 Axis(int i, float value)
 		{
 			return new Vector3(i == 0 ? value : 0f, i == 1 ? value : 0f, i == 2 ? value : 0f);

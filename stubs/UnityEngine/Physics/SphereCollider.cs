@@ -37,8 +37,8 @@ namespace UnityEngine
 			Vector3 c = WorldCenter;
 			float r = WorldRadius;
 			Vector3 oc = ray.origin - c;
-			float b = ColliderMath.Dot(oc, ray.direction);
-			float cc = ColliderMath.Dot(oc, oc) - r * r;
+			float b = Vector3.Dot(oc, ray.direction);
+			float cc = Vector3.Dot(oc, oc) - r * r;
 			if (cc < 0f)
 				return false; // the ray starts inside
 			float disc = b * b - cc;
