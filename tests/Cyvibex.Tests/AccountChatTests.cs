@@ -11,24 +11,14 @@ namespace Cyvibex.Tests
 	// The account, the chat and the music, from an app booted to Home as the player runs it (see StartTests).
 	public class AccountChatTests
 	{
-		static void Run(params string[] commands)
-		{
-			foreach (string command in commands)
-			{
-				Program.Run(command);
-			}
-		}
-
 		static void BootToHome(string name)
 		{
-			Environment.SetEnvironmentVariable("CYVIBEX_DATA", Path.Combine(Path.GetTempPath(), "cyvibex-" + name + "-" + Guid.NewGuid().ToString("N")));
-			FrameLoop.Reset();
 			// A new device: nobody signed in (the Firebase stand-in keeps its accounts for the whole process).
 			FirebaseAuthUtils.DOSignOut();
 			DBChat.currentUser = null;
 			DBChat.currentRoom = null;
-			Program.LayOutScene();
-			Run("wait 1500", "tap ru", "wait 60", "tap ButtonOk", "wait 700", "drag 277 354 277 250", "wait 200", "tap ButtonOk", "wait 300");
+			App.Boot(name, false);
+			App.FirstRun();
 			Assert.NotNull(GameObject.Find("TopBar"));
 		}
 
@@ -43,7 +33,7 @@ namespace Cyvibex.Tests
 		static void LogIn(string email, string password)
 		{
 			DBChat.LoginDialogProcess(email, password, u => { });
-			Run("wait 120", "tap ButtonOk", "wait 30");
+			App.Run("wait 120", "tap ButtonOk", "wait 30");
 		}
 
 		[Fact]
@@ -55,21 +45,21 @@ namespace Cyvibex.Tests
 
 			TaskStatus signUp = TaskStatus.Created;
 			FirebaseAuthUtils.DoFirebaseSignIn(email, "psalm-23", (status, user) => signUp = status);
-			Run("wait 30");
+			App.Run("wait 30");
 			Assert.Equal(TaskStatus.RanToCompletion, signUp);
 			Assert.Equal("We have sent you a email verification. Please check your mail box", PopupText());
 			FirebaseAuthUtils.DOSignOut();
-			Run("wait 420");
+			App.Run("wait 420");
 
 			LogIn("nobody@example.org", "psalm-23");
 			Assert.Equal("Wrong email or password", PopupText());
 			Assert.Null(FirebaseAuthUtils.user);
-			Run("wait 420");
+			App.Run("wait 420");
 
 			LogIn(email, "psalm-91");
 			Assert.Equal("Wrong email or password", PopupText());
 			Assert.Null(FirebaseAuthUtils.user);
-			Run("wait 420");
+			App.Run("wait 420");
 
 			LogIn(email, "psalm-23");
 			Assert.Null(PopupText());
@@ -83,20 +73,20 @@ namespace Cyvibex.Tests
 			BootToHome("chat");
 			DBChat.InitDBChat();
 			FirebaseAuthUtils.DoFirebaseSignIn("reader" + Guid.NewGuid().ToString("N").Substring(0, 8) + "@example.org", "psalm-23", (status, user) => { });
-			Run("wait 30");
+			App.Run("wait 30");
 			DBUser reader = new DBUser(FirebaseAuthUtils.user.UserId, "Reader", "", DBUser.UserType.Default);
 			reader.groups[DBChat.ChatRoomId(1)] = 0L;
 			DBChat.InsertUser(reader);
 			DBChat.currentUser = reader;
 			DBChat.UpdateChatRoom(new DBChatRoom(DBChat.ChatRoomId(1)) { type = DBChatRoom.ChatRoomType.Public, title = "Creation" });
-			Run("wait 420");
+			App.Run("wait 420");
 
 			CyvibexController.LoadChatList();
-			Run("wait 60", "tap ChatListItem_" + DBChat.ChatRoomId(1), "wait 120");
+			App.Run("wait 60", "tap ChatListItem_" + DBChat.ChatRoomId(1), "wait 120");
 			Assert.Equal("Creation", GameObject.Find("Chat/Header/Title").GetComponent<UiText>().text);
 
 			Task<DBMessage> sent = DBChat.InsertMessage(DBChat.currentRoom, "Hello from Reader", 0);
-			Run("wait 30");
+			App.Run("wait 30");
 			GameObject message = GameObject.Find("Message_" + sent.Result.Id);
 			Assert.NotNull(message);
 			Assert.Equal("Hello from Reader", message.transform.Find(sent.Result.Id + "/Text").GetComponent<UiText>().text);

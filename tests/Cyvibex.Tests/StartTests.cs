@@ -9,28 +9,18 @@ namespace Cyvibex.Tests
 	// The start, as the player runs it: Main boots on a new device, asks the language, then the age, then Home shows the shipped lessons.
 	public class StartTests
 	{
-		static void Run(params string[] commands)
-		{
-			foreach (string command in commands)
-			{
-				Program.Run(command);
-			}
-		}
-
 		[Fact]
 		public void FirstRunAsksLanguageAndAgeThenHomeShowsTheShippedLessons()
 		{
-			Environment.SetEnvironmentVariable("CYVIBEX_DATA", Path.Combine(Path.GetTempPath(), "cyvibex-start-" + Guid.NewGuid().ToString("N")));
-			FrameLoop.Reset();
-			Program.LayOutScene();
-			Run("wait 1500");
+			App.Boot("start", false);
+			App.Run("wait 1500");
 			Assert.NotNull(GameObject.Find("SelectLangScene"));
 
-			Run("tap ru", "wait 60", "tap ButtonOk", "wait 700");
+			App.Run("tap ru", "wait 60", "tap ButtonOk", "wait 700");
 			Assert.Null(GameObject.Find("SelectLangScene"));
 			Assert.NotNull(GameObject.Find("UserInfoScene"));
 
-			Run("drag 277 354 277 250", "wait 200", "tap ButtonOk", "wait 300");
+			App.Run("drag 277 354 277 250", "wait 200", "tap ButtonOk", "wait 300");
 			Assert.Null(GameObject.Find("UserInfoScene"));
 			Assert.NotNull(GameObject.Find("TopBar"));
 			Assert.NotNull(GameObject.Find("Icon_0"));
