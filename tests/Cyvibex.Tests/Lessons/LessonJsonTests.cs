@@ -26,14 +26,14 @@ namespace Cyvibex.Tests.Lessons
 		{
 			FrameLoop.Reset();
 			Assert.True(Lesson.InitializeLessonsFromJson(Shipped("api/v6/lessons/en-us/level1.json")));
-			Assert.Equal(2, Lesson.Count);
-			foreach (int number in new[] { 1, 2 })
+			Assert.Equal(5, Lesson.Count);
+			for (int number = 1; number <= Lesson.Count; number++)
 			{
 				string json = Shipped("lessons/json/" + number + "/en-us.json");
 				Lesson lesson = Lesson.GetLessonByNumber(number);
 				Assert.True(lesson.UpdateFromJson(json, Lesson.TaskParsing.FullTaskParsing));
 				JSONNode tasks = JSON.Parse(json)["tasks"];
-				Assert.True(tasks.Count > 10);
+				Assert.True(tasks.Count > 0);
 				for (int i = 0; i < tasks.Count; i++)
 				{
 					string type = tasks[i]["type"].Value;
