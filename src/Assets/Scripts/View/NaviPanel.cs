@@ -124,6 +124,7 @@ public class NaviPanel : DraggablePanel
 		overlayColor = overlayColor == new Color() ? new Color(0f, 0f, 0f, isOverlay ? 0.7f : 0f) : overlayColor;
 
 		Vector2 objSize = overlaySize == Vector2.zero ? new Vector2(CyvibexController.ScreenWidth, CyvibexController.ScreenHeight * 0.5f) : overlaySize;
+		_size = objSize;
 
 		bkgrdSpr = CreateBaseTk2dObj("128xPanel", objSize, Color.white, parentTrf, nameForDrag, true, false, tk2dBaseSprite.Anchor.UpperCenter, objSize.y * 0.2f);
 		bkgrdSpr.transform.localPosition = new Vector3(0, objSize.y * 0.5f, 0);
