@@ -1,7 +1,8 @@
 // Stands in for the Unity player: lays out the first scene (a camera tagged MainCamera and a GameObject with the
 // `Main` component, or the component named by --scene), runs the frames until Application.Quit or the script's end,
 // and feeds the device's input from a script, one command a line:
-//   wait N | click X Y | tap NAME | drag X1 Y1 X2 Y2 | key NAME | type TEXT | dump | quit
+//   wait N | click X Y | tap NAME | press X Y N | press NAME N | drag X1 Y1 X2 Y2 | key NAME | type TEXT | dump | quit
+// (press: the pointer held down on the point or the active object NAME for N frames, then released: a long press)
 // --server [FOLDER] starts the content server stand-in (stubs/ContentServer) on 127.0.0.1:3000 serving FOLDER (default
 // stubs/ContentServer/site) and sets the app's own server setting (PlayerPrefs "api-server") to Local before the scene;
 // frames are then paced to real time, as on a device, since the app's network timeouts count frame time.
@@ -149,14 +150,19 @@ namespace Cyvibex.Player
 				case "click":
 					Click(new Vector3(float.Parse(w[1]), float.Parse(w[2]), 0f));
 					break;
+				case "press" when w.Length == 4 && float.TryParse(w[1], out float px) && float.TryParse(w[2], out float py):
+					Click(new Vector3(px, py, 0f), int.Parse(w[3]));
+					break;
 				case "tap":
-					GameObject go = ActiveObjects().FirstOrDefault(g => g.name == line.Substring(4).Trim());
+				case "press":
+					string name = w[0] == "tap" ? line.Substring(4).Trim() : string.Join(" ", w.Skip(1).Take(w.Length - 2));
+					GameObject go = ActiveObjects().FirstOrDefault(g => g.name == name);
 					if (go == null)
 					{
-						Console.WriteLine("tap: no active object named " + line.Substring(4).Trim());
+						Console.WriteLine(w[0] + ": no active object named " + name);
 						break;
 					}
-					Click(Camera.main.WorldToScreenPoint(go.transform.position));
+					Click(Camera.main.WorldToScreenPoint(go.transform.position), w[0] == "tap" ? 0 : int.Parse(w[w.Length - 1]));
 					break;
 				case "drag":
 					Vector3 from = new Vector3(float.Parse(w[1]), float.Parse(w[2]), 0f);
@@ -195,10 +201,12 @@ namespace Cyvibex.Player
 			return true;
 		}
 
-		static void Click(Vector3 screenPoint)
+		// a tap, or a press held for `hold` frames
+		static void Click(Vector3 screenPoint, int hold = 0)
 		{
 			Input.SetMousePosition(screenPoint);
 			Input.SetMouseButton(0, true);
+			Step(hold);
 			Input.SetMouseButton(0, false);
 			Step(2);
 		}

@@ -248,7 +248,7 @@ namespace Cyvibex.Scenes
             }
 
             var naviButt= ButtonS_UI.CreateButtonS(scrollAreaTrf, new Vector3(naviBtnPosX - 2f*CyvibexController.padding, naviBtnPosY, -CyvibexController.padding), CyvibexController.ButtonTypes.Settings, Vector2.zero, CyvibexController.ButtonColors.Yellow);
-            naviButt.SubscribeOnButtonClick((int id)=> { CyvibexController.LoadSettings(); } );
+            naviButt.SubscribeOnButtonClick((int id)=> { CyvibexController.LoadSettings(true); } );
 
             EnableSysSceneButtons();
 
