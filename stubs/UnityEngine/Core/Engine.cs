@@ -112,6 +112,7 @@ namespace UnityEngine
 				return c;
 			}
 			go.AttachComponent(c);
+			(c as BoxCollider)?.FitToMesh();
 			if (go.m_isAsset)
 			{
 				return c;

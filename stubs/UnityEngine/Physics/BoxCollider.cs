@@ -7,6 +7,17 @@ namespace UnityEngine
 
 		public Vector3 size { get; set; } = new Vector3(1f, 1f, 1f);
 
+		// As in Unity: a box added to an object that has a mesh takes the mesh's bounds (a flat sprite's mesh: no depth)
+		internal void FitToMesh()
+		{
+			MeshFilter filter = GetComponent<MeshFilter>();
+			if (filter != null && filter.sharedMesh != null && filter.sharedMesh.bounds.size != Vector3.zero)
+			{
+				center = filter.sharedMesh.bounds.center;
+				size = filter.sharedMesh.bounds.size;
+			}
+		}
+
 		internal override bool GetLocalBox(out Vector3 center, out Vector3 size)
 		{
 			center = this.center;
