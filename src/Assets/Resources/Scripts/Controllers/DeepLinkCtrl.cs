@@ -492,7 +492,7 @@ namespace Cyvibex.Controllers
                             {
                                 DialogM.SubscribeToButtonClick((idx, selItemNum) =>
                                 {
-                                    if (idx == 0)
+                                    if (idx == 1)
                                     {
                                         Goto1(iconController, dialogTitle, dialogDescription, btnNames);
                                         Goto2Co = StartCoroutine(Goto2Ie(language, lessonNumber, level, iconController, isUpdateServer, updateLanguage, updateLevel, isNewLessons, isSystemScene));
@@ -530,7 +530,7 @@ namespace Cyvibex.Controllers
 
                 DialogM.SubscribeToButtonClick((idx, selItemNum) =>
                 {
-                    if (idx == 0)
+                    if (idx == 1)
                     {
                         Goto2Co = StartCoroutine(Goto2Ie(language, lessonNumber, level, null, isUpdateServer, updateLanguage, updateLevel, false, isSystemScene));
                     }
