@@ -1,0 +1,84 @@
+using System;
+using System.IO;
+using Cyvibex.Common;
+using Cyvibex.Utils;
+using UnityEngine;
+using Xunit;
+
+namespace Cyvibex.Tests
+{
+	// The developer tools, reached as a developer reaches them on a device: the settings' hidden gesture, the panel, the
+	// bug report sent to the content server, the console; and a deep link the app is opened with.
+	public class DevToolsTests
+	{
+		[Fact]
+		public void TheSettingsGestureOpensTheDeveloperPanelWhoseCheckBoxesSetTheirFlagsTheBugReportAndTheConsole()
+		{
+			StringWriter output = new StringWriter();
+			TextWriter stdout = Console.Out;
+			var server = App.Boot("devtools", true);
+			try
+			{
+				App.FirstRun();
+				App.Run("tap Button", "wait 60");
+				// Home's menu, the gear, three taps on the Music label, then Home held down over two seconds
+				App.Run("tap Button_groupIcon", "wait 60", "tap Button_gearIcon", "wait 200");
+				Assert.False(Settings.DeveloperMode);
+				App.Run("tap MusicLabel", "wait 5", "tap MusicLabel", "wait 5", "tap MusicLabel", "wait 5", "press 277 54 150", "wait 60");
+				Assert.True(Settings.DeveloperMode);
+
+				App.Run("tap devPanelIconProt", "wait 60");
+				Assert.True(DevPanel.IsShown);
+				Assert.False(Settings.AutoTestOnlyOneLesson);
+				App.Run("tap AT_OneLesson optionCheckBox", "wait 10");
+				Assert.True(Settings.AutoTestOnlyOneLesson);
+
+				// the panel's "Report a bug": the text typed is posted to the server
+				Console.SetOut(TextWriter.Synchronized(output));
+				Vector3 report = Vector3.zero;
+				foreach (Transform child in GameObject.Find("DevPanel").transform)
+				{
+					if (child.name == "Button" && child.GetComponentInChildren<UiText>().text == "Report a bug")
+					{
+						report = Camera.main.WorldToScreenPoint(child.position);
+					}
+				}
+				App.Run("click " + report.x + " " + report.y, "wait 60", "tap Input", "wait 10", "type The dove flew away", "wait 30", "tap ButtonOk");
+				Assert.True(App.WaitFor(() => output.ToString().Contains("POST /api/feedback")), "the report did not reach the server");
+				Console.SetOut(stdout);
+
+				// the console, from the settings' developer button: the app's information
+				Vector3 gear = Camera.main.WorldToScreenPoint(GameObject.Find("SettingsScene/Buttons/Button_gearIcon").transform.position);
+				App.Run("click " + gear.x + " " + gear.y, "wait 120");
+				Assert.StartsWith("App Ver: " + Application.version, GameObject.Find("ConsoleScene/Info/AppInfo:/Value").GetComponent<ISunText>().text);
+			}
+			finally
+			{
+				Console.SetOut(stdout);
+				Cyvibex.Player.Program.StopServer(server);
+			}
+		}
+
+		// a link naming a server of its own, a language, a level and lesson 2: the app asks, GoTo opens the lesson
+		[Fact]
+		public void ADeepLinkOpensTheLessonItNames()
+		{
+			Environment.SetEnvironmentVariable("CYVIBEX_URL", "https://lessons.example/#localhost:3000/ru-ru/level1/2");
+			var server = App.Boot("deeplink", true);
+			try
+			{
+				App.FirstRun();
+				Assert.True(App.WaitFor(() => GameObject.Find("DialogM/Buttons Container/Button_1") != null), "the link's dialog did not show");
+				App.Run("tap Button_1");
+				Assert.True(App.WaitFor(() => GameObject.Find("LessonScreen") != null), "the lesson did not open");
+				App.Run("wait 60");
+				Assert.Matches("Ноев ковчег|Noah's Ark", GameObject.Find("LessonScreen/TitleArea/BubbleObjUI/bubbleSprite/titleText").GetComponent<ISunText>().text);
+			}
+			finally
+			{
+				Environment.SetEnvironmentVariable("CYVIBEX_URL", null);
+				Cyvibex.Player.Program.StopServer(server);
+			}
+		}
+	}
+}
