@@ -1303,6 +1303,8 @@ namespace Cyvibex.TaskScripts.Common
                 var anim = go.GetComponent<ItemAnim>();
                 if (anim != null && hasText)
                     anim.text = text;
+                if (anim != null && ids != null)
+                    anim.itemId = k;
             }
         }
 
