@@ -872,6 +872,10 @@ namespace Cyvibex.TaskScripts.Common
             go.transform.localPosition = new Vector3(0, top - h / 2, z);
             var anim = go.GetComponent<ItemAnim>();
             anim.startPosition = anim.targetPosition = go.transform.localPosition;
+            // the drag stops where each work area (slide) is shown
+            anim.itemsDragPos = new Vector2[workAreas != null ? workAreas.Length : 0];
+            for (int i = 0; i < anim.itemsDragPos.Length; i++)
+                anim.itemsDragPos[i] = new Vector2(workAreas[i] != null ? -workAreas[i].transform.localPosition.x : 0, go.transform.localPosition.y);
             return go;
         }
 
@@ -983,6 +987,8 @@ namespace Cyvibex.TaskScripts.Common
             go.transform.localRotation = Quaternion.identity;
             if (go.GetComponent<ItemAnim>() == null)
                 go.AddComponent<ItemAnim>();
+            if (go.GetComponent<BoxCollider>() == null)
+                go.AddComponent<BoxCollider>();
             return go;
         }
 
