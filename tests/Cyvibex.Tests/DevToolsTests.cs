@@ -76,7 +76,9 @@ namespace Cyvibex.Tests
 			}
 			finally
 			{
+				// the link switched the app to its own server (a static, as in one app process): back to none for the next tests
 				Environment.SetEnvironmentVariable("CYVIBEX_URL", null);
+				Cyvibex.IO.Storage.tempServerFromDeepLink = null;
 				Cyvibex.Player.Program.StopServer(server);
 			}
 		}
