@@ -996,7 +996,7 @@ namespace Cyvibex.TaskScripts.Common
 
         /// <summary>
         /// count instances of pref in a cols x rows grid inside area (columns/rows worked out when 0), scaled down to fit the cells.
-        /// names: the objects' names (and the sprites shown, when pref is a sprite of a collection holding them).
+        /// names: the objects' names (and the sprites shown, when pref is a sprite of a collection holding them). Each has a box collider.
         /// </summary>
         public static GameObject[] CreatePrefabsInArea(GameObject pref, string[] names, GameObject area, int count, int cols, int rows,
                                                        Vector2 spacing, float posZ = -1f, bool isFromStartPos = false,
@@ -1031,6 +1031,8 @@ namespace Cyvibex.TaskScripts.Common
                 string nm = names != null && i < names.Length && !string.IsNullOrEmpty(names[i]) ? names[i] : (pref != null ? pref.name : "item") + "_" + i;
                 var go = InstantiateItem(pref, nm, area.transform);
                 go.transform.localScale = go.transform.localScale * scale;
+                if (go.GetComponent<BoxCollider>() == null)
+                    go.AddComponent<BoxCollider>().size = new Vector3(prefSize.x, prefSize.y, 0);
                 var spr = go.GetComponent<tk2dBaseSprite>();
                 if (spr != null && names != null && i < names.Length && spr.GetSpriteIdByName(names[i]) >= 0)
                     spr.SetSprite(names[i]);
@@ -1438,7 +1440,7 @@ namespace Cyvibex.TaskScripts.Common
         }
 
         /// <summary>
-        /// A rows x cols grid (row by row) of empty cells (box colliders) in parentArea, the cells of proportions cellProportion, placed by anchor,
+        /// A rows x cols grid (row by row) of empty cells (box colliders) in parentArea's child "GridArea" (moved and scaled as one), the cells of proportions cellProportion, placed by anchor,
         /// taking scale of the area.
         /// </summary>
         public static GameObject[] CreateObjsGrid(int rows, int cols, GameObject parentArea, Vector2 cellProportion, Anchor anchor, float scale = 1)
@@ -1450,12 +1452,17 @@ namespace Cyvibex.TaskScripts.Common
             Vector2 cell = cellProportion * k;
             Vector2[] pos = GridPositions(GetAreaSize(parentArea), cols, rows, rows * cols, cell, Vector2.zero, anchor, false);
             var res = new GameObject[rows * cols];
+            var grid = new GameObject("GridArea");
+            grid.transform.SetParent(parentArea.transform);
+            grid.transform.localPosition = Vector3.zero;
+            grid.transform.localScale = Vector3.one;
+            grid.AddComponent<BoxCollider>().size = new Vector3(areaSize.x, areaSize.y, 1);
             for (int r = 0; r < rows; r++)
             {
                 for (int c = 0; c < cols; c++)
                 {
                     var go = new GameObject("cell_" + r + "_" + c);
-                    go.transform.SetParent(parentArea.transform);
+                    go.transform.SetParent(grid.transform);
                     go.transform.localScale = Vector3.one;
                     go.AddComponent<BoxCollider>().size = new Vector3(cell.x, cell.y, 1);
                     go.AddComponent<ItemAnim>().itemCoord = new Vector2Int(c, r);
@@ -1504,8 +1511,8 @@ namespace Cyvibex.TaskScripts.Common
         }
 
         /// <summary>
-        /// A letter that turns over: root (box collider, ItemAnim, LetterScript) with the front "letterSprW" (sprite, text "letterMesh")
-        /// and the back "letterSprC" (sprite and text, turned by 180 degrees).
+        /// A letter that turns over: root (box collider, ItemAnim, LetterScript) with a "check" mark (scheck) and the front "letterSprW"
+        /// (sprite, flat box collider, text "letterMesh") holding the back "letterSprC" (the same with text "letterMeshC", turned by 180 degrees).
         /// </summary>
         public static GameObject CreateRotatingLetterPrefab()
         {
@@ -1514,11 +1521,17 @@ namespace Cyvibex.TaskScripts.Common
             go.AddComponent<BoxCollider>().size = new Vector3(size.x, size.y, 10);
             go.AddComponent<ItemAnim>();
             go.AddComponent<LetterScript>();
+            var check = new GameObject("check");
+            check.transform.SetParent(go.transform);
+            check.AddComponent<Cyvibex.TaskScripts.UnjumbleLetters.scheck>();
             string[] sides = { "letterSprW", "letterSprC" };
+            Transform parent = go.transform;
             for (int i = 0; i < sides.Length; i++)
             {
                 var side = new GameObject(sides[i]);
-                side.transform.SetParent(go.transform);
+                side.transform.SetParent(parent);
+                parent = side.transform;
+                side.AddComponent<BoxCollider>().size = new Vector3(size.x, size.y, 0);
                 side.transform.localPosition = new Vector3(0, 0, i == 0 ? -1 : 1);
                 side.transform.localEulerAngles = new Vector3(0, i * 180, 0);
                 var spr = side.AddComponent<tk2dSprite>();
@@ -1527,7 +1540,7 @@ namespace Cyvibex.TaskScripts.Common
                 Vector3 b = spr.GetBounds().size;
                 if (b.x > 0 && b.y > 0)
                     spr.scale = new Vector3(size.x / b.x, size.y / b.y, 1);
-                ISunText t = UTextCreate.CreateUiTextGO(side, "letterMesh", false);
+                ISunText t = UTextCreate.CreateUiTextGO(side, i == 0 ? "letterMesh" : "letterMeshC");
                 t.TextContainerSize = size;
                 t.alignment = TextAnchor.MiddleCenter;
                 t.FontSize(55, 20);

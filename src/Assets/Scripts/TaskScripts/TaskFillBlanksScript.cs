@@ -290,7 +290,7 @@ namespace Cyvibex.TaskScripts
             SpriteCollectionUtils.SetCreatedCollection(parentArea);
 
             SunSprite sampleIconObj = SunSprite.CreateSpriteFromCollection("Item",
-                transform, new Vector2(200, 100), "FrameCollection", "WoodenCube128");
+                transform, new Vector2(200, 100), "FrameCollection", "WoodenCube128", true);
             Rigidbody rIgS = sampleIconObj.gameObject.AddComponent<Rigidbody>();
             rIgS.useGravity = false;
             rIgS.isKinematic = true;
