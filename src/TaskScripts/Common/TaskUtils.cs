@@ -1039,8 +1039,6 @@ namespace Cyvibex.TaskScripts.Common
                 if (go.GetComponent<BoxCollider>() == null)
                     go.AddComponent<BoxCollider>().size = new Vector3(prefSize.x, prefSize.y, 1);
                 go.transform.localScale = go.transform.localScale * scale;
-                if (go.GetComponent<BoxCollider>() == null)
-                    go.AddComponent<BoxCollider>().size = new Vector3(prefSize.x, prefSize.y, 0);
                 var spr = go.GetComponent<tk2dBaseSprite>();
                 if (spr != null && names != null && i < names.Length && spr.GetSpriteIdByName(names[i]) >= 0)
                     spr.SetSprite(names[i]);
