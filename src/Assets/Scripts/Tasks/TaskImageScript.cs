@@ -86,6 +86,7 @@ namespace Cyvibex.TaskScripts
             bgImageArea.transform.parent = transform;
             mScaleForAnimation = sk * origScale;
             LoadSpineSkeletons();
+            SetTask();
 
             // for correct task
             TaskImageResult tcr = (TaskImageResult)LessonResult.GetTaskResult(task);
