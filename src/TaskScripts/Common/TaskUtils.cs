@@ -1030,6 +1030,8 @@ namespace Cyvibex.TaskScripts.Common
             {
                 string nm = names != null && i < names.Length && !string.IsNullOrEmpty(names[i]) ? names[i] : (pref != null ? pref.name : "item") + "_" + i;
                 var go = InstantiateItem(pref, nm, area.transform);
+                if (go.GetComponent<BoxCollider>() == null)
+                    go.AddComponent<BoxCollider>().size = new Vector3(prefSize.x, prefSize.y, 1);
                 go.transform.localScale = go.transform.localScale * scale;
                 var spr = go.GetComponent<tk2dBaseSprite>();
                 if (spr != null && names != null && i < names.Length && spr.GetSpriteIdByName(names[i]) >= 0)

@@ -326,7 +326,7 @@ namespace Cyvibex.Scenes
 					movCamFrames = (currentTask).FramesData;
 				}
 			}
-            titleBubbleObj.GetComponentInChildren<BubbleUI_Script>().BubbleAllUpdate(titleTxt + "[" + subtitleTxt + "]", "");
+            titleBubbleObj.GetComponentInChildren<BubbleUI_Script>(true).BubbleAllUpdate(titleTxt + "[" + subtitleTxt + "]", "");
             PhoneTrf = new GameObject("Phone").transform;
 			PhoneTrf.SetParent(base.transform);
 			PhoneTrf.localPosition = new Vector3(0f, -0.97f * CyvibexController.ScreenHeight * aspectScale, -10f);

@@ -576,6 +576,7 @@ namespace Cyvibex.Handlers
 		}
 		IEnumerator ShowTransitionAnimIe(int inxTask, bool isThmbnailEffect, CyvibexController.TransitionMode transMode, bool isSaveResult)
 		{
+			yield return null; // the caller keeps this coroutine's handle until it ends: end after StartCoroutine has returned it
 			TaskScript tsScript = _lesson.CurrentTaskScript;
             Models.Tasks.Task curTask = tsScript != null ? tsScript.CurrentTask : null;
 			int inxTaskCurrent = _lesson.GetCurrentTaskIndex();

@@ -2891,7 +2891,7 @@ namespace Cyvibex.TaskScripts
 
         private GameObject CreateSunSpriteArea(string areaName, Task.Area areaData, float yOffset = 0, Color spriteColor = new Color())
         {
-            Cyvibex.Utils.SunSprite sunScriptComponent = Cyvibex.Utils.SunSprite.CreateSpriteFromCollection(areaName, transform, areaData.rect.size, "ButtonIconCollection", "square16x16");
+            Cyvibex.Utils.SunSprite sunScriptComponent = Cyvibex.Utils.SunSprite.CreateSpriteFromCollection(areaName, transform, areaData.rect.size, "ButtonIconCollection", "square16x16", true);
             sunScriptComponent.Color = spriteColor;
             GameObject workArea = sunScriptComponent.gameObject;
             workArea.transform.localPosition = new Vector3(0, yOffset - areaData.rect.size.y / 2, -1f);

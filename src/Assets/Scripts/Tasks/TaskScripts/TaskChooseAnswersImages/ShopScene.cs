@@ -119,7 +119,7 @@ namespace Cyvibex.TaskScripts
 
             for (int i = 0; i < answerObjects.Length; i++)
             {
-                var imageTrf = answerObjects[i].transform.Find("Image");
+                var imageTrf = answerObjects[i].transform.Find("image");
                 imageTrf.localScale *= 0.94f;//make Zoomed Animation = OFF for all images in ShopScene 
 
                 var answId = answerObjects[i].GetComponent<ItemAnim>().itemId;
