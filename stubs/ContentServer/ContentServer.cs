@@ -159,7 +159,8 @@ namespace ContentServer
 			return !close;
 		}
 
-		// the file under the root for a request path; X.zip made from X when only X is there
+		// the file under the root for a request path; X.zip made from X when only X is there; a folder answers its files
+		// zipped in name order (an asset bundle of the AssetBundle stand-in)
 		byte[] Find(string path, out string type)
 		{
 			type = "application/octet-stream";
@@ -174,29 +175,38 @@ namespace ContentServer
 				type = TypeOf(file);
 				return File.ReadAllBytes(file);
 			}
+			if (Directory.Exists(file))
+			{
+				string[] files = Directory.GetFiles(file);
+				Array.Sort(files, StringComparer.Ordinal);
+				return Zip(files);
+			}
 			if (file.EndsWith(".zip", StringComparison.OrdinalIgnoreCase))
 			{
 				string inner = file.Substring(0, file.Length - 4);
 				if (File.Exists(inner))
 				{
 					type = "application/zip";
-					return ZipOne(inner);
+					return Zip(inner);
 				}
 			}
 			return null;
 		}
 
-		static byte[] ZipOne(string file)
+		static byte[] Zip(params string[] files)
 		{
 			using (var mem = new MemoryStream())
 			{
 				using (var zip = new ZipArchive(mem, ZipArchiveMode.Create, true))
 				{
-					ZipArchiveEntry entry = zip.CreateEntry(Path.GetFileName(file), CompressionLevel.Optimal);
-					using (Stream s = entry.Open())
+					foreach (string file in files)
 					{
-						byte[] bytes = File.ReadAllBytes(file);
-						s.Write(bytes, 0, bytes.Length);
+						ZipArchiveEntry entry = zip.CreateEntry(Path.GetFileName(file), CompressionLevel.Optimal);
+						using (Stream s = entry.Open())
+						{
+							byte[] bytes = File.ReadAllBytes(file);
+							s.Write(bytes, 0, bytes.Length);
+						}
 					}
 				}
 				return mem.ToArray();

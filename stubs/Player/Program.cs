@@ -1,8 +1,9 @@
 // Stands in for the Unity player: lays out the first scene (a camera tagged MainCamera and a GameObject with the
 // `Main` component, or the component named by --scene), runs the frames until Application.Quit or the script's end,
 // and feeds the device's input from a script, one command a line:
-//   wait N | click X Y | tap NAME | press X Y N | press NAME N | drag X1 Y1 X2 Y2 | key NAME | type TEXT | dump | quit
-// (press: the pointer held down on the point or the active object NAME for N frames, then released: a long press)
+//   wait N | click X Y | tap NAME | press X Y N | press NAME N | drag X1 Y1 X2 Y2 | key NAME [N] | type TEXT | dump | quit
+// (press: the pointer held down on the point or the active object NAME for N frames, then released: a long press;
+// key: the key held down N frames, one by default)
 // --server [FOLDER] starts the content server stand-in (stubs/ContentServer) on 127.0.0.1:3000 serving FOLDER (default
 // stubs/ContentServer/site) and sets the app's own server setting (PlayerPrefs "api-server") to Local before the scene;
 // frames are then paced to real time, as on a device, since the app's network timeouts count frame time.
@@ -162,7 +163,7 @@ namespace Cyvibex.Player
 						Console.WriteLine(w[0] + ": no active object named " + name);
 						break;
 					}
-					Click(Camera.main.WorldToScreenPoint(go.transform.position), w[0] == "tap" ? 0 : int.Parse(w[w.Length - 1]));
+					Click(ScreenPoint(go), w[0] == "tap" ? 0 : int.Parse(w[w.Length - 1]));
 					break;
 				case "drag":
 					Vector3 from = new Vector3(float.Parse(w[1]), float.Parse(w[2]), 0f);
@@ -181,7 +182,7 @@ namespace Cyvibex.Player
 				case "key":
 					KeyCode key = (KeyCode)Enum.Parse(typeof(KeyCode), w[1], true);
 					Input.SetKey(key, true);
-					Step(1);
+					Step(w.Length > 2 ? int.Parse(w[2]) : 1);
 					Input.SetKey(key, false);
 					Step(1);
 					break;
@@ -211,6 +212,20 @@ namespace Cyvibex.Player
 			Step(2);
 		}
 
+		// where an object is on the screen: as the camera drawn last that has it in view shows it (else the main camera)
+		static Vector3 ScreenPoint(GameObject go)
+		{
+			foreach (Camera c in UnityEngine.Object.FindObjectsOfType<Camera>().Where(c => c.enabled && c.gameObject.activeInHierarchy).OrderByDescending(c => c.depth))
+			{
+				Vector3 p = c.WorldToScreenPoint(go.transform.position);
+				if (p.x >= 0f && p.y >= 0f && p.x <= Screen.width && p.y <= Screen.height && p.z >= c.nearClipPlane && p.z <= c.farClipPlane)
+				{
+					return p;
+				}
+			}
+			return Camera.main != null ? Camera.main.WorldToScreenPoint(go.transform.position) : Vector3.zero;
+		}
+
 		static GameObject[] ActiveObjects()
 		{
 			return UnityEngine.Object.FindObjectsOfType<Transform>().Select(t => t.gameObject).Where(g => g.activeInHierarchy).ToArray();
@@ -227,7 +242,7 @@ namespace Cyvibex.Player
 				{
 					path.Insert(0, p.name + "/");
 				}
-				Vector3 s = Camera.main != null ? Camera.main.WorldToScreenPoint(go.transform.position) : Vector3.zero;
+				Vector3 s = ScreenPoint(go);
 				string text = null;
 				foreach (Component c in go.GetComponents<Component>())
 				{

@@ -38,25 +38,35 @@ namespace UnityEngine
 			{
 				return go;
 			}
+			go = Parse(File.ReadAllText(file), assetName, file);
+			if (go != null)
+			{
+				s_loaded[file] = go;
+			}
+			return go;
+		}
+
+		// a prefab description's text made into a prefab (from a file of Resources, or an entry of an asset bundle)
+		internal static GameObject Parse(string json, string assetName, string source)
+		{
 			try
 			{
-				using (JsonDocument doc = JsonDocument.Parse(File.ReadAllText(file), new JsonDocumentOptions { CommentHandling = JsonCommentHandling.Skip, AllowTrailingCommas = true }))
+				using (JsonDocument doc = JsonDocument.Parse(json, new JsonDocumentOptions { CommentHandling = JsonCommentHandling.Skip, AllowTrailingCommas = true }))
 				{
 					List<PendingRef> refs = new List<PendingRef>();
-					go = Build(doc.RootElement, null, assetName, refs);
+					GameObject go = Build(doc.RootElement, null, assetName, refs);
 					foreach (PendingRef r in refs)
 					{
 						SetMember(r.target, r.member, ResolveRef(go, r.path, r.type));
 					}
+					return go;
 				}
 			}
 			catch (Exception e)
 			{
-				Debug.LogError("Resources: cannot read prefab " + file + ": " + e.Message);
+				Debug.LogError("Resources: cannot read prefab " + source + ": " + e.Message);
 				return null;
 			}
-			s_loaded[file] = go;
-			return go;
 		}
 
 		internal static void Clear()

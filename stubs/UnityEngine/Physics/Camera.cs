@@ -1,6 +1,8 @@
 // Stands in for Unity (UnityEngine): Camera, its settings and the screen/viewport/world conversions of an orthographic
 // or perspective camera placed by its transform (looks along its +Z, screen origin at the bottom left, the whole screen).
 using System;
+using System.Collections.Generic;
+using System.Linq;
 namespace UnityEngine
 {
 	public partial class Camera : Behaviour
@@ -16,6 +18,22 @@ namespace UnityEngine
 		public float farClipPlane { get; set; } = 1000f;
 
 		public Color backgroundColor { get; set; } = new Color(49f / 255f, 77f / 255f, 121f / 255f, 5f / 255f);
+
+		// The order the camera is drawn in: a camera of greater depth is drawn over, and so is the first to take the pointer.
+		public float depth { get; set; }
+
+		// The enabled cameras on active objects, the one drawn last (greatest depth) first: the order in which Unity
+		// looks for the object under the pointer.
+		internal static Camera[] Live()
+		{
+			List<Camera> live = new List<Camera>();
+			foreach (Camera c in Object.FindObjectsOfType<Camera>())
+			{
+				if (c != null && c.enabled && c.gameObject.activeInHierarchy)
+					live.Add(c);
+			}
+			return live.OrderByDescending(c => c.depth).ToArray();
+		}
 
 		// The enabled camera on an active object tagged "MainCamera".
 		public static Camera main

@@ -17,18 +17,18 @@ namespace UnityEngine
 		internal static void Send()
 		{
 			GameObject[] hits = new GameObject[2];
-			Camera camera = Camera.main;
-			if (camera != null)
+			Vector3 pointer = Input.mousePosition;
+			if (pointer.x >= 0f && pointer.y >= 0f && pointer.x <= Screen.width && pointer.y <= Screen.height)
 			{
-				Vector3 pointer = Input.mousePosition;
-				if (pointer.x >= 0f && pointer.y >= 0f && pointer.x <= Screen.width && pointer.y <= Screen.height)
+				// each camera in turn, the one drawn last first: the first that has a collider under the pointer
+				foreach (Camera camera in Camera.Live())
 				{
 					Ray ray = camera.ScreenPointToRay(pointer);
 					float reach = camera.farClipPlane - camera.nearClipPlane;
 					RaycastHit hit;
-					if (Physics.Raycast(ray, out hit, reach))
+					if (hits[0] == null && Physics.Raycast(ray, out hit, reach))
 						hits[0] = hit.collider.gameObject;
-					Collider2D hit2D = Physics2D.GetRayIntersection(ray, reach);
+					Collider2D hit2D = hits[1] == null ? Physics2D.GetRayIntersection(ray, reach) : null;
 					if (hit2D != null)
 						hits[1] = hit2D.gameObject;
 				}

@@ -6,7 +6,7 @@ namespace Friends2d
 {
   // The speech bubble of the game, on the game's camera: over the friend who speaks (followed by UpdatePosition), or in
   // the middle of the screen with no friend (the exit question, with the Yes (0) / No (1) buttons).
-  // A tap on the bubble calls onClick(0) when given, else hides it when isCloseOnTap.
+  // A tap on the bubble calls onClick(0) when given, else hides it when isCloseOnTap; a question only by its buttons.
   public class BubbleText : MCtrl
   {
     const float posZ = 2f;
@@ -132,13 +132,10 @@ namespace Friends2d
       else if (isCloseOnTap) HideBubble();
     }
 
+    // a question is answered by its buttons only (a tap on a button is a tap on the bubble too)
     private void OnMouseUpAsButton()
     {
-      if (isYesNo)
-      {
-        if (isCloseOnTap) HideBubble();
-        return;
-      }
+      if (isYesNo) return;
       Click(0);
     }
 
