@@ -61,7 +61,7 @@ namespace Cyvibex.Tests
 				App.Run("tap btn4");
 				const string dots = "TaskDrawByDots/workArea_0/goPic_0/SVGImageBase/";
 				Assert.True(App.WaitFor(() => GameObject.Find(dots + "Point_2_2") != null), "the dots did not show");
-				string saved = Path.Combine(Application.persistentDataPath, "results/images/ColoringSaveResults1.png");
+				string saved = Cyvibex.IO.Storage.directory + "/results/images/ColoringSaveResults1.png";
 				Assert.True(File.Exists(saved), "the painted picture was not kept");
 				App.Run("wait 60");
 				// a line that skips a dot is refused

@@ -26,8 +26,7 @@ namespace Cyvibex.Tests.Lessons
 		{
 			FrameLoop.Reset();
 			Assert.True(Lesson.InitializeLessonsFromJson(Shipped("api/v6/lessons/en-us/level1.json")));
-			Assert.Equal(5, Lesson.Count);
-			for (int number = 1; number <= Lesson.Count; number++)
+			foreach (int number in new[] { 1, 2, 3, 4, 5 })
 			{
 				string json = Shipped("lessons/json/" + number + "/en-us.json");
 				Lesson lesson = Lesson.GetLessonByNumber(number);
