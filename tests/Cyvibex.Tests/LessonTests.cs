@@ -13,7 +13,7 @@ namespace Cyvibex.Tests
 		// the first run's language choice may land on another object named "ru" (Home is built beneath the first-run
 		// screens), so the lesson's texts are checked in either shipped language
 		[Fact]
-		public void LessonOneOpensFromHomeAndItsFirstTaskShowsItsSlideshow()
+		public void LessonOnesSlideshowPlayedToItsEndGivesItsStarKeptForTheNextRun()
 		{
 			// as the player's --server: the content server, the app's setting pointed at it, frames paced to real time
 			var server = App.Boot("lesson", true);
@@ -36,10 +36,55 @@ namespace Cyvibex.Tests
 				Assert.True(App.WaitFor(() => GameObject.Find(slide) != null), "the slideshow did not show");
 				Assert.Matches("^(В начале сотворил Бог небо и землю.|In the beginning God created the heavens and the earth.)$", GameObject.Find(slide).GetComponent<ISunText>().text.Trim());
 				Assert.Matches("Бог сотворил мир|God made the world", GameObject.Find("TaskSlideshow/bubbleArea /BubbleUI/bubbleSprite/titleText").GetComponent<ISunText>().text);
+
+				// played to its end: the child swipes through all its slides
+				App.Run("wait 300", "drag 450 450 50 450", "wait 120", "drag 450 450 50 450", "wait 300");
+				Assert.Equal(277f, Mathf.Round(Camera.main.WorldToScreenPoint(GameObject.Find("TaskSlideshow/Slides/Previous").transform.position).x));
+				Assert.Matches("хорошо весьма|it was very good", GameObject.Find("TaskSlideshow/Slides/Previous/Background/BubbleTextUI/bubbleSprite/titleText").GetComponent<ISunText>().text);
+				Assert.Equal("0", StarTotal());
+
+				// the pause panel (the up button) shows the lesson's stars; swiped down, it leaves the done panel of the done task
+				App.Run("tap btn2", "wait 120");
+				Assert.NotNull(GameObject.Find("NaviPanelObj/LessonScoreStars"));
+				App.Run("drag 277 190 277 1", "wait 90");
+				Assert.Matches("^(Готово!|Done!)$", GameObject.Find("DonePanelObj/DonePanelBkgrd/Text").GetComponent<ISunText>().text);
+
+				// forward: the slideshow's star reaches the top bar's total, the next task starts
+				App.Run("tap btn4");
+				Assert.True(App.WaitFor(() => GameObject.Find("Task/TaskAnimatedStory") != null), "the next task did not start");
+				Assert.True(App.WaitFor(() => StarTotal() == "1"), "the star did not reach the top bar");
 			}
 			finally
 			{
 				Program.StopServer(server);
+			}
+
+			// as the device keeps it when the app is left; a second run on the same data folder opens at Home with the
+			// lesson's stars on its icon and in the top bar's total
+			FrameLoop.SendApplicationMessage("OnApplicationQuit");
+			PlayerPrefs.Save();
+			string home = SecondRun("wait 600", "dump", "quit");
+			Assert.Matches("TopBar/star_score/Text \\([0-9-]+, [0-9-]+\\) \"1\"", home);
+			Assert.Matches("Icon_0/prefIns/Status/ISunText \\([0-9-]+, [0-9-]+\\) \"1\"", home);
+		}
+
+		static string StarTotal()
+		{
+			return GameObject.Find("TopBar/star_score/Text").GetComponent<ISunText>().text;
+		}
+
+		// the player as a new process on this run's data folder (offline: the content server is stopped); its output
+		static string SecondRun(params string[] commands)
+		{
+			string script = Path.Combine(Environment.GetEnvironmentVariable("CYVIBEX_DATA"), "second-run.txt");
+			File.WriteAllLines(script, commands);
+			var start = new System.Diagnostics.ProcessStartInfo("dotnet", "\"" + Path.Combine(AppContext.BaseDirectory, "Player.dll") + "\" \"" + script + "\"");
+			start.RedirectStandardOutput = true;
+			using (var player = System.Diagnostics.Process.Start(start))
+			{
+				string output = player.StandardOutput.ReadToEnd();
+				player.WaitForExit();
+				return output;
 			}
 		}
 	}
