@@ -49,21 +49,31 @@ namespace Cyvibex.Tests
 				App.Run("drag 277 190 277 1", "wait 90");
 				Assert.Matches("^(Готово!|Done!)$", GameObject.Find("DonePanelObj/DonePanelBkgrd/Text").GetComponent<ISunText>().text);
 
-				// forward: the slideshow's star reaches the top bar's total, the next task starts
-				App.Run("tap btn4");
-				Assert.True(App.WaitFor(() => GameObject.Find("Task/TaskAnimatedStory") != null), "the next task did not start");
+				// the lesson's stars (the pause panel again) jump to the task after the done slideshow (the bubble): the
+				// slideshow's star reaches the top bar's total; forward (once its timer has run), the next task starts
+				App.Run("tap btn2", "wait 120", "tap TaskLineNavigationItem(Clone)_1");
+				Assert.True(App.WaitFor(() => GameObject.Find("Task/TaskBubble") != null), "the lesson's star did not jump to its task");
 				Assert.True(App.WaitFor(() => StarTotal() == "1"), "the star did not reach the top bar");
+				App.Run("wait 1000", "tap btn4");
+				Assert.True(App.WaitFor(() => GameObject.Find("TaskChooseAnswers/workArea/cell_1") != null), "the next task did not start");
+
+				// a wrong answer ("Who made the world?": the fish), checked: the red done panel, no star, no diamonds
+				string diamonds = GameObject.Find("TopBar/diamond_score/Text").GetComponent<ISunText>().text;
+				App.Run("wait 60", "tap cell_1", "wait 60", "tap btn4", "wait 150");
+				Assert.Matches("^(Ой!|Oops!)$", GameObject.Find("DonePanelObj/DonePanelBkgrd/Text").GetComponent<ISunText>().text);
+				Assert.Equal("1", StarTotal());
+				Assert.Equal(diamonds, GameObject.Find("TopBar/diamond_score/Text").GetComponent<ISunText>().text);
 			}
 			finally
 			{
 				Program.StopServer(server);
 			}
 
-			// as the device keeps it when the app is left; a second run on the same data folder opens at Home with the
-			// lesson's stars on its icon and in the top bar's total
+			// as the device keeps it when the app is left; a second run on the same data folder reopens the lesson where it
+			// was left, the top bar with the lesson's star; its pause panel's Home (up, up, home) shows the star on its icon
 			FrameLoop.SendApplicationMessage("OnApplicationQuit");
 			PlayerPrefs.Save();
-			string home = SecondRun("wait 600", "dump", "quit");
+			string home = SecondRun("wait 1500", "tap btn2", "wait 120", "tap btn2", "wait 60", "tap btn1", "wait 400", "dump", "quit");
 			Assert.Matches("TopBar/star_score/Text \\([0-9-]+, [0-9-]+\\) \"1\"", home);
 			Assert.Matches("Icon_0/prefIns/Status/ISunText \\([0-9-]+, [0-9-]+\\) \"1\"", home);
 		}
