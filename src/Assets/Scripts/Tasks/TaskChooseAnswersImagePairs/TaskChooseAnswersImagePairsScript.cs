@@ -18,6 +18,29 @@ namespace Cyvibex.TaskScripts
 		private int firstOpenIdx = -1;
 		private bool isClosing;
 
+		// a card's size: as the images view's square items
+		protected override GameObject GetAreaPrefabs()
+		{
+			var areaPrefab = new GameObject("ItemSize");
+			var areaSize = oWorkArea.GetComponent<BoxCollider>().size;
+			areaPrefab.AddComponent<RectTransform>().sizeDelta = new Vector2(areaSize.y * 0.08f, areaSize.y * 0.1f);
+			return areaPrefab;
+		}
+
+		protected override void SetAreasGridProperty(out Vector2 areaPadding, out Vector2 areaSpacing, out Color areasColor)
+		{
+			areaPadding = new Vector2(CyvibexController.padding * 1.5f, CyvibexController.padding * 1.5f);
+			areaSpacing = Vector2.zero;
+			areasColor = new Color(1f, 1f, 1f, 0.5f);
+		}
+
+		// each card gets its answer's picture and text
+		protected override void SetItemsToAreas(GameObject prefObj, Texture2D[] textures, Color[] areasColors, string[] texts, bool isBgTextures = false)
+		{
+			TaskUtils.CreateImageTextPlholder(answerObjects, textures, texts, areasColors, Color.white, CyvibexController.padding, null,
+				isBgTextures, false, false, true, task.itemType, task.sharedAnswersBackground, task.isFillShape);
+		}
+
 		public override void OnCreateAnswers()
 		{
 			for (var i = 0; i < answerObjects.Length; i++) {

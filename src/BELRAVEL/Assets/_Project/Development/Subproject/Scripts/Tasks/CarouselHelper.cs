@@ -71,7 +71,8 @@ namespace Cyvibex.TaskScripts
 
             float parentWidth = parentTrf.GetComponent<BoxCollider>() != null ? parentTrf.GetComponent<BoxCollider>().size.x : CyvibexController.ScreenWidth;
             Vector2 radius = new Vector2(parentWidth * radiusPc / 100f, parentWidth * radiusPc / 100f * (is3D ? 0.25f : 1f));
-            Vector2 centre = new Vector2(CyvibexController.ScreenWidth * posXPc / 100f, CyvibexController.ScreenHeight * posYPc / 100f);
+            // CloudsByCircle takes a drag's angle round (posDrag.x + centre.x, posDrag.y - centre.y): the clouds turn round the parent's centre
+            Vector2 centre = new Vector2(-parentTrf.position.x, parentTrf.position.y + CyvibexController.ScreenHeight * posYPc / 100f);
 
             Action<Texture2D[]> setPositions = (textures) =>
             {
