@@ -1,0 +1,175 @@
+using System;
+using System.Linq;
+using Cyvibex.Models.Tasks;
+using Cyvibex.Player;
+using Cyvibex.TaskScripts.Common;
+using SimpleJSON;
+using UnityEngine;
+using Xunit;
+
+namespace Cyvibex.Tests
+{
+	// The choose_answers views of lesson 3 (Abraham) played as a child plays them, one after another from the lesson
+	// screen's forward button: Sort (drags), Bubble (taps and the check mark), Snake (the arrow keys).
+	public class ChooseAnswersMoreTests
+	{
+		const string Work = "LessonScene/Task/TaskChooseAnswers/workArea";
+		static readonly string[][] SortOrder = {
+			new[] { "Бог зовёт Аврама", "Аврам уходит из Харрана", "Аврам приходит в Ханаан" },
+			new[] { "God calls Abram", "Abram leaves Haran", "Abram comes to Canaan" } };
+
+		// the text the object of that path shows (as the player's dump reads it), null when there is none
+		static string TextOf(string path)
+		{
+			GameObject go = GameObject.Find(path);
+			if (go == null || !go.activeInHierarchy)
+			{
+				return null;
+			}
+			foreach (Component c in go.GetComponents<Component>())
+			{
+				var p = c.GetType().GetProperty("text", typeof(string));
+				if (p != null && p.GetValue(c) is string t && t.Length > 0)
+				{
+					return t;
+				}
+			}
+			return null;
+		}
+
+		static Vector3 ScreenPos(GameObject go)
+		{
+			return Camera.main.WorldToScreenPoint(go.transform.position);
+		}
+
+		static string Drag(Vector3 from, Vector3 to)
+		{
+			return "drag " + Mathf.RoundToInt(from.x) + " " + Mathf.RoundToInt(from.y) + " " + Mathf.RoundToInt(to.x) + " " + Mathf.RoundToInt(to.y);
+		}
+
+		// the done panel shown with that caption and the task's star
+		static bool DonePanelShows(string caption)
+		{
+			return TextOf("LessonScene/DonePanelObj/DonePanelBkgrd/Text") == caption && ScreenPos(GameObject.Find("LessonScene/DonePanelObj")).y > 0;
+		}
+
+		// the sort items from top to bottom
+		static GameObject[] SortItems()
+		{
+			return Enumerable.Range(0, 3).Select(i => GameObject.Find(Work + "/cell_" + i)).OrderByDescending(g => g.transform.position.y).ToArray();
+		}
+
+		static string[] SortTexts()
+		{
+			return SortItems().Select(g => g.GetComponent<ItemAnim>().text).ToArray();
+		}
+
+		[Fact]
+		public void SortBubbleAndSnakePlayFromTheLessonScreenToTheirDonePanels()
+		{
+			var server = App.Boot("choose-more", true);
+			try
+			{
+				App.FirstRun();
+				App.Run("tap Button", "wait 60", "tap Icon_2");
+				// the first tap downloads lesson 3, a later one opens it
+				for (int tries = 0; tries < 4 && GameObject.Find("LessonScreen") == null; tries++)
+				{
+					App.Run("wait 300", "tap Icon_2");
+					App.WaitFor(() => GameObject.Find("LessonScreen") != null, 30);
+				}
+				Assert.NotNull(GameObject.Find("LessonScreen"));
+				App.Run("wait 120", "tap btn4");
+
+				// Sort: the answers show shuffled; a drop that leaves a wrong order ends nothing, the right order gets Done and its star
+				Assert.True(App.WaitFor(() => GameObject.Find(Work + "/cell_2/Text") != null), "the sort items did not show");
+				string[] order = SortOrder.First(o => o.OrderBy(t => t).SequenceEqual(SortTexts().OrderBy(t => t)));
+				GameObject[] items = SortItems();
+				Vector3[] slots = items.Select(ScreenPos).ToArray();
+				if (SortTexts().SequenceEqual(order))
+				{
+					App.Run(Drag(slots[0], slots[1]), "wait 300");
+				}
+				else
+				{
+					App.Run(Drag(slots[0], slots[0] + new Vector3(3, -8, 0)), "wait 300");
+				}
+				Assert.False(SortTexts().SequenceEqual(order));
+				Assert.False(DonePanelShows("Done"));
+				for (int tries = 0; tries < 3 && !SortTexts().SequenceEqual(order); tries++)
+				{
+					string[] texts = SortTexts();
+					int i = Enumerable.Range(0, 3).First(k => texts[k] != order[k]);
+					int j = Array.IndexOf(texts, order[i]);
+					App.Run(Drag(slots[j], slots[i]), "wait 60");
+				}
+				Assert.Equal(order, SortTexts());
+				Assert.True(App.WaitFor(() => DonePanelShows("Done"), 60), "the sort did not end with its done panel");
+				Assert.Equal("1", TextOf("LessonScene/ResultStar/BorderStar/Points"));
+
+				// Bubble: the chosen answer shows in the title bubble; the check mark gives Oops for a wrong one, Done for the right one
+				App.Run("wait 120", "tap btn4");
+				Assert.True(App.WaitFor(() => GameObject.Find(Work + "/cell_3/circleSprite_3") != null), "the bubble answers did not show");
+				App.Run("tap cell_1", "wait 60");
+				Assert.Matches("Египет|Egypt", TextOf("TaskChooseAnswers/bubbleArea /BubbleUI/bubbleSprite/answText"));
+				App.Run("tap btn4");
+				Assert.True(App.WaitFor(() => DonePanelShows("Oops"), 60), "a wrong answer did not get Oops");
+				Assert.True(App.WaitFor(() => !DonePanelShows("Oops"), 90), "the Oops panel did not go");
+				App.Run("wait 60", "tap cell_0", "wait 60");
+				Assert.Matches("Ханаан|Canaan", TextOf("TaskChooseAnswers/bubbleArea /BubbleUI/bubbleSprite/answText"));
+				App.Run("tap btn4");
+				Assert.True(App.WaitFor(() => DonePanelShows("Done"), 60), "the right answer did not get Done");
+				Assert.Equal("1", TextOf("LessonScene/ResultStar/BorderStar/Points"));
+
+				// Snake: Play starts it; the arrow keys steer it round the grid (eating the letters) and into a corner its own
+				// body closes, which ends the game with its record, then the done panel
+				App.Run("wait 120", "tap btn4");
+				Assert.True(App.WaitFor(() => GameObject.Find("snakeGameGrid(Clone)/Head") != null), "the snake did not show");
+				App.Run("wait 120", "tap Button", "wait 60");
+				Vector3 start = GameObject.Find("snakeGameGrid(Clone)/Head").transform.localPosition;
+				App.Run("key RightArrow", "wait 4");
+				Assert.True(GameObject.Find("snakeGameGrid(Clone)/Head").transform.localPosition.x > start.x);
+				const string lap = "RRRRULLURRULLLDDLLDDDRRRRRULLLLU";
+				foreach (char k in lap.Substring(1) + lap + lap.Substring(0, 14) + "LDLU")
+				{
+					App.Run("key " + (k == 'R' ? "RightArrow" : k == 'L' ? "LeftArrow" : k == 'U' ? "UpArrow" : "DownArrow"), "wait 4");
+				}
+				Assert.True(App.WaitFor(() => (TextOf("workArea/BestResult/CounterTrfm/Counter") ?? "").StartsWith("newrecord"), 30), "the trapped snake did not end the game");
+				Assert.True(App.WaitFor(() => DonePanelShows("Done"), 60), "the snake game did not end with its done panel");
+			}
+			finally
+			{
+				Program.StopServer(server);
+			}
+		}
+
+		static TaskChooseAnswers Parse(string data)
+		{
+			var task = new TaskChooseAnswers();
+			task.lesson = new Lesson();
+			task.UpdateFromJson(JSON.Parse("{\"id\": 1, \"type\": \"choose_answers\", \"data\": " + data + "}"));
+			return task;
+		}
+
+		// the view a task's data names, and the stars each view's choice gives
+		[Fact]
+		public void DataChoosesTheViewAndItsStars()
+		{
+			TaskChooseAnswers sort = Parse("{\"view\": \"sort\", \"choice\": \"single\", \"answers\": [{\"id\": 1, \"text\": \"a\"}, {\"id\": 2, \"text\": \"b\"}]}");
+			Assert.Equal(TaskChooseAnswers.View.Sort, sort.view);
+			Assert.True(sort.isAnswersItemAlwaysCorrect);
+			Assert.Equal(1, sort.AnswerStarsCount);
+
+			TaskChooseAnswers bubble = Parse("{\"view\": \"bubble\", \"choice\": \"single\", \"bubble\": {\"text\": \"Tap\", \"tail\": {\"top\": 50}}, \"answers\": [{\"id\": 1, \"is_correct\": true}]}");
+			Assert.Equal(TaskChooseAnswers.View.Images, bubble.view);
+			Assert.Equal("Tap", bubble.bubbleText);
+			Assert.Equal(50f, bubble.tailTop);
+
+			TaskChooseAnswers snake = Parse("{\"view\": \"snake\", \"geometry_width\": 3, \"geometry_height\": 40, \"alphabet\": \"AB\", \"answers\": [{\"id\": 1, \"text\": \"AB\"}]}");
+			Assert.Equal(TaskChooseAnswers.View.Snake, snake.view);
+			Assert.Equal(6, snake.colNum);
+			Assert.Equal(15, snake.rowNum);
+			Assert.Equal("AB", snake.alphabet);
+		}
+	}
+}
