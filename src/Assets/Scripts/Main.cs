@@ -160,6 +160,7 @@ public class Main : AppStateController
 	private void InitializeFirebase()
 	{
 		CyvibexController.firebaseReady = true;
+		DBChat.InitDBChat();
 
 		PlatformAPIs.instance.InitDynamicLinks();
 
