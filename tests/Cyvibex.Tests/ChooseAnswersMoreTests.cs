@@ -1,6 +1,9 @@
 using System;
 using System.Linq;
+using Cyvibex.Common;
+using Cyvibex.Models.Results;
 using Cyvibex.Models.Tasks;
+using Cyvibex.Utils;
 using Cyvibex.Player;
 using Cyvibex.TaskScripts.Common;
 using SimpleJSON;
@@ -10,7 +13,8 @@ using Xunit;
 namespace Cyvibex.Tests
 {
 	// The choose_answers views of lesson 3 (Abraham) played as a child plays them, one after another from the lesson
-	// screen's forward button: Sort (drags), Bubble (taps and the check mark), Snake (the arrow keys).
+	// screen's forward button: Sort (drags), Bubble (taps and the check mark), Snake (the arrow keys), Chat (the login
+	// dialog's fields and the chat's choices; on a device where the developer console's EnableChat is on).
 	public class ChooseAnswersMoreTests
 	{
 		const string Work = "LessonScene/Task/TaskChooseAnswers/workArea";
@@ -21,7 +25,11 @@ namespace Cyvibex.Tests
 		// the text the object of that path shows (as the player's dump reads it), null when there is none
 		static string TextOf(string path)
 		{
-			GameObject go = GameObject.Find(path);
+			return TextOn(GameObject.Find(path));
+		}
+
+		static string TextOn(GameObject go)
+		{
 			if (go == null || !go.activeInHierarchy)
 			{
 				return null;
@@ -65,11 +73,16 @@ namespace Cyvibex.Tests
 		}
 
 		[Fact]
-		public void SortBubbleAndSnakePlayFromTheLessonScreenToTheirDonePanels()
+		public void SortBubbleSnakeAndChatPlayFromTheLessonScreenToTheirEnds()
 		{
+			// nobody signed in (the Firebase stand-in keeps its accounts for the whole process)
+			FirebaseAuthUtils.DOSignOut();
+			DBChat.currentUser = null;
+			DBChat.currentRoom = null;
 			var server = App.Boot("choose-more", true);
 			try
 			{
+				Settings.SetFlag(Settings.EnableChat, true);
 				App.FirstRun();
 				App.Run("tap Button", "wait 60", "tap Icon_2");
 				// the first tap downloads lesson 3, a later one opens it
@@ -134,13 +147,41 @@ namespace Cyvibex.Tests
 				{
 					App.Run("key " + (k == 'R' ? "RightArrow" : k == 'L' ? "LeftArrow" : k == 'U' ? "UpArrow" : "DownArrow"), "wait 4");
 				}
-				Assert.True(App.WaitFor(() => (TextOf("workArea/BestResult/CounterTrfm/Counter") ?? "").StartsWith("newrecord"), 30), "the trapped snake did not end the game");
+				Assert.True(App.WaitFor(() => System.Text.RegularExpressions.Regex.IsMatch(TextOf("workArea/BestResult/CounterTrfm/Counter") ?? "", "^(New record|Новый рекорд)! [1-9]"), 30),
+					"the trapped snake did not end the game: " + TextOf("workArea/BestResult/CounterTrfm/Counter") + " head at " + ScreenPos(GameObject.Find("snakeGameGrid(Clone)/Head"))
+					+ " segments " + GameObject.Find("snakeGameGrid(Clone)").GetComponentsInChildren<Transform>().Count(t => t.name == "segment"));
 				Assert.True(App.WaitFor(() => DonePanelShows("Done"), 60), "the snake game did not end with its done panel");
+
+				// Chat: the lesson's room asks for a login; the child registers (the dialog keeps each tapped field
+				// selected, so the two password fields are filled first, then the email), gives a name, then chooses:
+				// a wrong answer gets the wizard's reply, the right one ends the task
+				App.Run("wait 120", "tap btn4");
+				Assert.True(App.WaitFor(() => GameObject.Find("LoginDialog/panel/RegisterButton") != null), "the chat did not ask for a login");
+				string email = "child" + Guid.NewGuid().ToString("N").Substring(0, 8) + "@example.org";
+				App.Run("wait 60", "tap RegisterButton", "wait 60", "tap PassInput", "wait 10", "tap Pass2Input", "wait 10", "type psalm23",
+					"tap LoginInput", "wait 10", "type " + email, "wait 10", "tap ButtonOk", "wait 420");
+				Assert.Equal(email, FirebaseAuthUtils.user.Email);
+				App.Run("tap LoginInput", "wait 10", "type Reader", "wait 10", "tap ButtonOk");
+				Assert.True(App.WaitFor(() => GameObject.Find("ChooseItem_2") != null), "the chat's choices did not show");
+				App.Run("wait 60", "tap ChooseItem_2", "wait 200");
+				Assert.Contains(ChatTexts(), t => t == "Not quite. Try again!" || t == "Не совсем. Попробуй ещё!");
+				Assert.NotEqual(TaskResult.Status.Done, CyvibexController._LessonScene.GetCurrentTaskScript().CurrStatus);
+				Assert.DoesNotContain(ChatTexts(), t => t == "Correct!" || t == "Правильно!");
+				App.Run("tap ChooseItem_1", "wait 200");
+				Assert.Contains(ChatTexts(), t => t == "Correct!" || t == "Правильно!");
+				Assert.Equal(TaskResult.Status.Done, CyvibexController._LessonScene.GetCurrentTaskScript().CurrStatus);
 			}
 			finally
 			{
 				Program.StopServer(server);
 			}
+		}
+
+		// the texts of the chat's messages
+		static string[] ChatTexts()
+		{
+			return GameObject.Find("TaskChooseAnswers/Chat/View/content").GetComponentsInChildren<Transform>()
+				.Where(t => t.name == "Text").Select(t => TextOn(t.gameObject)).Where(t => t != null).ToArray();
 		}
 
 		static TaskChooseAnswers Parse(string data)
