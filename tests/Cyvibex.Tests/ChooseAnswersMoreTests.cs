@@ -55,10 +55,11 @@ namespace Cyvibex.Tests
 			return "drag " + Mathf.RoundToInt(from.x) + " " + Mathf.RoundToInt(from.y) + " " + Mathf.RoundToInt(to.x) + " " + Mathf.RoundToInt(to.y);
 		}
 
-		// the done panel shown with that caption and the task's star
+		// the done panel shown with that caption (either shipped language)
 		static bool DonePanelShows(string caption)
 		{
-			return TextOf("LessonScene/DonePanelObj/DonePanelBkgrd/Text") == caption && ScreenPos(GameObject.Find("LessonScene/DonePanelObj")).y > 0;
+			string shown = TextOf("LessonScene/DonePanelObj/DonePanelBkgrd/Text");
+			return (shown == caption || shown == (caption == "Done!" ? "Готово!" : "Ой!")) && ScreenPos(GameObject.Find("LessonScene/DonePanelObj")).y > 0;
 		}
 
 		// the sort items from top to bottom
@@ -93,9 +94,21 @@ namespace Cyvibex.Tests
 				}
 				Assert.NotNull(GameObject.Find("LessonScreen"));
 				App.Run("wait 120", "tap btn4");
+				// lesson 3 opens on the other views' tasks (301-307, issue 12's other part): the sort's thumbnail would jump to
+				// it, but the thumbnails panel does not go to a task yet (NaviPanel.gotoTaskFromThumb is never set), so the
+				// test makes the jump the thumbnail makes, through the lesson's own navigation; from there the forward button
+				Assert.True(App.WaitFor(() => GameObject.Find("LessonScene/Task/TaskChooseAnswers") != null), "the lesson's first task did not show");
+				App.Run("wait 120");
+				CyvibexController._LessonNavigation.GoToTask(CyvibexController._LessonScene.lesson.GetTaskIdxByTaskId(320), true, false, CyvibexController.TransitionMode.Norm, true);
 
 				// Sort: the answers show shuffled; a drop that leaves a wrong order ends nothing, the right order gets Done and its star
-				Assert.True(App.WaitFor(() => GameObject.Find(Work + "/cell_2/Text") != null), "the sort items did not show");
+				Assert.True(App.WaitFor(() =>
+				{
+					GameObject last = GameObject.Find(Work + "/cell_2");
+					ItemAnim item = last != null ? last.GetComponent<ItemAnim>() : null;
+					return item != null && SortOrder.Any(o => o.Contains(item.text));
+				}), "the sort items did not show");
+				App.Run("wait 60");
 				string[] order = SortOrder.First(o => o.OrderBy(t => t).SequenceEqual(SortTexts().OrderBy(t => t)));
 				GameObject[] items = SortItems();
 				Vector3[] slots = items.Select(ScreenPos).ToArray();
@@ -108,7 +121,7 @@ namespace Cyvibex.Tests
 					App.Run(Drag(slots[0], slots[0] + new Vector3(3, -8, 0)), "wait 300");
 				}
 				Assert.False(SortTexts().SequenceEqual(order));
-				Assert.False(DonePanelShows("Done"));
+				Assert.False(DonePanelShows("Done!"));
 				for (int tries = 0; tries < 3 && !SortTexts().SequenceEqual(order); tries++)
 				{
 					string[] texts = SortTexts();
@@ -117,21 +130,21 @@ namespace Cyvibex.Tests
 					App.Run(Drag(slots[j], slots[i]), "wait 60");
 				}
 				Assert.Equal(order, SortTexts());
-				Assert.True(App.WaitFor(() => DonePanelShows("Done"), 60), "the sort did not end with its done panel");
+				Assert.True(App.WaitFor(() => DonePanelShows("Done!"), 60), "the sort did not end with its done panel");
 				Assert.Equal("1", TextOf("LessonScene/ResultStar/BorderStar/Points"));
 
 				// Bubble: the chosen answer shows in the title bubble; the check mark gives Oops for a wrong one, Done for the right one
 				App.Run("wait 120", "tap btn4");
 				Assert.True(App.WaitFor(() => GameObject.Find(Work + "/cell_3/circleSprite_3") != null), "the bubble answers did not show");
-				App.Run("tap cell_1", "wait 60");
+				App.Run("wait 120", "tap cell_1", "wait 60");
 				Assert.Matches("Египет|Egypt", TextOf("TaskChooseAnswers/bubbleArea /BubbleUI/bubbleSprite/answText"));
 				App.Run("tap btn4");
-				Assert.True(App.WaitFor(() => DonePanelShows("Oops"), 60), "a wrong answer did not get Oops");
-				Assert.True(App.WaitFor(() => !DonePanelShows("Oops"), 90), "the Oops panel did not go");
+				Assert.True(App.WaitFor(() => DonePanelShows("Oops!"), 60), "a wrong answer did not get Oops");
+				Assert.True(App.WaitFor(() => !DonePanelShows("Oops!"), 90), "the Oops panel did not go");
 				App.Run("wait 60", "tap cell_0", "wait 60");
 				Assert.Matches("Ханаан|Canaan", TextOf("TaskChooseAnswers/bubbleArea /BubbleUI/bubbleSprite/answText"));
 				App.Run("tap btn4");
-				Assert.True(App.WaitFor(() => DonePanelShows("Done"), 60), "the right answer did not get Done");
+				Assert.True(App.WaitFor(() => DonePanelShows("Done!"), 60), "the right answer did not get Done");
 				Assert.Equal("1", TextOf("LessonScene/ResultStar/BorderStar/Points"));
 
 				// Snake: Play starts it; the arrow keys steer it round the grid (eating the letters) and into a corner its own
@@ -150,7 +163,7 @@ namespace Cyvibex.Tests
 				Assert.True(App.WaitFor(() => System.Text.RegularExpressions.Regex.IsMatch(TextOf("workArea/BestResult/CounterTrfm/Counter") ?? "", "^(New record|Новый рекорд)! [1-9]"), 30),
 					"the trapped snake did not end the game: " + TextOf("workArea/BestResult/CounterTrfm/Counter") + " head at " + ScreenPos(GameObject.Find("snakeGameGrid(Clone)/Head"))
 					+ " segments " + GameObject.Find("snakeGameGrid(Clone)").GetComponentsInChildren<Transform>().Count(t => t.name == "segment"));
-				Assert.True(App.WaitFor(() => DonePanelShows("Done"), 60), "the snake game did not end with its done panel");
+				Assert.True(App.WaitFor(() => DonePanelShows("Done!"), 60), "the snake game did not end with its done panel");
 
 				// Chat: the lesson's room asks for a login; the child registers (the dialog keeps each tapped field
 				// selected, so the two password fields are filled first, then the email), gives a name, then chooses:
