@@ -1109,7 +1109,7 @@ namespace Cyvibex.TaskScripts.Common
                     Vector2 sz = sizes[Mathf.Min(i, sizes.Length - 1)] * scale;
                     var go = objs[i];
                     go.name = name + "_" + i;
-                    go.transform.SetParent(area.transform);
+                    go.transform.SetParent(area.transform, false);
                     go.transform.localScale = go.transform.localScale * scale;
                     PlaceItem(go, new Vector3(x + sz.x / 2, y - lh / 2, go.transform.localPosition.z));
                     if (colorIdx >= 0 && go.GetComponent<ItemAnim>() != null)
@@ -1500,7 +1500,7 @@ namespace Cyvibex.TaskScripts.Common
             if (bgColor != default(Color))
                 spr.color = bgColor;
             go.AddComponent<ItemAnim>();
-            ISunText t = UTextCreate.CreateUiTextGO(go, "letterMesh", false);
+            ISunText t = UTextCreate.CreateUiTextGO(go, "letterMesh");
             t.TextContainerSize = size;
             t.alignment = TextAnchor.MiddleCenter;
             t.FontSize(fontSize, fontSize / 2);

@@ -22,7 +22,7 @@ namespace UnityEngine
 		// the level number Application.LoadLevel asked for, or -1; the player lays the scene out again and clears it
 		public static int LevelToLoad { get; set; } = -1;
 
-		// runs frames: input, Start, FixedUpdate, Update, coroutines and Invoke, LateUpdate, OnGUI, end-of-frame coroutines, destroys
+		// runs frames: input, Start, FixedUpdate, Update, coroutines and Invoke, Start of what they added (before its end-of-frame destroys, as Unity does), LateUpdate, OnGUI, end-of-frame coroutines, destroys
 		public static void Step(int frames = 1)
 		{
 			for (int i = 0; i < frames; i++)
@@ -42,6 +42,7 @@ namespace UnityEngine
 			Engine.RunMessage("Update");
 			Engine.RunInvokes();
 			Coroutines.Run(Coroutines.Phase.Update);
+			Engine.RunStarts();
 			Engine.RunMessage("LateUpdate");
 			Engine.RunMessage("OnGUI");
 			Coroutines.Run(Coroutines.Phase.EndOfFrame);
