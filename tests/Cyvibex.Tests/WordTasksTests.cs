@@ -1,21 +1,53 @@
 using System;
-using System.IO;
+using System.Globalization;
+using System.Linq;
+using Cyvibex.TaskScripts;
+using Cyvibex.TaskScripts.Common;
+using Cyvibex.Utils;
+using Cyvibex.TaskScripts.FillBlanksWithImages;
 using Cyvibex.Common;
+using Cyvibex.Models.Results;
 using Cyvibex.Player;
 using UnityEngine;
 using Xunit;
 
 namespace Cyvibex.Tests
 {
-	// Word and letter tasks (issue 13), played with the player's taps and typed text from lesson 1's screen.
+	// Word and letter tasks (issue 13) of lesson 1, played with the player's taps, drags and typed text. Lesson 1 opens from Home
+	// as a child opens it; its tasks before these are not all playable yet, so each is opened by the lesson navigation's GoToTask
+	// (what a task's thumbnail calls), one boot for all.
 	public class WordTasksTests
 	{
-		// lesson 1 from Home, then the task of that id as the lesson's navigation opens it (as its thumbnail does)
-		static void OpenTask(int taskId)
+		// the task of that id as the lesson's navigation opens it (as its thumbnail does), until it shows that object
+		static void OpenTask(int taskId, string shown)
 		{
+			// the last task's done panel leaves as the transition screen hides (its done panel then shows for the next task)
+			Cyvibex.Handlers.TransitionScreen.Instance.Hide(0);
+			App.Run("wait 30");
 			int idx = CyvibexController._LessonScene.lesson.GetTaskIdxByTaskId(taskId);
 			CyvibexController._LessonNavigation.GoToTask(idx, true, false, CyvibexController.TransitionMode.Norm, true);
-			App.Run("wait 200");
+			Assert.True(App.WaitFor(() => GameObject.Find(shown) != null), "task " + taskId + " did not show " + shown);
+			App.Run("wait 60");
+		}
+
+		// the task's result is Done and the lesson's navigation shows its done panel (or has begun to: its coroutine runs)
+		static bool Ended(int taskId)
+		{
+			TaskResult result = LessonResult.GetTaskResult(CyvibexController._LessonScene.lesson.GetTaskById(taskId));
+			return result != null && result.status == TaskResult.Status.Done
+				&& (DonePanel.IsInstance && DonePanel.Instance.IsPanelShown || CyvibexController._LessonNavigation.ShowRewardAndDonePanelCo != null);
+		}
+
+		static GameObject[] Children(string path, string prefix)
+		{
+			return GameObject.Find(path).GetComponentsInChildren<Transform>().Where(t => t.name.StartsWith(prefix)).Select(t => t.gameObject).ToArray();
+		}
+
+		// the player's drag from one object to another (their screen points)
+		static void Drag(GameObject from, GameObject to)
+		{
+			Vector3 a = Camera.main.WorldToScreenPoint(from.transform.position), b = Camera.main.WorldToScreenPoint(to.transform.position);
+			App.Run(string.Format(CultureInfo.InvariantCulture, "drag {0:0} {1:0} {2:0} {3:0}", a.x, a.y, b.x, b.y), "wait 10");
 		}
 
 		[Fact]
@@ -29,11 +61,10 @@ namespace Cyvibex.Tests
 				Assert.True(App.WaitFor(() => GameObject.Find("LessonScreen") != null), "the lesson screen did not open");
 				App.Run("wait 120");
 
-				// crossword: a horizontal and a vertical word crossing at their first letter (cell 0_0)
-				OpenTask(110);
 				bool ru = Settings.Language == "ru";
+				// crossword: a horizontal and a vertical word crossing at their first letter (cell 0_0)
+				OpenTask(110, "TaskCrossword/workArea/GridArea/cell_0_0/ltr");
 				const string grid = "TaskCrossword/workArea/GridArea/";
-				Assert.NotNull(GameObject.Find(grid + "cell_0_0/ltr"));
 				// a wrong letter shows, but is refused: the word stays undone
 				App.Run("tap ltr", "wait 60", "type " + (ru ? "Х" : "X"), "wait 30");
 				Assert.Equal(ru ? "Х" : "X", GameObject.Find(grid + "cell_0_0/ltr/letterSprW/letterMesh").GetComponent<ISunText>().text);
@@ -45,12 +76,93 @@ namespace Cyvibex.Tests
 				}
 				Assert.Equal(ru ? "М" : "S", GameObject.Find(grid + "cell_0_0/lt_/letterSprW/letterMesh").GetComponent<ISunText>().text);
 				Assert.Null(GameObject.Find(grid + "cell_0_3/ltr"));
-				Assert.True(App.WaitFor(() => GameObject.Find("DonePanelObj") != null), "the crossword did not end");
+				Assert.True(App.WaitFor(() => Ended(110)), "the crossword did not end");
+
+				// fill blanks: a word dropped on the other word's blank stays there, not done; dragged from there onto its own blank, then the other word
+				OpenTask(113, "TaskFillBlanks/workArea2/HideBox");
+				var items = Children("TaskFillBlanks/workArea", "Item_");
+				var blanks = Children("TaskFillBlanks/workArea2", "HideBox");
+				Assert.Equal(2, items.Length);
+				Assert.Equal(2, blanks.Length);
+				Func<GameObject, string> word = item => item.GetComponent<ItemAnim>().text.ToLowerInvariant();
+				Func<GameObject, HideTextScript> blank = go => go.GetComponent<HideTextScript>();
+				GameObject ownBlank = blanks.First(b => blank(b).correctText.ToLowerInvariant() == word(items[0]));
+				GameObject otherBlank = blanks.First(b => b != ownBlank);
+				Drag(items[0], otherBlank);
+				App.Run("wait 60");
+				Assert.Equal(word(items[0]), blank(otherBlank).currentText.ToLowerInvariant());
+				Assert.False(blanks.Any(b => blank(b).isDone));
+				Drag(otherBlank, ownBlank);
+				App.Run("wait 60");
+				Drag(items[1], otherBlank);
+				App.Run("wait 60");
+				Assert.True(blanks.All(b => b.GetComponent<HideTextScript>().isDone));
+				Assert.True(App.WaitFor(() => Ended(113)), "fill blanks did not end");
+
+				// first letter: a letter dragged onto another letter's picture goes back, then each onto its own
+				OpenTask(115, "TaskFirstLetter/workArea2/letter_2");
+				var pics = Children("TaskFirstLetter/workArea/h_word_0", "pic_");
+				var letters = Children("TaskFirstLetter/workArea2", "letter_");
+				Assert.Equal(3, letters.Length);
+				Func<GameObject, string> text = go => go.GetComponent<ItemAnim>().text;
+				Drag(letters[0], pics.First(pic => text(pic) != text(letters[0])));
+				App.Run("wait 60");
+				Assert.False(letters[0].GetComponent<ItemAnim>().isSelected);
+				foreach (GameObject letter in letters)
+				{
+					Drag(letter, pics.First(pic => text(pic) == text(letter)));
+					App.Run("wait 60");
+				}
+				Assert.True(letters.All(l => l.GetComponent<ItemAnim>().isSelected));
+				Assert.True(App.WaitFor(() => Ended(115)), "first letter did not end");
+
+				// find words: a line that is no word is let go, then each word's line (the rows of a 4x4 grid)
+				OpenTask(114, "TaskFindWords/workArea/FindWordsLetterGrid/Letter_15");
+				Func<int, GameObject> cell = idx => GameObject.Find("TaskFindWords/workArea/FindWordsLetterGrid/Letter_" + idx);
+				Drag(cell(0), cell(3));
+				Assert.Null(LessonResult.GetTaskResult(CyvibexController._LessonScene.lesson.GetTaskById(114)));
+				foreach (int[] line in ru ? new[] { new[] { 0, 2 }, new[] { 4, 7 }, new[] { 8, 11 }, new[] { 12, 15 } }
+					: new[] { new[] { 0, 2 }, new[] { 4, 6 }, new[] { 8, 10 }, new[] { 12, 15 } })
+				{
+					Drag(cell(line[0]), cell(line[1]));
+				}
+				Assert.True(App.WaitFor(() => Ended(114)), "find words did not end");
 			}
 			finally
 			{
 				Program.StopServer(server);
 			}
+		}
+
+		// letter matching: a letter typed into the crossword counts as its similar form (case, accents, Ё/Й), not as a look-alike of another alphabet
+		[Fact]
+		public void LettersMatchTheirSimilarForms()
+		{
+			Assert.Equal(TextUtils.MakeSimilar("Е"), TextUtils.MakeSimilar("ё"));
+			Assert.Equal(TextUtils.MakeSimilar("И"), TextUtils.MakeSimilar("й"));
+			Assert.Equal(TextUtils.MakeSimilar("E"), TextUtils.MakeSimilar("é"));
+			Assert.NotEqual(TextUtils.MakeSimilar("Х"), TextUtils.MakeSimilar("X"));
+			Assert.NotEqual(TextUtils.MakeSimilar("М"), TextUtils.MakeSimilar("Н"));
+		}
+
+		// the grid's words: along rows and columns (either way); the diagonals only in the angled view
+		[Fact]
+		public void FindWordsGridHoldsItsWordsAlongTheAllowedLines()
+		{
+			var straight = FindWordsLetterGrid.CreateGrid(null, new Vector2(400, 400), new Vector2Int(4, 4), "SUNXAKYXSEAXTREE", FindWordsLetterGrid.SelectionMode.Straight,
+				Color.white, Color.black, Color.yellow, Color.yellow);
+			var angled = FindWordsLetterGrid.CreateGrid(null, new Vector2(400, 400), new Vector2Int(4, 4), "SUNXAKYXSEAXTREE", FindWordsLetterGrid.SelectionMode.Angled,
+				Color.white, Color.black, Color.yellow, Color.yellow);
+			int[] idxs;
+			Assert.True(straight.Exist("SUN", out idxs));
+			Assert.Equal(new[] { 0, 1, 2 }, idxs);
+			Assert.True(straight.Exist("TREE", out idxs));
+			Assert.True(straight.Exist("NUS", out idxs));			// backwards
+			Assert.True(straight.Exist("SAST", out idxs));			// down the first column
+			Assert.False(straight.Exist("SKA", out idxs));			// the diagonal S, K, A
+			Assert.True(angled.Exist("SKA", out idxs));
+			Assert.Equal(new[] { 0, 5, 10 }, idxs);
+			Assert.False(angled.Exist("SUNS", out idxs));			// no line is that long
 		}
 	}
 }
