@@ -872,6 +872,10 @@ namespace Cyvibex.TaskScripts.Common
             go.transform.localPosition = new Vector3(0, top - h / 2, z);
             var anim = go.GetComponent<ItemAnim>();
             anim.startPosition = anim.targetPosition = go.transform.localPosition;
+            // the drag stops where each work area (slide) is shown
+            anim.itemsDragPos = new Vector2[workAreas != null ? workAreas.Length : 0];
+            for (int i = 0; i < anim.itemsDragPos.Length; i++)
+                anim.itemsDragPos[i] = new Vector2(workAreas[i] != null ? -workAreas[i].transform.localPosition.x : 0, go.transform.localPosition.y);
             return go;
         }
 
@@ -983,6 +987,8 @@ namespace Cyvibex.TaskScripts.Common
             go.transform.localRotation = Quaternion.identity;
             if (go.GetComponent<ItemAnim>() == null)
                 go.AddComponent<ItemAnim>();
+            if (go.GetComponent<BoxCollider>() == null)
+                go.AddComponent<BoxCollider>();
             return go;
         }
 
@@ -1030,9 +1036,9 @@ namespace Cyvibex.TaskScripts.Common
             {
                 string nm = names != null && i < names.Length && !string.IsNullOrEmpty(names[i]) ? names[i] : (pref != null ? pref.name : "item") + "_" + i;
                 var go = InstantiateItem(pref, nm, area.transform);
-                go.transform.localScale = go.transform.localScale * scale;
                 if (go.GetComponent<BoxCollider>() == null)
-                    go.AddComponent<BoxCollider>().size = new Vector3(prefSize.x, prefSize.y, 0);
+                    go.AddComponent<BoxCollider>().size = new Vector3(prefSize.x, prefSize.y, 1);
+                go.transform.localScale = go.transform.localScale * scale;
                 var spr = go.GetComponent<tk2dBaseSprite>();
                 if (spr != null && names != null && i < names.Length && spr.GetSpriteIdByName(names[i]) >= 0)
                     spr.SetSprite(names[i]);
@@ -1303,6 +1309,8 @@ namespace Cyvibex.TaskScripts.Common
                 var anim = go.GetComponent<ItemAnim>();
                 if (anim != null && hasText)
                     anim.text = text;
+                if (anim != null && ids != null)
+                    anim.itemId = k;
             }
         }
 
