@@ -95,7 +95,7 @@ namespace Cyvibex.Tests
 		}
 
 		[Fact]
-		public void MarkWordsAndUnjumbleWordsPlayWronglyThenRightly()
+		public void MarkWordsMemorizeVerseAndUnjumbleWordsPlayWronglyThenRightly()
 		{
 			var server = App.Boot("verse", true);
 			try
@@ -113,6 +113,26 @@ namespace Cyvibex.Tests
 				App.Run("wait 30");
 				Assert.True(mark.isCorrectAllAnswers);
 				Assert.Equal(TaskResult.Status.Done, mark.CurrStatus);
+
+				// memorize_key_verse, default: a wrong letter for the cursor's place is taken and marked wrong, the cursor comes back to it
+				// later; the right letter at each place (the keyboard reshuffles after each) fills the verse and ends the task
+				TaskMemorizeKeyVerseScript verse = OpenTask<TaskMemorizeKeyVerseScript>(6);
+				TextByLetters letters = UnityEngine.Object.FindObjectOfType<TextByLetters>();
+				Func<string> wanted = () => letters.selLtrObj.GetComponent<ItemAnim>().text;
+				Func<Func<string, bool>, GameObject> key = which => Enumerable.Range(0, 80).Select(i => GameObject.Find("KeyBtn_" + i))
+					.First(k => k != null && k.GetComponent<Renderer>().enabled && which(k.GetComponentInChildren<ISunText>().text));
+				string cursor = wanted();
+				Tap(key(t => t.Trim() != "" && t != cursor));
+				App.Run("wait 30");
+				Assert.False(verse.isCorrectAllAnswers);
+				for (int tries = 0; tries < 80 && !verse.isCorrectAllAnswers; tries++)
+				{
+					string letter = wanted();
+					Tap(key(t => t == letter));
+					App.Run("wait 20");
+				}
+				Assert.True(verse.isCorrectAllAnswers);
+				Assert.Equal(TaskResult.Status.Done, verse.CurrStatus);
 
 				// unjumble, words: a word dropped back where it lay keeps the jumble; each word dragged before the one in its place orders the phrase
 				TaskUnjumbleWordsScript unjumble = OpenTask<TaskUnjumbleWordsScript>(11);

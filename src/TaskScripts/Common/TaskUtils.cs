@@ -1507,7 +1507,7 @@ namespace Cyvibex.TaskScripts.Common
 
         /// <summary>
         /// A letter that turns over: root (box collider, ItemAnim, LetterScript) with the front "letterSprW" (sprite, text "letterMesh")
-        /// and the back "letterSprC" (sprite and text, turned by 180 degrees).
+        /// holding the back "letterSprC" (sprite and text, turned by 180 degrees), and "check" (a small trigger that finds the letters it crosses).
         /// </summary>
         public static GameObject CreateRotatingLetterPrefab()
         {
@@ -1516,11 +1516,20 @@ namespace Cyvibex.TaskScripts.Common
             go.AddComponent<BoxCollider>().size = new Vector3(size.x, size.y, 10);
             go.AddComponent<ItemAnim>();
             go.AddComponent<LetterScript>();
+            var check = new GameObject("check");
+            check.transform.SetParent(go.transform);
+            var checkCol = check.AddComponent<BoxCollider>();
+            checkCol.size = new Vector3(size.x / 4, size.y / 4, 1);
+            checkCol.isTrigger = true;
+            check.AddComponent<Rigidbody>().isKinematic = true;
+            check.AddComponent<UnjumbleLetters.scheck>();
             string[] sides = { "letterSprW", "letterSprC" };
+            Transform sideParent = go.transform;
             for (int i = 0; i < sides.Length; i++)
             {
                 var side = new GameObject(sides[i]);
-                side.transform.SetParent(go.transform);
+                side.transform.SetParent(sideParent);
+                sideParent = side.transform;
                 side.transform.localPosition = new Vector3(0, 0, i == 0 ? -1 : 1);
                 side.transform.localEulerAngles = new Vector3(0, i * 180, 0);
                 var spr = side.AddComponent<tk2dSprite>();
@@ -1561,7 +1570,7 @@ namespace Cyvibex.TaskScripts.Common
             Anchor anchor = topAlignment ? (srtAlignX && !center ? Anchor.UpperLeft : Anchor.UpperCenter)
                 : (srtAlignX && !center ? Anchor.MiddleLeft : Anchor.MiddleCenter);
             Vector2[] pos = GridPositions(new Vector2(area.width, area.height), rowLength, rows, count, cell, padding, anchor, center);
-            Vector2 areaCenter = parentAsLocal ? Vector2.zero : area.center;
+            Vector2 areaCenter = parentAsLocal ? Vector2.zero : area.position;
             var res = new GameObject[count];
             for (int i = 0; i < count; i++)
             {
@@ -1590,7 +1599,8 @@ namespace Cyvibex.TaskScripts.Common
                 anim.idxColorDef = colorIdx >= 0 ? colorIdx : (int)colorMode;
                 anim.isPunctuation = char.IsPunctuation(letters[i]);
                 PlaceItem(go, new Vector3(areaCenter.x + pos[i].x, areaCenter.y + pos[i].y, paddingZ));
-                go.SetActive(!char.IsWhiteSpace(letters[i]));
+                if (char.IsWhiteSpace(letters[i]) && go.GetComponent<Renderer>() != null)
+                    go.GetComponent<Renderer>().enabled = false;
                 res[i] = go;
             }
             return res;
@@ -1664,10 +1674,12 @@ namespace Cyvibex.TaskScripts.Common
                     var anim = go.GetComponent<ItemAnim>();
                     anim.itemId = idx;
                     anim.isPunctuation = char.IsPunctuation(ch) && (isMarkDashAsPunctuation || ch != '-');
+                    anim.idMark = ch == ' ' ? -1 : w;
                     float x = -maxW / 2 + col * (cell.x + gap.x) + cell.x / 2;
                     float y = areaSize.y / 2 - textPadding.y - row * (cell.y + gap.y) - cell.y / 2;
                     PlaceItem(go, new Vector3(x, y, -1));
-                    go.SetActive(ch != ' ');
+                    if (ch == ' ' && go.GetComponent<Renderer>() != null)
+                        go.GetComponent<Renderer>().enabled = false;
                     res[idx++] = go;
                     col++;
                 }
