@@ -41,13 +41,34 @@ namespace Cyvibex.Tests
 			return UnityEngine.Object.FindObjectOfType<T>();
 		}
 
-		static void OpenLessonTwo()
+		// the app's end of a task: its done panel
+		static void AssertDonePanel()
+		{
+			Assert.True(App.WaitFor(() => GameObject.Find("DonePanelObj/DonePanelBkgrd/Text") != null, 60), "no done panel");
+			Assert.Matches("^(Готово!|Done!)$", GameObject.Find("DonePanelObj/DonePanelBkgrd/Text").GetComponent<ISunText>().text);
+		}
+
+		static string StarTotal()
+		{
+			return GameObject.Find("TopBar/star_score/Text").GetComponent<ISunText>().text;
+		}
+
+		static void OpenLesson(string icon)
 		{
 			App.FirstRun();
-			App.Run("tap Button", "wait 60", "tap Icon_1");
+			App.Run("tap Button", "wait 60", "tap " + icon);
 			// the first tap downloads the lesson, the next opens it
-			Assert.True(App.WaitFor(() => { App.Run("tap Icon_1"); return GameObject.Find("LessonScreen") != null; }, 100), "lesson 2 did not open");
+			Assert.True(App.WaitFor(() => { App.Run("tap " + icon); return GameObject.Find("LessonScreen") != null; }, 100), "the lesson did not open");
 			App.Run("wait 120");
+		}
+
+		// the lesson screen's forward button or a done task's: the next task
+		static T Forward<T>() where T : TaskScript
+		{
+			App.Run("tap btn4");
+			Assert.True(App.WaitFor(() => UnityEngine.Object.FindObjectOfType<T>() != null && UnityEngine.Object.FindObjectOfType<T>().IsLoaded), typeof(T).Name + " did not start");
+			App.Run("wait 120");
+			return UnityEngine.Object.FindObjectOfType<T>();
 		}
 
 		// lesson 2 with the given tasks in place of its own, parsed as the app parses a downloaded lesson
@@ -100,7 +121,7 @@ namespace Cyvibex.Tests
 			var server = App.Boot("verse", true);
 			try
 			{
-				OpenLessonTwo();
+				OpenLesson("Icon_1");
 
 				// mark_words: the distractor marked first leaves the task undone; the animal marked ends it
 				TaskMarkWordsScript mark = OpenTask<TaskMarkWordsScript>(4);
@@ -113,6 +134,7 @@ namespace Cyvibex.Tests
 				App.Run("wait 30");
 				Assert.True(mark.isCorrectAllAnswers);
 				Assert.Equal(TaskResult.Status.Done, mark.CurrStatus);
+				AssertDonePanel();
 
 				// memorize_key_verse, default: a wrong letter for the cursor's place is taken and marked wrong, the cursor comes back to it
 				// later; the right letter at each place (the keyboard reshuffles after each) fills the verse and ends the task
@@ -133,6 +155,7 @@ namespace Cyvibex.Tests
 				}
 				Assert.True(verse.isCorrectAllAnswers);
 				Assert.Equal(TaskResult.Status.Done, verse.CurrStatus);
+				AssertDonePanel();
 
 				// unjumble, words: a word dropped back where it lay keeps the jumble; each word dragged before the one in its place orders the phrase
 				TaskUnjumbleWordsScript unjumble = OpenTask<TaskUnjumbleWordsScript>(11);
@@ -169,6 +192,53 @@ namespace Cyvibex.Tests
 				Assert.Equal(phrase, shown());
 				Assert.True(unjumble.isCorrectAllAnswers);
 				Assert.Equal(TaskResult.Status.Done, unjumble.CurrStatus);
+				AssertDonePanel();
+
+				// forward: the three tasks' stars reach the top bar
+				App.Run("tap btn4");
+				Assert.True(App.WaitFor(() => StarTotal() == "3", 100), "the stars did not reach the top bar: " + StarTotal());
+			}
+			finally
+			{
+				Program.StopServer(server);
+			}
+		}
+
+		// lesson 4 (Joseph): the views lesson 2 lacks, each reached by the forward button
+		[Fact]
+		public void LessonFourViewsPlayWronglyThenRightly()
+		{
+			var server = App.Boot("verse4", true);
+			try
+			{
+				OpenLesson("Icon_3");
+
+				// unjumble, letters: a letter dropped back where it lay leaves the word jumbled; each letter dragged onto the
+				// place it belongs turns the row into its word
+				TaskUnjumbleLettersScript letters = Forward<TaskUnjumbleLettersScript>();
+				string[] rows = ((TaskUnjumble)letters.CurrentTask).text.Split('\n');
+				Func<int, GameObject[]> row = r => GameObject.Find("h_word_" + r).GetComponentsInChildren<LetterScript>().Select(l => l.gameObject).OrderBy(g => g.transform.position.x).ToArray();
+				Func<int, string> shown = r => string.Concat(row(r).Select(g => g.transform.Find("letterSprW/letterMesh").GetComponent<ISunText>().text)).ToUpperInvariant();
+				int jumbled = Enumerable.Range(0, rows.Length).First(r => shown(r) != rows[r].ToUpperInvariant());
+				Drag(ScreenOf(row(jumbled)[0]), ScreenOf(row(jumbled)[0]) + new Vector3(2, 0, 0));
+				App.Run("wait 30");
+				Assert.False(letters.isCorrectAllAnswers);
+				for (int r = 0; r < rows.Length; r++)
+				{
+					string want = rows[r].ToUpperInvariant();
+					for (int tries = 0; tries < 12 && shown(r) != want; tries++)
+					{
+						string now = shown(r);
+						int at = Enumerable.Range(0, want.Length).First(i => now[i] != want[i]);
+						int from = Enumerable.Range(at + 1, now.Length - at - 1).First(i => now[i] == want[at]);
+						Drag(ScreenOf(row(r)[from]), ScreenOf(row(r)[at]));
+						App.Run("wait 30");
+					}
+					Assert.Equal(want, shown(r));
+				}
+				Assert.True(letters.isCorrectAllAnswers);
+				Assert.Equal(TaskResult.Status.Done, letters.CurrStatus);
+				AssertDonePanel();
 			}
 			finally
 			{

@@ -1518,8 +1518,9 @@ namespace Cyvibex.TaskScripts.Common
             go.AddComponent<LetterScript>();
             var check = new GameObject("check");
             check.transform.SetParent(go.transform);
+            check.transform.localPosition = new Vector3(0, 0, size.y / 10);
             var checkCol = check.AddComponent<BoxCollider>();
-            checkCol.size = new Vector3(size.x / 4, size.y / 4, 1);
+            checkCol.size = new Vector3(size.x / 4, size.y / 4, 4);
             checkCol.isTrigger = true;
             check.AddComponent<Rigidbody>().isKinematic = true;
             check.AddComponent<UnjumbleLetters.scheck>();
@@ -1538,7 +1539,7 @@ namespace Cyvibex.TaskScripts.Common
                 Vector3 b = spr.GetBounds().size;
                 if (b.x > 0 && b.y > 0)
                     spr.scale = new Vector3(size.x / b.x, size.y / b.y, 1);
-                ISunText t = UTextCreate.CreateUiTextGO(side, "letterMesh", false);
+                ISunText t = UTextCreate.CreateUiTextGO(side, "letterMesh", true);
                 t.TextContainerSize = size;
                 t.alignment = TextAnchor.MiddleCenter;
                 t.FontSize(55, 20);
