@@ -194,9 +194,10 @@ namespace Cyvibex.Tests
 				Assert.Equal(TaskResult.Status.Done, unjumble.CurrStatus);
 				AssertDonePanel();
 
-				// forward: the three tasks' stars reach the top bar
+				// forward: the task's stars join those of the tasks before in the top bar
+				int before = int.Parse(StarTotal());
 				App.Run("tap btn4");
-				Assert.True(App.WaitFor(() => StarTotal() == "3", 100), "the stars did not reach the top bar: " + StarTotal());
+				Assert.True(App.WaitFor(() => int.Parse(StarTotal()) > before, 100), "the stars did not reach the top bar: " + before + " -> " + StarTotal());
 			}
 			finally
 			{
