@@ -1,5 +1,6 @@
 using System;
 using System.IO;
+using System.Text.RegularExpressions;
 using Cyvibex.Common;
 using Cyvibex.Player;
 using UnityEngine;
@@ -24,6 +25,13 @@ namespace Cyvibex.Tests
 			App.Run("drag " + a.x + " " + a.y + " " + b.x + " " + b.y, "wait 30");
 		}
 
+		static void DragTo(GameObject item, string to)
+		{
+			Vector3 a = Camera.main.WorldToScreenPoint(item.transform.position);
+			Vector3 b = Camera.main.WorldToScreenPoint(GameObject.Find(to).transform.position);
+			App.Run("drag " + a.x + " " + a.y + " " + b.x + " " + b.y, "wait 10");
+		}
+
 		static bool DonePanelShown()
 		{
 			return GameObject.Find("DonePanelObj/DonePanelBkgrd") != null;
@@ -39,7 +47,7 @@ namespace Cyvibex.Tests
 		}
 
 		[Fact]
-		public void ColorizeDrawByDotsImageAndTextsPlayInARowFromTheForwardButton()
+		public void ColorizeDrawByDotsImageClassifyAndTextsPlayInARowFromTheForwardButton()
 		{
 			var server = App.Boot("pictures", true);
 			try
@@ -83,8 +91,32 @@ namespace Cyvibex.Tests
 				Assert.True(App.WaitFor(() => GameObject.Find("TaskImage/SpriteQuad") != null && GameObject.Find(title) != null), "the image task did not show its picture");
 				Assert.Matches("^(The burning bush|Неопалимая купина)$", GameObject.Find(title).GetComponent<ISunText>().text.Trim());
 
-				// texts map, after the image's timer has run out: the title and the text
+				// classify, after the image's timer has run out: items dragged to their groups, a wrong group refused
 				App.Run("wait 960", "tap btn4");
+				const string work = "TaskClassify/workArea/";
+				Assert.True(App.WaitFor(() => GameObject.Find(work + "itemsArea/item_3") != null), "the classify task did not show its items");
+				App.Run("wait 60");
+				Assert.Matches("^(People|Люди)$", GameObject.Find(work + "groupsArea/cell_0/Text").GetComponent<ISunText>().text);
+				GameObject[] items = new GameObject[4];
+				for (int i = 0; i < items.Length; i++)
+				{
+					items[i] = GameObject.Find(work + "itemsArea/item_" + i);
+				}
+				Func<GameObject, string> groupOf = item => Regex.IsMatch(item.transform.Find("Text").GetComponent<ISunText>().text, "^(Moses|Aaron|Моисей|Аарон)$") ? "cell_0" : "cell_1";
+				GameObject person = Array.Find(items, item => groupOf(item) == "cell_0");
+				Vector3 home = person.transform.position;
+				DragTo(person, work + "groupsArea/cell_1");
+				Assert.Equal("itemsArea", person.transform.parent.name);
+				Assert.Equal(home, person.transform.position);
+				foreach (GameObject item in items)
+				{
+					DragTo(item, work + "groupsArea/" + groupOf(item));
+					Assert.Equal(groupOf(item), item.transform.parent.name);
+				}
+				Assert.True(App.WaitFor(DonePanelShown, 60), "the classify task did not end with its done panel");
+
+				// texts map: the title and the text
+				App.Run("tap btn4");
 				Assert.True(App.WaitFor(() => GameObject.Find("TaskTextMap/Text") != null), "the texts task did not show");
 				Assert.Matches("^(God called Moses from the bush.|Бог позвал Моисея из куста.)$", GameObject.Find("TaskTextMap/Text").GetComponent<ISunText>().text.Trim());
 			}

@@ -53,6 +53,7 @@ namespace Cyvibex.TaskScripts {
                 
             }
 
+            SetTask();
             if(!PreviewMode)
                 HideLoadingIndicator(false);
 
