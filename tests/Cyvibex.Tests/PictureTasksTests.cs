@@ -47,7 +47,7 @@ namespace Cyvibex.Tests
 		}
 
 		[Fact]
-		public void ColorizeDrawByDotsImageClassifyAndTextsPlayInARowFromTheForwardButton()
+		public void PictureTasksPlayInARowFromTheForwardButton()
 		{
 			var server = App.Boot("pictures", true);
 			try
@@ -114,6 +114,14 @@ namespace Cyvibex.Tests
 					Assert.Equal(groupOf(item), item.transform.parent.name);
 				}
 				Assert.True(App.WaitFor(DonePanelShown, 60), "the classify task did not end with its done panel");
+
+				// map: once its story has played, the wrong place chosen leaves the task open, the right one ends it
+				App.Run("tap btn4");
+				Assert.True(App.WaitFor(() => GameObject.Find("TaskMap/BackGrdObj/img_1") != null), "the map did not show its places");
+				App.Run("wait 300", "tap img_1", "wait 60");
+				Assert.False(DonePanelShown());
+				App.Run("tap img_1", "wait 30", "tap img_0");
+				Assert.True(App.WaitFor(DonePanelShown, 60), "the map task did not end with its done panel");
 
 				// texts map: the title and the text
 				App.Run("tap btn4");
