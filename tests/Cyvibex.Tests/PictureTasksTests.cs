@@ -1,5 +1,4 @@
 using System;
-using System.IO;
 using System.Text.RegularExpressions;
 using Cyvibex.Common;
 using Cyvibex.Player;
@@ -12,24 +11,11 @@ namespace Cyvibex.Tests
 	// with the content server serving the lesson and its blank pictures.
 	public class PictureTasksTests
 	{
-		static void ClickOn(string path)
-		{
-			Vector3 p = Camera.main.WorldToScreenPoint(GameObject.Find(path).transform.position);
-			App.Run("click " + p.x + " " + p.y);
-		}
-
-		static void DragFromTo(string from, string to)
-		{
-			Vector3 a = Camera.main.WorldToScreenPoint(GameObject.Find(from).transform.position);
-			Vector3 b = Camera.main.WorldToScreenPoint(GameObject.Find(to).transform.position);
-			App.Run("drag " + a.x + " " + a.y + " " + b.x + " " + b.y, "wait 30");
-		}
-
 		static void DragTo(GameObject item, string to)
 		{
 			Vector3 a = Camera.main.WorldToScreenPoint(item.transform.position);
 			Vector3 b = Camera.main.WorldToScreenPoint(GameObject.Find(to).transform.position);
-			App.Run("drag " + a.x + " " + a.y + " " + b.x + " " + b.y, "wait 10");
+			App.Run("drag " + a.x + " " + a.y + " " + b.x + " " + b.y, "wait 30");
 		}
 
 		static bool DonePanelShown()
@@ -69,17 +55,17 @@ namespace Cyvibex.Tests
 				App.Run("tap btn4");
 				const string dots = "TaskDrawByDots/workArea_0/goPic_0/SVGImageBase/";
 				Assert.True(App.WaitFor(() => GameObject.Find(dots + "Point_2_2") != null), "the dots did not show");
-				string saved = Path.Combine(Application.persistentDataPath, "results/images/ColoringSaveResults1.png");
-				Assert.True(File.Exists(saved), "the painted picture was not kept");
+				// the painted picture is kept where the task reads it back
+				Assert.NotNull(Cyvibex.IO.Storage.ReadBinaryBytes("/results/images/ColoringSaveResults1.png"));
 				App.Run("wait 60");
 				// a line that skips a dot is refused
-				DragFromTo(dots + "Point_0_0", dots + "Point_2_2");
+				DragTo(GameObject.Find(dots + "Point_0_0"), dots + "Point_2_2");
 				DrawingDot last = GameObject.Find(dots + "Point_2_2").GetComponent<DrawingDot>();
 				Assert.False(GameObject.Find(dots + "Point_0_0").GetComponent<DrawingDot>().Connected);
-				DragFromTo(dots + "Point_0_0", dots + "Point_1_1");
-				DragFromTo(dots + "Point_1_1", dots + "Point_2_2");
+				DragTo(GameObject.Find(dots + "Point_0_0"), dots + "Point_1_1");
+				DragTo(GameObject.Find(dots + "Point_1_1"), dots + "Point_2_2");
 				Assert.False(last.Connected);
-				DragFromTo(dots + "Point_2_2", dots + "Point_0_0");
+				DragTo(GameObject.Find(dots + "Point_2_2"), dots + "Point_0_0");
 				// the path closed: the dots give way to the drawn picture
 				Assert.True(last.Connected);
 				Assert.NotNull(GameObject.Find("TaskDrawByDots/workArea_0/goPic_0/Sprite"));

@@ -987,8 +987,6 @@ namespace Cyvibex.TaskScripts.Common
             go.transform.localRotation = Quaternion.identity;
             if (go.GetComponent<ItemAnim>() == null)
                 go.AddComponent<ItemAnim>();
-            if (go.GetComponent<BoxCollider>() == null)
-                go.AddComponent<BoxCollider>();
             return go;
         }
 
