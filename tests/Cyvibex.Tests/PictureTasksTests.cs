@@ -1,5 +1,5 @@
 using System;
-using System.IO;
+using System.Text.RegularExpressions;
 using Cyvibex.Common;
 using Cyvibex.Player;
 using UnityEngine;
@@ -11,15 +11,9 @@ namespace Cyvibex.Tests
 	// with the content server serving the lesson and its blank pictures.
 	public class PictureTasksTests
 	{
-		static void ClickOn(string path)
+		static void DragTo(GameObject item, string to)
 		{
-			Vector3 p = Camera.main.WorldToScreenPoint(GameObject.Find(path).transform.position);
-			App.Run("click " + p.x + " " + p.y);
-		}
-
-		static void DragFromTo(string from, string to)
-		{
-			Vector3 a = Camera.main.WorldToScreenPoint(GameObject.Find(from).transform.position);
+			Vector3 a = Camera.main.WorldToScreenPoint(item.transform.position);
 			Vector3 b = Camera.main.WorldToScreenPoint(GameObject.Find(to).transform.position);
 			App.Run("drag " + a.x + " " + a.y + " " + b.x + " " + b.y, "wait 30");
 		}
@@ -39,7 +33,7 @@ namespace Cyvibex.Tests
 		}
 
 		[Fact]
-		public void ColorizeDrawByDotsImageAndTextsPlayInARowFromTheForwardButton()
+		public void PictureTasksPlayInARowFromTheForwardButton()
 		{
 			var server = App.Boot("pictures", true);
 			try
@@ -61,17 +55,17 @@ namespace Cyvibex.Tests
 				App.Run("tap btn4");
 				const string dots = "TaskDrawByDots/workArea_0/goPic_0/SVGImageBase/";
 				Assert.True(App.WaitFor(() => GameObject.Find(dots + "Point_2_2") != null), "the dots did not show");
-				string saved = Cyvibex.IO.Storage.directory + "/results/images/ColoringSaveResults1.png";
-				Assert.True(File.Exists(saved), "the painted picture was not kept");
+				// the painted picture is kept where the task reads it back
+				Assert.NotNull(Cyvibex.IO.Storage.ReadBinaryBytes("/results/images/ColoringSaveResults1.png"));
 				App.Run("wait 60");
 				// a line that skips a dot is refused
-				DragFromTo(dots + "Point_0_0", dots + "Point_2_2");
+				DragTo(GameObject.Find(dots + "Point_0_0"), dots + "Point_2_2");
 				DrawingDot last = GameObject.Find(dots + "Point_2_2").GetComponent<DrawingDot>();
 				Assert.False(GameObject.Find(dots + "Point_0_0").GetComponent<DrawingDot>().Connected);
-				DragFromTo(dots + "Point_0_0", dots + "Point_1_1");
-				DragFromTo(dots + "Point_1_1", dots + "Point_2_2");
+				DragTo(GameObject.Find(dots + "Point_0_0"), dots + "Point_1_1");
+				DragTo(GameObject.Find(dots + "Point_1_1"), dots + "Point_2_2");
 				Assert.False(last.Connected);
-				DragFromTo(dots + "Point_2_2", dots + "Point_0_0");
+				DragTo(GameObject.Find(dots + "Point_2_2"), dots + "Point_0_0");
 				// the path closed: the dots give way to the drawn picture
 				Assert.True(last.Connected);
 				Assert.NotNull(GameObject.Find("TaskDrawByDots/workArea_0/goPic_0/Sprite"));
@@ -83,8 +77,40 @@ namespace Cyvibex.Tests
 				Assert.True(App.WaitFor(() => GameObject.Find("TaskImage/SpriteQuad") != null && GameObject.Find(title) != null), "the image task did not show its picture");
 				Assert.Matches("^(The burning bush|Неопалимая купина)$", GameObject.Find(title).GetComponent<ISunText>().text.Trim());
 
-				// texts map, after the image's timer has run out: the title and the text
+				// classify, after the image's timer has run out: items dragged to their groups, a wrong group refused
 				App.Run("wait 960", "tap btn4");
+				const string work = "TaskClassify/workArea/";
+				Assert.True(App.WaitFor(() => GameObject.Find(work + "itemsArea/item_3") != null), "the classify task did not show its items");
+				App.Run("wait 60");
+				Assert.Matches("^(People|Люди)$", GameObject.Find(work + "groupsArea/cell_0/Text").GetComponent<ISunText>().text);
+				GameObject[] items = new GameObject[4];
+				for (int i = 0; i < items.Length; i++)
+				{
+					items[i] = GameObject.Find(work + "itemsArea/item_" + i);
+				}
+				Func<GameObject, string> groupOf = item => Regex.IsMatch(item.transform.Find("Text").GetComponent<ISunText>().text, "^(Moses|Aaron|Моисей|Аарон)$") ? "cell_0" : "cell_1";
+				GameObject person = Array.Find(items, item => groupOf(item) == "cell_0");
+				Vector3 home = person.transform.position;
+				DragTo(person, work + "groupsArea/cell_1");
+				Assert.Equal("itemsArea", person.transform.parent.name);
+				Assert.Equal(home, person.transform.position);
+				foreach (GameObject item in items)
+				{
+					DragTo(item, work + "groupsArea/" + groupOf(item));
+					Assert.Equal(groupOf(item), item.transform.parent.name);
+				}
+				Assert.True(App.WaitFor(DonePanelShown, 60), "the classify task did not end with its done panel");
+
+				// map: once its story has played, the wrong place chosen leaves the task open, the right one ends it
+				App.Run("tap btn4");
+				Assert.True(App.WaitFor(() => GameObject.Find("TaskMap/BackGrdObj/img_1") != null), "the map did not show its places");
+				App.Run("wait 300", "tap img_1", "wait 60");
+				Assert.False(DonePanelShown());
+				App.Run("tap img_1", "wait 30", "tap img_0");
+				Assert.True(App.WaitFor(DonePanelShown, 60), "the map task did not end with its done panel");
+
+				// texts map: the title and the text
+				App.Run("tap btn4");
 				Assert.True(App.WaitFor(() => GameObject.Find("TaskTextMap/Text") != null), "the texts task did not show");
 				Assert.Matches("^(God called Moses from the bush.|Бог позвал Моисея из куста.)$", GameObject.Find("TaskTextMap/Text").GetComponent<ISunText>().text.Trim());
 			}
