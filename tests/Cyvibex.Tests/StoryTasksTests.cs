@@ -22,7 +22,7 @@ namespace Cyvibex.Tests
 	[TestCaseOrderer("Cyvibex.Tests.InWrittenOrder", "Cyvibex.Tests")]
 	public class StoryTasksTests
 	{
-		static readonly int[] Played = { 206, 530, 531, 532, 213, 105 };
+		static readonly int[] Played = { 206, 530, 531, 532, 210, 213, 105 };
 		static ContentServer.Server s_server;
 
 		// a new device with the content server on the served copy; the first run; lesson 1 from Home; forward through its slideshow
@@ -184,6 +184,41 @@ namespace Cyvibex.Tests
 				Assert.True(Mathf.Abs(wrongLeftAt.y - wrongPlace.y) < 2f == !puzzle, title + ": the wrong one left at " + wrongLeftAt + ", its wrong place at " + wrongPlace);
 				left = match.gameObject;
 			}
+		}
+
+		// sort: an item dragged onto its neighbour swaps places with it; done when they stand top to bottom in the lesson's order
+		[Fact]
+		public void SortIsDoneWhenTheItemsStandInTheirOrder()
+		{
+			OpenLessonOne();
+			TaskSortScript sort = Forward<TaskSortScript>("TaskSort");
+			List<ItemAnim> items = sort.transform.Find("workArea").GetComponentsInChildren<ItemAnim>().Where(i => i.transform.parent.name == "workArea").ToList();
+			Assert.Equal(4, items.Count);
+			Func<int, ItemAnim> atRank = rank => items.OrderByDescending(i => i.transform.position.y).ElementAt(rank);
+			Action<int> swapDown = rank =>
+			{
+				ItemAnim upper = atRank(rank);
+				Drag(atRank(rank + 1).gameObject, upper.gameObject);
+				App.Run("wait 30");
+				Assert.Equal(upper, atRank(rank + 1));
+			};
+			Func<bool> sorted = () => Enumerable.Range(0, items.Count).All(r => atRank(r).itemId == r);
+
+			// the two on top swapped: while the order is wrong the task is not done
+			swapDown(0);
+			Assert.Equal(sorted(), sort.CurrStatus == TaskResult.Status.Done);
+			for (int pass = 0; pass < items.Count && !sorted(); pass++)
+			{
+				for (int rank = 0; rank + 1 < items.Count; rank++)
+				{
+					if (atRank(rank).itemId > atRank(rank + 1).itemId)
+					{
+						Assert.NotEqual(TaskResult.Status.Done, sort.CurrStatus);
+						swapDown(rank);
+					}
+				}
+			}
+			WaitForDone(sort);
 		}
 
 		[Fact]

@@ -3,7 +3,7 @@ using UnityEngine;
 
 namespace Cyvibex.Models.Tasks
 {
-    public class TaskSort : TaskWithResult
+    public class TaskSort : TaskChooseAnswers
     {
         public string[] answers;
         public string[] imagesPath;
