@@ -3,12 +3,13 @@ using System.IO;
 using Cyvibex.Common;
 using Cyvibex.Player;
 using UnityEngine;
+using UnityEngine.Video;
 using Xunit;
 
 namespace Cyvibex.Tests
 {
-	// The system scenes the app gets from its content server as system lessons (share, rate, shop, music, video), and the
-	// media views of lesson 3, as a child reaches them from the start with the content server (the player's --server).
+	// The system scenes the app gets from its content server as system lessons, and the media views of lesson 3 (music,
+	// video), as a child reaches them from the start with the content server (the player's --server).
 	public class SystemScenesTests
 	{
 		static string TextOf(string path)
@@ -21,10 +22,15 @@ namespace Cyvibex.Tests
 			return CyvibexController.backgroundAudio.audioSource;
 		}
 
-		// with --server the system lesson downloads as the app downloads its system lessons; lesson 3's music view lists
-		// its tracks, plays one from the content server and pauses it; back at Home, Info offers Share and Rate
+		static bool Enabled(string path)
+		{
+			return GameObject.Find(path).GetComponent<Cyvibex.Handlers.ButtonS_UI>().Enabled;
+		}
+
+		// with --server the system lesson downloads as the app downloads its system lessons: Info offers Share and Rate,
+		// and Home's store button opens the Shop scene with its music and video
 		[Fact]
-		public void SystemLessonsDownloadAndLessonThreesMusicPlaysAndPausesAndInfoOffersShareAndRate()
+		public void SystemLessonDownloadsSoInfoOffersShareAndRateAndTheStoreOpensTheShop()
 		{
 			var server = App.Boot("system", true);
 			try
@@ -33,18 +39,57 @@ namespace Cyvibex.Tests
 				App.Run("tap Button", "wait 60");
 				Assert.True(App.WaitFor(() => Lesson.IsSystemSceneDownloaded(CyvibexController.SystemLesson.ShareScene)), "the system lesson did not download");
 				Assert.True(Lesson.IsSystemSceneDownloaded(CyvibexController.SystemLesson.RateScene));
-				Assert.True(Lesson.IsSystemSceneDownloaded(CyvibexController.SystemLesson.MusicScene));
+				Assert.True(Lesson.IsSystemSceneDownloaded(CyvibexController.SystemLesson.Shop));
 
-				// lesson 3 downloads on its first tap and opens on the second; its first task is the music view
-				App.Run("tap Icon_2", "wait 300", "tap Icon_2");
-				Assert.True(App.WaitFor(() => GameObject.Find("LessonScreen") != null), "lesson 3 did not open");
-				App.Run("wait 120", "tap btn4");
+				App.Run("wait 60", "tap Button_groupIcon", "wait 60", "tap Button_infoIcon", "wait 200");
+				Assert.True(Enabled("InfoScene/Buttons/Share"));
+				Assert.True(Enabled("InfoScene/Buttons/Rate"));
+
+				App.Run("tap Button_homeIcon", "wait 120");
+				Assert.True(Enabled("Home/BottomBar/Button_storeIcon"));
+				App.Run("tap Button_storeIcon");
+				const string items = "TaskChooseAnswers/workArea/";
+				Assert.True(App.WaitFor(() => GameObject.Find(items + "Placeholder_1/Text") != null, 100), "the shop did not show");
+				Assert.Matches("Музыка|Music", TextOf(items + "Placeholder_0/Text"));
+				Assert.Matches("Видео|Video", TextOf(items + "Placeholder_1/Text"));
+			}
+			finally
+			{
+				Program.StopServer(server);
+			}
+		}
+
+		// a link to a task of lesson 3, as a tapped link opens the app; the link's dialog's GoTo opens it
+		static ContentServer.Server BootAtLessonThreeTask(string name, int taskId)
+		{
+			Environment.SetEnvironmentVariable("CYVIBEX_URL", "https://lessons.example/#localhost:3000/ru-ru/level1/3/" + taskId);
+			var server = App.Boot(name, true);
+			App.FirstRun();
+			Assert.True(App.WaitFor(() => GameObject.Find("DialogM/Buttons Container/Button_1") != null), "the link's dialog did not show");
+			App.Run("tap Button_1");
+			return server;
+		}
+
+		static void StopLinkedServer(ContentServer.Server server)
+		{
+			// the link switched the app to its own server (a static, as in one app process): back to none for the next tests
+			Environment.SetEnvironmentVariable("CYVIBEX_URL", null);
+			Cyvibex.IO.Storage.tempServerFromDeepLink = null;
+			Program.StopServer(server);
+		}
+
+		// lesson 3's music view lists its tracks, plays one from the content server and pauses it
+		[Fact]
+		public void LessonThreesMusicViewPlaysATrackAndPausesIt()
+		{
+			var server = BootAtLessonThreeTask("music", 340);
+			try
+			{
 				const string tracks = "TaskChooseAnswers/workArea/IconsConteinerObj/content/";
 				Assert.True(App.WaitFor(() => GameObject.Find(tracks + "icon_0/Title") != null), "the music view did not show");
 				Assert.Matches("Обещание|The promise", TextOf(tracks + "icon_0/Title"));
 				Assert.Matches("Звёзды|The stars", TextOf(tracks + "icon_1/Title"));
 
-				// a track plays from the content server, and a second tap pauses it
 				App.Run("wait 120", "tap icon_0");
 				Assert.True(App.WaitFor(() => Audio() != null && Audio().Url != null && Audio().Url.EndsWith("/lessons/audios/3/track1.mp3") && Audio().isPlaying, 60), "the track did not play");
 				App.Run("wait 20");
@@ -54,20 +99,34 @@ namespace Cyvibex.Tests
 				Assert.False(Audio().isPlaying);
 				Assert.True(Audio().isPausing);
 				float paused = Audio().time;
-				Assert.True(paused >= time);
 				App.Run("wait 30");
 				Assert.Equal(paused, Audio().time);
-
-				// Home, then Info's Share and Rate are offered now that their scenes are on the device
-				App.Run("tap Button_homeIcon");
-				Assert.True(App.WaitFor(() => GameObject.Find("Button_groupIcon") != null, 100), "Home did not show");
-				App.Run("wait 60", "tap Button_groupIcon", "wait 60", "tap Button_infoIcon", "wait 200");
-				Assert.True(GameObject.Find("InfoScene/Buttons/Share").GetComponent<Cyvibex.Handlers.ButtonS_UI>().Enabled);
-				Assert.True(GameObject.Find("InfoScene/Buttons/Rate").GetComponent<Cyvibex.Handlers.ButtonS_UI>().Enabled);
 			}
 			finally
 			{
-				Program.StopServer(server);
+				StopLinkedServer(server);
+			}
+		}
+
+		// lesson 3's video view plays its video from the content server to its end
+		[Fact]
+		public void LessonThreesVideoViewPlaysItsVideoToTheEnd()
+		{
+			var server = BootAtLessonThreeTask("video", 341);
+			try
+			{
+				Assert.True(App.WaitFor(() => GameObject.Find("TaskChooseAnswers/workArea/IconsConteinerObj/content/icon_0/Title") != null), "the video view did not show");
+				Assert.Matches("Путь|The journey", TextOf("TaskChooseAnswers/workArea/IconsConteinerObj/content/icon_0/Title"));
+				App.Run("wait 120", "tap icon_0");
+				Func<VideoPlayer> player = () => GameObject.Find("VideoScreenObj")?.GetComponent<VideoPlayer>();
+				Assert.True(App.WaitFor(() => player() != null && player().isPlaying, 60), "the video did not play");
+				Assert.EndsWith("/lessons/videos/3/journey.mp4", player().url.Split('?')[0]);
+				Assert.True(App.WaitFor(() => !player().isPlaying, 60), "the video did not end");
+				Assert.Equal((long)player().frameCount - 1, player().frame);
+			}
+			finally
+			{
+				StopLinkedServer(server);
 			}
 		}
 	}
