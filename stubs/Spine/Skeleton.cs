@@ -18,6 +18,7 @@ namespace Spine
 				throw new ArgumentNullException(nameof(data));
 			}
 			this.data = data;
+			drawOrder.Items = new Slot[data.slots.Count]; // sized to the slots, as Spine sizes it: callers walk Items whole
 			foreach (BoneData boneData in data.bones)
 			{
 				Bone parent = boneData.parent == null ? null : bones.Items[boneData.parent.index];
