@@ -27,10 +27,10 @@ namespace Cyvibex.Tests
 			return GameObject.Find(path).GetComponent<Cyvibex.Handlers.ButtonS_UI>().Enabled;
 		}
 
-		// with --server the system lesson downloads as the app downloads its system lessons: Info offers Share and Rate,
-		// and Home's store button opens the Shop scene with its music and video
+		// with --server the system lesson downloads as the app downloads its system lessons: Home's store button opens the
+		// Shop scene with its music and video, Info offers Share and Rate, and Share makes its call past the parent gate
 		[Fact]
-		public void SystemLessonDownloadsSoInfoOffersShareAndRateAndTheStoreOpensTheShop()
+		public void SystemLessonDownloadsSoTheStoreOpensTheShopAndInfosShareMakesTheShareCallPastTheParentGate()
 		{
 			var server = App.Boot("system", true);
 			try
@@ -41,17 +41,43 @@ namespace Cyvibex.Tests
 				Assert.True(Lesson.IsSystemSceneDownloaded(CyvibexController.SystemLesson.RateScene));
 				Assert.True(Lesson.IsSystemSceneDownloaded(CyvibexController.SystemLesson.Shop));
 
-				App.Run("wait 60", "tap Button_groupIcon", "wait 60", "tap Button_infoIcon", "wait 200");
-				Assert.True(Enabled("InfoScene/Buttons/Share"));
-				Assert.True(Enabled("InfoScene/Buttons/Rate"));
-
-				App.Run("tap Button_homeIcon", "wait 120");
+				App.Run("wait 60");
 				Assert.True(Enabled("Home/BottomBar/Button_storeIcon"));
 				App.Run("tap Button_storeIcon");
 				const string items = "TaskChooseAnswers/workArea/";
 				Assert.True(App.WaitFor(() => GameObject.Find(items + "Placeholder_1/Text") != null, 100), "the shop did not show");
 				Assert.Matches("Музыка|Music", TextOf(items + "Placeholder_0/Text"));
 				Assert.Matches("Видео|Video", TextOf(items + "Placeholder_1/Text"));
+				App.Run("tap Button_arrowIcon");
+				Assert.True(App.WaitFor(() => GameObject.Find("Home/BottomBar/Button_groupIcon") != null, 100), "the shop did not close back to Home");
+
+				App.Run("wait 60", "tap Button_groupIcon", "wait 60", "tap Button_infoIcon", "wait 200");
+				Assert.True(Enabled("InfoScene/Buttons/Share"));
+				Assert.True(Enabled("InfoScene/Buttons/Rate"));
+
+				// Share: the app icon dragged up to the friends asks the parent gate; a wrong answer is refused, the right one
+				// makes the platform share call and the scene closes back to Home
+				App.Run("tap Share");
+				Assert.True(App.WaitFor(() => GameObject.Find("Phone/Signal_bubble/Phone_App_Icon") != null, 100), "the share scene did not show");
+				App.Run("wait 200");
+				Assert.Matches("Поделиться приложением|Share the app", TextOf("TaskAnimatedStory/bubbleArea /BubbleUI/bubbleSprite/titleText"));
+				Vector3 icon = Camera.main.WorldToScreenPoint(GameObject.Find("Phone/Signal_bubble/Phone_App_Icon").transform.position);
+				App.Run("drag " + (int)icon.x + " " + (int)icon.y + " " + (int)icon.x + " " + (int)(icon.y + 250));
+				Assert.True(App.WaitFor(() => GameObject.Find("Captcha/CustomKeyboard/KeyBtn_10") != null, 100), "the parent gate did not show");
+				App.Run("wait 60");
+				string question = TextOf("Captcha/Question");
+				string[] terms = question.Substring(0, question.IndexOf('=')).Split('+');
+				string answer = (int.Parse(terms[0]) + int.Parse(terms[1])).ToString();
+				App.Run("tap KeyBtn_4", "wait 10", "tap Button", "wait 90"); // 5: no sum of the gate
+				Assert.NotNull(GameObject.Find("Captcha/Question"));
+				Assert.Equal(0, PlayerPrefs.GetInt("timesShareWithFriendsPressed", 0));
+				foreach (char digit in answer)
+				{
+					App.Run("tap KeyBtn_" + (digit == '0' ? 10 : digit - '1'), "wait 10");
+				}
+				App.Run("tap Button");
+				Assert.True(App.WaitFor(() => PlayerPrefs.GetInt("timesShareWithFriendsPressed", 0) == 1, 100), "no share call was made");
+				Assert.True(App.WaitFor(() => GameObject.Find("Home/BottomBar/Button_storeIcon") != null, 100), "the share scene did not close back to Home");
 			}
 			finally
 			{

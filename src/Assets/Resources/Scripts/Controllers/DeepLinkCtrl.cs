@@ -71,6 +71,7 @@ namespace Cyvibex.Controllers
 
         IEnumerator GotoIe(string hash, bool isSystemScene = false, bool isExDeepLink = false)
         {
+            yield return null; // ends after StartCoroutine has handed its handle to the caller, who keeps it until it ends
             while (!main.didMainStartCompletedWithHome || Settings.UserAge <= 0)
             {
                 yield return null;
@@ -591,6 +592,7 @@ namespace Cyvibex.Controllers
         Coroutine Goto2Co;
         IEnumerator Goto2Ie(string language, int lessonNumber, int level, LessonIconController iconController, bool isUpdateServer, bool updateLanguage, bool updateLevel, bool isNewLessons, bool isSystemScene = false)
         {
+            yield return null; // ends after StartCoroutine has handed its handle to the caller, who keeps it until it ends
             isGotoComplete = false;
             if (updateLanguage)
             {
