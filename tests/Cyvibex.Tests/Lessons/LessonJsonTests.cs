@@ -36,7 +36,10 @@ namespace Cyvibex.Tests.Lessons
 				for (int i = 0; i < tasks.Count; i++)
 				{
 					string type = tasks[i]["type"].Value;
-					Assert.Equal("Task" + string.Concat(type.Split('_').Select(w => char.ToUpper(w[0]) + w.Substring(1))), lesson.GetTaskByIndex(i).GetType().Name);
+					// a type the app does not know (lesson 1's error task) gets the error task; some types share a model
+					string model = type == "puzzle_from_the_future" ? "TaskError" : type == "fill_blanks_with_images" ? "TaskFillBlanks"
+						: "Task" + string.Concat(type.Split('_').Select(w => char.ToUpper(w[0]) + w.Substring(1)));
+					Assert.Equal(model, lesson.GetTaskByIndex(i).GetType().Name);
 				}
 			}
 		}
