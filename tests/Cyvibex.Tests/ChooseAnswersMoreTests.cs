@@ -14,7 +14,8 @@ namespace Cyvibex.Tests
 {
 	// The choose_answers views of lesson 3 (Abraham) played as a child plays them, one after another from the lesson
 	// screen's forward button: Sort (drags), Bubble (taps and the check mark), Snake (the arrow keys), Chat (the login
-	// dialog's fields and the chat's choices; on a device where the developer console's EnableChat is on).
+	// dialog's fields and the chat's choices; on a device where the developer console's EnableChat is on), AudioStory
+	// (a story opened for its diamond).
 	public class ChooseAnswersMoreTests
 	{
 		const string Work = "LessonScene/Task/TaskChooseAnswers/workArea";
@@ -183,6 +184,24 @@ namespace Cyvibex.Tests
 				App.Run("tap ChooseItem_1", "wait 200");
 				Assert.Contains(ChatTexts(), t => t == "Correct!" || t == "Правильно!");
 				Assert.Equal(TaskResult.Status.Done, CyvibexController._LessonScene.GetCurrentTaskScript().CurrStatus);
+
+				// AudioStory: its stories show with their titles; a locked one asks to be opened for its diamond, and Open
+				// (held, as a finger holds it) spends it and unlocks the story, which then downloads its sound. The chat's
+				// forward button does not leave it yet, so the test jumps as the story's thumbnail would
+				App.Run("wait 60");
+				CyvibexController._LessonNavigation.GoToTask(CyvibexController._LessonScene.lesson.GetTaskIdxByTaskId(324), true, false, CyvibexController.TransitionMode.Norm, true);
+				Assert.True(App.WaitFor(() => GameObject.Find("IconsConteinerObj/content/icon_1/Title") != null), "the stories did not show");
+				App.Run("wait 120");
+				Assert.Matches("Авраам и Исаак|Abraham and Isaac", TextOf("IconsConteinerObj/content/icon_1/Title"));
+				Vector3 story = ScreenPos(GameObject.Find("IconsConteinerObj/content/icon_0"));
+				int diamonds = Scores.TotalAdditionalScores;
+				App.Run("click " + story.x + " " + story.y, "wait 120");
+				Assert.StartsWith("OpenReward4Diamonds", TextOf("MessagePanel_0/Hint"));
+				Assert.NotNull(GameObject.Find("icon_0/Frame/Score/lock"));
+				Vector3 open = ScreenPos(GameObject.Find("MessagePanel_0/ButtonHintOk"));
+				App.Run("press " + Mathf.RoundToInt(open.x) + " " + Mathf.RoundToInt(open.y) + " 5", "wait 60");
+				Assert.Equal(diamonds - 1, Scores.TotalAdditionalScores);
+				Assert.Null(GameObject.Find("icon_0/Frame/Score/lock"));
 			}
 			finally
 			{
