@@ -205,7 +205,7 @@ namespace Cyvibex.Tests
 			}
 		}
 
-		// lesson 4 (Joseph): the views lesson 2 lacks, each reached by the forward button
+		// lesson 4 (Joseph): the views lesson 2 lacks, each reached by the forward button (the lesson screen's, then the done task's)
 		[Fact]
 		public void LessonFourViewsPlayWronglyThenRightly()
 		{
@@ -239,6 +239,49 @@ namespace Cyvibex.Tests
 				}
 				Assert.True(letters.isCorrectAllAnswers);
 				Assert.Equal(TaskResult.Status.Done, letters.CurrStatus);
+				AssertDonePanel();
+
+				// memorize_key_verse, phrase: the verse's words hide in a grid of letters; a drag over letters that make no word
+				// is refused, a drag along each word in turn writes it into the verse
+				TaskMemorizeKeyVersePhraseScript phrase = Forward<TaskMemorizeKeyVersePhraseScript>();
+				string[] verseWords = ((TaskMemorizeKeyVerse)phrase.CurrentTask).verse.Split(' ')
+					.Select(w => new string(w.Where(char.IsLetterOrDigit).ToArray()).ToUpperInvariant()).Where(w => w.Length > 0).ToArray();
+				// the grid's rows from the top, each from the left
+				Func<GameObject[][]> grid = () => Enumerable.Range(0, 200).Select(i => GameObject.Find("coloredLetters_" + i)).Where(g => g != null)
+					.GroupBy(g => Mathf.Round(g.transform.position.y)).OrderByDescending(r => r.Key).Select(r => r.OrderBy(g => g.transform.position.x).ToArray()).ToArray();
+				Func<GameObject, string> letter = g => g.GetComponentInChildren<ISunText>().text;
+				// a word read along a row or a column (either way): its first and last letters
+				Func<string, GameObject[]> findWord = w =>
+				{
+					var gr = grid();
+					for (int r = 0; r < gr.Length; r++)
+						for (int c = 0; c < gr[r].Length; c++)
+							foreach (var d in new[] { (0, 1), (1, 0), (0, -1), (-1, 0) })
+							{
+								int k = 0;
+								for (; k < w.Length; k++)
+								{
+									int rr = r + d.Item1 * k, cc = c + d.Item2 * k;
+									if (rr < 0 || rr >= gr.Length || cc < 0 || cc >= gr[rr].Length || letter(gr[rr][cc]) != w[k].ToString()) break;
+								}
+								if (k == w.Length) return new[] { gr[r][c], gr[r + d.Item1 * (k - 1)][c + d.Item2 * (k - 1)] };
+							}
+					return null;
+				};
+				GameObject[][] start = grid();
+				Assert.DoesNotContain(letter(start[start.Length - 1][0]) + letter(start[start.Length - 1][1]), verseWords);
+				Drag(ScreenOf(start[start.Length - 1][0]), ScreenOf(start[start.Length - 1][1]));
+				App.Run("wait 60");
+				Assert.False(phrase.isCorrectAllAnswers);
+				foreach (string w in verseWords)
+				{
+					GameObject[] ends = findWord(w);
+					Assert.NotNull(ends);
+					Drag(ScreenOf(ends[0]), ScreenOf(ends[1]));
+					App.Run("wait 90");
+				}
+				Assert.True(phrase.isCorrectAllAnswers);
+				Assert.Equal(TaskResult.Status.Done, phrase.CurrStatus);
 				AssertDonePanel();
 			}
 			finally
