@@ -325,7 +325,7 @@ namespace Cyvibex.TaskScripts.Common
 			pointButtons = new PointButton[0];
 		}
 
-		/// <summary>Places the points around the wheel as it is turned; those turned away fade (or hide)</summary>
+		/// <summary>Places the points around the wheel as it is turned; those turned away fade (or cannot be hit)</summary>
 		private void UpdatePoints()
 		{
 			for (int i = 0; i < points.Length; i++)
@@ -340,10 +340,8 @@ namespace Cyvibex.TaskScripts.Common
 				trf.localPosition = new Vector3(Mathf.Sin(a) * radius, 0f, -cos * (radius + 0.5f));
 				trf.rotation = transform.parent != null ? transform.parent.rotation : Quaternion.identity;
 				float visible = IsFadeEffect ? Mathf.Clamp01(cos) : (cos > 0.05f ? 1f : 0f);
-				if (points[i].activeSelf != (visible > 0.01f))
-				{
-					points[i].SetActive(visible > 0.01f);
-				}
+				// a point turned away stays (its callers reach each point's parts) but cannot be hit
+				points[i].GetComponent<BoxCollider>().enabled = visible > 0.01f;
 				float sc = isSelectScale ? Mathf.Lerp(0.7f, 1f, Mathf.Clamp01(cos)) : 1f;
 				trf.localScale = new Vector3(sc, sc, 1f);
 				if (IsFadeEffect)
