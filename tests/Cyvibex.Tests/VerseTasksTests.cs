@@ -205,88 +205,93 @@ namespace Cyvibex.Tests
 			}
 		}
 
-		// lesson 4 (Joseph): the views lesson 2 lacks, each reached by the forward button (the lesson screen's, then the done task's)
-		[Fact]
-		public void LessonFourViewsPlayWronglyThenRightly()
+		// a class of its own, so that tests/run boots it in a process of its own (a second boot in one process meets the
+		// first one's statics)
+		public class LessonFour
 		{
-			var server = App.Boot("verse4", true);
-			try
+			// lesson 4 (Joseph): the views lesson 2 lacks, each reached by the forward button (the lesson screen's, then the done task's)
+			[Fact]
+			public void LessonFourViewsPlayWronglyThenRightly()
 			{
-				OpenLesson("Icon_3");
-
-				// unjumble, letters: a letter dropped back where it lay leaves the word jumbled; each letter dragged onto the
-				// place it belongs turns the row into its word
-				TaskUnjumbleLettersScript letters = Forward<TaskUnjumbleLettersScript>();
-				string[] rows = ((TaskUnjumble)letters.CurrentTask).text.Split('\n');
-				Func<int, GameObject[]> row = r => GameObject.Find("h_word_" + r).GetComponentsInChildren<LetterScript>().Select(l => l.gameObject).OrderBy(g => g.transform.position.x).ToArray();
-				Func<int, string> shown = r => string.Concat(row(r).Select(g => g.transform.Find("letterSprW/letterMesh").GetComponent<ISunText>().text)).ToUpperInvariant();
-				int jumbled = Enumerable.Range(0, rows.Length).First(r => shown(r) != rows[r].ToUpperInvariant());
-				Drag(ScreenOf(row(jumbled)[0]), ScreenOf(row(jumbled)[0]) + new Vector3(2, 0, 0));
-				App.Run("wait 30");
-				Assert.False(letters.isCorrectAllAnswers);
-				for (int r = 0; r < rows.Length; r++)
+				var server = App.Boot("verse4", true);
+				try
 				{
-					string want = rows[r].ToUpperInvariant();
-					for (int tries = 0; tries < 12 && shown(r) != want; tries++)
+					OpenLesson("Icon_3");
+
+					// unjumble, letters: a letter dropped back where it lay leaves the word jumbled; each letter dragged onto the
+					// place it belongs turns the row into its word
+					TaskUnjumbleLettersScript letters = Forward<TaskUnjumbleLettersScript>();
+					string[] rows = ((TaskUnjumble)letters.CurrentTask).text.Split('\n');
+					Func<int, GameObject[]> row = r => GameObject.Find("h_word_" + r).GetComponentsInChildren<LetterScript>().Select(l => l.gameObject).OrderBy(g => g.transform.position.x).ToArray();
+					Func<int, string> shown = r => string.Concat(row(r).Select(g => g.transform.Find("letterSprW/letterMesh").GetComponent<ISunText>().text)).ToUpperInvariant();
+					int jumbled = Enumerable.Range(0, rows.Length).First(r => shown(r) != rows[r].ToUpperInvariant());
+					Drag(ScreenOf(row(jumbled)[0]), ScreenOf(row(jumbled)[0]) + new Vector3(2, 0, 0));
+					App.Run("wait 30");
+					Assert.False(letters.isCorrectAllAnswers);
+					for (int r = 0; r < rows.Length; r++)
 					{
-						string now = shown(r);
-						int at = Enumerable.Range(0, want.Length).First(i => now[i] != want[i]);
-						int from = Enumerable.Range(at + 1, now.Length - at - 1).First(i => now[i] == want[at]);
-						Drag(ScreenOf(row(r)[from]), ScreenOf(row(r)[at]));
-						App.Run("wait 30");
+						string want = rows[r].ToUpperInvariant();
+						for (int tries = 0; tries < 12 && shown(r) != want; tries++)
+						{
+							string now = shown(r);
+							int at = Enumerable.Range(0, want.Length).First(i => now[i] != want[i]);
+							int from = Enumerable.Range(at + 1, now.Length - at - 1).First(i => now[i] == want[at]);
+							Drag(ScreenOf(row(r)[from]), ScreenOf(row(r)[at]));
+							App.Run("wait 30");
+						}
+						Assert.Equal(want, shown(r));
 					}
-					Assert.Equal(want, shown(r));
-				}
-				Assert.True(letters.isCorrectAllAnswers);
-				Assert.Equal(TaskResult.Status.Done, letters.CurrStatus);
-				AssertDonePanel();
+					Assert.True(letters.isCorrectAllAnswers);
+					Assert.Equal(TaskResult.Status.Done, letters.CurrStatus);
+					AssertDonePanel();
 
-				// memorize_key_verse, phrase: the verse's words hide in a grid of letters; a drag over letters that make no word
-				// is refused, a drag along each word in turn writes it into the verse
-				TaskMemorizeKeyVersePhraseScript phrase = Forward<TaskMemorizeKeyVersePhraseScript>();
-				string[] verseWords = ((TaskMemorizeKeyVerse)phrase.CurrentTask).verse.Split(' ')
-					.Select(w => new string(w.Where(char.IsLetterOrDigit).ToArray()).ToUpperInvariant()).Where(w => w.Length > 0).ToArray();
-				// the grid's rows from the top, each from the left
-				Func<GameObject[][]> grid = () => Enumerable.Range(0, 200).Select(i => GameObject.Find("coloredLetters_" + i)).Where(g => g != null)
-					.GroupBy(g => Mathf.Round(g.transform.position.y)).OrderByDescending(r => r.Key).Select(r => r.OrderBy(g => g.transform.position.x).ToArray()).ToArray();
-				Func<GameObject, string> letter = g => g.GetComponentInChildren<ISunText>().text;
-				// a word read along a row or a column (either way): its first and last letters
-				Func<string, GameObject[]> findWord = w =>
-				{
-					var gr = grid();
-					for (int r = 0; r < gr.Length; r++)
-						for (int c = 0; c < gr[r].Length; c++)
-							foreach (var d in new[] { (0, 1), (1, 0), (0, -1), (-1, 0) })
-							{
-								int k = 0;
-								for (; k < w.Length; k++)
+					// memorize_key_verse, phrase: the verse's words hide in a grid of letters; a drag over letters that make no word
+					// is refused, a drag along each word in turn writes it into the verse
+					TaskMemorizeKeyVersePhraseScript phrase = Forward<TaskMemorizeKeyVersePhraseScript>();
+					string[] verseWords = ((TaskMemorizeKeyVerse)phrase.CurrentTask).verse.Split(' ')
+						.Select(w => new string(w.Where(char.IsLetterOrDigit).ToArray()).ToUpperInvariant()).Where(w => w.Length > 0).ToArray();
+					// the grid's rows from the top, each from the left
+					Func<GameObject[][]> grid = () => Enumerable.Range(0, 200).Select(i => GameObject.Find("coloredLetters_" + i)).Where(g => g != null)
+						.GroupBy(g => Mathf.Round(g.transform.position.y)).OrderByDescending(r => r.Key).Select(r => r.OrderBy(g => g.transform.position.x).ToArray()).ToArray();
+					Func<GameObject, string> letter = g => g.GetComponentInChildren<ISunText>().text;
+					// a word read along a row or a column (either way): its first and last letters
+					Func<string, GameObject[]> findWord = w =>
+					{
+						var gr = grid();
+						for (int r = 0; r < gr.Length; r++)
+							for (int c = 0; c < gr[r].Length; c++)
+								foreach (var d in new[] { (0, 1), (1, 0), (0, -1), (-1, 0) })
 								{
-									int rr = r + d.Item1 * k, cc = c + d.Item2 * k;
-									if (rr < 0 || rr >= gr.Length || cc < 0 || cc >= gr[rr].Length || letter(gr[rr][cc]) != w[k].ToString()) break;
+									int k = 0;
+									for (; k < w.Length; k++)
+									{
+										int rr = r + d.Item1 * k, cc = c + d.Item2 * k;
+										if (rr < 0 || rr >= gr.Length || cc < 0 || cc >= gr[rr].Length || letter(gr[rr][cc]) != w[k].ToString()) break;
+									}
+									if (k == w.Length) return new[] { gr[r][c], gr[r + d.Item1 * (k - 1)][c + d.Item2 * (k - 1)] };
 								}
-								if (k == w.Length) return new[] { gr[r][c], gr[r + d.Item1 * (k - 1)][c + d.Item2 * (k - 1)] };
-							}
-					return null;
-				};
-				GameObject[][] start = grid();
-				Assert.DoesNotContain(letter(start[start.Length - 1][0]) + letter(start[start.Length - 1][1]), verseWords);
-				Drag(ScreenOf(start[start.Length - 1][0]), ScreenOf(start[start.Length - 1][1]));
-				App.Run("wait 60");
-				Assert.False(phrase.isCorrectAllAnswers);
-				foreach (string w in verseWords)
-				{
-					GameObject[] ends = findWord(w);
-					Assert.NotNull(ends);
-					Drag(ScreenOf(ends[0]), ScreenOf(ends[1]));
-					App.Run("wait 90");
+						return null;
+					};
+					GameObject[][] start = grid();
+					Assert.DoesNotContain(letter(start[start.Length - 1][0]) + letter(start[start.Length - 1][1]), verseWords);
+					Drag(ScreenOf(start[start.Length - 1][0]), ScreenOf(start[start.Length - 1][1]));
+					App.Run("wait 60");
+					Assert.False(phrase.isCorrectAllAnswers);
+					foreach (string w in verseWords)
+					{
+						GameObject[] ends = findWord(w);
+						Assert.NotNull(ends);
+						Drag(ScreenOf(ends[0]), ScreenOf(ends[1]));
+						App.Run("wait 90");
+					}
+					Assert.True(phrase.isCorrectAllAnswers);
+					Assert.Equal(TaskResult.Status.Done, phrase.CurrStatus);
+					AssertDonePanel();
 				}
-				Assert.True(phrase.isCorrectAllAnswers);
-				Assert.Equal(TaskResult.Status.Done, phrase.CurrStatus);
-				AssertDonePanel();
-			}
-			finally
-			{
-				Program.StopServer(server);
+				finally
+				{
+					Program.StopServer(server);
+				}
 			}
 		}
 	}
