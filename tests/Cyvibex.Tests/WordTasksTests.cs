@@ -40,7 +40,8 @@ namespace Cyvibex.Tests
 
 		static GameObject[] Children(string path, string prefix)
 		{
-			return GameObject.Find(path).GetComponentsInChildren<Transform>().Where(t => t.name.StartsWith(prefix)).Select(t => t.gameObject).ToArray();
+			GameObject root = GameObject.Find(path);
+			return root == null ? new GameObject[0] : root.GetComponentsInChildren<Transform>().Where(t => t.name.StartsWith(prefix)).Select(t => t.gameObject).ToArray();
 		}
 
 		// the player's drag from one object to another (their screen points)
@@ -48,6 +49,40 @@ namespace Cyvibex.Tests
 		{
 			Vector3 a = Camera.main.WorldToScreenPoint(from.transform.position), b = Camera.main.WorldToScreenPoint(to.transform.position);
 			App.Run(string.Format(CultureInfo.InvariantCulture, "drag {0:0} {1:0} {2:0} {3:0}", a.x, a.y, b.x, b.y), "wait 10");
+		}
+
+		// a word dropped on the other word's blank stays there, not done; dragged from there onto its own blank, then the other word
+		static void PlayFillBlanks()
+		{
+			var items = Children("TaskFillBlanks/workArea", "Item_");
+			var blanks = Children("TaskFillBlanks/workArea2", "HideBox");
+			Assert.Equal(2, items.Length);
+			Assert.Equal(2, blanks.Length);
+			Func<GameObject, string> word = item => item.GetComponent<ItemAnim>().text.ToLowerInvariant();
+			Func<GameObject, HideTextScript> blank = go => go.GetComponent<HideTextScript>();
+			GameObject ownBlank = blanks.First(b => blank(b).correctText.ToLowerInvariant() == word(items[0]));
+			GameObject otherBlank = blanks.First(b => b != ownBlank);
+			Drag(items[0], otherBlank);
+			App.Run("wait 60");
+			Assert.Equal(word(items[0]), blank(otherBlank).currentText.ToLowerInvariant());
+			Assert.False(blanks.Any(b => blank(b).isDone));
+			Drag(otherBlank, ownBlank);
+			App.Run("wait 60");
+			Drag(items[1], otherBlank);
+			App.Run("wait 60");
+			Assert.True(blanks.All(b => blank(b).isDone));
+		}
+
+		// a line that is no word is let go (nothing found), then each word's line, from its first letter to its last
+		static void PlayFindWords(int taskId, int[] wrongLine, int[][] lines)
+		{
+			Func<int, GameObject> cell = idx => GameObject.Find("TaskFindWords/workArea/FindWordsLetterGrid/Letter_" + idx);
+			Drag(cell(wrongLine[0]), cell(wrongLine[1]));
+			Assert.Null(LessonResult.GetTaskResult(CyvibexController._LessonScene.lesson.GetTaskById(taskId)));
+			foreach (int[] line in lines)
+			{
+				Drag(cell(line[0]), cell(line[1]));
+			}
 		}
 
 		[Fact]
@@ -80,23 +115,7 @@ namespace Cyvibex.Tests
 
 				// fill blanks: a word dropped on the other word's blank stays there, not done; dragged from there onto its own blank, then the other word
 				OpenTask(113, "TaskFillBlanks/workArea2/HideBox");
-				var items = Children("TaskFillBlanks/workArea", "Item_");
-				var blanks = Children("TaskFillBlanks/workArea2", "HideBox");
-				Assert.Equal(2, items.Length);
-				Assert.Equal(2, blanks.Length);
-				Func<GameObject, string> word = item => item.GetComponent<ItemAnim>().text.ToLowerInvariant();
-				Func<GameObject, HideTextScript> blank = go => go.GetComponent<HideTextScript>();
-				GameObject ownBlank = blanks.First(b => blank(b).correctText.ToLowerInvariant() == word(items[0]));
-				GameObject otherBlank = blanks.First(b => b != ownBlank);
-				Drag(items[0], otherBlank);
-				App.Run("wait 60");
-				Assert.Equal(word(items[0]), blank(otherBlank).currentText.ToLowerInvariant());
-				Assert.False(blanks.Any(b => blank(b).isDone));
-				Drag(otherBlank, ownBlank);
-				App.Run("wait 60");
-				Drag(items[1], otherBlank);
-				App.Run("wait 60");
-				Assert.True(blanks.All(b => b.GetComponent<HideTextScript>().isDone));
+				PlayFillBlanks();
 				Assert.True(App.WaitFor(() => Ended(113)), "fill blanks did not end");
 
 				// first letter: a letter dragged onto another letter's picture goes back, then each onto its own
@@ -116,17 +135,46 @@ namespace Cyvibex.Tests
 				Assert.True(letters.All(l => l.GetComponent<ItemAnim>().isSelected));
 				Assert.True(App.WaitFor(() => Ended(115)), "first letter did not end");
 
-				// find words: a line that is no word is let go, then each word's line (the rows of a 4x4 grid)
+				// find words: the rows of a 4x4 grid
 				OpenTask(114, "TaskFindWords/workArea/FindWordsLetterGrid/Letter_15");
-				Func<int, GameObject> cell = idx => GameObject.Find("TaskFindWords/workArea/FindWordsLetterGrid/Letter_" + idx);
-				Drag(cell(0), cell(3));
-				Assert.Null(LessonResult.GetTaskResult(CyvibexController._LessonScene.lesson.GetTaskById(114)));
-				foreach (int[] line in ru ? new[] { new[] { 0, 2 }, new[] { 4, 7 }, new[] { 8, 11 }, new[] { 12, 15 } }
-					: new[] { new[] { 0, 2 }, new[] { 4, 6 }, new[] { 8, 10 }, new[] { 12, 15 } })
-				{
-					Drag(cell(line[0]), cell(line[1]));
-				}
+				PlayFindWords(114, new[] { 0, 3 }, ru ? new[] { new[] { 0, 2 }, new[] { 4, 7 }, new[] { 8, 11 }, new[] { 12, 15 } }
+					: new[] { new[] { 0, 2 }, new[] { 4, 6 }, new[] { 8, 10 }, new[] { 12, 15 } });
 				Assert.True(App.WaitFor(() => Ended(114)), "find words did not end");
+			}
+			finally
+			{
+				Program.StopServer(server);
+			}
+		}
+
+		// lesson 4 (Joseph), from Home as a child opens it (the first tap downloads it, the next opens it), its tasks by the forward button:
+		// find words in the angled view (a word along a diagonal) played to its end, then fill blanks with images (shown with its pictures)
+		[Fact]
+		public void JosephsWordTasksPlayFromTheForwardButton()
+		{
+			var server = App.Boot("words-joseph", true);
+			try
+			{
+				App.FirstRun();
+				App.Run("tap Button", "wait 60", "tap Icon_3", "wait 300", "tap Icon_3");
+				Assert.True(App.WaitFor(() => GameObject.Find("LessonScreen") != null), "lesson 4 did not open");
+				App.Run("wait 120");
+				bool ru = Settings.Language == "ru";
+
+				App.Run("tap btn4");
+				Assert.True(App.WaitFor(() => GameObject.Find("TaskFindWords/workArea/FindWordsLetterGrid/Letter_35") != null), "the angled find words did not show");
+				App.Run("wait 60");
+				PlayFindWords(402, new[] { 30, 34 }, ru ? new[] { new[] { 0, 4 }, new[] { 7, 28 }, new[] { 11, 23 } }
+					: new[] { new[] { 0, 5 }, new[] { 7, 28 }, new[] { 11, 35 } });
+				Assert.True(App.WaitFor(() => Ended(402)), "the angled find words did not end");
+				// forward, from its done panel, to the next task
+				Assert.True(App.WaitFor(() => GameObject.Find("DonePanelObj/DonePanelBkgrd") != null), "the done panel did not show");
+				App.Run("wait 60", "tap btn4");
+				Assert.True(App.WaitFor(() => Children("TaskFillBlanks/workArea", "Item_").Length == 2), "fill blanks with images did not show");
+				App.Run("wait 60");
+				// its words as the lesson's pictures (the served images), each over its silhouette
+				Assert.NotNull(GameObject.Find("TaskFillBlanks/workArea/silhouette_1"));
+				Assert.NotNull(GameObject.Find("TaskFillBlanks/workArea/Item_0").GetComponent<tk2dSprite>());
 			}
 			finally
 			{

@@ -83,6 +83,7 @@ namespace Cyvibex.TaskScripts
 
             LoadResult();
             RefreshWordsText();
+            SetTask();
             _loaded = true;
         }
 
