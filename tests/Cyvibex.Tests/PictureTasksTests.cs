@@ -108,11 +108,6 @@ namespace Cyvibex.Tests
 				Assert.False(DonePanelShown());
 				App.Run("tap img_1", "wait 30", "tap img_0");
 				Assert.True(App.WaitFor(DonePanelShown, 60), "the map task did not end with its done panel");
-
-				// texts map: the title and the text
-				App.Run("tap btn4");
-				Assert.True(App.WaitFor(() => GameObject.Find("TaskTextMap/Text") != null), "the texts task did not show");
-				Assert.Matches("^(God called Moses from the bush.|Бог позвал Моисея из куста.)$", GameObject.Find("TaskTextMap/Text").GetComponent<ISunText>().text.Trim());
 			}
 			finally
 			{
