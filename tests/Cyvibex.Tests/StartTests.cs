@@ -24,8 +24,8 @@ namespace Cyvibex.Tests
 			Assert.Null(GameObject.Find("UserInfoScene"));
 			Assert.NotNull(GameObject.Find("TopBar"));
 			Assert.NotNull(GameObject.Find("Icon_0"));
-			Assert.NotNull(GameObject.Find("Icon_4"));
-			Assert.Null(GameObject.Find("Icon_5"));
+			Assert.NotNull(GameObject.Find("Icon_5"));
+			Assert.Null(GameObject.Find("Icon_6"));
 		}
 	}
 }

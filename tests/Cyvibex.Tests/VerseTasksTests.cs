@@ -207,16 +207,16 @@ namespace Cyvibex.Tests
 
 		// a class of its own, so that tests/run boots it in a process of its own (a second boot in one process meets the
 		// first one's statics)
-		public class LessonFour
+		public class LessonSix
 		{
-			// lesson 4 (Joseph): the views lesson 2 lacks, each reached by the forward button (the lesson screen's, then the done task's)
+			// lesson 6 (Joseph and his brothers): the views lesson 2 lacks, each reached by the forward button (the lesson screen's, then the done task's)
 			[Fact]
-			public void LessonFourViewsPlayWronglyThenRightly()
+			public void LessonSixViewsPlayWronglyThenRightly()
 			{
 				var server = App.Boot("verse4", true);
 				try
 				{
-					OpenLesson("Icon_3");
+					OpenLesson("Icon_5");
 
 					// unjumble, letters: a letter dropped back where it lay leaves the word jumbled; each letter dragged onto the
 					// place it belongs turns the row into its word

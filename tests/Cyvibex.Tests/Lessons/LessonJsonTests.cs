@@ -26,7 +26,7 @@ namespace Cyvibex.Tests.Lessons
 		{
 			FrameLoop.Reset();
 			Assert.True(Lesson.InitializeLessonsFromJson(Shipped("api/v6/lessons/en-us/level1.json")));
-			foreach (int number in new[] { 1, 2, 3, 4, 5 })
+			foreach (int number in new[] { 1, 2, 3, 4, 5, 6 })
 			{
 				string json = Shipped("lessons/json/" + number + "/en-us.json");
 				Lesson lesson = Lesson.GetLessonByNumber(number);
