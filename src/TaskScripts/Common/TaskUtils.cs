@@ -796,8 +796,12 @@ namespace Cyvibex.TaskScripts.Common
             var tex = Resources.Load<Texture2D>(texturePath);
             if (size == Vector2.zero && tex != null)
                 size = new Vector2(tex.width, tex.height);
-            var go = CreateSpriteQuad(tex, size, null, "");
-            go.name = System.IO.Path.GetFileName(texturePath);
+            var go = new GameObject(System.IO.Path.GetFileName(texturePath)); // a sprite its caller sizes and tints (SpriteRenderer)
+            var sr = go.AddComponent<SpriteRenderer>();
+            if (tex != null)
+                sr.sprite = Sprite.Create(tex, new Rect(0, 0, tex.width, tex.height), new Vector2(0.5f, 0.5f));
+            sr.drawMode = SpriteDrawMode.Sliced;
+            sr.size = size;
             go.transform.SetParent(parent);
             go.transform.localPosition = pos;
             go.transform.localScale = Vector3.one;

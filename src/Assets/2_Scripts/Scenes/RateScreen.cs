@@ -369,7 +369,7 @@ namespace Cyvibex.Scenes
         }
         protected override void InitScene()
         {
-            titleBubbleObj.GetComponentInChildren<BubbleUI_Script>().BubbleAllUpdate(titleTxt 
+            titleBubbleObj.GetComponentInChildren<BubbleUI_Script>(true).BubbleAllUpdate(titleTxt 
                 + "[" + subtitleTxt + "]", "", Vector2.zero, false);
             GameObject oPhone;
             oPhone = new GameObject("Phone");
