@@ -22,6 +22,25 @@ namespace Cyvibex.Tests
 			return CyvibexController.backgroundAudio.audioSource;
 		}
 
+		// the button under that parent whose caption says that
+		static Transform ButtonCaptioned(string parent, string caption)
+		{
+			GameObject p = GameObject.Find(parent);
+			if (p == null)
+			{
+				return null;
+			}
+			foreach (Transform child in p.transform)
+			{
+				Transform c = child.Find("caption");
+				if (child.name == "Button" && c != null && System.Text.RegularExpressions.Regex.IsMatch(c.GetComponent<ISunText>().text, caption))
+				{
+					return child;
+				}
+			}
+			return null;
+		}
+
 		static bool Enabled(string path)
 		{
 			return GameObject.Find(path).GetComponent<Cyvibex.Handlers.ButtonS_UI>().Enabled;
@@ -30,7 +49,7 @@ namespace Cyvibex.Tests
 		// with --server the system lesson downloads as the app downloads its system lessons: Home's store button opens the
 		// Shop scene with its music and video, Info offers Share and Rate, and Share makes its call past the parent gate
 		[Fact]
-		public void SystemLessonDownloadsSoTheStoreOpensTheShopAndInfosShareMakesTheShareCallPastTheParentGate()
+		public void SystemLessonDownloadsSoTheStoreOpensTheShopAndInfosShareCallsPastTheParentGate()
 		{
 			var server = App.Boot("system", true);
 			try
@@ -78,6 +97,38 @@ namespace Cyvibex.Tests
 				App.Run("tap Button");
 				Assert.True(App.WaitFor(() => PlayerPrefs.GetInt("timesShareWithFriendsPressed", 0) == 1, 100), "no share call was made");
 				Assert.True(App.WaitFor(() => GameObject.Find("Home/BottomBar/Button_storeIcon") != null, 100), "the share scene did not close back to Home");
+			}
+			finally
+			{
+				Program.StopServer(server);
+			}
+		}
+
+		// Rate (Home's menu, Info): the flying star tapped into the phone until its five stars shine, then Yes sends the rating
+		[Fact]
+		public void InfosRateTakesTheStarsAndSendsTheRating()
+		{
+			var server = App.Boot("rate", true);
+			try
+			{
+				App.FirstRun();
+				App.Run("tap Button", "wait 60");
+				Assert.True(App.WaitFor(() => Lesson.IsSystemSceneDownloaded(CyvibexController.SystemLesson.RateScene)), "the system lesson did not download");
+				App.Run("wait 60", "tap Button_groupIcon", "wait 60", "tap Button_infoIcon", "wait 200", "tap Rate");
+				Assert.True(App.WaitFor(() => GameObject.Find("Phone/PhoneStar") != null, 100), "the rate scene did not show");
+				App.Run("wait 200");
+				Assert.Matches("Тебе нравится приложение\\?|Do you like the app\\?", TextOf("TaskAnimatedStory/bubbleArea /BubbleUI/bubbleSprite/titleText"));
+				for (int i = 0; i < 40 && GameObject.Find("TaskAnimatedStory/StarFly") != null; i++)
+				{
+					App.Run("wait 40", "tap StarFly");
+				}
+				Assert.Null(GameObject.Find("TaskAnimatedStory/StarFly"));
+				Assert.Equal(0, PlayerPrefs.GetInt("timesRateAppPressed", 0));
+				Transform yes = null;
+				Assert.True(App.WaitFor(() => (yes = ButtonCaptioned("Phone", "Да|Yes")) != null && yes.localScale.x > 0.5f, 100), "Yes was not offered");
+				Vector3 at = Camera.main.WorldToScreenPoint(yes.position);
+				App.Run("click " + (int)at.x + " " + (int)at.y, "wait 30");
+				Assert.Equal(1, PlayerPrefs.GetInt("timesRateAppPressed", 0));
 			}
 			finally
 			{
