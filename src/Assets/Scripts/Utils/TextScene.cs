@@ -448,7 +448,7 @@ namespace Cyvibex.Utils
                         }
                     }
 
-                    BoxCollider boxCol = itemImgObj.GetComponent<BoxCollider>();
+                    BoxCollider boxCol = itemImgObj.AddComponent<BoxCollider>();
                     boxCol.size = new Vector3(scrollViewSize.x + 2 * padding, verticalStep, 1);
                     boxCol.center = new Vector3(scrollViewSize.x / 2, -verticalStep / 2 + 1.5f * padding, 0);
 
