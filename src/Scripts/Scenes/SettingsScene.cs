@@ -233,6 +233,7 @@ namespace Cyvibex.Scenes
                     Account.Current.role= teacherModeTg.State==ToggleS.States.On ? Account.Role.teacher : Account.Role.child;
                     tgLabel.color = ColorUtils.cyvibexColors[CyvibexController.CyvibexColors.TextDefault] * new Vector4(1f, 1f, 1f, teacherModeTg.State==ToggleS.States.On ? 1.0f : 0.55f);
                     Settings.PlayerRole= Account.Current.role.ToString();
+                    Settings.SetFlag(Settings.TeacherMode, teacherModeTg.State==ToggleS.States.On);
                 });
             }
 
