@@ -206,7 +206,7 @@ public class Scores
 
 	/// <summary>
 	/// Loads the scores of every language saved on this device; the current language's become currLangScores.
-	/// reset: the current language starts from zero; recalculate: its stars are counted again from its lessons' scores;
+	/// reset: the current language starts from zero (totals and lessons' scores); recalculate: its stars are counted again from its lessons' scores;
 	/// init2minus: at app start, a language never saved gets its lessons' scores counted from their local results.
 	/// </summary>
 	public static void InitTotalScores(bool reset = false, bool recalculate = false, bool init2minus = false)
@@ -238,6 +238,7 @@ public class Scores
 		{
 			currLangScores.totalScore = 0;
 			currLangScores.totalAdditionalScore = 0;
+			currLangScores.lessonsScores.Clear();
 		}
 		if (init2minus && !isSaved)
 		{
