@@ -84,7 +84,7 @@ namespace Cyvibex.Tests
 		}
 
 		// the player as a new process on this run's data folder (offline: the content server is stopped); its output
-		static string SecondRun(params string[] commands)
+		internal static string SecondRun(params string[] commands)
 		{
 			string script = Path.Combine(Environment.GetEnvironmentVariable("CYVIBEX_DATA"), "second-run.txt");
 			File.WriteAllLines(script, commands);
