@@ -54,15 +54,19 @@ namespace Cyvibex.Tests
 				App.Run("wait 200", "tap btn2", "wait 120", "tap btn2", "wait 60", "tap btn1", "wait 400");
 				Assert.Matches("^1$", GameObject.Find("Icon_0/prefIns/Status/ISunText").GetComponent<ISunText>().text);
 
-				// reset all results: its confirmation, OK; the results of lesson 1 are gone
+				// reset all results: its confirmation, OK; the results of lesson 1 are gone, Home shows none
 				App.Run("tap Button_groupIcon", "wait 60", "tap Button_gearIcon", "wait 200", "tap Clean", "wait 60");
 				Assert.Matches("Все твои результаты будут удалены.|All your results will be deleted.", GameObject.Find("DialogM/Description").GetComponent<ISunText>().text);
 				App.Run("tap Button_0", "wait 60");
 				Assert.Null(GameObject.Find("DialogM/Description"));
 				Assert.Equal(0, Scores.currLangScores.CurrentLangTotalScore);
+				Tap("SettingsScene/Home");
+				App.Run("wait 200");
+				Assert.Equal("0", StarTotal());
+				Assert.Equal("0", GameObject.Find("Icon_0/prefIns/Status/ISunText").GetComponent<ISunText>().text);
 
-				// exit: its question, OK; the player ends
-				App.Run("tap CloseApp", "wait 60");
+				// exit (Settings again): its question, OK; the player ends
+				App.Run("tap Button_groupIcon", "wait 60", "tap Button_gearIcon", "wait 200", "tap CloseApp", "wait 60");
 				Assert.Matches("Ты хочешь выйти из приложения?|Do you want to leave the app?", GameObject.Find("DialogM/Description").GetComponent<ISunText>().text);
 				App.Run("tap Button_0");
 				Assert.True(FrameLoop.QuitRequested);
