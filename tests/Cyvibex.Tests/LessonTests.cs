@@ -63,6 +63,11 @@ namespace Cyvibex.Tests
 				Assert.Matches("^(Ой!|Oops!)$", GameObject.Find("DonePanelObj/DonePanelBkgrd/Text").GetComponent<ISunText>().text);
 				Assert.Equal("1", StarTotal());
 				Assert.Equal(diamonds, GameObject.Find("TopBar/diamond_score/Text").GetComponent<ISunText>().text);
+
+				// Home (up, up: the pause panel, its Home): lesson 1's star on its icon
+				App.Run("tap btn2", "wait 120", "tap btn2", "wait 60", "tap btn1");
+				Assert.True(App.WaitFor(() => GameObject.Find("Icon_0/prefIns/Status/ISunText") != null), "Home did not show");
+				Assert.Equal("1", GameObject.Find("Icon_0/prefIns/Status/ISunText").GetComponent<ISunText>().text);
 			}
 			finally
 			{
