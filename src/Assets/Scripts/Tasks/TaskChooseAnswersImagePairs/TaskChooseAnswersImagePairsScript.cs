@@ -52,9 +52,7 @@ namespace Cyvibex.TaskScripts
 		{
 			var itemAnim = answerObjects[idx].GetComponent<ItemAnim>();
 			if (isLoad) {
-				if (!itemAnim.isSelected) {
-					base.SelectButton(idx, true);
-				}
+				itemAnim.isSelected = true;
 				SetFaceUp(idx, true);
 				return;
 			}
@@ -73,8 +71,9 @@ namespace Cyvibex.TaskScripts
 			int first = firstOpenIdx;
 			firstOpenIdx = -1;
 			if (answerObjects[first].GetComponent<ItemAnim>().idMark == itemAnim.idMark) {
-				base.SelectButton(first);
-				base.SelectButton(idx);
+				// a found pair stays selected (the base's multiple choice would unselect beyond the task's answer count)
+				answerObjects[first].GetComponent<ItemAnim>().isSelected = true;
+				itemAnim.isSelected = true;
 				PlayImageSound(itemAnim);
 				isAnswerGiven = true;
 				CheckAllCorrect();
