@@ -81,6 +81,11 @@ namespace Cyvibex.Tests
 				"task " + id + " ended without its done panel and star");
 		}
 
+		static void TapRadio(AwButtonAnim button)
+		{
+			App.Run("click " + ScreenPoint(button.transform.Find("Radio").gameObject), "wait 90");
+		}
+
 		// the cells of the images view hold the answers in the data's order (no shuffle)
 		static void Tap(string name)
 		{
@@ -185,12 +190,12 @@ namespace Cyvibex.Tests
 				var buttons = Find("TaskChooseAnswers/AwButtons").GetComponentsInChildren<AwButtonAnim>();
 				var right = buttons.First(b => b.text == "left");
 				var wrongButton = buttons.First(b => b.text == "right");
-				string wrongRadio = ScreenPoint(wrongButton.transform.Find("Radio").gameObject);
-				App.Run("click " + wrongRadio, "wait 90", "click " + ScreenPoint(wrongButton.transform.Find("Radio").gameObject), "wait 60");
+				TapRadio(wrongButton);
+				TapRadio(wrongButton);
 				Assert.True(wrongButton.IsChecked());
 				Assert.False(IsDone);
-				App.Run("click " + ScreenPoint(right.transform.Find("Radio").gameObject), "wait 90",
-					"click " + ScreenPoint(right.transform.Find("Radio").gameObject), "wait 60");
+				TapRadio(right);
+				TapRadio(right);
 				Assert.True(right.IsChecked() && !wrongButton.IsChecked());
 				AssertDone(307);
 
