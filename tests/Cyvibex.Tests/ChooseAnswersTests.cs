@@ -79,6 +79,7 @@ namespace Cyvibex.Tests
 			Assert.True(App.WaitFor(() => IsDone, 60), "task " + id + " was not done");
 			Assert.True(App.WaitFor(() => Find("DonePanelObj/DonePanelBkgrd") != null && Find("ResultStar/BorderStar/GoldStar") != null, 60),
 				"task " + id + " ended without its done panel and star");
+			Assert.Matches("^(Готово!|Done!)$", Text("DonePanelObj/DonePanelBkgrd/Text"));
 		}
 
 		static void TapRadio(AwButtonAnim button)
@@ -112,6 +113,11 @@ namespace Cyvibex.Tests
 				Tap("cell_0");
 				Assert.True(Find("cell_0").GetComponent<ItemAnim>().isSelected);
 				Assert.False(IsDone);
+				// the wrong choice checked (the check mark): the app's red done panel
+				App.Run("tap btn4", "wait 150");
+				Assert.Matches("^(Ой!|Oops!)$", Text("DonePanelObj/DonePanelBkgrd/Text"));
+				// the done panel swiped down, the child chooses again
+				App.Run("drag 277 190 277 1", "wait 90");
 				Tap("cell_1");
 				Assert.False(Find("cell_0").GetComponent<ItemAnim>().isSelected);
 				AssertDone(301);
