@@ -170,13 +170,16 @@ namespace Cyvibex.Player
 					Vector3 to = new Vector3(float.Parse(w[3]), float.Parse(w[4]), 0f);
 					Input.SetMousePosition(from);
 					Input.SetMouseButton(0, true);
+					Input.SetTouches(new Touch { position = from, phase = TouchPhase.Began });
 					Step(1);
 					for (int i = 1; i <= 10; i++)
 					{
 						Input.SetMousePosition(Vector3.Lerp(from, to, i / 10f));
+						Input.SetTouches(new Touch { position = Vector3.Lerp(from, to, i / 10f), phase = TouchPhase.Moved });
 						Step(1);
 					}
 					Input.SetMouseButton(0, false);
+					Input.SetTouches(new Touch { position = to, phase = TouchPhase.Ended });
 					Step(1);
 					break;
 				case "key":

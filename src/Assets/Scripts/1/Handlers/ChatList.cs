@@ -41,7 +41,13 @@ namespace Cyvibex.Handlers
     {
       if (DBChat.currentUser == null)
       {
-        SetRooms(new DBChatRoom[0]);
+        // nobody signed in: DBChat asks for a login, then the list is filled for the user
+        DBChat.GetFirebaseUser(u =>
+        {
+          if (this == null) return;
+          if (u == null) SetRooms(new DBChatRoom[0]);
+          else FillList();
+        });
         return;
       }
       DBChat.GetRoomsForUser(DBChat.currentUser, rooms =>
