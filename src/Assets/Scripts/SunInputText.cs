@@ -328,6 +328,7 @@ public class SunInputText : CyvibexController
     public bool IsKeybActive { get { return Cyvibex.Handlers.TouchScreenKeyb.Active; } }
 
     public void ShowKeybord() {
+        Cyvibex.Handlers.TouchScreenKeyb.Open(TouchScreenKeyboardType.Default, false, false, _flags.HasFlag(SunInputText.Flag.Multiline));
         SetCursorStatus(false, 0, -1);
     }
 
