@@ -190,7 +190,7 @@ namespace Cyvibex.Player
 					Step(1);
 					break;
 				case "type":
-					Input.AddInputString(line.Substring(5).Replace("\\n", "\n"));
+					Input.AddInputString(line.Substring(5).Replace("\\n", "\n").Replace("\\b", "\b"));
 					Step(1);
 					break;
 				case "dump":

@@ -127,6 +127,14 @@ namespace Firebase.Database
 			m_Info = new SortedDictionary<string, object>(KeyComparer.Instance);
 			m_Info["connected"] = false;
 			m_Info["serverTimeOffset"] = 0L;
+			// The data the project holds before the app runs (its chat rooms): stubs/Firebase/Database/database.json.
+			string dir = UnityEngine.Resources.FindUpward(System.IO.Path.Combine("stubs", "Firebase", "Database"));
+			string file = dir == null ? null : System.IO.Path.Combine(dir, "database.json");
+			if (file != null && System.IO.File.Exists(file))
+			{
+				using (JsonDocument doc = JsonDocument.Parse(System.IO.File.ReadAllText(file)))
+					m_Root = FromJson(doc.RootElement);
+			}
 		}
 
 		// ---- paths

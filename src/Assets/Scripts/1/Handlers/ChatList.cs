@@ -77,6 +77,14 @@ namespace Cyvibex.Handlers
       });
     }
 
+    protected override void Update()
+    {
+      base.Update();
+
+      if (sunInputText != null && sunInputText.IsSelected)
+        sunInputText.UpdateInputText();
+    }
+
     private void SetRooms(DBChatRoom[] rooms)
     {
       foreach (var b in itemButtons)
