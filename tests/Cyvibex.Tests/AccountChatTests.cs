@@ -8,18 +8,28 @@ using Xunit;
 
 namespace Cyvibex.Tests
 {
-	// The account, the chat and the music, from an app booted to Home as the player runs it (see StartTests).
+	// The account and the chat as a child reaches them from the player's start: the chat switched on in the developer
+	// console (the settings' hidden gesture), Home's chat button, the chat's login dialog, the rooms of the Firebase stand-in.
 	public class AccountChatTests
 	{
-		static void BootToHome(string name)
+		// A new device booted to Home, the chat switched on through the console's EnableChat check box, back to Home, and
+		// Home's chat button tapped: the chat list, which asks for a login (nobody is signed in).
+		static void BootToChat(string name)
 		{
-			// A new device: nobody signed in (the Firebase stand-in keeps its accounts for the whole process).
 			FirebaseAuthUtils.DOSignOut();
 			DBChat.currentUser = null;
 			DBChat.currentRoom = null;
 			App.Boot(name, false);
 			App.FirstRun();
-			Assert.NotNull(GameObject.Find("TopBar"));
+			App.Run("tap Button", "wait 60", "tap Button_groupIcon", "wait 60", "tap Button_gearIcon", "wait 200",
+				"tap MusicLabel", "wait 5", "tap MusicLabel", "wait 5", "tap MusicLabel", "wait 5", "press 277 54 150", "wait 60",
+				"click 492 54", "wait 120");
+			Assert.NotNull(GameObject.Find("ConsoleScene"));
+			// the console's list dragged up until the check box is on screen
+			App.Run("drag 277 100 277 250", "wait 60", "tap EnableChatCheckBox", "wait 30");
+			Assert.True(CyvibexController.enableChat);
+			App.Run("tap Home", "wait 120", "tap Button_chatIcon", "wait 120");
+			Assert.Equal("LogIn", LoginDialog.Instance.DialogMode.ToString());
 		}
 
 		// The text of the popup on screen, null when none.
@@ -29,67 +39,97 @@ namespace Cyvibex.Tests
 			return popup != null ? popup.GetComponentInChildren<UiText>().text : null;
 		}
 
-		// The chat's login dialog (DBChat.LoginDialogProcess, as the chat opens it) with email and password, its OK button tapped.
-		static void LogIn(string email, string password)
+		// The dialog's fields filled as the child types them, OK tapped.
+		static void Fill(params string[] fieldsAndTexts)
 		{
-			DBChat.LoginDialogProcess(email, password, u => { });
-			App.Run("wait 120", "tap ButtonOk", "wait 30");
+			for (int i = 0; i < fieldsAndTexts.Length; i += 2)
+			{
+				App.Run("tap " + fieldsAndTexts[i], "wait 10", "type " + fieldsAndTexts[i + 1], "wait 10");
+			}
+			App.Run("tap ButtonOk", "wait 30");
+		}
+
+		// the popup's time runs out, the dialog under it takes taps again
+		static void PopupGone()
+		{
+			Assert.True(App.WaitFor(() => PopupText() == null), "the popup stayed");
+			App.Run("wait 30");
+		}
+
+		static string NewEmail()
+		{
+			return "reader" + Guid.NewGuid().ToString("N").Substring(0, 8) + "@example.org";
 		}
 
 		[Fact]
-		public void SignedUpUserLogsInWhileUnknownUserAndWrongPasswordAreRefused()
+		public void SignedUpUserLogsInWhileUnknownUserAndWrongOrEmptyPasswordAreRefused()
 		{
-			BootToHome("account");
-			DBChat.InitDBChat();
-			string email = "reader" + Guid.NewGuid().ToString("N").Substring(0, 8) + "@example.org";
+			BootToChat("account");
+			string email = NewEmail();
 
-			TaskStatus signUp = TaskStatus.Created;
-			FirebaseAuthUtils.DoFirebaseSignIn(email, "psalm-23", (status, user) => signUp = status);
-			App.Run("wait 30");
-			Assert.Equal(TaskStatus.RanToCompletion, signUp);
+			// not signed up yet: refused
+			Fill("LoginInput", email, "PassInput", "psalm-23");
+			Assert.Equal("Wrong email or password", PopupText());
+			Assert.Null(FirebaseAuthUtils.user);
+			PopupGone();
+
+			// sign up (the email stays in its field): the email verification is sent, the name dialog follows; its
+			// "logout" signs the new user out
+			App.Run("tap RegisterButton", "wait 30");
+			Fill("PassInput", "psalm-23", "Pass2Input", "psalm-23");
 			Assert.Equal("We have sent you a email verification. Please check your mail box", PopupText());
-			FirebaseAuthUtils.DOSignOut();
-			App.Run("wait 420");
+			Assert.Equal(email, FirebaseAuthUtils.user.Email);
+			PopupGone();
+			App.Run("tap RegisterButton", "wait 60");
+			Assert.Null(FirebaseAuthUtils.user);
 
-			LogIn("nobody@example.org", "psalm-23");
+			// back to Home, the chat again: the login dialog
+			App.Run("tap BackButton", "wait 120", "tap Button_chatIcon", "wait 120");
+			Fill("LoginInput", email);
+			Assert.Equal(Cyvibex.L10n.Localization.Translate("badPassword"), PopupText());
+			PopupGone();
+			Fill("PassInput", "psalm-91");
 			Assert.Equal("Wrong email or password", PopupText());
 			Assert.Null(FirebaseAuthUtils.user);
-			App.Run("wait 420");
-
-			LogIn(email, "psalm-91");
-			Assert.Equal("Wrong email or password", PopupText());
-			Assert.Null(FirebaseAuthUtils.user);
-			App.Run("wait 420");
-
-			LogIn(email, "psalm-23");
+			PopupGone();
+			App.Run("tap PassInput", "wait 10");
+			for (int i = 0; i < 8; i++)
+			{
+				App.Run("type \\b");
+			}
+			Fill("PassInput", "psalm-23");
 			Assert.Null(PopupText());
 			Assert.Equal(email, FirebaseAuthUtils.user.Email);
 			Assert.EndsWith(email, LoginDialog.Instance.TitleText);
 		}
 
 		[Fact]
-		public void MessageSentToTheRoomReachesItsListenerAndShowsInTheChatScreen()
+		public void MessageTypedInARoomFoundInTheChatListShowsInTheRoom()
 		{
-			BootToHome("chat");
-			DBChat.InitDBChat();
-			FirebaseAuthUtils.DoFirebaseSignIn("reader" + Guid.NewGuid().ToString("N").Substring(0, 8) + "@example.org", "psalm-23", (status, user) => { });
-			App.Run("wait 30");
-			DBUser reader = new DBUser(FirebaseAuthUtils.user.UserId, "Reader", "", DBUser.UserType.Default);
-			reader.groups[DBChat.ChatRoomId(1)] = 0L;
-			DBChat.InsertUser(reader);
-			DBChat.currentUser = reader;
-			DBChat.UpdateChatRoom(new DBChatRoom(DBChat.ChatRoomId(1)) { type = DBChatRoom.ChatRoomType.Public, title = "Creation" });
-			App.Run("wait 420");
+			BootToChat("chat");
+			App.Run("tap RegisterButton", "wait 30");
+			Fill("LoginInput", NewEmail(), "PassInput", "psalm-23", "Pass2Input", "psalm-23");
+			PopupGone();
+			Fill("LoginInput", "Reader");
+			App.Run("wait 60");
+			Assert.Equal("Reader", DBChat.currentUser.name);
 
-			CyvibexController.LoadChatList();
-			App.Run("wait 60", "tap ChatListItem_" + DBChat.ChatRoomId(1), "wait 120");
+			// the room the Firebase stand-in holds (stubs/Firebase/Database/database.json), found by the list's search
+			App.Run("click 248 25", "wait 10", "type Crea", "wait 10", "click 523 50", "wait 60", "tap ChatListItem_" + DBChat.ChatRoomId(1), "wait 120");
 			Assert.Equal("Creation", GameObject.Find("Chat/Header/Title").GetComponent<UiText>().text);
 
-			Task<DBMessage> sent = DBChat.InsertMessage(DBChat.currentRoom, "Hello from Reader", 0);
-			App.Run("wait 30");
-			GameObject message = GameObject.Find("Message_" + sent.Result.Id);
-			Assert.NotNull(message);
-			Assert.Equal("Hello from Reader", message.transform.Find(sent.Result.Id + "/Text").GetComponent<UiText>().text);
+			App.Run("click 273 30", "wait 10", "type Hello from Reader", "wait 10", "click 523 50", "wait 60");
+			GameObject view = GameObject.Find("Chat/View/content");
+			UiText sent = null;
+			foreach (UiText text in view.GetComponentsInChildren<UiText>())
+			{
+				if (text.text == "Hello from Reader")
+				{
+					sent = text;
+				}
+			}
+			Assert.NotNull(sent);
+			Assert.StartsWith("Message_", sent.transform.parent.parent.name);
 		}
 	}
 }
