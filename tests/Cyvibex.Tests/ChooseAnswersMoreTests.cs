@@ -165,14 +165,13 @@ namespace Cyvibex.Tests
 					+ " segments " + GameObject.Find("snakeGameGrid(Clone)").GetComponentsInChildren<Transform>().Count(t => t.name == "segment"));
 				Assert.True(App.WaitFor(() => DonePanelShows("Done!"), 60), "the snake game did not end with its done panel");
 
-				// Chat: the lesson's room asks for a login; the child registers (the dialog keeps each tapped field
-				// selected, so the two password fields are filled first, then the email), gives a name, then chooses:
-				// a wrong answer gets the wizard's reply, the right one ends the task
+				// Chat: the lesson's room asks for a login; the child registers (each field tapped, then typed), gives a
+				// name, then chooses: a wrong answer gets the wizard's reply, the right one ends the task
 				App.Run("wait 120", "tap btn4");
 				Assert.True(App.WaitFor(() => GameObject.Find("LoginDialog/panel/RegisterButton") != null), "the chat did not ask for a login");
 				string email = "child" + Guid.NewGuid().ToString("N").Substring(0, 8) + "@example.org";
-				App.Run("wait 60", "tap RegisterButton", "wait 60", "tap PassInput", "wait 10", "tap Pass2Input", "wait 10", "type psalm23",
-					"tap LoginInput", "wait 10", "type " + email, "wait 10", "tap ButtonOk", "wait 420");
+				App.Run("wait 60", "tap RegisterButton", "wait 60", "tap LoginInput", "wait 10", "type " + email, "wait 10",
+					"tap PassInput", "wait 10", "type psalm-23", "wait 10", "tap Pass2Input", "wait 10", "type psalm-23", "wait 10", "tap ButtonOk", "wait 420");
 				Assert.Equal(email, FirebaseAuthUtils.user.Email);
 				App.Run("tap LoginInput", "wait 10", "type Reader", "wait 10", "tap ButtonOk");
 				Assert.True(App.WaitFor(() => GameObject.Find("ChooseItem_2") != null), "the chat's choices did not show");
