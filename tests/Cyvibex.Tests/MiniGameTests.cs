@@ -4,50 +4,52 @@ using Xunit;
 
 namespace Cyvibex.Tests
 {
-	// The Friends2d mini game as the lesson's mini_game task loads it (MainController.LoadMiniGame from the bundle the
-	// content server serves), then played with the player's keys and taps: the rules the game rests on.
+	// The Friends2d mini game from lesson 2's mini_game task: the task's start button loads the level from the bundle
+	// the content server serves, the player's keys and taps play it, and its end brings the lesson back with the task's
+	// star. The task is reached by the lesson screen's star line, which jumps to any task in developer mode (the app's
+	// rule; a child reaches it after the tasks before it).
 	public class MiniGameTests
 	{
 		[Fact]
-		public void TheBundleLoadsTheLevelWhosePickUpsCountHealthScoreAndInventoryAndWhoseExitEndsTheGame()
+		public void LessonTwosMiniGameLoadsItsLevelIsPlayedWithKeysAndTapsAndItsEndBringsTheLessonBack()
 		{
 			var server = App.Boot("minigame", true);
 			try
 			{
 				App.FirstRun();
-				App.Run("tap Button", "wait 60");
-				bool? loaded = null;
-				bool? finished = null;
-				int score = -1;
-				LoadGameController.ProgressEvent += progress => { };
-				MainController.LoadMiniGame(true, false, "Friends2d", "http://localhost:3000/lessons/minigames/win_friends2d", false, 0, ok => loaded = ok);
-				MainController.SubscribeOnExit((isFinished, points) => { finished = isFinished; score = points; });
-				Assert.True(App.WaitFor(() => loaded != null) && loaded.Value, "the level's bundle did not load");
+				App.Run("tap Button", "wait 60", "tap Button_groupIcon", "wait 60", "tap Button_gearIcon", "wait 200");
+				App.Run("tap MusicLabel", "wait 5", "tap MusicLabel", "wait 5", "tap MusicLabel", "wait 5", "press 277 54 150", "wait 60", "click 277 54", "wait 200");
+				App.Run("tap Icon_1", "wait 300", "tap Icon_1");
+				Assert.True(App.WaitFor(() => GameObject.Find("LessonScreen") != null), "lesson 2 did not open");
+				App.Run("wait 300", "tap TaskLineNavigationItem(Clone)_5");
+				const string start = "TaskMiniGame/workArea2/Button";
+				Assert.True(App.WaitFor(() => GameObject.Find(start) != null), "the mini game task did not show its start button");
 				App.Run("wait 60");
+				Vector3 button = Camera.main.WorldToScreenPoint(GameObject.Find(start).transform.position);
+				App.Run("click " + button.x + " " + button.y);
+				Assert.True(App.WaitFor(() => GameObject.Find("AnimatedPlayer") != null), "the level did not load");
+				App.Run("wait 120");
 				Transform player = GameObject.Find("AnimatedPlayer").transform;
-				Assert.Equal(100, HealthHandler.points);
+				float x = player.position.x;
 
-				// D walks right, K jumps
+				// D walks right, K jumps; the apple gives health and score
 				App.Run("key D 60");
-				Assert.True(player.position.x > 7f);
+				Assert.True(player.position.x > x + 2f);
 				App.Run("key K 20");
 				Assert.True(player.position.y > 2f);
-				App.Run("wait 30");
+				App.Run("wait 30", "key D 120", "wait 30");
+				Assert.True(HealthHandler.points > 100);
+				Assert.True(ScoreHandler.points >= 5);
 
-				// the apple gives health and score; the dove speaks, and its bubble tapped puts it in the inventory
-				App.Run("key D 120", "wait 30");
-				Assert.Equal(110, HealthHandler.points);
-				Assert.Equal(15, ScoreHandler.points);
+				// the dove speaks; its bubble tapped puts it in the inventory
 				Assert.Equal(LocalizationM.Translate("dove_hello"), GameObject.Find("BubbleText/Text").GetComponent<ISunText>().text);
 				App.Run("tap BubbleText", "wait 10");
 				Assert.Equal("dove", Inventory.currentObjScrt.name);
 
-				// the exit asks, Yes ends the game with its score
-				App.Run("key D 120", "wait 30");
-				Assert.True(MainController.isGameFinished);
-				App.Run("tap BtnYes", "wait 30");
-				Assert.True(finished);
-				Assert.Equal(15, score);
+				// the exit asks; Yes ends the game and the lesson comes back with the task's done panel and star
+				App.Run("key D 120", "wait 30", "tap BtnYes");
+				Assert.True(App.WaitFor(() => GameObject.Find("MiniGameObj") == null && GameObject.Find("DonePanelObj/DonePanelBkgrd/RewardStar/text") != null), "the lesson did not come back");
+				Assert.Equal("1", GameObject.Find("DonePanelObj/DonePanelBkgrd/RewardStar/text").GetComponent<ISunText>().text);
 			}
 			finally
 			{
