@@ -106,9 +106,10 @@ namespace DG.Tweening
 						continue;
 					}
 					float local = to - t.sequencedPosition;
-					if (local > t.sequencedEndPosition - t.sequencedPosition)
+					if (local >= t.sequencedEndPosition - t.sequencedPosition)
 					{
-						local = t.sequencedEndPosition - t.sequencedPosition;
+						// its whole length: the difference of the timeline's floats may fall short of it, and leave it unfinished
+						local = t.duration * t.loops;
 					}
 					if (t.DoGoto(local, 0, mode))
 					{

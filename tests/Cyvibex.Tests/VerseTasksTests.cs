@@ -62,6 +62,36 @@ namespace Cyvibex.Tests
 			App.Run("wait 120");
 		}
 
+		// the grid of a memorize view (coloredLetters_N)
+		static GameObject[] GridCells()
+		{
+			return Enumerable.Range(0, 200).Select(i => GameObject.Find("coloredLetters_" + i)).Where(g => g != null).ToArray();
+		}
+
+		// the memorize views whose verse's words are found in a grid: a drag over the first two cells of the bottom row (no
+		// word of the verse) is refused; a drag from the first to the last cell of each word in turn (where findWord finds it)
+		// writes it into the verse, and the last one ends the task with its done panel
+		static void DragWordsWronglyThenRightly(TaskScript task, Func<string, GameObject[]> findWord)
+		{
+			string[] verseWords = ((TaskMemorizeKeyVerse)task.CurrentTask).verse.Split(' ')
+				.Select(w => new string(w.Where(char.IsLetterOrDigit).ToArray()).ToUpperInvariant()).Where(w => w.Length > 0).ToArray();
+			GameObject[] bottom = GridCells().Where(g => Mathf.Round(g.transform.position.y) == GridCells().Min(c => Mathf.Round(c.transform.position.y)))
+				.OrderBy(g => g.transform.position.x).ToArray();
+			Drag(ScreenOf(bottom[0]), ScreenOf(bottom[1]));
+			App.Run("wait 60");
+			Assert.False(task.isCorrectAllAnswers);
+			foreach (string w in verseWords)
+			{
+				GameObject[] ends = findWord(w);
+				Assert.NotNull(ends);
+				Drag(ScreenOf(ends[0]), ScreenOf(ends[1]));
+				App.Run("wait 90");
+			}
+			Assert.True(task.isCorrectAllAnswers);
+			Assert.Equal(TaskResult.Status.Done, task.CurrStatus);
+			AssertDonePanel();
+		}
+
 		// the lesson screen's forward button or a done task's: the next task
 		static T Forward<T>() where T : TaskScript
 		{
@@ -248,14 +278,12 @@ namespace Cyvibex.Tests
 					// memorize_key_verse, phrase: the verse's words hide in a grid of letters; a drag over letters that make no word
 					// is refused, a drag along each word in turn writes it into the verse
 					TaskMemorizeKeyVersePhraseScript phrase = Forward<TaskMemorizeKeyVersePhraseScript>();
-					string[] verseWords = ((TaskMemorizeKeyVerse)phrase.CurrentTask).verse.Split(' ')
-						.Select(w => new string(w.Where(char.IsLetterOrDigit).ToArray()).ToUpperInvariant()).Where(w => w.Length > 0).ToArray();
 					// the grid's rows from the top, each from the left
-					Func<GameObject[][]> grid = () => Enumerable.Range(0, 200).Select(i => GameObject.Find("coloredLetters_" + i)).Where(g => g != null)
-						.GroupBy(g => Mathf.Round(g.transform.position.y)).OrderByDescending(r => r.Key).Select(r => r.OrderBy(g => g.transform.position.x).ToArray()).ToArray();
+					Func<GameObject[][]> grid = () => GridCells().GroupBy(g => Mathf.Round(g.transform.position.y)).OrderByDescending(r => r.Key)
+						.Select(r => r.OrderBy(g => g.transform.position.x).ToArray()).ToArray();
 					Func<GameObject, string> letter = g => g.GetComponentInChildren<ISunText>().text;
 					// a word read along a row or a column (either way): its first and last letters
-					Func<string, GameObject[]> findWord = w =>
+					DragWordsWronglyThenRightly(phrase, w =>
 					{
 						var gr = grid();
 						for (int r = 0; r < gr.Length; r++)
@@ -271,22 +299,42 @@ namespace Cyvibex.Tests
 									if (k == w.Length) return new[] { gr[r][c], gr[r + d.Item1 * (k - 1)][c + d.Item2 * (k - 1)] };
 								}
 						return null;
-					};
-					GameObject[][] start = grid();
-					Assert.DoesNotContain(letter(start[start.Length - 1][0]) + letter(start[start.Length - 1][1]), verseWords);
-					Drag(ScreenOf(start[start.Length - 1][0]), ScreenOf(start[start.Length - 1][1]));
-					App.Run("wait 60");
-					Assert.False(phrase.isCorrectAllAnswers);
-					foreach (string w in verseWords)
+					});
+
+					// unjumble, codelock: a tap on the lock as it stands (never one of the names: the wheels start on different lines)
+					// gives nothing; each name set on the wheels (a wheel dragged a third of a turn up turns to its next part) and
+					// the lock touched is written above it, and the last one ends the task
+					TaskUnjumbleCodelockScript codelock = Forward<TaskUnjumbleCodelockScript>();
+					string[][] names = ((TaskUnjumble)codelock.CurrentTask).text.Split('\n').Select(l => l.Split(new[] { '[', ']' }, StringSplitOptions.RemoveEmptyEntries)).ToArray();
+					WheelAiming[] wheels = Enumerable.Range(0, 2).Select(i => GameObject.Find("CodeLockItem" + i).GetComponent<WheelAiming>()).ToArray();
+					Func<string> given = () => GameObject.Find("AnswersTextContainer").GetComponent<ISunText>().text;
+					Tap(wheels[0].gameObject);
+					App.Run("wait 150");
+					Assert.Equal("", given());
+					Assert.False(codelock.isCorrectAllAnswers);
+					foreach (string[] parts in names)
 					{
-						GameObject[] ends = findWord(w);
-						Assert.NotNull(ends);
-						Drag(ScreenOf(ends[0]), ScreenOf(ends[1]));
-						App.Run("wait 90");
+						for (int w = 0; w < wheels.Length; w++)
+						{
+							for (int tries = 0; tries < 3 && wheels[w].strSelected != parts[w]; tries++)
+							{
+								Drag(ScreenOf(wheels[w].gameObject), ScreenOf(wheels[w].gameObject) + new Vector3(0, 200, 0));
+								App.Run("wait 130");
+							}
+							Assert.Equal(parts[w], wheels[w].strSelected);
+						}
+						Assert.Contains(string.Concat(parts), given());
 					}
-					Assert.True(phrase.isCorrectAllAnswers);
-					Assert.Equal(TaskResult.Status.Done, phrase.CurrStatus);
+					Assert.True(codelock.isCorrectAllAnswers);
 					AssertDonePanel();
+
+					// memorize_key_verse, arrows: the grid's cells show no letters; its arrows lead down the first column, up the next
+					// and so on, and the verse's words (above, to be filled) take the cells along them in turn
+					TaskMemorizeKeyVerseArrowScript arrows = Forward<TaskMemorizeKeyVerseArrowScript>();
+					GameObject[] path = GridCells().GroupBy(g => Mathf.Round(g.transform.position.x)).OrderBy(c => c.Key)
+						.SelectMany((c, i) => i % 2 == 0 ? c.OrderByDescending(g => g.transform.position.y) : c.OrderBy(g => g.transform.position.y)).ToArray();
+					int along = 0;
+					DragWordsWronglyThenRightly(arrows, w => { along += w.Length; return new[] { path[along - w.Length], path[along - 1] }; });
 				}
 				finally
 				{

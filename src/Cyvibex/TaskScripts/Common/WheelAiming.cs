@@ -340,8 +340,9 @@ namespace Cyvibex.TaskScripts.Common
 				trf.localPosition = new Vector3(Mathf.Sin(a) * radius, 0f, -cos * (radius + 0.5f));
 				trf.rotation = transform.parent != null ? transform.parent.rotation : Quaternion.identity;
 				float visible = IsFadeEffect ? Mathf.Clamp01(cos) : (cos > 0.05f ? 1f : 0f);
-				// a point turned away stays (its callers reach each point's parts) but cannot be hit
-				points[i].GetComponent<BoxCollider>().enabled = visible > 0.01f;
+				// a point turned away stays (its callers reach each point's parts) but cannot be hit; nor can one that is no
+				// button (CodeLock takes the buttons off its points: a tap on the lock is the wheel's, CodeLockItemN)
+				points[i].GetComponent<BoxCollider>().enabled = visible > 0.01f && pointButtons[i] != null;
 				float sc = isSelectScale ? Mathf.Lerp(0.7f, 1f, Mathf.Clamp01(cos)) : 1f;
 				trf.localScale = new Vector3(sc, sc, 1f);
 				if (IsFadeEffect)
@@ -499,6 +500,12 @@ namespace Cyvibex.TaskScripts.Common
 			}
 		}
 
+		// the points as their callers left them (buttons taken off at their creation are gone by now)
+		private void Start()
+		{
+			UpdatePoints();
+		}
+
 		private void Update()
 		{
 			if (isPaused || mainCamera == null || points.Length == 0)
@@ -541,12 +548,12 @@ namespace Cyvibex.TaskScripts.Common
 				return;
 			}
 
-			// released: stop at the nearest point
+			// released: stop at the nearest point, before the callers read the selection (CodeLock's task 0.2 s after the release)
 			isPressed = false;
 			if (isDrag)
 			{
 				float target = Mathf.Round(angle / stepAngle) * stepAngle;
-				SpinTo(target, 0.25f);
+				SpinTo(target, 0.15f);
 			}
 			isDrag = false;
 		}
