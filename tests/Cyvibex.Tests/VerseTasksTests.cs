@@ -32,10 +32,15 @@ namespace Cyvibex.Tests
 			App.Run("drag " + (int)from.x + " " + (int)from.y + " " + (int)to.x + " " + (int)to.y);
 		}
 
-		// the task of that index, as the lesson's score stars and thumbnails lead to it (their taps are the lesson screen's work, issue 11)
-		static T OpenTask<T>(int taskIdx) where T : TaskScript
+		// the task of that score star of the lesson screen's star line, which jumps to any task in developer mode (the app's rule;
+		// a child reaches it after the tasks before it); from a task, the up button (btn2) shows the line
+		static T OpenTask<T>(int star) where T : TaskScript
 		{
-			CyvibexController._LessonNavigation.GoToTask(taskIdx, true, true);
+			if (UnityEngine.Object.FindObjectOfType<TaskScript>() != null)
+			{
+				App.Run("tap btn2", "wait 120");
+			}
+			App.Run("tap TaskLineNavigationItem(Clone)_" + star);
 			Assert.True(App.WaitFor(() => UnityEngine.Object.FindObjectOfType<T>() != null && UnityEngine.Object.FindObjectOfType<T>().IsLoaded), typeof(T).Name + " did not start");
 			App.Run("wait 120");
 			return UnityEngine.Object.FindObjectOfType<T>();
@@ -53,10 +58,17 @@ namespace Cyvibex.Tests
 			return GameObject.Find("TopBar/star_score/Text").GetComponent<ISunText>().text;
 		}
 
-		static void OpenLesson(string icon)
+		static void OpenLesson(string icon, bool developerMode = false)
 		{
 			App.FirstRun();
-			App.Run("tap Button", "wait 60", "tap " + icon);
+			App.Run("tap Button", "wait 60");
+			if (developerMode)
+			{
+				// Home's menu, the gear, three taps on the Music label, Home held over two seconds
+				App.Run("tap Button_groupIcon", "wait 60", "tap Button_gearIcon", "wait 200");
+				App.Run("tap MusicLabel", "wait 5", "tap MusicLabel", "wait 5", "tap MusicLabel", "wait 5", "press 277 54 150", "wait 60", "click 277 54", "wait 200");
+			}
+			App.Run("tap " + icon);
 			// the first tap downloads the lesson, the next opens it
 			Assert.True(App.WaitFor(() => { App.Run("tap " + icon); return GameObject.Find("LessonScreen") != null; }, 100), "the lesson did not open");
 			App.Run("wait 120");
@@ -115,7 +127,7 @@ namespace Cyvibex.Tests
 
 		// the view of an unjumble task: its data's unjumble kind, turned to traffic or codelock by its additional data's type;
 		// the stars of letters in a row of words are its words but those in braces; marked words: each bracketed word a star,
-		// the colorize view by name, and a strike-out task keeps counting off whatever mode it names
+		// the colorize view by name, and a strike-out task keeps counting off whatever mode it names; the memorize views
 		[Fact]
 		public void TaskDataChoosesTheViewAndTheWordsToFind()
 		{
@@ -126,7 +138,10 @@ namespace Cyvibex.Tests
 				"{\"id\":4,\"type\":\"unjumble\",\"points\":1,\"additional_data\":{\"type\":\"codelock\"},\"data\":{\"unjumble\":\"letters\",\"text\":\"ARK\"}}",
 				"{\"id\":5,\"type\":\"unjumble\",\"points\":1,\"data\":{\"unjumble\":\"jigsaw\",\"geometry_cols\":3,\"geometry_rows\":2}}",
 				"{\"id\":6,\"type\":\"mark_words\",\"points\":1,\"data\":{\"text\":\"Noah took the [lions] and the [doves], not the {rocks}.\",\"mode\":\"no_count\"}}",
-				"{\"id\":7,\"type\":\"mark_words\",\"points\":1,\"data\":{\"text\":\"Noah took the [lions].\",\"view\":\"colorize\",\"strike_out\":true,\"mode\":\"auto_count\"}}");
+				"{\"id\":7,\"type\":\"mark_words\",\"points\":1,\"data\":{\"text\":\"Noah took the [lions].\",\"view\":\"colorize\",\"strike_out\":true,\"mode\":\"auto_count\"}}",
+				"{\"id\":8,\"type\":\"memorize_key_verse\",\"points\":1,\"data\":{\"view\":\"arrows\",\"verse\":\"Keep love, even when hurt.\"}}",
+				"{\"id\":9,\"type\":\"memorize_key_verse\",\"points\":1,\"data\":{\"view\":\"sea_battle\",\"verse\":\"[Noah] obeyed God!\"}}",
+				"{\"id\":10,\"type\":\"memorize_key_verse\",\"points\":1,\"additional_data\":{\"type\":\"phrase\"},\"data\":{\"verse\":\"God was with Joseph\"}}");
 
 			var unjumble = Enumerable.Range(0, 5).Select(i => (TaskUnjumble)lesson.GetTaskByIndex(i)).ToArray();
 			Assert.Equal(new[] { TaskUnjumble.View.Words, TaskUnjumble.View.Letters, TaskUnjumble.View.Traffic, TaskUnjumble.View.Codelock, TaskUnjumble.View.Jigsaw },
@@ -143,6 +158,16 @@ namespace Cyvibex.Tests
 			var struck = (TaskMarkWords)lesson.GetTaskByIndex(6);
 			Assert.Equal(TaskMarkWords.View.Colorize, struck.view);
 			Assert.Equal("no_count", struck.mode);
+
+			// memorize_key_verse: the view by name (the additional data's type "phrase" is the gems view); a star a stretch of the
+			// verse between punctuation marks, but in the sea battle a star a letter (and space) outside the brackets, the
+			// punctuation left out
+			var memorize = Enumerable.Range(7, 3).Select(i => (TaskMemorizeKeyVerse)lesson.GetTaskByIndex(i)).ToArray();
+			Assert.Equal(new[] { TaskMemorizeKeyVerse.View.FollowArrows, TaskMemorizeKeyVerse.View.Seabattle, TaskMemorizeKeyVerse.View.Phrase },
+				memorize.Select(t => t.view).ToArray());
+			Assert.Equal(2, memorize[0].AnswerStarsCount);
+			Assert.Equal(" obeyed God".Length, memorize[1].AnswerStarsCount);
+			Assert.Equal(1, memorize[2].AnswerStarsCount);
 		}
 
 		[Fact]
@@ -151,10 +176,10 @@ namespace Cyvibex.Tests
 			var server = App.Boot("verse", true);
 			try
 			{
-				OpenLesson("Icon_1");
+				OpenLesson("Icon_1", true);
 
 				// mark_words: the distractor marked first leaves the task undone; the animal marked ends it
-				TaskMarkWordsScript mark = OpenTask<TaskMarkWordsScript>(4);
+				TaskMarkWordsScript mark = OpenTask<TaskMarkWordsScript>(2);
 				WordMark[] inks = mark.GetComponentsInChildren<WordMark>();
 				Assert.Equal(2, inks.Length);
 				Tap(inks.First(w => !w.isCorrect).gameObject);
@@ -168,7 +193,7 @@ namespace Cyvibex.Tests
 
 				// memorize_key_verse, default: a wrong letter for the cursor's place is taken and marked wrong, the cursor comes back to it
 				// later; the right letter at each place (the keyboard reshuffles after each) fills the verse and ends the task
-				TaskMemorizeKeyVerseScript verse = OpenTask<TaskMemorizeKeyVerseScript>(6);
+				TaskMemorizeKeyVerseScript verse = OpenTask<TaskMemorizeKeyVerseScript>(4);
 				TextByLetters letters = UnityEngine.Object.FindObjectOfType<TextByLetters>();
 				Func<string> wanted = () => letters.selLtrObj.GetComponent<ItemAnim>().text;
 				Func<Func<string, bool>, GameObject> key = which => Enumerable.Range(0, 80).Select(i => GameObject.Find("KeyBtn_" + i))
@@ -188,7 +213,7 @@ namespace Cyvibex.Tests
 				AssertDonePanel();
 
 				// unjumble, words: a word dropped back where it lay keeps the jumble; each word dragged before the one in its place orders the phrase
-				TaskUnjumbleWordsScript unjumble = OpenTask<TaskUnjumbleWordsScript>(11);
+				TaskUnjumbleWordsScript unjumble = OpenTask<TaskUnjumbleWordsScript>(8);
 				// a word is taken by its face, off the thin collider at its middle that finds its neighbours
 				Func<GameObject, Vector3> face = w => Camera.main.WorldToScreenPoint(w.transform.position + new Vector3(w.transform.Find("faceSpr").GetComponent<tk2dSlicedSprite>().dimensions.x * w.transform.lossyScale.x / 4f, 0, 0));
 				GameObject[] words = Enumerable.Range(0, 10).Select(i => GameObject.Find("word_" + i)).Where(w => w != null).ToArray();
