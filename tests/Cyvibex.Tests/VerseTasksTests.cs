@@ -74,6 +74,34 @@ namespace Cyvibex.Tests
 			App.Run("wait 120");
 		}
 
+		// the unjumble letter views (rows h_word_N of letters): a letter dropped back where it lay leaves the word jumbled; each
+		// letter dragged onto the place it belongs turns the row into its word, and the last one ends the task with its done panel
+		static void OrderLettersWronglyThenRightly(TaskScript task, string[] rows)
+		{
+			Func<int, GameObject[]> row = r => GameObject.Find("h_word_" + r).GetComponentsInChildren<LetterScript>().Select(l => l.gameObject).OrderBy(g => g.transform.position.x).ToArray();
+			Func<int, string> shown = r => string.Concat(row(r).Select(g => g.transform.Find("letterSprW/letterMesh").GetComponent<ISunText>().text)).ToUpperInvariant();
+			int jumbled = Enumerable.Range(0, rows.Length).First(r => shown(r) != rows[r].ToUpperInvariant());
+			Drag(ScreenOf(row(jumbled)[0]), ScreenOf(row(jumbled)[0]) + new Vector3(2, 0, 0));
+			App.Run("wait 30");
+			Assert.False(task.isCorrectAllAnswers);
+			for (int r = 0; r < rows.Length; r++)
+			{
+				string want = rows[r].ToUpperInvariant();
+				for (int tries = 0; tries < 12 && shown(r) != want; tries++)
+				{
+					string now = shown(r);
+					int at = Enumerable.Range(0, want.Length).First(i => now[i] != want[i]);
+					int from = Enumerable.Range(at + 1, now.Length - at - 1).First(i => now[i] == want[at]);
+					Drag(ScreenOf(row(r)[from]), ScreenOf(row(r)[at]));
+					App.Run("wait 30");
+				}
+				Assert.Equal(want, shown(r));
+			}
+			Assert.True(task.isCorrectAllAnswers);
+			Assert.Equal(TaskResult.Status.Done, task.CurrStatus);
+			AssertDonePanel();
+		}
+
 		// the grid of a memorize view (coloredLetters_N)
 		static GameObject[] GridCells()
 		{
@@ -276,29 +304,7 @@ namespace Cyvibex.Tests
 					// unjumble, letters: a letter dropped back where it lay leaves the word jumbled; each letter dragged onto the
 					// place it belongs turns the row into its word
 					TaskUnjumbleLettersScript letters = Forward<TaskUnjumbleLettersScript>();
-					string[] rows = ((TaskUnjumble)letters.CurrentTask).text.Split('\n');
-					Func<int, GameObject[]> row = r => GameObject.Find("h_word_" + r).GetComponentsInChildren<LetterScript>().Select(l => l.gameObject).OrderBy(g => g.transform.position.x).ToArray();
-					Func<int, string> shown = r => string.Concat(row(r).Select(g => g.transform.Find("letterSprW/letterMesh").GetComponent<ISunText>().text)).ToUpperInvariant();
-					int jumbled = Enumerable.Range(0, rows.Length).First(r => shown(r) != rows[r].ToUpperInvariant());
-					Drag(ScreenOf(row(jumbled)[0]), ScreenOf(row(jumbled)[0]) + new Vector3(2, 0, 0));
-					App.Run("wait 30");
-					Assert.False(letters.isCorrectAllAnswers);
-					for (int r = 0; r < rows.Length; r++)
-					{
-						string want = rows[r].ToUpperInvariant();
-						for (int tries = 0; tries < 12 && shown(r) != want; tries++)
-						{
-							string now = shown(r);
-							int at = Enumerable.Range(0, want.Length).First(i => now[i] != want[i]);
-							int from = Enumerable.Range(at + 1, now.Length - at - 1).First(i => now[i] == want[at]);
-							Drag(ScreenOf(row(r)[from]), ScreenOf(row(r)[at]));
-							App.Run("wait 30");
-						}
-						Assert.Equal(want, shown(r));
-					}
-					Assert.True(letters.isCorrectAllAnswers);
-					Assert.Equal(TaskResult.Status.Done, letters.CurrStatus);
-					AssertDonePanel();
+					OrderLettersWronglyThenRightly(letters, ((TaskUnjumble)letters.CurrentTask).text.Split('\n'));
 
 					// memorize_key_verse, phrase: the verse's words hide in a grid of letters; a drag over letters that make no word
 					// is refused, a drag along each word in turn writes it into the verse
@@ -360,6 +366,12 @@ namespace Cyvibex.Tests
 						.SelectMany((c, i) => i % 2 == 0 ? c.OrderByDescending(g => g.transform.position.y) : c.OrderBy(g => g.transform.position.y)).ToArray();
 					int along = 0;
 					DragWordsWronglyThenRightly(arrows, w => { along += w.Length; return new[] { path[along - w.Length], path[along - 1] }; });
+
+					// unjumble, traffic: a car (a Spine skeleton the content server serves) by each jumbled word; the word is ordered
+					// as in the letters view
+					TaskUnjumbleLettersTrafficScript traffic = Forward<TaskUnjumbleLettersTrafficScript>();
+					Assert.NotNull(UnityEngine.Object.FindObjectOfType<Spine.Unity.SkeletonAnimation>());
+					OrderLettersWronglyThenRightly(traffic, ((TaskUnjumble)traffic.CurrentTask).wordGroups[0].words);
 				}
 				finally
 				{
