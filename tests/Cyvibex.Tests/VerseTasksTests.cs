@@ -372,6 +372,27 @@ namespace Cyvibex.Tests
 					TaskUnjumbleLettersTrafficScript traffic = Forward<TaskUnjumbleLettersTrafficScript>();
 					Assert.NotNull(UnityEngine.Object.FindObjectOfType<Spine.Unity.SkeletonAnimation>());
 					OrderLettersWronglyThenRightly(traffic, ((TaskUnjumble)traffic.CurrentTask).wordGroups[0].words);
+
+					// unjumble, jigsaw (stickers, 2 x 2): the picture's pieces lie in the strip below the board; a piece put on the
+					// board beside one it does not border joins nothing; each piece put beside the ones it borders joins them, and
+					// the whole picture ends the task
+					TaskUnjumbleJigsawScript jigsaw = Forward<TaskUnjumbleJigsawScript>();
+					Func<int, GameObject> piece = id => GameObject.Find("jigSprite_" + id);
+					Vector2 size = piece(0).GetComponent<JigsawItem>().Size;
+					Vector3 topLeft = GameObject.Find("GameBoard").transform.position + new Vector3(-size.x / 2f, size.y / 2f, 0);
+					Action<int, int, int> put = (id, col, row) =>
+					{
+						Drag(ScreenOf(piece(id)), Camera.main.WorldToScreenPoint(topLeft + new Vector3(col * size.x, -row * size.y, 0)));
+						App.Run("wait 60");
+					};
+					put(0, 0, 0);
+					put(3, 1, 0);
+					Assert.False(jigsaw.isCorrectAllAnswers);
+					put(3, 1, 1);
+					put(1, 1, 0);
+					put(2, 0, 1);
+					Assert.True(jigsaw.isCorrectAllAnswers);
+					AssertDonePanel();
 				}
 				finally
 				{
