@@ -387,6 +387,7 @@ namespace Cyvibex.Tests
 					};
 					put(0, 0, 0);
 					put(3, 1, 0);
+					Assert.Equal(0, piece(0).GetComponent<JigsawItem>().ChildCount + piece(3).GetComponent<JigsawItem>().ChildCount);
 					Assert.False(jigsaw.isCorrectAllAnswers);
 					put(3, 1, 1);
 					put(1, 1, 0);
