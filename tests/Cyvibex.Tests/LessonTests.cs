@@ -83,6 +83,109 @@ namespace Cyvibex.Tests
 			Assert.Matches("Icon_0/prefIns/Status/ISunText \\([0-9-]+, [0-9-]+\\) \"1\"", home);
 		}
 
+		// developer mode (the lesson screen's star line then jumps to any task), then lesson 1 (its first tap downloads it if needed)
+		static void OpenLessonOneInDeveloperMode()
+		{
+			App.FirstRun();
+			App.Run("tap Button", "wait 60", "tap Button_groupIcon", "wait 60", "tap Button_gearIcon", "wait 200");
+			App.Run("tap MusicLabel", "wait 5", "tap MusicLabel", "wait 5", "tap MusicLabel", "wait 5", "press 277 54 150", "wait 60", "click 277 54", "wait 200");
+			App.Run("tap Icon_0", "wait 300", "tap Icon_0");
+			Assert.True(App.WaitFor(() => GameObject.Find("LessonScreen") != null), "lesson 1 did not open");
+			App.Run("wait 300");
+		}
+
+		static string Text(string path)
+		{
+			return GameObject.Find(path).GetComponent<ISunText>().text;
+		}
+
+		const string LessonTitle = "LessonScreen/TitleArea/BubbleObjUI/bubbleSprite/titleText";
+
+		// a class of its own, so that tests/run boots it in a process of its own (a second boot in one process meets the
+		// first one's statics): the tasks with no play of their own, reached by the star line, back and forward
+		public class TheTasksWithNoPlay
+		{
+			[Fact]
+			public void BackReturnsTheDummyGoesOnAfterItsDialogAndTheFinalScreenShowsTheLessonsResult()
+			{
+				var server = App.Boot("lesson-end", true);
+				try
+				{
+					OpenLessonOneInDeveloperMode();
+					App.Run("tap TaskLineNavigationItem(Clone)_7");
+					Assert.True(App.WaitFor(() => GameObject.Find("Task/TaskFindWords") != null), "the star line did not jump to find words");
+
+					// back (the navigation bar's back button) returns to the task before, then to the one before that: the dummy
+					App.Run("wait 60", "tap btn0");
+					Assert.True(App.WaitFor(() => GameObject.Find("Task/TaskFillBlanks") != null), "back did not return to fill blanks");
+					App.Run("wait 60", "tap btn0");
+					Assert.True(App.WaitFor(() => GameObject.Find("Task/TaskDummy") != null), "back did not return to the dummy");
+
+					// the dummy names no task type to play (additional data's task_type), so it never loads: the app's dialog, whose
+					// OK goes on to the next task
+					Assert.True(App.WaitFor(() => GameObject.Find("DialogM/Title") != null && System.Text.RegularExpressions.Regex.IsMatch(Text("DialogM/Title"), "^(Ой!|Oops!)$")), "the dummy's dialog did not show");
+					App.Run("wait 60", "press Button_0 5");
+					Assert.True(App.WaitFor(() => GameObject.Find("Task/TaskFillBlanks") != null), "the lesson did not go on after the dialog");
+
+					// forward from the last task with a star (first letter): the task of a type the app does not know is left off
+					// the lesson's way (the error model is not visible), the final screen shows the lesson's result
+					App.Run("wait 60", "tap btn2", "wait 120", "tap TaskLineNavigationItem(Clone)_8");
+					Assert.True(App.WaitFor(() => GameObject.Find("Task/TaskFirstLetter") != null), "the star line did not jump to first letter");
+					App.Run("wait 60", "tap btn4");
+					bool error = false;
+					Assert.True(App.WaitFor(() =>
+					{
+						error |= GameObject.Find("Task/TaskError") != null;
+						return CyvibexController._LessonScene.ShowingResult();
+					}), "the lesson's result did not show");
+					Assert.False(error);
+					App.Run("wait 60");
+					Assert.Matches("^(Урок ещё не пройден|The lesson is not done yet)$", Text(LessonTitle));
+
+					// its forward: the next lesson
+					App.Run("tap btn4");
+					Assert.True(App.WaitFor(() => GameObject.Find(LessonTitle) != null && System.Text.RegularExpressions.Regex.IsMatch(Text(LessonTitle), "Ноев ковчег|Noah's Ark")), "lesson 2 did not open");
+				}
+				finally
+				{
+					Program.StopServer(server);
+				}
+			}
+		}
+
+		// a class of its own (a boot of its own): the error task is not visible on the lesson's way, a link to it opens it
+		public class ATaskOfATypeTheAppDoesNotKnow
+		{
+			[Fact]
+			public void GetsTheErrorTaskWhoseDialogGoesOnToTheFinalScreen()
+			{
+				Environment.SetEnvironmentVariable("CYVIBEX_URL", "https://lessons.example/#localhost:3000/ru-ru/level1/1/116");
+				var server = App.Boot("error-task", true);
+				try
+				{
+					App.FirstRun();
+					Assert.True(App.WaitFor(() => GameObject.Find("DialogM/Buttons Container/Button_1") != null), "the link's dialog did not show");
+					App.Run("tap Button_1");
+					Assert.True(App.WaitFor(() => GameObject.Find("Task/TaskError/Title") != null), "the error task did not show");
+					Assert.Equal("Task loaded with error!", Text("Task/TaskError/Title"));
+
+					// it never loads: the app's dialog; its OK goes on, to the final screen and so the lesson's result
+					Assert.True(App.WaitFor(() => GameObject.Find("DialogM/Title") != null && System.Text.RegularExpressions.Regex.IsMatch(Text("DialogM/Title"), "^(Ой!|Oops!)$")), "the error task's dialog did not show");
+					App.Run("wait 60", "press Button_0 5");
+					Assert.True(App.WaitFor(() => CyvibexController._LessonScene.ShowingResult()), "the lesson did not go on to its result");
+					App.Run("wait 60");
+					Assert.Matches("^(Урок ещё не пройден|The lesson is not done yet)$", Text(LessonTitle));
+				}
+				finally
+				{
+					// the link switched the app to its own server (a static, as in one app process): back to none
+					Environment.SetEnvironmentVariable("CYVIBEX_URL", null);
+					Cyvibex.IO.Storage.tempServerFromDeepLink = null;
+					Program.StopServer(server);
+				}
+			}
+		}
+
 		static string StarTotal()
 		{
 			return GameObject.Find("TopBar/star_score/Text").GetComponent<ISunText>().text;
