@@ -186,7 +186,8 @@ public partial class StreamingAudioSourceInterop
 				}
 				else
 				{
-					playhead = end;
+					// a clip played to its end goes back to its start (as Unity's AudioSource does); a part played up to endTo stays there
+					playhead = end == length ? 0 : end;
 					playing = false;
 				}
 			}

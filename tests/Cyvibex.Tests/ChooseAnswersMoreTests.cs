@@ -1,6 +1,7 @@
 using System;
 using System.Linq;
 using Cyvibex.Common;
+using Cyvibex.Controllers;
 using Cyvibex.Models.Results;
 using Cyvibex.Models.Tasks;
 using Cyvibex.Utils;
@@ -12,10 +13,11 @@ using Xunit;
 
 namespace Cyvibex.Tests
 {
-	// The choose_answers views of lesson 3 (Abraham) played as a child plays them, one after another from the lesson
-	// screen's forward button: Sort (drags), Bubble (taps and the check mark), Snake (the arrow keys), Chat (the login
-	// dialog's fields and the chat's choices; on a device where the developer console's EnableChat is on), AudioStory
-	// (a story opened for its diamond).
+	// The choose_answers views of lesson 3 (Abraham) played as a child plays them: the sort's star on the lesson screen's
+	// star line (developer mode), then one after another by the forward button: Sort (drags), Bubble (taps and the check
+	// mark), Snake (the arrow keys), Chat (the login dialog's fields and the chat's choices; on a device where the developer
+	// console's EnableChat is on), AudioStory (a story opened for its diamond and played to its end). In a process of its
+	// own: UserInfo (its star), then Home's store: the Shop's items.
 	public class ChooseAnswersMoreTests
 	{
 		const string Work = "LessonScene/Task/TaskChooseAnswers/workArea";
@@ -74,8 +76,31 @@ namespace Cyvibex.Tests
 			return SortItems().Select(g => g.GetComponent<ItemAnim>().text).ToArray();
 		}
 
+		// a new device to Home, developer mode (the settings' hidden gesture: the Music label tapped thrice, Home held) and,
+		// where the test asks, the chat switched on in the developer console; then lesson 3 opened from Home (the first tap
+		// downloads it, a later one opens it) on its lesson screen, whose star line jumps to any task in developer mode
+		static void BootToLessonThree(bool chat)
+		{
+			App.FirstRun();
+			App.Run("tap Button", "wait 60", "tap Button_groupIcon", "wait 60", "tap Button_gearIcon", "wait 200",
+				"tap MusicLabel", "wait 5", "tap MusicLabel", "wait 5", "tap MusicLabel", "wait 5", "press 277 54 150", "wait 60");
+			if (chat)
+			{
+				// the console (the settings' gear in developer mode), its list dragged up to the EnableChat check box
+				App.Run("click 492 54", "wait 120", "drag 277 100 277 250", "wait 60", "tap EnableChatCheckBox", "wait 30", "tap Home", "wait 200");
+				Assert.True(CyvibexController.enableChat);
+			}
+			else
+			{
+				App.Run("click 277 54", "wait 200");
+			}
+			App.Run("tap Icon_2", "wait 300", "tap Icon_2");
+			Assert.True(App.WaitFor(() => GameObject.Find("LessonScreen") != null), "lesson 3 did not open");
+			App.Run("wait 300");
+		}
+
 		[Fact]
-		public void SortBubbleSnakeAndChatPlayFromTheLessonScreenToTheirEnds()
+		public void SortBubbleSnakeChatAndAudioStoryPlayFromTheLessonScreenToTheirEnds()
 		{
 			// nobody signed in (the Firebase stand-in keeps its accounts for the whole process)
 			FirebaseAuthUtils.DOSignOut();
@@ -84,23 +109,9 @@ namespace Cyvibex.Tests
 			var server = App.Boot("choose-more", true);
 			try
 			{
-				Settings.SetFlag(Settings.EnableChat, true);
-				App.FirstRun();
-				App.Run("tap Button", "wait 60", "tap Icon_2");
-				// the first tap downloads lesson 3, a later one opens it
-				for (int tries = 0; tries < 4 && GameObject.Find("LessonScreen") == null; tries++)
-				{
-					App.Run("wait 300", "tap Icon_2");
-					App.WaitFor(() => GameObject.Find("LessonScreen") != null, 30);
-				}
-				Assert.NotNull(GameObject.Find("LessonScreen"));
-				App.Run("wait 120", "tap btn4");
-				// lesson 3 opens on the other views' tasks (301-307, issue 12's other part): the sort's thumbnail would jump to
-				// it, but the thumbnails panel does not go to a task yet (NaviPanel.gotoTaskFromThumb is never set), so the
-				// test makes the jump the thumbnail makes, through the lesson's own navigation; from there the forward button
-				Assert.True(App.WaitFor(() => GameObject.Find("LessonScene/Task/TaskChooseAnswers") != null), "the lesson's first task did not show");
-				App.Run("wait 120");
-				CyvibexController._LessonNavigation.GoToTask(CyvibexController._LessonScene.lesson.GetTaskIdxByTaskId(320), true, false, CyvibexController.TransitionMode.Norm, true);
+				BootToLessonThree(true);
+				// the sort's star (the tenth task), then the forward button from task to task
+				App.Run("tap TaskLineNavigationItem(Clone)_9");
 
 				// Sort: the answers show shuffled; a drop that leaves a wrong order ends nothing, the right order gets Done and its star
 				Assert.True(App.WaitFor(() =>
@@ -152,7 +163,9 @@ namespace Cyvibex.Tests
 				// body closes, which ends the game with its record, then the done panel
 				App.Run("wait 120", "tap btn4");
 				Assert.True(App.WaitFor(() => GameObject.Find("snakeGameGrid(Clone)/Head") != null), "the snake did not show");
-				App.Run("wait 120", "tap Button", "wait 60");
+				// its Play button (developer mode's panel holds buttons of that name too)
+				Vector3 play = ScreenPos(GameObject.Find("LessonScene/Task/TaskChooseAnswers").GetComponentsInChildren<Transform>().First(t => t.name == "Button").gameObject);
+				App.Run("wait 120", "click " + play.x + " " + play.y, "wait 60");
 				Vector3 start = GameObject.Find("snakeGameGrid(Clone)/Head").transform.localPosition;
 				App.Run("key RightArrow", "wait 4");
 				Assert.True(GameObject.Find("snakeGameGrid(Clone)/Head").transform.localPosition.x > start.x);
@@ -183,28 +196,96 @@ namespace Cyvibex.Tests
 				App.Run("tap ChooseItem_1", "wait 200");
 				Assert.Contains(ChatTexts(), t => t == "Correct!" || t == "Правильно!");
 				Assert.Equal(TaskResult.Status.Done, CyvibexController._LessonScene.GetCurrentTaskScript().CurrStatus);
+				// the right choice enables forward: its tap brings the done panel and the star, the next one leaves the chat
+				App.Run("wait 60", "tap btn4");
+				Assert.True(App.WaitFor(() => DonePanelShows("Done!"), 60), "the chat did not end with its done panel");
+				Assert.Equal("1", TextOf("LessonScene/DonePanelObj/DonePanelBkgrd/RewardStar/text"));
+				App.Run("wait 60", "tap btn4");
 
-				// AudioStory: its stories show with their titles; a locked one asks to be opened for its diamond, and Open
-				// (held, as a finger holds it) spends it and unlocks the story, which then downloads its sound. The chat's
-				// forward button does not leave it yet, so the test jumps as the story's thumbnail would
-				App.Run("wait 60");
-				CyvibexController._LessonNavigation.GoToTask(CyvibexController._LessonScene.lesson.GetTaskIdxByTaskId(324), true, false, CyvibexController.TransitionMode.Norm, true);
-				Assert.True(App.WaitFor(() => GameObject.Find("IconsConteinerObj/content/icon_1/Title") != null), "the stories did not show");
+				// AudioStory: its stories show with their titles; a locked one tapped plays its free start and asks to be opened
+				// for its diamond; Open (held, as a finger holds it) spends it and unlocks the story, which, tapped again, plays
+				// its sound to its end: the story's play count grows by one and its icon stops
+				Assert.True(App.WaitFor(() => GameObject.Find("IconsConteinerObj/content/icon_1/Title") != null), "the chat's forward did not bring the stories");
 				App.Run("wait 120");
 				Assert.Matches("Авраам и Исаак|Abraham and Isaac", TextOf("IconsConteinerObj/content/icon_1/Title"));
 				Vector3 story = ScreenPos(GameObject.Find("IconsConteinerObj/content/icon_0"));
 				int diamonds = Scores.TotalAdditionalScores;
 				App.Run("click " + story.x + " " + story.y, "wait 120");
-				Assert.StartsWith("OpenReward4Diamonds", TextOf("MessagePanel_0/Hint"));
+				Assert.Matches("^(Открой за алмазы:|Open it for diamonds:)", TextOf("MessagePanel_0/Hint"));
 				Assert.NotNull(GameObject.Find("icon_0/Frame/Score/lock"));
-				Vector3 open = ScreenPos(GameObject.Find("MessagePanel_0/ButtonHintOk"));
+				Vector3 open = ScreenPos(GameObject.Find("MessagePanel_0/ButtonHintOk/Label"));
 				App.Run("press " + Mathf.RoundToInt(open.x) + " " + Mathf.RoundToInt(open.y) + " 5", "wait 60");
 				Assert.Equal(diamonds - 1, Scores.TotalAdditionalScores);
 				Assert.Null(GameObject.Find("icon_0/Frame/Score/lock"));
+				MediaIcon icon = GameObject.Find("IconsConteinerObj/content/icon_0").GetComponent<MediaIcon>();
+				Assert.True(App.WaitFor(() => !Playing() && icon.Status == MediaIcon.StatusA.Stop, 60), "the story's start did not stop");
+				int plays = MediaIcon.GetPlayCount("story1.mp3");
+				App.Run("click " + story.x + " " + story.y, "wait 5");
+				Assert.True(App.WaitFor(() => Playing(), 30), "the story did not play");
+				Assert.True(App.WaitFor(() => !Playing() && icon.Status == MediaIcon.StatusA.Stop, 60), "the story did not play to its end");
+				Assert.Equal(plays + 1, MediaIcon.GetPlayCount("story1.mp3"));
+				Assert.Equal((plays + 1).ToString(), TextOf("icon_0/Frame/Counter/CounterText"));
+				Assert.Equal(diamonds - 1, Scores.TotalAdditionalScores);
 			}
 			finally
 			{
 				Program.StopServer(server);
+			}
+		}
+
+		static bool Playing()
+		{
+			return CyvibexController.backgroundAudio.audioSource != null && CyvibexController.backgroundAudio.audioSource.isPlaying;
+		}
+
+		// UserInfo and the Shop, on a device of their own (a second boot): lesson 3's user info task (its star) asks the age on
+		// its wheel, OK keeps it and brings Home; Home's store (the system lesson's Shop) takes taps on its items: Music opens
+		// the music scene, whose tracks are free (no price: no diamond spent), back returns to the shop, Video opens the videos
+		public class UserInfoAndShop
+		{
+			[Fact]
+			public void UserInfoKeepsTheAgeAndTheShopsItemsOpenTheirScenes()
+			{
+				var server = App.Boot("choose-shop", true);
+				try
+				{
+					BootToLessonThree(false);
+					App.Run("tap TaskLineNavigationItem(Clone)_14");
+					Assert.True(App.WaitFor(() => GameObject.Find("TaskChooseAnswers/UserInfoScene/WheelMesh") != null), "the user info task did not show its wheel");
+					App.Run("wait 120");
+					Assert.Matches("Сколько тебе лет\\?|How old are you\\?", TextOf("TaskChooseAnswers/UserInfoScene/Title"));
+					// the wheel turned by a drag, released on its age: the age is kept and Home comes
+					App.Run("drag 277 354 277 250", "wait 200");
+					Assert.True(App.WaitFor(() => GameObject.Find("Home/BottomBar/Button_storeIcon") != null, 100), "the user info did not end at Home");
+					Assert.Null(GameObject.Find("UserInfoScene"));
+					Assert.Matches("^[0-9]+\\+?$", Settings.UserAgeString);
+
+					Assert.True(App.WaitFor(() => Lesson.IsSystemSceneDownloaded(CyvibexController.SystemLesson.Shop)), "the system lesson did not download");
+					int diamonds = Scores.TotalAdditionalScores;
+					App.Run("wait 60", "tap Button_storeIcon");
+					Assert.True(App.WaitFor(() => GameObject.Find(Work + "/Placeholder_1/Text") != null, 100), "the shop did not show");
+					App.Run("wait 120");
+					Assert.Matches("Музыка|Music", TextOf(Work + "/Placeholder_0/Text"));
+					Assert.NotEqual(ScreenPos(GameObject.Find(Work + "/Placeholder_0")), ScreenPos(GameObject.Find(Work + "/Placeholder_1")));
+					App.Run("tap Placeholder_0");
+					Assert.True(App.WaitFor(() => GameObject.Find("IconsConteinerObj/content/icon_1/Title") != null, 100), "the shop's Music did not open the music");
+					App.Run("wait 120");
+					Assert.Matches("Утренняя песня|Morning song", TextOf("IconsConteinerObj/content/icon_0/Title"));
+					Vector3 track = ScreenPos(GameObject.Find("IconsConteinerObj/content/icon_0"));
+					App.Run("click " + track.x + " " + track.y, "wait 60");
+					Assert.True(App.WaitFor(() => Playing() && CyvibexController.backgroundAudio.audioSource.Url.Contains("track1.mp3"), 60), "the track did not play");
+					Assert.Equal(diamonds, Scores.TotalAdditionalScores);
+					App.Run("tap Button_arrowIcon");
+					Assert.True(App.WaitFor(() => GameObject.Find(Work + "/Placeholder_1/Text") != null, 100), "back did not return to the shop");
+					App.Run("wait 120", "tap Placeholder_1");
+					Assert.True(App.WaitFor(() => GameObject.Find("IconsConteinerObj/content/icon_0/Title") != null
+						&& CyvibexController._LessonScene.GetCurrentTaskScript().CurrentTask.taskId == 1004, 100), "the shop's Video did not open the videos");
+					Assert.Matches("Море|The sea", TextOf("IconsConteinerObj/content/icon_0/Title"));
+				}
+				finally
+				{
+					Program.StopServer(server);
+				}
 			}
 		}
 
