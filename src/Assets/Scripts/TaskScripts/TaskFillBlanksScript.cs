@@ -287,6 +287,7 @@ namespace Cyvibex.TaskScripts
                 aTexForFBCollection.ToArray(),
                 aNamesForFBCollection.ToArray(),
                 false, true);
+            frameCollection.AddComponent<Rigidbody>().isKinematic = true;
             SpriteCollectionUtils.SetCreatedCollection(parentArea);
 
             SunSprite sampleIconObj = SunSprite.CreateSpriteFromCollection("Item",
