@@ -18,6 +18,12 @@ namespace Cyvibex.Tests
 			App.Run("drag " + a.x + " " + a.y + " " + b.x + " " + b.y, "wait 30");
 		}
 
+		static void Tap(string path)
+		{
+			Vector3 at = Camera.main.WorldToScreenPoint(GameObject.Find(path).transform.position);
+			App.Run("click " + at.x + " " + at.y, "wait 60");
+		}
+
 		static bool DonePanelShown()
 		{
 			return GameObject.Find("DonePanelObj/DonePanelBkgrd") != null;
@@ -101,6 +107,20 @@ namespace Cyvibex.Tests
 				}
 				Assert.True(App.WaitFor(DonePanelShown, 60), "the classify task did not end with its done panel");
 
+				// classify, the smileys: a face tapped under each question; the question mark takes a face back, so the task
+				// is done only once every question has its face
+				App.Run("tap btn4");
+				const string cells = "TaskClassifyChoose/workArea/";
+				Assert.True(App.WaitFor(() => GameObject.Find(cells + "cell_1/1_0_smiley_spine(Clone)/easy1_box") != null), "the smileys did not show");
+				App.Run("wait 60");
+				Assert.Matches("^(Was Moses afraid\\?|Боялся ли Моисей\\?)$", GameObject.Find(cells + "cell_0/BubblePlaceholder_0/bubbleSprite/titleText").GetComponent<ISunText>().text.Trim());
+				Tap(cells + "cell_0/0_smiley_spine/hard1_box");
+				Tap(cells + "cell_0/0_smiley_spine/question1_box");
+				Tap(cells + "cell_1/1_0_smiley_spine(Clone)/easy1_box");
+				Assert.False(DonePanelShown());
+				Tap(cells + "cell_0/0_smiley_spine/cant1_box");
+				Assert.True(App.WaitFor(DonePanelShown, 60), "the smileys task did not end with its done panel");
+
 				// map: once its story has played, the wrong place chosen leaves the task open, the right one ends it
 				App.Run("tap btn4");
 				Assert.True(App.WaitFor(() => GameObject.Find("TaskMap/BackGrdObj/img_1") != null), "the map did not show its places");
@@ -108,6 +128,15 @@ namespace Cyvibex.Tests
 				Assert.False(DonePanelShown());
 				App.Run("tap img_1", "wait 30", "tap img_0");
 				Assert.True(App.WaitFor(DonePanelShown, 60), "the map task did not end with its done panel");
+
+				// texts map: the title and the text; the forward button opens once its timer has run (15 s), and leaves it
+				App.Run("tap btn4");
+				Assert.True(App.WaitFor(() => GameObject.Find("TaskTextMap/Text") != null), "the texts task did not show");
+				Assert.Matches("^(God called Moses from the bush.|Бог позвал Моисея из куста.)$", GameObject.Find("TaskTextMap/Text").GetComponent<ISunText>().text.Trim());
+				App.Run("wait 300", "tap btn4", "wait 60");
+				Assert.NotNull(GameObject.Find("TaskTextMap"));
+				App.Run("wait 600", "tap btn4");
+				Assert.True(App.WaitFor(() => GameObject.Find("TaskMatch") != null), "the texts task was not left for the match after it");
 			}
 			finally
 			{
