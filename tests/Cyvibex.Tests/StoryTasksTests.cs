@@ -1,9 +1,7 @@
 using System;
 using System.Collections.Generic;
-using System.IO;
 using System.Linq;
 using System.Reflection;
-using System.Text.Json.Nodes;
 using Cyvibex.Models.Results;
 using Cyvibex.Player;
 using Cyvibex.TaskScripts;
@@ -15,77 +13,59 @@ using Xunit.Sdk;
 
 namespace Cyvibex.Tests
 {
-	// The story, picture and media tasks (animated story, match in its views, video, bubble), played as a child plays them from
-	// lesson 1's screen with the forward button, on one boot: the tests run in the order they are written, each going on from
-	// where the one before left the lesson. Lessons 2 and 5 do not open from Home before lesson 1 is done, so the content
-	// server serves lesson 1 with the tasks of lessons 2 and 5 played here right after its animated story (their data as shipped).
+	// The story, picture and media tasks (animated story, bubble, match in its views, sort, video), played as a child plays them
+	// from the lessons' screens, on one boot: the tests run in the order they are written, each going on from where the one
+	// before left the app. Developer mode is on (as MiniGameTests turns it on), so the lesson screen's star line jumps to any
+	// task of the lesson (the app's rule; a child reaches it after the tasks before it): lesson 1's animated story by the
+	// forward button from its slideshow, its bubble by its star; lesson 2's default match, lesson 5's match views, lesson 2's
+	// sort by their stars, its video by the forward button from the sort.
 	[TestCaseOrderer("Cyvibex.Tests.InWrittenOrder", "Cyvibex.Tests")]
 	public class StoryTasksTests
 	{
-		static readonly int[] Played = { 206, 530, 531, 532, 210, 213, 105 };
 		static ContentServer.Server s_server;
 
-		// a new device with the content server on the served copy; the first run; lesson 1 from Home; forward through its slideshow
+		// a new device with the content server; the first run; developer mode (Home's menu, the settings' gear, three taps on
+		// the Music label, Home held); lesson 1 from Home
 		static void OpenLessonOne()
 		{
 			if (s_server != null)
 			{
 				return;
 			}
-			Environment.SetEnvironmentVariable("CYVIBEX_DATA", Path.Combine(Path.GetTempPath(), "cyvibex-story-" + Guid.NewGuid().ToString("N")));
-			FrameLoop.Reset();
-			s_server = Program.StartServer(ServedSite());
-			Program.LayOutScene();
+			s_server = App.Boot("story", true);
 			App.FirstRun();
-			App.Run("tap Button", "wait 60", "tap Icon_0");
+			App.Run("tap Button", "wait 60", "tap Button_groupIcon", "wait 60", "tap Button_gearIcon", "wait 200");
+			App.Run("tap MusicLabel", "wait 5", "tap MusicLabel", "wait 5", "tap MusicLabel", "wait 5", "press 277 54 150", "wait 60", "click 277 54", "wait 200");
+			App.Run("tap Icon_0");
 			Assert.True(App.WaitFor(() => GameObject.Find("LessonScreen") != null), "the lesson screen did not open");
 			App.Run("wait 120");
-			Forward("TaskSlideshow");
 		}
 
-		// lesson 1 with the played tasks after its animated story, and their lessons' images
-		static string ServedSite()
+		// from a task: up twice (the pause panel), Home, and the lesson's icon, tapped again where the first tap downloads it
+		static void OpenLesson(int icon, bool download)
 		{
-			string root = ContentServer.Server.DefaultRoot();
-			string site = Path.Combine(Path.GetTempPath(), "cyvibex-story-site-" + Guid.NewGuid().ToString("N"));
-			foreach (string file in Directory.GetFiles(root, "*", SearchOption.AllDirectories))
+			App.Run("tap btn2", "wait 120", "tap btn2", "wait 60", "tap btn1");
+			Assert.True(App.WaitFor(() => GameObject.Find("Icon_" + icon) != null), "Home did not show");
+			App.Run("wait 60", "tap Icon_" + icon);
+			if (download)
 			{
-				string to = Path.Combine(site, Path.GetRelativePath(root, file));
-				Directory.CreateDirectory(Path.GetDirectoryName(to));
-				File.Copy(file, to);
+				App.Run("wait 300", "tap Icon_" + icon);
 			}
-			foreach (string lang in new[] { "en-us", "ru-ru" })
+			Assert.True(App.WaitFor(() => GameObject.Find("LessonScreen") != null), "the lesson screen did not open");
+			App.Run("wait 300");
+		}
+
+		// the star line (on the lesson screen, or the pause panel from a task) jumps to the lesson's task with that star
+		static T Jump<T>(string name, int star, bool fromTask) where T : Component
+		{
+			if (fromTask)
 			{
-				var tasks = new Dictionary<int, JsonNode>();
-				foreach (int n in new[] { 1, 2, 5 })
-				{
-					foreach (JsonNode t in JsonNode.Parse(File.ReadAllText(Path.Combine(root, "lessons", "json", n.ToString(), lang + ".json")))["tasks"].AsArray())
-					{
-						tasks[(int)t["id"]] = t.DeepClone();
-					}
-				}
-				string lessonFile = Path.Combine(site, "lessons", "json", "1", lang + ".json");
-				JsonNode lesson = JsonNode.Parse(File.ReadAllText(lessonFile));
-				JsonArray list = lesson["tasks"].AsArray();
-				foreach (JsonNode t in list.Where(t => Played.Contains((int)t["id"])).ToList())
-				{
-					list.Remove(t);
-				}
-				int at = list.Select(t => (int)t["id"]).ToList().IndexOf(102) + 1;
-				foreach (int id in Played.Reverse())
-				{
-					list.Insert(at, tasks[id]);
-				}
-				File.WriteAllText(lessonFile, lesson.ToJsonString());
+				App.Run("tap btn2", "wait 120");
 			}
-			foreach (string n in new[] { "2", "5" })
-			{
-				foreach (string image in Directory.GetFiles(Path.Combine(site, "lessons", "images", "raster", n, "320")))
-				{
-					File.Copy(image, Path.Combine(site, "lessons", "images", "raster", "1", "320", Path.GetFileName(image)), true);
-				}
-			}
-			return site;
+			App.Run("tap TaskLineNavigationItem(Clone)_" + star);
+			Assert.True(App.WaitFor(() => GameObject.Find("LessonScene/Task/" + name) != null), "the star line did not reach " + name);
+			App.Run("wait 120");
+			return GameObject.Find(name).GetComponent<T>();
 		}
 
 		// the forward button until the task shows (the slideshow forwards slide by slide, a task once it may be left); not the one left
@@ -161,28 +141,48 @@ namespace Cyvibex.Tests
 		public void AnimatedStoryPlaysItsFramesToItsDonePanel()
 		{
 			OpenLessonOne();
+			Forward("TaskSlideshow");
 			TaskAnimatedStoryScript story = Forward<TaskAnimatedStoryScript>("TaskAnimatedStory");
 			Assert.Matches("Да будет свет!|Let there be light!", GameObject.Find("TaskAnimatedStory/BackGrdObj/img_0/TextField").GetComponent<ISunText>().text);
 			WaitForDone(story);
 		}
 
-		// default and stickers: a wrong sticker stays on the place it was dropped on, not done; puzzle: a wrong piece is refused
-		// (goes back); images: as stickers; each done with every sticker on its own place
+		// a bubble is read: its text shows, the forward button's timer runs out and the task counts as viewed
+		[Fact]
+		public void BubbleShowsItsTextAndIsViewedWhenTheForwardTimerRunsOut()
+		{
+			OpenLessonOne();
+			TaskBubbleScript bubble = Jump<TaskBubbleScript>("TaskBubble", 1, true);
+			Assert.Matches("Бог создал солнце, луну и звёзды.|God made the sun, the moon and the stars.", GameObject.Find("TaskBubble/bubbleArea /BubbleUI/bubbleSprite/titleText").GetComponent<ISunText>().text);
+			Assert.True(App.WaitFor(() => bubble.CurrStatus == TaskResult.Status.FullyViewed, 150), "the bubble was not viewed");
+		}
+
+		// default (lesson 2) and stickers (lesson 5): a wrong sticker stays on the place it was dropped on, not done; puzzle: a
+		// wrong piece is refused (goes back); images: as stickers; each done with every sticker on its own place
 		[Fact]
 		public void MatchViewsAreDoneWithEveryStickerOnItsPlaceAfterAWrongOne()
 		{
 			OpenLessonOne();
-			GameObject left = null;
+			OpenLesson(1, true);
+			TaskMatchStickersScript match = Jump<TaskMatchStickersScript>("TaskMatch", 3, false);
 			foreach (string title in new[] { "Соедини|Match", "Соедини с картинками|Match the pictures", "Собери пазл|Put the puzzle together", "Соедини слова с картинками|Match the words to the pictures" })
 			{
-				TaskMatchStickersScript match = Forward<TaskMatchStickersScript>("TaskMatch", left);
 				Assert.Matches("^(" + title + ")$", GameObject.Find("TaskMatch/bubbleArea /BubbleUI/bubbleSprite/titleText").GetComponent<ISunText>().text.Trim());
 				Dictionary<int, GameObject> places = Places(match.gameObject);
 				Vector3 wrongLeftAt = PlayMatch(match);
 				bool puzzle = title.StartsWith("Собери");
 				Vector3 wrongPlace = Camera.main.WorldToScreenPoint(places[places.Keys.Max()].transform.position);
 				Assert.True(Mathf.Abs(wrongLeftAt.y - wrongPlace.y) < 2f == !puzzle, title + ": the wrong one left at " + wrongLeftAt + ", its wrong place at " + wrongPlace);
-				left = match.gameObject;
+				if (title.StartsWith("Соедини|"))
+				{
+					// lesson 5's match views, from its sixth star on
+					OpenLesson(4, true);
+					match = Jump<TaskMatchStickersScript>("TaskMatch", 5, false);
+				}
+				else if (!title.StartsWith("Соедини слова"))
+				{
+					match = Forward<TaskMatchStickersScript>("TaskMatch", match.gameObject);
+				}
 			}
 		}
 
@@ -191,7 +191,8 @@ namespace Cyvibex.Tests
 		public void SortIsDoneWhenTheItemsStandInTheirOrder()
 		{
 			OpenLessonOne();
-			TaskSortScript sort = Forward<TaskSortScript>("TaskSort");
+			OpenLesson(1, false);
+			TaskSortScript sort = Jump<TaskSortScript>("TaskSort", 7, false);
 			List<ItemAnim> items = sort.transform.Find("workArea").GetComponentsInChildren<ItemAnim>().Where(i => i.transform.parent.name == "workArea").ToList();
 			Assert.Equal(4, items.Count);
 			Func<int, ItemAnim> atRank = rank => items.OrderByDescending(i => i.transform.position.y).ElementAt(rank);
@@ -221,28 +222,19 @@ namespace Cyvibex.Tests
 			WaitForDone(sort);
 		}
 
+		// the video, forward from the sort past the tasks between them
 		[Fact]
 		public void VideoPlaysTheLessonsMp4ToItsEnd()
-		{
-			OpenLessonOne();
-			TaskVideoScript video = Forward<TaskVideoScript>("TaskVideo");
-			UnityEngine.Video.VideoPlayer player = video.GetComponentInChildren<UnityEngine.Video.VideoPlayer>();
-			Assert.NotNull(player);
-			Assert.True(App.WaitFor(() => video.CurrStatus == TaskResult.Status.Done, 100), "the video did not play to its end");
-			Assert.Equal(64u, player.width);
-			Assert.False(player.isPlaying);
-		}
-
-		// a bubble is read: its text shows, the forward button's timer runs out and the task counts as viewed
-		[Fact]
-		public void BubbleShowsItsTextAndIsViewedWhenTheForwardTimerRunsOut()
 		{
 			try
 			{
 				OpenLessonOne();
-				TaskBubbleScript bubble = Forward<TaskBubbleScript>("TaskBubble");
-				Assert.Matches("Бог создал солнце, луну и звёзды.|God made the sun, the moon and the stars.", GameObject.Find("TaskBubble/bubbleArea /BubbleUI/bubbleSprite/titleText").GetComponent<ISunText>().text);
-				Assert.True(App.WaitFor(() => bubble.CurrStatus == TaskResult.Status.FullyViewed, 150), "the bubble was not viewed");
+				TaskVideoScript video = Forward<TaskVideoScript>("TaskVideo");
+				UnityEngine.Video.VideoPlayer player = video.GetComponentInChildren<UnityEngine.Video.VideoPlayer>();
+				Assert.NotNull(player);
+				Assert.True(App.WaitFor(() => video.CurrStatus == TaskResult.Status.Done, 100), "the video did not play to its end");
+				Assert.Equal(64u, player.width);
+				Assert.False(player.isPlaying);
 			}
 			finally
 			{
