@@ -88,5 +88,44 @@ namespace Cyvibex.Tests
 			Assert.Equal("Old Testament", TextOf("GroupIdx = 1/GroupName/title"));
 			Assert.Equal("Level", TextOf("TopBar/DifficultySelector/Title"));
 		}
+
+		// the avatars screen, with the flavor that enables it (the app's flavor setting, as a build of that flavor sets it):
+		// the first run starts there; the avatar turned to the front and confirmed is kept and shown at Home
+		public class Avatars
+		{
+			[Fact]
+			public void FirstRunsAvatarIsChosenKeptAndShownAtHome()
+			{
+				Environment.SetEnvironmentVariable("CYVIBEX_FLAVOR", "ElriRa");
+				var server = App.Boot("avatars", true);
+				try
+				{
+					const string wheel = "UserCharacterSelection/AvatarsWheel/PointsObj/";
+					Assert.True(App.WaitFor(() => GameObject.Find(wheel + "Avatar_3/Item_3") != null), "the avatars screen did not show");
+					App.Run("wait 60");
+					Assert.Equal("Lamb", TextOf("UserCharacterSelection/Work/AnswerBubble/bubbleSprite/titleText"));
+					// the wheel dragged by its front avatar turns the next one to the front
+					Vector3 front = Camera.main.WorldToScreenPoint(GameObject.Find(wheel + "Avatar_0").transform.position);
+					App.Run("drag " + (int)front.x + " " + (int)front.y + " " + (int)(front.x + 220) + " " + (int)front.y, "wait 60");
+					Assert.Equal("Fish", TextOf("UserCharacterSelection/Work/AnswerBubble/bubbleSprite/titleText"));
+					Assert.Equal("lamb", Settings.Avatar);
+
+					App.Run("tap ButtonOk", "wait 300");
+					Assert.Null(GameObject.Find("UserCharacterSelection"));
+					Assert.Equal("fish", PlayerPrefs.GetString("Avatar"));
+					Func<string> shown = () => GameObject.Find("Home/ScrollerViewArea/content/avatarObj/skeleton")?.GetComponent<Spine.Unity.SkeletonAnimation>().Skeleton.Data.name;
+					Assert.True(App.WaitFor(() => shown() == "fish", 100), "Home does not show the avatar");
+
+					// the user button brings the screen back with the kept avatar in front
+					App.Run("tap Button_userBoyIcon", "wait 200");
+					Assert.Equal("Fish", TextOf("UserCharacterSelection/Work/AnswerBubble/bubbleSprite/titleText"));
+				}
+				finally
+				{
+					Environment.SetEnvironmentVariable("CYVIBEX_FLAVOR", null);
+					Program.StopServer(server);
+				}
+			}
+		}
 	}
 }

@@ -117,7 +117,7 @@ namespace UnityEngine
 			{
 				return text == null ? null : new TextAsset(assetName, File.ReadAllBytes(text));
 			}
-			if (type.IsAbstract && type.IsAssignableFrom(typeof(Texture2D)))
+			if ((type.IsAbstract || type == typeof(Texture)) && type.IsAssignableFrom(typeof(Texture2D)))
 			{
 				type = typeof(Texture2D);
 			}
