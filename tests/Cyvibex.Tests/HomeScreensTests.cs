@@ -2,6 +2,7 @@ using System;
 using System.IO;
 using Cyvibex.Player;
 using Cyvibex.Common;
+using Cyvibex.Controllers;
 using UnityEngine;
 using Xunit;
 
@@ -123,6 +124,56 @@ namespace Cyvibex.Tests
 				finally
 				{
 					Environment.SetEnvironmentVariable("CYVIBEX_FLAVOR", null);
+					Program.StopServer(server);
+				}
+			}
+		}
+
+		// with the content server, in English (its lesson list holds the lessons group of level 1 and the default music)
+		public class FromTheServer
+		{
+			static LessonIconController[] GroupIcons()
+			{
+				return GameObject.Find("LessonsGroupObj/BackGnd").GetComponentsInChildren<LessonIconController>();
+			}
+
+			[Fact]
+			public void DefaultMusicInfosTextsAndTheLessonsGroupOpenFromHome()
+			{
+				var server = App.Boot("texts", true);
+				try
+				{
+					App.Run("wait 1500", "tap en", "wait 60", "tap ButtonOk", "wait 700", "drag 277 354 277 250", "wait 200", "tap ButtonOk", "wait 300", "tap Button", "wait 60");
+					// the default music: the system lesson's track from the server, in place of the app's main theme
+					Func<string> music = () => CyvibexController.backgroundAudio.audioSource?.Url;
+					Assert.True(App.WaitFor(() => music() != null && music().EndsWith("/lessons/audios/1001/default_music.mp3") && CyvibexController.backgroundAudio.IsPlaying(), 100), "the default music did not play");
+
+					// level 1 adds the group of Joseph's lessons: its icon opens the group's icons, and a lesson of the group is
+					// downloaded by a tap on its icon and opened by the next
+					App.Run("tap LevelLabel_0", "wait 60", "tap Button", "wait 200");
+					Assert.Equal(20, GameObject.Find("Icon_6").GetComponent<LessonIconController>().Lesson.number);
+					App.Run("tap Icon_6", "wait 120");
+					Assert.Equal(new[] { 20, 4, 6 }, Array.ConvertAll(GroupIcons(), icon => icon.Lesson.number));
+					App.Run("tap Item_2", "wait 300", "tap Item_2");
+					Assert.True(App.WaitFor(() => GameObject.Find("LessonScreen") != null, 100), "the group's lesson did not open");
+					Assert.Equal(6, CyvibexController._LessonScene.lesson.number);
+					App.Run("tap btn1");
+					Assert.True(App.WaitFor(() => GameObject.Find("Home/BottomBar/Button_groupIcon") != null, 100), "the lesson did not close back to Home");
+
+					// Info's About and How to play: the text viewer with the app's texts; its back arrow returns to Info
+					App.Run("wait 60", "tap Button_groupIcon", "wait 60", "tap Button_infoIcon", "wait 200", "tap About", "wait 200");
+					Assert.Equal("About", TextOf("AboutScene/titleText"));
+					Assert.Equal("Bible lessons for children.", TextOf("AboutScene/oTextsScrolled/content/textItemContainer/itemText"));
+					App.Run("tap Button_arrowIcon", "wait 200");
+					Assert.Null(GameObject.Find("AboutScene"));
+					App.Run("tap Rules", "wait 200");
+					ISunText[] lines = GameObject.Find("HowToPlayScene/oTextsScrolled/content").GetComponentsInChildren<ISunText>();
+					Assert.Equal(new[] { "Tap a lesson to open it.", "Finish the tasks to get stars." }, Array.ConvertAll(lines, t => t.text));
+					App.Run("tap Button_arrowIcon", "wait 200");
+					Assert.Null(GameObject.Find("HowToPlayScene"));
+				}
+				finally
+				{
 					Program.StopServer(server);
 				}
 			}

@@ -1105,6 +1105,10 @@ namespace Cyvibex.TaskScripts.Common
                 total += LineHeight(line, sizes) * scale;
             Vector2 dir = AnchorToDir(anchor);
             float y = dir.y * (areaSize.y - total) / 2 + total / 2;
+            // the objects lie on the area: in front of its colliders, so that they take the taps
+            float front = 0;
+            foreach (var c in area.GetComponents<BoxCollider>())
+                front = Mathf.Min(front, c.center.z - c.size.z / 2);
             foreach (var line in lines)
             {
                 float lh = LineHeight(line, sizes) * scale;
@@ -1119,7 +1123,7 @@ namespace Cyvibex.TaskScripts.Common
                     go.name = name + "_" + i;
                     go.transform.SetParent(area.transform, false);
                     go.transform.localScale = go.transform.localScale * scale;
-                    PlaceItem(go, new Vector3(x + sz.x / 2, y - lh / 2, go.transform.localPosition.z));
+                    PlaceItem(go, new Vector3(x + sz.x / 2, y - lh / 2, Mathf.Min(go.transform.localPosition.z, front - 0.1f)));
                     if (colorIdx >= 0 && go.GetComponent<ItemAnim>() != null)
                         go.GetComponent<ItemAnim>().idxColorDef = colorIdx;
                     x += sz.x + spacing.x;
