@@ -1,5 +1,5 @@
 // Stands in for the Amplitude analytics SDK (AmplitudeSDK): keeps the settings, user id, user properties and the
-// events logged, and prints the events to standard output when logging is on; sends nothing.
+// events logged, and prints the events and user properties to standard output when logging is on; sends nothing.
 using System;
 using System.Collections.Generic;
 
@@ -54,6 +54,8 @@ namespace AmplitudeSDK
 				foreach (var kv in properties)
 					m_UserProperties[kv.Key] = kv.Value;
 			}
+			if (logging)
+				Console.WriteLine("[Amplitude] user properties " + Format(properties));
 		}
 
 		public void logEvent(string eventType, IDictionary<string, object> eventProperties)
@@ -61,7 +63,16 @@ namespace AmplitudeSDK
 			lock (m_Lock)
 				m_Events.Add(new KeyValuePair<string, IDictionary<string, object>>(eventType, new Dictionary<string, object>(eventProperties ?? new Dictionary<string, object>())));
 			if (logging)
-				Console.WriteLine("[Amplitude] event " + eventType + " (not sent: stand-in)");
+				Console.WriteLine("[Amplitude] event " + eventType + " " + Format(eventProperties) + " (not sent: stand-in)");
+		}
+
+		// {key: value, ...} in the order given
+		static string Format(IDictionary<string, object> properties)
+		{
+			var items = new List<string>();
+			foreach (var kv in properties ?? new Dictionary<string, object>())
+				items.Add(kv.Key + ": " + kv.Value);
+			return "{" + string.Join(", ", items) + "}";
 		}
 
 		public void endSession()

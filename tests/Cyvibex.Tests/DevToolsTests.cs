@@ -1,6 +1,8 @@
 using System;
 using System.IO;
 using Cyvibex.Common;
+using Cyvibex.Models.Results;
+using Cyvibex.TaskScripts;
 using Cyvibex.Utils;
 using UnityEngine;
 using Xunit;
@@ -59,10 +61,15 @@ namespace Cyvibex.Tests
 			}
 		}
 
-		// a link naming a server of its own, a language, a level and lesson 2: the app asks, GoTo opens the lesson
+		// a link naming a server of its own, a language, a level and lesson 2: the app asks, GoTo opens the lesson; the
+		// app's analytics (AmplitudeS, its SDK's log switched on as a developer does) record the start, the link and the lesson
 		[Fact]
-		public void ADeepLinkOpensTheLessonItNames()
+		public void ADeepLinkOpensTheLessonItNamesAndTheAnalyticsRecordIt()
 		{
+			StringWriter output = new StringWriter();
+			TextWriter stdout = Console.Out;
+			Console.SetOut(TextWriter.Synchronized(output));
+			AmplitudeSDK.Amplitude.Instance.logging = true;
 			Environment.SetEnvironmentVariable("CYVIBEX_URL", "https://lessons.example/#localhost:3000/ru-ru/level1/2");
 			var server = App.Boot("deeplink", true);
 			try
@@ -73,13 +80,58 @@ namespace Cyvibex.Tests
 				Assert.True(App.WaitFor(() => GameObject.Find("LessonScreen") != null), "the lesson did not open");
 				App.Run("wait 60");
 				Assert.Matches("Ноев ковчег|Noah's Ark", GameObject.Find("LessonScreen/TitleArea/BubbleObjUI/bubbleSprite/titleText").GetComponent<ISunText>().text);
+
+				string log = output.ToString();
+				Assert.Matches("\\[Amplitude\\] user properties \\{.*setLanguage: ru", log);
+				Assert.Matches("\\[Amplitude\\] event AppStart \\{appVersion: " + Application.version, log);
+				Assert.Matches("\\[Amplitude\\] event DeepLink \\{deepLinkStr: localhost:3000/ru-ru/level1/2, deepLinkLang: ru, deepLinkLevel: 0, deepLinkLessN: 2", log);
+				Assert.Matches("\\[Amplitude\\] event loadScene \\{scene: LessonScene", log);
 			}
 			finally
 			{
+				Console.SetOut(stdout);
+				AmplitudeSDK.Amplitude.Instance.logging = false;
 				// the link switched the app to its own server (a static, as in one app process): back to none for the next tests
 				Environment.SetEnvironmentVariable("CYVIBEX_URL", null);
 				Cyvibex.IO.Storage.tempServerFromDeepLink = null;
 				Cyvibex.Player.Program.StopServer(server);
+			}
+		}
+
+		// The auto test, switched on from the developer panel: while the panel is shown Home's hand waits; slid closed (a
+		// drag to the left) and back at Home, the app plays by itself, through its simulated input: the hand opens lesson 1
+		// and taps the slideshow through to its end
+		public class AutoTestRun
+		{
+			[Fact]
+			public void TheAutoTestSwitchedOnFromThePanelPlaysLessonOneByItself()
+			{
+				var server = App.Boot("autotest", true);
+				try
+				{
+					App.FirstRun();
+					App.Run("tap Button", "wait 60", "tap Button_groupIcon", "wait 60", "tap Button_gearIcon", "wait 200",
+						"tap MusicLabel", "wait 5", "tap MusicLabel", "wait 5", "tap MusicLabel", "wait 5", "press 277 54 150", "wait 60");
+					App.Run("tap devPanelIconProt", "wait 60", "tap AT_Accelerate optionCheckBox", "wait 10", "tap Enable AutoTest(AT)CheckBox", "wait 60",
+						"click 277 54", "wait 600");
+					Assert.True(Settings.AutoTest);
+					Assert.True(DevPanel.IsShown);
+					Assert.Null(CyvibexController._LessonScene);
+
+					App.Run("drag 400 400 10 400", "wait 120");
+					Assert.False(DevPanel.IsShown);
+					// from here on the test only waits
+					Assert.True(App.WaitFor(() => CyvibexController._LessonScene != null && CyvibexController._LessonScene.GetCurrentTaskScript() is TaskSlideshowScript),
+						"the auto test did not open lesson 1's first task");
+					Assert.Equal(1, CyvibexController._LessonScene.lesson.number);
+					Assert.True(App.WaitFor(() => CyvibexController._LessonScene.GetCurrentTaskScript().CurrStatus == TaskResult.Status.Done),
+						"the auto test did not play the slideshow to its end");
+					Assert.Same(CyvibexController._LessonScene.GetCurrentTaskScript(), AutoTest.Instance.currentTaskScrpt);
+				}
+				finally
+				{
+					Cyvibex.Player.Program.StopServer(server);
+				}
 			}
 		}
 	}

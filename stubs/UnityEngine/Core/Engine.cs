@@ -113,6 +113,7 @@ namespace UnityEngine
 			}
 			go.AttachComponent(c);
 			(c as BoxCollider)?.FitToMesh();
+			(c as BoxCollider2D)?.FitToMesh();
 			if (go.m_isAsset)
 			{
 				return c;

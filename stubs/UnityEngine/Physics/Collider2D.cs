@@ -106,6 +106,17 @@ namespace UnityEngine
 	{
 		public Vector2 size { get; set; } = new Vector2(1f, 1f);
 
+		// As in Unity: a box added to an object that has a mesh takes the mesh's bounds in its plane
+		internal void FitToMesh()
+		{
+			MeshFilter filter = GetComponent<MeshFilter>();
+			if (filter != null && filter.sharedMesh != null && filter.sharedMesh.bounds.size != Vector3.zero)
+			{
+				offset = new Vector2(filter.sharedMesh.bounds.center.x, filter.sharedMesh.bounds.center.y);
+				size = new Vector2(filter.sharedMesh.bounds.size.x, filter.sharedMesh.bounds.size.y);
+			}
+		}
+
 		internal override List<Vector2[]> WorldPaths()
 		{
 			float hx = size.x * 0.5f, hy = size.y * 0.5f;

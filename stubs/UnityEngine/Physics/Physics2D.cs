@@ -31,7 +31,9 @@ namespace UnityEngine
 				}
 				else if (len == 0f || !c.IntersectRay(origin, dir, out distance, out normal))
 					continue;
-				if (best.collider == null || distance < best.distance)
+				// at an equal distance, the collider nearest the camera (lowest z) first, as Unity sorts them
+				if (best.collider == null || distance < best.distance
+					|| (distance == best.distance && c.transform.position.z < best.collider.transform.position.z))
 				{
 					best = new RaycastHit2D();
 					best.collider = c;
