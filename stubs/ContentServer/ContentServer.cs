@@ -3,8 +3,9 @@
 // unity_exceptions, feedback). A small HTTP/1.1 server on 127.0.0.1 (a TcpListener loop) that serves a folder:
 // GET/HEAD of a file answers its bytes; GET of X.zip where only X exists answers X packed alone in a zip (the server's
 // .json.zip of each .json); anything else is 404. A POST to /api/session/start opens a session of a new account (a new
-// session key and account id); every other POST/PUT is read and answered 200 with an empty JSON object (nothing to
-// report: no error code). Each request is printed
+// session key and account id); /api/account/create and /update answer that session's account, /api/session/end ends
+// it (a session it did not open is refused with error code 10); every other POST/PUT is read and answered 200 with an
+// empty JSON object (nothing to report: no error code). Each request is printed
 // to standard output as "[content server] METHOD /path -> STATUS (bytes)".
 // The default folder is stubs/ContentServer/site: links into src/Assets/Resources/Preloaded (the data shipped with the app).
 using System;
@@ -24,6 +25,7 @@ namespace ContentServer
 		readonly TcpListener m_Listener;
 		readonly string m_Root;
 		static int s_accounts;
+		static readonly Dictionary<string, int> s_sessions = new Dictionary<string, int>();
 
 		public Server(string root, int port)
 		{
@@ -133,8 +135,34 @@ namespace ContentServer
 			if (method == "POST" && path.EndsWith("/session/start"))
 			{
 				// a new session of a new account, as the app's Account.LogIn reads it
-				string session = "{\"session_key\":\"" + Guid.NewGuid().ToString("N") + "\",\"account\":{\"id\":" + Interlocked.Increment(ref s_accounts) + "}}";
+				string key = Guid.NewGuid().ToString("N");
+				int account = Interlocked.Increment(ref s_accounts);
+				lock (s_sessions)
+				{
+					s_sessions[key] = account;
+				}
+				string session = "{\"session_key\":\"" + key + "\",\"account\":{\"id\":" + account + "}}";
 				Answer(stream, method, "200 OK", "application/json", Encoding.ASCII.GetBytes(session), close, path, body.Length);
+				return !close;
+			}
+			if (method == "POST" && (path.EndsWith("/account/create") || path.EndsWith("/account/update") || path.EndsWith("/session/end")))
+			{
+				// the account of the session the form names (Account.Synchronize reads its id), or the session ended
+				// (Account.LogOut reads success); a session the server did not open is refused with the invalid-session code
+				string key = FormField(body, "session_key");
+				int account = 0;
+				bool known;
+				lock (s_sessions)
+				{
+					known = key != null && s_sessions.TryGetValue(key, out account);
+					if (known && path.EndsWith("/session/end"))
+					{
+						s_sessions.Remove(key);
+					}
+				}
+				string json = !known ? "{\"success\":false,\"error_code\":10,\"error_message\":\"Invalid session key\"}"
+					: path.EndsWith("/session/end") ? "{\"success\":true}" : "{\"account\":{\"id\":" + account + "}}";
+				Answer(stream, method, "200 OK", "application/json", Encoding.ASCII.GetBytes(json), close, path, body.Length);
 				return !close;
 			}
 			if (method == "POST" || method == "PUT")
@@ -157,6 +185,20 @@ namespace ContentServer
 				Answer(stream, method, "200 OK", type, data, close, path);
 			}
 			return !close;
+		}
+
+		// a field of a url-encoded form body, null when absent
+		static string FormField(byte[] body, string name)
+		{
+			foreach (string pair in Encoding.ASCII.GetString(body).Split('&'))
+			{
+				int eq = pair.IndexOf('=');
+				if (eq > 0 && WebUtility.UrlDecode(pair.Substring(0, eq)) == name)
+				{
+					return WebUtility.UrlDecode(pair.Substring(eq + 1));
+				}
+			}
+			return null;
 		}
 
 		// the file under the root for a request path; X.zip made from X when only X is there; a folder answers its files

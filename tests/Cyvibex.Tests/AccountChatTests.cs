@@ -1,6 +1,7 @@
 using System;
 using System.IO;
 using System.Threading.Tasks;
+using Cyvibex.Common;
 using Cyvibex.Player;
 using Cyvibex.Utils;
 using UnityEngine;
@@ -130,6 +131,67 @@ namespace Cyvibex.Tests
 			}
 			Assert.NotNull(sent);
 			Assert.StartsWith("Message_", sent.transform.parent.parent.name);
+
+			// the room's back button: the chat list of the user's own rooms (a room found by the search is not joined: none);
+			// the list's back button: Home
+			App.Run("tap BackButton", "wait 120");
+			Assert.Equal(Cyvibex.L10n.Localization.Translate("ChatList"), GameObject.Find("Chat/Header/Title").GetComponent<UiText>().text);
+			Assert.Equal(Cyvibex.L10n.Localization.Translate("ChatListEmpty"), GameObject.Find("Chat/View/content/EmptyList").GetComponent<UiText>().text);
+			App.Run("tap BackButton", "wait 200");
+			Assert.NotNull(GameObject.Find("Home/BottomBar/Button_chatIcon"));
+		}
+
+		// The chat task of lesson 3 (reached by its score star in developer mode) opens the lesson's room, which the chat
+		// list then holds: Home's chat button, the lesson's title in the list, the room with the task's question
+		public class LessonRoom
+		{
+			[Fact]
+			public void TheLessonsChatTaskOpensItsRoomWhichTheChatListThenHolds()
+			{
+				FirebaseAuthUtils.DOSignOut();
+				DBChat.currentUser = null;
+				DBChat.currentRoom = null;
+				StringWriter output = new StringWriter();
+				TextWriter stdout = Console.Out;
+				var server = App.Boot("lesson-room", true);
+				try
+				{
+					// the first run's age, kept on the server: the session it starts, then the account synchronized (the app logs it)
+					Console.SetOut(TextWriter.Synchronized(output));
+					App.FirstRun();
+					Assert.True(App.WaitFor(() => output.ToString().Contains("successful save on backend!")), "the account was not synchronized");
+					Console.SetOut(stdout);
+					string log = output.ToString();
+					Assert.InRange(log.IndexOf("POST /api/session/start -> 200"), 0, log.IndexOf("POST /api/account/create -> 200"));
+					Assert.True(Settings.BackendAccountId > 0);
+					App.Run("tap Button", "wait 60", "tap Button_groupIcon", "wait 60", "tap Button_gearIcon", "wait 200",
+						"tap MusicLabel", "wait 5", "tap MusicLabel", "wait 5", "tap MusicLabel", "wait 5", "press 277 54 150", "wait 60",
+						"click 492 54", "wait 120", "drag 277 100 277 250", "wait 60", "tap EnableChatCheckBox", "wait 30", "tap Home", "wait 200");
+					App.Run("tap Icon_2", "wait 300", "tap Icon_2");
+					Assert.True(App.WaitFor(() => GameObject.Find("LessonScreen") != null), "lesson 3 did not open");
+					App.Run("wait 300", "tap TaskLineNavigationItem(Clone)_12");
+					Assert.True(App.WaitFor(() => GameObject.Find("LoginDialog/panel/RegisterButton") != null), "the chat task did not ask for a login");
+					App.Run("wait 60", "tap RegisterButton", "wait 30");
+					Fill("LoginInput", NewEmail(), "PassInput", "psalm-23", "Pass2Input", "psalm-23");
+					PopupGone();
+					Fill("LoginInput", "Reader");
+					Assert.True(App.WaitFor(() => GameObject.Find("ChooseItem_1") != null), "the chat's choices did not show");
+					string room = DBChat.ChatRoomId(3);
+					Assert.Equal(room, DBChat.currentRoom.Id);
+
+					// up twice (the pause panel), Home, the chat button: the list holds the lesson's room
+					App.Run("wait 60", "tap btn2", "wait 120", "tap btn2", "wait 60", "tap btn1", "wait 400", "tap Button_chatIcon", "wait 200");
+					Assert.Matches("Авраам|Abraham", GameObject.Find("ChatListItem_" + room).GetComponentInChildren<UiText>().text);
+					App.Run("tap ChatListItem_" + room, "wait 200");
+					Assert.Matches("Авраам|Abraham", GameObject.Find("Chat/Header/Title").GetComponent<UiText>().text);
+					Assert.Contains(GameObject.Find("Chat/View/content").GetComponentsInChildren<UiText>(), t => t.text == "Кому Бог обещал сына?" || t.text == "Whom did God promise a son?");
+				}
+				finally
+				{
+					Console.SetOut(stdout);
+					Program.StopServer(server);
+				}
+			}
 		}
 	}
 }
