@@ -3,38 +3,74 @@ using System.Globalization;
 using System.Linq;
 using Cyvibex.TaskScripts;
 using Cyvibex.TaskScripts.Common;
+using Cyvibex.TaskScripts.RevealText;
 using Cyvibex.Utils;
 using Cyvibex.TaskScripts.FillBlanksWithImages;
 using Cyvibex.Common;
 using Cyvibex.Models.Results;
+using Cyvibex.Models.Tasks;
+using Cyvibex.Models.TaskParts;
 using Cyvibex.Player;
 using UnityEngine;
 using Xunit;
 
 namespace Cyvibex.Tests
 {
-	// Word and letter tasks (issue 13) of lesson 1, played with the player's taps, drags and typed text. Lesson 1 opens from Home
-	// as a child opens it; its tasks before these are not all playable yet, so each is opened by the lesson navigation's GoToTask
-	// (what a task's thumbnail calls), one boot for all.
+	// Word and letter tasks (issue 13), played with the player's taps, drags and typed text. Each is reached as the lesson
+	// screen's star line reaches it in developer mode (the app's rule: a child reaches it after the tasks before it).
 	public class WordTasksTests
 	{
-		// the task of that id as the lesson's navigation opens it (as its thumbnail does), until it shows that object
+		// Home's menu, the gear, three taps on the Music label and Home held: developer mode; then the lesson's icon (the first
+		// tap downloads a lesson not yet on the device, the next opens it)
+		static void OpenLessonInDeveloperMode(string icon)
+		{
+			DeveloperMode();
+			App.Run("click 277 54", "wait 200");
+			OpenLesson(icon);
+		}
+
+		static void DeveloperMode()
+		{
+			App.FirstRun();
+			App.Run("tap Button", "wait 60", "tap Button_groupIcon", "wait 60", "tap Button_gearIcon", "wait 200");
+			App.Run("tap MusicLabel", "wait 5", "tap MusicLabel", "wait 5", "tap MusicLabel", "wait 5", "press 277 54 150", "wait 60");
+		}
+
+		static void OpenLesson(string icon)
+		{
+			App.Run("tap " + icon);
+			Assert.True(App.WaitFor(() => { App.Run("tap " + icon); return GameObject.Find("LessonScreen") != null; }, 100), "the lesson did not open");
+			App.Run("wait 120");
+		}
+
+		// the task's star on the star line (from a task, the up button brings the line), until the task shows that object
 		static void OpenTask(int taskId, string shown)
 		{
-			// the last task's done panel leaves as the transition screen hides (its done panel then shows for the next task)
-			Cyvibex.Handlers.TransitionScreen.Instance.Hide(0);
-			App.Run("wait 30");
-			int idx = CyvibexController._LessonScene.lesson.GetTaskIdxByTaskId(taskId);
-			CyvibexController._LessonNavigation.GoToTask(idx, true, false, CyvibexController.TransitionMode.Norm, true);
+			int star = Array.IndexOf(Task.GetTaskHasStarIdxs(CyvibexController._LessonScene.lesson.showCantReadHiddenTasks),
+				CyvibexController._LessonScene.lesson.GetTaskIdxByTaskId(taskId));
+			string item = "TaskLineNavigationItem(Clone)_" + star;
+			if (GameObject.Find("LessonScreen") == null)
+			{
+				// from a task ended: its done panel shown, then the up button
+				App.WaitFor(() => DonePanel.IsInstance && DonePanel.Instance.IsPanelShown, 60);
+				App.Run("wait 60", "tap btn2", "wait 120");
+			}
+			Assert.True(App.WaitFor(() => { if (GameObject.Find(item) == null) App.Run("tap btn2", "wait 120"); return GameObject.Find(item) != null; }, 5), "no star of task " + taskId);
+			App.Run("tap " + item);
 			Assert.True(App.WaitFor(() => GameObject.Find(shown) != null), "task " + taskId + " did not show " + shown);
 			App.Run("wait 60");
+		}
+
+		static bool Done(int taskId)
+		{
+			TaskResult result = LessonResult.GetTaskResult(CyvibexController._LessonScene.lesson.GetTaskById(taskId));
+			return result != null && result.status == TaskResult.Status.Done;
 		}
 
 		// the task's result is Done and the lesson's navigation shows its done panel (or has begun to: its coroutine runs)
 		static bool Ended(int taskId)
 		{
-			TaskResult result = LessonResult.GetTaskResult(CyvibexController._LessonScene.lesson.GetTaskById(taskId));
-			return result != null && result.status == TaskResult.Status.Done
+			return Done(taskId)
 				&& (DonePanel.IsInstance && DonePanel.Instance.IsPanelShown || CyvibexController._LessonNavigation.ShowRewardAndDonePanelCo != null);
 		}
 
@@ -91,10 +127,7 @@ namespace Cyvibex.Tests
 			var server = App.Boot("words", true);
 			try
 			{
-				App.FirstRun();
-				App.Run("tap Button", "wait 60", "tap Icon_0");
-				Assert.True(App.WaitFor(() => GameObject.Find("LessonScreen") != null), "the lesson screen did not open");
-				App.Run("wait 120");
+				OpenLessonInDeveloperMode("Icon_0");
 
 				bool ru = Settings.Language == "ru";
 				// crossword: a horizontal and a vertical word crossing at their first letter (cell 0_0)
@@ -148,7 +181,8 @@ namespace Cyvibex.Tests
 		}
 
 		// lesson 4 (Joseph), from Home as a child opens it (the first tap downloads it, the next opens it), its tasks by the forward button:
-		// find words in the angled view (a word along a diagonal) played to its end, then fill blanks with images (shown with its pictures)
+		// find words in the angled view (a word along a diagonal), fill blanks with images (played as fill blanks, its pictures dragged),
+		// mark words in the colorize view (a word's letters coloured by a drag), find words in the reveal-text view (cells uncovered by drags)
 		[Fact]
 		public void JosephsWordTasksPlayFromTheForwardButton()
 		{
@@ -175,10 +209,130 @@ namespace Cyvibex.Tests
 				// its words as the lesson's pictures (the served images), each over its silhouette
 				Assert.NotNull(GameObject.Find("TaskFillBlanks/workArea/silhouette_1"));
 				Assert.NotNull(GameObject.Find("TaskFillBlanks/workArea/Item_0").GetComponent<tk2dSprite>());
+				PlayFillBlanks();
+				Assert.True(App.WaitFor(() => Ended(401)), "fill blanks with images did not end");
+
+				// mark words, colorize: a drag over part of the name's letters colours them, not done; a drag over all of them ends it
+				Assert.True(App.WaitFor(() => GameObject.Find("DonePanelObj/DonePanelBkgrd") != null), "the done panel did not show");
+				App.Run("wait 60", "tap btn4");
+				Assert.True(App.WaitFor(() => UnityEngine.Object.FindObjectOfType<TaskMarkWordsColorizeScript>() != null
+					&& Children("scrollObj", "ink_VersePart").Length > 0), "mark words colorize did not show");
+				App.Run("wait 60");
+				var inks = Children("scrollObj", "ink_VersePart").OrderBy(l => l.transform.position.x).ToArray();
+				Assert.Equal(ru ? "Иосифом" : "Joseph", string.Concat(inks.Select(l => l.GetComponent<ISunText>().text)));
+				Drag(inks[0], inks[1]);
+				App.Run("wait 60");
+				Assert.False(Done(403));
+				Vector3 first = Camera.main.WorldToScreenPoint(inks[0].transform.position), last = Camera.main.WorldToScreenPoint(inks[inks.Length - 1].transform.position);
+				App.Run(string.Format(CultureInfo.InvariantCulture, "drag {0:0} {1:0} {2:0} {3:0}", first.x - 5, first.y, last.x + 5, last.y), "wait 10");
+				Assert.True(App.WaitFor(() => Ended(403)), "mark words colorize did not end");
+
+				// find words, reveal text: a drag along a row uncovers its cells, those not in the picture cover again when the finger
+				// lifts (not done); a drag along each row's picture cells uncovers the picture and ends it
+				// (its done panel takes the first tap of the forward button; the next one goes on)
+				Assert.True(App.WaitFor(() => GameObject.Find("DonePanelObj/DonePanelBkgrd") != null), "the done panel did not show");
+				App.Run("wait 60");
+				const string revealed = "TaskRevealText/workArea/Grid/gridLetter_2:2";
+				Assert.True(App.WaitFor(() => { if (GameObject.Find(revealed) == null) App.Run("tap btn4", "wait 100"); return GameObject.Find(revealed) != null; }, 4),
+					"reveal text did not show");
+				App.Run("wait 60");
+				Func<int, int, GameObject> box = (x, y) => GameObject.Find("TaskRevealText/workArea/Grid/gridLetter_" + x + ":" + y);
+				Func<int, int, HiddenBoxController> hidden = (x, y) => box(x, y).GetComponent<HiddenBoxController>();
+				Drag(box(0, 2), box(2, 2));
+				App.Run("wait 60");
+				Assert.False(hidden(0, 2).On);
+				Assert.True(hidden(1, 2).On);
+				Assert.False(Done(404));
+				for (int y = 0; y < 3; y++)
+				{
+					int[] xs = Enumerable.Range(0, 3).Where(x => hidden(x, y).MustBeOn).ToArray();
+					Drag(box(xs[0], y), box(xs[xs.Length - 1], y));
+				}
+				Assert.True(App.WaitFor(() => Ended(404)), "reveal text did not end");
 			}
 			finally
 			{
 				Program.StopServer(server);
+			}
+		}
+
+		// the chat views, in a process of their own (a second boot), on a device where the developer console's EnableChat is
+		// on: the lesson's chat room asks for a login first (the child registers and gives a name)
+		public class ChatViews
+		{
+			// the chat's input field, tapped in its lower half (its upper edge lies under the scroll mask above it)
+			static string TapInput()
+			{
+				Bounds field = GameObject.Find("InputArea/SunInputText").GetComponent<Collider>().bounds;
+				Vector3 p = Camera.main.WorldToScreenPoint(field.center - new Vector3(0, field.extents.y / 2, 0));
+				return string.Format(CultureInfo.InvariantCulture, "click {0:0} {1:0}", p.x, p.y);
+			}
+
+			static string[] ChatTexts(string task)
+			{
+				return GameObject.Find(task + "/Chat/View/content").GetComponentsInChildren<Transform>()
+					.Where(t => t.name == "Text").Select(t => t.GetComponent<ISunText>()?.text).Where(t => t != null).ToArray();
+			}
+
+			// input_text (lesson 2) as the chat takes it: an empty answer is not sent, a one-letter one is sent but does not
+			// count, a word ends the task; find_words in the chat view (lesson 4): the grid's word for the question asked,
+			// another word is refused
+			[Fact]
+			public void InputTextAndFindWordsTakeTheChildsAnswersInTheChat()
+			{
+				var server = App.Boot("words-chat", true);
+				try
+				{
+					DeveloperMode();
+					App.Run("click 492 54", "wait 120", "drag 277 100 277 250", "wait 60", "tap EnableChatCheckBox", "wait 30", "tap Home", "wait 120");
+					Assert.True(CyvibexController.enableChat);
+					OpenLesson("Icon_1");
+					bool ru = Settings.Language == "ru";
+
+					OpenTask(202, "LoginDialog/panel/RegisterButton");
+					string email = "reader" + Guid.NewGuid().ToString("N").Substring(0, 8) + "@example.org";
+					App.Run("tap RegisterButton", "wait 60", "tap LoginInput", "wait 10", "type " + email, "wait 10",
+						"tap PassInput", "wait 10", "type psalm-23", "wait 10", "tap Pass2Input", "wait 10", "type psalm-23", "wait 10", "tap ButtonOk", "wait 420");
+					App.Run("tap LoginInput", "wait 10", "type Reader", "wait 10", "tap ButtonOk");
+					string question = CyvibexController._LessonScene.lesson.GetTaskById(202).title;
+					Assert.True(App.WaitFor(() => GameObject.Find("TaskInputText/Chat/View/content") != null && ChatTexts("TaskInputText").Contains(question)), "the chat did not ask");
+					App.Run("wait 60");
+					int asked = ChatTexts("TaskInputText").Length;
+					App.Run(TapInput(), "wait 10", "tap Button_upArrowIcon", "wait 60");
+					Assert.Equal(asked, ChatTexts("TaskInputText").Length);
+					App.Run(TapInput(), "wait 10", "type " + (ru ? "Я" : "I"), "wait 10", "tap Button_upArrowIcon", "wait 120");
+					Assert.Equal(asked + 1, ChatTexts("TaskInputText").Length);
+					Assert.False(Done(202));
+					string answer = ru ? "Ковчег" : "The ark";
+					App.Run(TapInput(), "wait 10", "type " + answer, "wait 10", "tap Button_upArrowIcon", "wait 120");
+					Assert.Contains(answer, ChatTexts("TaskInputText"));
+					Assert.True(App.WaitFor(() => Ended(202)), "input text did not end");
+
+					// Home (the pause panel's button), lesson 4, its chat task
+					App.Run("wait 60", "tap btn2", "wait 120", "tap btn2", "wait 60", "tap btn1", "wait 400");
+					OpenLesson("Icon_3");
+					OpenTask(405, "TaskFindWords_Chat/FindWordsLetterGrid/Letter_9");
+					TaskFindWords find = (TaskFindWords)CyvibexController._LessonScene.lesson.GetTaskById(405);
+					Assert.True(App.WaitFor(() => ChatTexts("TaskFindWords_Chat").Length >= 2), "the chat did not ask");
+					Func<int, GameObject> cell = idx => GameObject.Find("TaskFindWords_Chat/FindWordsLetterGrid/Letter_" + idx);
+					Func<FwWord, int> start = w => w.posRow * find.fieldColNum + w.posCol;
+					// the second word first: refused
+					Drag(cell(start(find.words[1])), cell(start(find.words[1]) + find.words[1].word.Length - 1));
+					App.Run("wait 60");
+					Assert.DoesNotContain(find.words[1].word, ChatTexts("TaskFindWords_Chat"));
+					Assert.False(Done(405));
+					foreach (FwWord w in find.words)
+					{
+						Drag(cell(start(w)), cell(start(w) + w.word.Length - 1));
+						App.Run("wait 90");
+						Assert.Contains(w.word, ChatTexts("TaskFindWords_Chat"));
+					}
+					Assert.True(App.WaitFor(() => Ended(405)), "find words in the chat did not end");
+				}
+				finally
+				{
+					Program.StopServer(server);
+				}
 			}
 		}
 
