@@ -347,6 +347,18 @@ namespace Cyvibex.Tests
 			Assert.NotEqual(TextUtils.MakeSimilar("М"), TextUtils.MakeSimilar("Н"));
 		}
 
+		// the reveal-text view: its cells to uncover are the letters of its data, not the blanks ('_' or space), row by row
+		[Fact]
+		public void RevealTextUncoversTheCellsOfItsLetters()
+		{
+			var task = new TaskFindWords();
+			task.lesson = new Lesson();
+			task.UpdateFromJson(SimpleJSON.JSON.Parse("{\"id\": 1, \"type\": \"find_words\", \"data\": {\"view\": \"reveal_text\", "
+				+ "\"geometry\": {\"width\": 3, \"height\": 2}, \"letters\": \"_C CCC\", \"words\": [{\"id\": 1, \"word\": \"CROSS\"}]}}"));
+			Assert.Equal(TaskFindWords.View.RevealText, task.view);
+			Assert.Equal(new[] { false, true, false, true, true, true }, task.matrix);
+		}
+
 		// the grid's words: along rows and columns (either way); the diagonals only in the angled view
 		[Fact]
 		public void FindWordsGridHoldsItsWordsAlongTheAllowedLines()
