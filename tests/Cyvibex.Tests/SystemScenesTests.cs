@@ -41,6 +41,19 @@ namespace Cyvibex.Tests
 			return null;
 		}
 
+		// the parent gate's sum typed on its keyboard, then OK
+		static void AnswerParentGate()
+		{
+			string question = TextOf("Captcha/Question");
+			string[] terms = question.Substring(0, question.IndexOf('=')).Split('+');
+			string answer = (int.Parse(terms[0]) + int.Parse(terms[1])).ToString();
+			foreach (char digit in answer)
+			{
+				App.Run("tap KeyBtn_" + (digit == '0' ? 10 : digit - '1'), "wait 10");
+			}
+			ClickAt(GameObject.Find("Captcha/Button").transform); // its OK (in developer mode the panel's buttons are named Button too)
+		}
+
 		static bool Enabled(string path)
 		{
 			return GameObject.Find(path).GetComponent<Cyvibex.Handlers.ButtonS_UI>().Enabled;
@@ -83,18 +96,10 @@ namespace Cyvibex.Tests
 				Vector3 icon = Camera.main.WorldToScreenPoint(GameObject.Find("Phone/Signal_bubble/Phone_App_Icon").transform.position);
 				App.Run("drag " + (int)icon.x + " " + (int)icon.y + " " + (int)icon.x + " " + (int)(icon.y + 250));
 				Assert.True(App.WaitFor(() => GameObject.Find("Captcha/CustomKeyboard/KeyBtn_10") != null, 100), "the parent gate did not show");
-				App.Run("wait 60");
-				string question = TextOf("Captcha/Question");
-				string[] terms = question.Substring(0, question.IndexOf('=')).Split('+');
-				string answer = (int.Parse(terms[0]) + int.Parse(terms[1])).ToString();
-				App.Run("tap KeyBtn_4", "wait 10", "tap Button", "wait 90"); // 5: no sum of the gate
+				App.Run("wait 60", "tap KeyBtn_4", "wait 10", "tap Button", "wait 90"); // 5: no sum of the gate
 				Assert.NotNull(GameObject.Find("Captcha/Question"));
 				Assert.Equal(0, PlayerPrefs.GetInt("timesShareWithFriendsPressed", 0));
-				foreach (char digit in answer)
-				{
-					App.Run("tap KeyBtn_" + (digit == '0' ? 10 : digit - '1'), "wait 10");
-				}
-				App.Run("tap Button");
+				AnswerParentGate();
 				Assert.True(App.WaitFor(() => PlayerPrefs.GetInt("timesShareWithFriendsPressed", 0) == 1, 100), "no share call was made");
 				Assert.True(App.WaitFor(() => GameObject.Find("Home/BottomBar/Button_storeIcon") != null, 100), "the share scene did not close back to Home");
 			}
@@ -134,6 +139,17 @@ namespace Cyvibex.Tests
 			{
 				Program.StopServer(server);
 			}
+		}
+
+		static void ClickAt(Transform t)
+		{
+			Vector3 at = Camera.main.WorldToScreenPoint(t.position);
+			App.Run("click " + (int)at.x + " " + (int)at.y);
+		}
+
+		static bool AtHome()
+		{
+			return GameObject.Find("Home/BottomBar/Button_groupIcon") != null && GameObject.Find("LessonScene/Task/TaskAnimatedStory") == null;
 		}
 
 		// a link to a task of lesson 3, as a tapped link opens the app; the link's dialog's GoTo opens it
@@ -204,6 +220,134 @@ namespace Cyvibex.Tests
 			finally
 			{
 				StopLinkedServer(server);
+			}
+		}
+
+		// the scenes below each boot in a class of their own, so that tests/run runs them in a process of their own (a
+		// second boot in one process meets the first one's statics, e.g. the achievements' list)
+		public class SettingsScenes
+		{
+			// Settings' Notify (offered once the system lesson is down): the wheel's time taken sets the lesson reminder (the
+			// notifications scheduled) and closes back to Home; the achievements table (Home's menu) counts the alarm clock won;
+			// Settings' Paper shows its slides, forward to the last one, whose Later closes back to Home; the store lists the stories
+			[Fact]
+			public void SettingsNotifySetsTheReminderTheAchievementsCountItPaperShowsItsSlidesAndTheStoreItsStories()
+			{
+				var server = App.Boot("notify", true);
+				try
+				{
+					App.FirstRun();
+					App.Run("tap Button", "wait 60");
+					Assert.True(App.WaitFor(() => Lesson.IsSystemSceneDownloaded(CyvibexController.SystemLesson.NotifyScene)), "the system lesson did not download");
+					App.Run("wait 60", "tap Button_groupIcon", "wait 60", "tap Button_gearIcon", "wait 100");
+					Assert.True(Enabled("SettingsScene/Buttons/Notify"));
+					Assert.True(Enabled("SettingsScene/Buttons/Paper"));
+					App.Run("tap Notify");
+					Transform remind = null;
+					Assert.True(App.WaitFor(() => (remind = ButtonCaptioned("NotifyObj", "Напомнить|Remind me")) != null && remind.localScale.x > 0.9f, 100), "the notify scene did not show");
+					Assert.Matches("Когда тебе напомнить об уроке\\?|When shall we remind you of the lesson\\?", TextOf("TaskAnimatedStory/bubbleArea /BubbleUI/bubbleSprite/titleText"));
+					Assert.Equal(-1, Settings.UserNotifyMinute);
+					ClickAt(remind);
+					Assert.True(App.WaitFor(() => Settings.NotifyCount == 5, 100), "no reminder was scheduled");
+					Assert.NotEqual(-1, Settings.UserNotifyMinute);
+					Assert.True(App.WaitFor(AtHome, 100), "the notify scene did not close back to Home");
+
+					App.Run("wait 100", "tap Button_groupIcon", "wait 60", "tap Button_achievementIcon");
+					Assert.True(App.WaitFor(() => GameObject.Find("AchievementTable/CounterObject/Count") != null, 100), "the achievements did not show");
+					App.Run("wait 60");
+					Assert.Matches("^1 (из|of) 31$", TextOf("AchievementTable/CounterObject/Count"));
+					Assert.Matches("Будильник|Alarm clock", TextOf("Achievement_alarmClock/AchievementTitle"));
+					App.Run("tap buttonBack");
+					Assert.True(App.WaitFor(() => GameObject.Find("AchievementTable") == null, 100), "the achievements did not close");
+
+					App.Run("wait 60", "tap Button_groupIcon", "wait 60", "tap Button_gearIcon", "wait 100", "tap Paper");
+					Assert.True(App.WaitFor(() => GameObject.Find("Slide2/Header/Title/bubbleSprite/titleText") != null, 100), "the paper scene did not show");
+					Assert.Matches("Получи бумажные уроки|Get the paper lessons", TextOf("Slide2/Header/Title/bubbleSprite/titleText"));
+					App.Run("wait 60", "tap buttonForward", "wait 60", "tap buttonForward");
+					Assert.True(App.WaitFor(() => GameObject.Find("Slide4/LaterButton") != null, 100), "the paper scene's last slide did not show");
+					Assert.Matches("Хочешь получить уроки по почте\\?|Do you want the lessons by post\\?", TextOf("Slide4/Panel/noteHeadTxt"));
+					App.Run("wait 30", "tap LaterButton");
+					Assert.True(App.WaitFor(AtHome, 100), "the paper scene did not close back to Home");
+					Assert.Equal(1, Main.remindLaterPaperInvite);
+
+					// with the story scene down, the diamonds' panel opens the store, which lists the stories beside the music and video
+					Assert.True(Lesson.IsSystemSceneDownloaded(CyvibexController.SystemLesson.StoryScene));
+					App.Run("wait 60", "tap diamond_score");
+					Assert.True(App.WaitFor(() => GameObject.Find("TaskChooseAnswers/workArea/Placeholder_2/Text") != null, 100), "the store did not show");
+					Assert.Matches("Истории|Stories", TextOf("TaskChooseAnswers/workArea/Placeholder_2/Text"));
+					App.Run("wait 60", "tap Button_arrowIcon");
+					Assert.True(App.WaitFor(AtHome, 100), "the store did not close back to Home");
+				}
+				finally
+				{
+					Program.StopServer(server);
+				}
+			}
+		}
+
+		// offline the system lesson is not on the device: Settings' Notify and Paper stay greyed, a tap leaves Settings open
+		public class Offline
+		{
+			[Fact]
+			public void SettingsNotifyAndPaperWaitForTheirScenes()
+			{
+				App.Boot("offline", false);
+				App.FirstRun();
+				App.Run("tap Button", "wait 60", "tap Button_groupIcon", "wait 60", "tap Button_gearIcon", "wait 100");
+				Assert.False(Enabled("SettingsScene/Buttons/Notify"));
+				Assert.False(Enabled("SettingsScene/Buttons/Paper"));
+				App.Run("tap Notify", "wait 100", "tap Paper", "wait 100");
+				Assert.NotNull(GameObject.Find("SettingsScene/Buttons/Notify"));
+				Assert.Null(GameObject.Find("LessonScene/Task/TaskAnimatedStory"));
+			}
+		}
+
+		public class DeveloperKeys
+		{
+			// in developer mode the app's keys open its scenes: W the welcome (whose box, tapped, gives the welcome-back
+			// diamonds and closes back to Home), B the lab (its machine, then Continue past the parent gate offers the donation,
+			// which opens the donation page and closes back to Home)
+			[Fact]
+			public void WelcomesBoxGivesItsDiamondsAndTheLabOpensTheDonationPage()
+			{
+				var server = App.Boot("welcome", true);
+				try
+				{
+					App.FirstRun();
+					App.Run("tap Button", "wait 60");
+					Assert.True(App.WaitFor(() => Lesson.IsSystemSceneDownloaded(CyvibexController.SystemLesson.WelcomeScene)), "the system lesson did not download");
+					App.Run("wait 60", "tap Button_groupIcon", "wait 60", "tap Button_gearIcon", "wait 200");
+					App.Run("tap MusicLabel", "wait 5", "tap MusicLabel", "wait 5", "tap MusicLabel", "wait 5", "press 277 54 150", "wait 60", "click 277 54", "wait 200");
+					Assert.True(Settings.DeveloperMode);
+
+					int diamonds = Scores.TotalAdditionalScores;
+					App.Run("key W");
+					Assert.True(App.WaitFor(() => GameObject.Find("TaskAnimatedStory/Box_Spine") != null, 100), "the welcome scene did not show");
+					App.Run("wait 60");
+					Assert.Matches("С возвращением!|Welcome back!", TextOf("TaskAnimatedStory/Title"));
+					App.Run("tap Box_Spine");
+					Assert.True(App.WaitFor(() => Scores.TotalAdditionalScores == diamonds + Features.welcomeback_reward, 100), "the box gave no diamonds");
+					Assert.True(App.WaitFor(AtHome, 100), "the welcome scene did not close back to Home");
+
+					App.Run("wait 60", "key B");
+					Transform go = null;
+					Assert.True(App.WaitFor(() => (go = GameObject.Find("TaskAnimatedStory/buttonContinue")?.transform) != null && go.localScale.y > 0.9f, 100), "the lab scene did not show");
+					Assert.Matches("Лаборатория уроков|The lessons laboratory", TextOf("Banner/HeaderText"));
+				Assert.Matches("Мы делаем новые уроки|We are making new lessons|скоро выйдет|leaves the laboratory|Помоги нам|Help us", TextOf("TaskAnimatedStory/DonateText"));
+					Assert.NotNull(GameObject.Find("Machine/stage3"));
+					App.Run("tap buttonContinue");
+					Assert.True(App.WaitFor(() => GameObject.Find("Captcha/CustomKeyboard/KeyBtn_10") != null, 100), "the parent gate did not show");
+					App.Run("wait 60");
+					AnswerParentGate();
+					Assert.True(App.WaitFor(() => (go = GameObject.Find("TaskAnimatedStory/buttonConfirm")?.transform) != null && go.localScale.y > 0.9f, 100), "the lab did not offer its donation");
+					App.Run("tap buttonConfirm");
+					Assert.True(App.WaitFor(() => Application.OpenedUrls.Contains("https://donations.example/donate"), 100), "the donation page was not opened");
+					Assert.True(App.WaitFor(AtHome, 100), "the lab scene did not close back to Home");
+				}
+				finally
+				{
+					Program.StopServer(server);
+				}
 			}
 		}
 	}
