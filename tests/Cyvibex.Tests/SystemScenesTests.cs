@@ -306,7 +306,7 @@ namespace Cyvibex.Tests
 		{
 			// in developer mode the app's keys open its scenes: W the welcome (whose box, tapped, gives the welcome-back
 			// diamonds and closes back to Home), B the lab (its machine, then Continue past the parent gate offers the donation,
-			// which opens the donation page and closes back to Home)
+			// which opens the donation page and closes back to Home); the encouragements come with the system lesson
 			[Fact]
 			public void WelcomesBoxGivesItsDiamondsAndTheLabOpensTheDonationPage()
 			{
@@ -343,6 +343,13 @@ namespace Cyvibex.Tests
 					App.Run("tap buttonConfirm");
 					Assert.True(App.WaitFor(() => Application.OpenedUrls.Contains("https://donations.example/donate"), 100), "the donation page was not opened");
 					Assert.True(App.WaitFor(AtHome, 100), "the lab scene did not close back to Home");
+
+					// the system lesson's encouragements are loaded; the developer panel's test goes through them
+					Assert.Contains(EncourageData.encourageTexts, t => t == "Молодец!" || t == "Well done!");
+					App.Run("wait 60", "tap devPanelIconProt", "wait 100");
+					ClickAt(ButtonCaptioned("DevPanel", "Test Encouragements"));
+					Assert.True(App.WaitFor(() => TextOf("DevPanel/Label") == "Running...", 10), "the encouragements' test did not start");
+					Assert.True(App.WaitFor(() => TextOf("DevPanel/Label") == "Finished!", 200), "the encouragements' test did not go through them");
 				}
 				finally
 				{
