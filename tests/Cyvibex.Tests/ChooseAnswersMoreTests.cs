@@ -239,8 +239,9 @@ namespace Cyvibex.Tests
 		}
 
 		// UserInfo and the Shop, on a device of their own (a second boot): lesson 3's user info task (its star) asks the age on
-		// its wheel, OK keeps it and brings Home; Home's store (the system lesson's Shop) takes taps on its items: Music opens
-		// the music scene, whose tracks are free (no price: no diamond spent), back returns to the shop, Video opens the videos
+		// its wheel, the age released on it is kept and Home comes; Home's store (the system lesson's Shop) takes taps on its
+		// items: Music opens the music scene, whose tracks are free (no price: no diamond spent), back returns to the shop
+		// (the playing track's item framed by its progress), Video opens the videos
 		public class UserInfoAndShop
 		{
 			[Fact]
@@ -277,9 +278,11 @@ namespace Cyvibex.Tests
 					Assert.Equal(diamonds, Scores.TotalAdditionalScores);
 					App.Run("tap Button_arrowIcon");
 					Assert.True(App.WaitFor(() => GameObject.Find(Work + "/Placeholder_1/Text") != null, 100), "back did not return to the shop");
-					App.Run("wait 120", "tap Placeholder_1");
+					App.Run("wait 120");
+					Assert.NotNull(GameObject.Find(Work + "/Placeholder_0/image").GetComponent<CircleTimerScript>());
+					App.Run("tap Placeholder_1");
 					Assert.True(App.WaitFor(() => GameObject.Find("IconsConteinerObj/content/icon_0/Title") != null
-						&& CyvibexController._LessonScene.GetCurrentTaskScript().CurrentTask.taskId == 1004, 100), "the shop's Video did not open the videos");
+						&& CyvibexController._LessonScene != null && CyvibexController._LessonScene.GetCurrentTaskScript().CurrentTask.taskId == 1004, 100), "the shop's Video did not open the videos");
 					Assert.Matches("Море|The sea", TextOf("IconsConteinerObj/content/icon_0/Title"));
 				}
 				finally

@@ -1276,6 +1276,9 @@ namespace Cyvibex.TaskScripts.Common
                     float round = itemType == TaskChooseAnswers.ItemType.Circle ? 1f : 0.1f;
                     var img = CreateSpriteQuadRounded(tex, imgSize, null, "", round);
                     img.name = "image";
+                    // its size for the views that frame it (the shop's playing track); the item under it takes the taps
+                    img.AddComponent<BoxCollider>().size = new Vector3(imgSize.x, imgSize.y, 0.1f);
+                    img.GetComponent<BoxCollider>().enabled = false;
                     img.transform.SetParent(go.transform);
                     img.transform.localScale = Vector3.one;
                     img.transform.localPosition = new Vector3(0, hasText && !isTextOnImage ? textBox.y / 2 : 0, -0.1f);

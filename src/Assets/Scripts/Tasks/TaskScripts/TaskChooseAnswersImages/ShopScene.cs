@@ -113,7 +113,7 @@ namespace Cyvibex.TaskScripts
 
         public override void OnCreateAnswers()
         {
-            currStatus = currStatusFromResult = TaskResult.Status.Done;
+            currStatus = TaskResult.Status.Done;
             BackgroundImageScript.DestroyGO();           
             var bgAudioPath = CyvibexController.backgrdMusicController.backgrdAudioPath;
 

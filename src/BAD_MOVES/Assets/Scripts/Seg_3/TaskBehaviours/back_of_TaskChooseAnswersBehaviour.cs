@@ -51,7 +51,7 @@ namespace Cyvibex.TaskBehaviours
 			else if (tab.view == TaskChooseAnswers.View.UserInfo)
 			{
 				taskObj = new GameObject();
-				taskObj.AddComponent<UserInfoScript>();
+				taskObj.AddComponent<UserInfoScript>().InitScene();
 			}
 			else if (tab.view == TaskChooseAnswers.View.Shop)
 			{
