@@ -270,13 +270,17 @@ namespace Cyvibex.Tests
 					Assert.True(App.WaitFor(AtHome, 100), "the paper scene did not close back to Home");
 					Assert.Equal(1, Main.remindLaterPaperInvite);
 
-					// with the story scene down, the diamonds' panel opens the store, which lists the stories beside the music and video
+					// with the story scene down, the diamonds' panel opens the store, whose Stories (beside the music and video) open the story scene
 					Assert.True(Lesson.IsSystemSceneDownloaded(CyvibexController.SystemLesson.StoryScene));
 					App.Run("wait 60", "tap diamond_score");
 					Assert.True(App.WaitFor(() => GameObject.Find("TaskChooseAnswers/workArea/Placeholder_2/Text") != null, 100), "the store did not show");
 					Assert.Matches("Истории|Stories", TextOf("TaskChooseAnswers/workArea/Placeholder_2/Text"));
-					App.Run("wait 60", "tap Button_arrowIcon");
-					Assert.True(App.WaitFor(AtHome, 100), "the store did not close back to Home");
+					App.Run("wait 120", "tap Placeholder_2");
+					Assert.True(App.WaitFor(() => GameObject.Find("IconsConteinerObj/content/icon_0/Title") != null
+						&& CyvibexController._LessonScene.GetCurrentTaskScript().CurrentTask.taskId == 1014, 100), "the store's Stories did not open the stories");
+					Assert.Matches("Сотворение мира|The creation", TextOf("IconsConteinerObj/content/icon_0/Title"));
+					App.Run("wait 60", "tap Button_homeIcon");
+					Assert.True(App.WaitFor(AtHome, 100), "the stories did not close back to Home");
 				}
 				finally
 				{
