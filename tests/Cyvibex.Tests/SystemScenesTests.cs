@@ -54,6 +54,20 @@ namespace Cyvibex.Tests
 			ClickAt(GameObject.Find("Captcha/Button").transform); // its OK (in developer mode the panel's buttons are named Button too)
 		}
 
+		// a new device with the content server, through the first run to Home, until the system lesson (that scene's) is down
+		static ContentServer.Server BootWithSystemLesson(string name, CyvibexController.SystemLesson scene)
+		{
+			var server = App.Boot(name, true);
+			App.FirstRun();
+			App.Run("tap Button", "wait 60");
+			if (!App.WaitFor(() => Lesson.IsSystemSceneDownloaded(scene)))
+			{
+				Program.StopServer(server);
+				Assert.Fail("the system lesson did not download");
+			}
+			return server;
+		}
+
 		static bool Enabled(string path)
 		{
 			return GameObject.Find(path).GetComponent<Cyvibex.Handlers.ButtonS_UI>().Enabled;
@@ -64,12 +78,9 @@ namespace Cyvibex.Tests
 		[Fact]
 		public void SystemLessonDownloadsSoTheStoreOpensTheShopAndInfosShareCallsPastTheParentGate()
 		{
-			var server = App.Boot("system", true);
+			var server = BootWithSystemLesson("system", CyvibexController.SystemLesson.ShareScene);
 			try
 			{
-				App.FirstRun();
-				App.Run("tap Button", "wait 60");
-				Assert.True(App.WaitFor(() => Lesson.IsSystemSceneDownloaded(CyvibexController.SystemLesson.ShareScene)), "the system lesson did not download");
 				Assert.True(Lesson.IsSystemSceneDownloaded(CyvibexController.SystemLesson.RateScene));
 				Assert.True(Lesson.IsSystemSceneDownloaded(CyvibexController.SystemLesson.Shop));
 
@@ -113,12 +124,9 @@ namespace Cyvibex.Tests
 		[Fact]
 		public void InfosRateTakesTheStarsAndSendsTheRating()
 		{
-			var server = App.Boot("rate", true);
+			var server = BootWithSystemLesson("rate", CyvibexController.SystemLesson.RateScene);
 			try
 			{
-				App.FirstRun();
-				App.Run("tap Button", "wait 60");
-				Assert.True(App.WaitFor(() => Lesson.IsSystemSceneDownloaded(CyvibexController.SystemLesson.RateScene)), "the system lesson did not download");
 				App.Run("wait 60", "tap Button_groupIcon", "wait 60", "tap Button_infoIcon", "wait 200", "tap Rate");
 				Assert.True(App.WaitFor(() => GameObject.Find("Phone/PhoneStar") != null, 100), "the rate scene did not show");
 				App.Run("wait 200");
@@ -233,12 +241,9 @@ namespace Cyvibex.Tests
 			[Fact]
 			public void SettingsNotifySetsTheReminderTheAchievementsCountItPaperShowsItsSlidesAndTheStoreItsStories()
 			{
-				var server = App.Boot("notify", true);
+				var server = BootWithSystemLesson("notify", CyvibexController.SystemLesson.NotifyScene);
 				try
 				{
-					App.FirstRun();
-					App.Run("tap Button", "wait 60");
-					Assert.True(App.WaitFor(() => Lesson.IsSystemSceneDownloaded(CyvibexController.SystemLesson.NotifyScene)), "the system lesson did not download");
 					App.Run("wait 60", "tap Button_groupIcon", "wait 60", "tap Button_gearIcon", "wait 100");
 					Assert.True(Enabled("SettingsScene/Buttons/Notify"));
 					Assert.True(Enabled("SettingsScene/Buttons/Paper"));
@@ -314,12 +319,9 @@ namespace Cyvibex.Tests
 			[Fact]
 			public void WelcomesBoxGivesItsDiamondsAndTheLabOpensTheDonationPage()
 			{
-				var server = App.Boot("welcome", true);
+				var server = BootWithSystemLesson("welcome", CyvibexController.SystemLesson.WelcomeScene);
 				try
 				{
-					App.FirstRun();
-					App.Run("tap Button", "wait 60");
-					Assert.True(App.WaitFor(() => Lesson.IsSystemSceneDownloaded(CyvibexController.SystemLesson.WelcomeScene)), "the system lesson did not download");
 					App.Run("wait 60", "tap Button_groupIcon", "wait 60", "tap Button_gearIcon", "wait 200");
 					App.Run("tap MusicLabel", "wait 5", "tap MusicLabel", "wait 5", "tap MusicLabel", "wait 5", "press 277 54 150", "wait 60", "click 277 54", "wait 200");
 					Assert.True(Settings.DeveloperMode);
