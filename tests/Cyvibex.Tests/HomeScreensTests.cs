@@ -178,5 +178,57 @@ namespace Cyvibex.Tests
 				}
 			}
 		}
+
+		// the privacy screen, where the app puts it: a painted picture (lesson 5's colorize task) sent from the done task's
+		// share button asks the parent gate, then, the first time, the privacy notice; Read opens the privacy page in the web
+		// view
+		public class Privacy
+		{
+			[Fact]
+			public void PaintedPictureSentPastTheParentGateOpensThePrivacyPage()
+			{
+				var server = App.Boot("privacy", true);
+				try
+				{
+					App.FirstRun();
+					App.Run("tap Button", "wait 60", "tap Icon_4", "wait 300", "tap Icon_4");
+					Assert.True(App.WaitFor(() => GameObject.Find("LessonScreen") != null), "lesson 5 did not open");
+					App.Run("wait 120", "tap btn4");
+					Assert.True(App.WaitFor(() => GameObject.Find("TaskColorizeImages/workArea_0/goPic_0") != null), "the colorize task did not show");
+					App.Run("wait 60", "tap color_3", "wait 10", "tap goPic_0", "wait 30", "tap btn4");
+					Assert.True(App.WaitFor(() => GameObject.Find("DonePanelObj/DonePanelBkgrd") != null, 60), "the task did not end");
+					App.Run("wait 60", "tap btn0");
+					Assert.True(App.WaitFor(() => GameObject.Find("SharingDialog/Panel/Button_arrowIcon") != null, 60), "the share dialog did not show");
+					App.Run("wait 60");
+					ClickOn(GameObject.Find("SharingDialog/Panel/Button_arrowIcon"));
+					Assert.True(App.WaitFor(() => GameObject.Find("Captcha/CustomKeyboard/KeyBtn_10") != null, 60), "the parent gate did not show");
+					App.Run("wait 60");
+					string question = TextOf("Captcha/Question");
+					string[] terms = question.Substring(0, question.IndexOf('=')).Split('+');
+					foreach (char digit in (int.Parse(terms[0]) + int.Parse(terms[1])).ToString())
+					{
+						App.Run("tap KeyBtn_" + (digit == '0' ? 10 : digit - '1'), "wait 10");
+					}
+					App.Run("tap Button", "wait 60");
+					// the notice comes once the share dialog is closed (it holds the task paused)
+					Assert.Null(GameObject.Find("DialogM/Buttons Container/Button_0"));
+					ClickOn(GameObject.Find("SharingDialog/Panel/Button_closeIcon"));
+					Assert.True(App.WaitFor(() => GameObject.Find("DialogM/Buttons Container/Button_0") != null, 60), "the privacy notice did not show");
+					Assert.False(Settings.isPictureSharingAllowed);
+					App.Run("wait 30", "tap Button_0");
+					Assert.True(App.WaitFor(() => GameObject.Find("PrivacyScene/WebView") != null, 60), "the privacy page did not show");
+					WebViewObject page = GameObject.Find("PrivacyScene/WebView").GetComponent<WebViewObject>();
+					Assert.StartsWith("https://www.kids-learning.example/privacy?lang=", page.Url);
+					Assert.True(page.GetVisibility());
+					// its answers under the page
+					Transform accept = Array.Find(GameObject.Find("PrivacyScene").GetComponentsInChildren<Transform>(), t => t.name == "caption" && t.GetComponent<ISunText>().text == "Accept");
+					Assert.NotNull(accept);
+				}
+				finally
+				{
+					Program.StopServer(server);
+				}
+			}
+		}
 	}
 }

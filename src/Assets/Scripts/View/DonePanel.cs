@@ -177,6 +177,10 @@ public class DonePanel : DraggablePanel
 
         if (state == DraggingHandler.StateOfShow.Shown)
         {
+            if (NaviBar.IsInstance)
+            {
+                NaviBar.Instance.SetDonePanelMode(); // the bar's done buttons (a painted picture's share)
+            }
             if (OnShownPanel != null)
             {
                 OnShownPanel();
