@@ -91,7 +91,8 @@ namespace Cyvibex.Tests
 		}
 
 		// the avatars screen, with the flavor that enables it (the app's flavor setting, as a build of that flavor sets it):
-		// the first run starts there; the avatar turned to the front and confirmed is kept and shown at Home
+		// the first run starts there; the avatar turned to the front and confirmed is kept and shown at Home. The flavor's
+		// heart and gift buttons open the lab scene.
 		public class Avatars
 		{
 			[Fact]
@@ -120,6 +121,23 @@ namespace Cyvibex.Tests
 					// the user button brings the screen back with the kept avatar in front
 					App.Run("tap Button_userBoyIcon", "wait 200");
 					Assert.Equal("Fish", TextOf("UserCharacterSelection/Work/AnswerBubble/bubbleSprite/titleText"));
+					App.Run("tap ButtonOk", "wait 300");
+
+					// this flavor's heart (donate) and gift buttons (G4kDonateOrGift) open the lab scene, the heart with its
+					// donation's Continue, the gift without; its back button brings Home back
+					Assert.True(App.WaitFor(() => Lesson.IsSystemSceneDownloaded(CyvibexController.SystemLesson.LabScene)), "the system lesson did not download");
+					const string lab = "LessonScene/Task/TaskAnimatedStory/";
+					foreach (string button in new[] { "Button_heartIcon", "Button_giftIcon" })
+					{
+						App.Run("wait 60", "tap " + button);
+						Assert.True(App.WaitFor(() => GameObject.Find(lab + "Banner/HeaderText") != null, 100), "the lab scene did not show");
+						App.Run("wait 120");
+						Assert.Equal("The lessons laboratory", TextOf(lab + "Banner/HeaderText"));
+						Assert.Equal(button == "Button_heartIcon", GameObject.Find(lab + "buttonContinue") != null);
+						Assert.True(App.WaitFor(() => GameObject.Find(lab + "buttonBack").transform.localScale.x > 0.9f, 100), "the lab offered no way back");
+						App.Run("tap buttonBack");
+						Assert.True(App.WaitFor(() => GameObject.Find(lab + "Banner/HeaderText") == null && GameObject.Find("Home/BottomBar/Button_heartIcon") != null, 100), "the lab did not close back to Home");
+					}
 				}
 				finally
 				{
