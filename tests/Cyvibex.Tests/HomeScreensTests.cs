@@ -91,7 +91,8 @@ namespace Cyvibex.Tests
 		}
 
 		// the avatars screen, with the flavor that enables it (the app's flavor setting, as a build of that flavor sets it):
-		// the first run starts there; the avatar turned to the front and confirmed is kept and shown at Home
+		// the first run starts there; the avatar turned to the front and confirmed is kept and shown at Home. The flavor's
+		// heart and gift buttons open the lab scene.
 		public class Avatars
 		{
 			[Fact]
@@ -120,6 +121,23 @@ namespace Cyvibex.Tests
 					// the user button brings the screen back with the kept avatar in front
 					App.Run("tap Button_userBoyIcon", "wait 200");
 					Assert.Equal("Fish", TextOf("UserCharacterSelection/Work/AnswerBubble/bubbleSprite/titleText"));
+					App.Run("tap ButtonOk", "wait 300");
+
+					// this flavor's heart (donate) and gift buttons (G4kDonateOrGift) open the lab scene, the heart with its
+					// donation's Continue, the gift without; its back button brings Home back
+					Assert.True(App.WaitFor(() => Lesson.IsSystemSceneDownloaded(CyvibexController.SystemLesson.LabScene)), "the system lesson did not download");
+					const string lab = "LessonScene/Task/TaskAnimatedStory/";
+					foreach (string button in new[] { "Button_heartIcon", "Button_giftIcon" })
+					{
+						App.Run("wait 60", "tap " + button);
+						Assert.True(App.WaitFor(() => GameObject.Find(lab + "Banner/HeaderText") != null, 100), "the lab scene did not show");
+						App.Run("wait 120");
+						Assert.Equal("The lessons laboratory", TextOf(lab + "Banner/HeaderText"));
+						Assert.Equal(button == "Button_heartIcon", GameObject.Find(lab + "buttonContinue") != null);
+						Assert.True(App.WaitFor(() => GameObject.Find(lab + "buttonBack").transform.localScale.x > 0.9f, 100), "the lab offered no way back");
+						App.Run("tap buttonBack");
+						Assert.True(App.WaitFor(() => GameObject.Find(lab + "Banner/HeaderText") == null && GameObject.Find("Home/BottomBar/Button_heartIcon") != null, 100), "the lab did not close back to Home");
+					}
 				}
 				finally
 				{
@@ -171,6 +189,58 @@ namespace Cyvibex.Tests
 					Assert.Equal(new[] { "Tap a lesson to open it.", "Finish the tasks to get stars." }, Array.ConvertAll(lines, t => t.text));
 					App.Run("tap Button_arrowIcon", "wait 200");
 					Assert.Null(GameObject.Find("HowToPlayScene"));
+				}
+				finally
+				{
+					Program.StopServer(server);
+				}
+			}
+		}
+
+		// the privacy screen, where the app puts it: a painted picture (lesson 5's colorize task) sent from the done task's
+		// share button asks the parent gate, then, the first time, the privacy notice; Read opens the privacy page in the web
+		// view
+		public class Privacy
+		{
+			[Fact]
+			public void PaintedPictureSentPastTheParentGateOpensThePrivacyPage()
+			{
+				var server = App.Boot("privacy", true);
+				try
+				{
+					App.FirstRun();
+					App.Run("tap Button", "wait 60", "tap Icon_4", "wait 300", "tap Icon_4");
+					Assert.True(App.WaitFor(() => GameObject.Find("LessonScreen") != null), "lesson 5 did not open");
+					App.Run("wait 120", "tap btn4");
+					Assert.True(App.WaitFor(() => GameObject.Find("TaskColorizeImages/workArea_0/goPic_0") != null), "the colorize task did not show");
+					App.Run("wait 60", "tap color_3", "wait 10", "tap goPic_0", "wait 30", "tap btn4");
+					Assert.True(App.WaitFor(() => GameObject.Find("DonePanelObj/DonePanelBkgrd") != null, 60), "the task did not end");
+					App.Run("wait 60", "tap btn0");
+					Assert.True(App.WaitFor(() => GameObject.Find("SharingDialog/Panel/Button_arrowIcon") != null, 60), "the share dialog did not show");
+					App.Run("wait 60");
+					ClickOn(GameObject.Find("SharingDialog/Panel/Button_arrowIcon"));
+					Assert.True(App.WaitFor(() => GameObject.Find("Captcha/CustomKeyboard/KeyBtn_10") != null, 60), "the parent gate did not show");
+					App.Run("wait 60");
+					string question = TextOf("Captcha/Question");
+					string[] terms = question.Substring(0, question.IndexOf('=')).Split('+');
+					foreach (char digit in (int.Parse(terms[0]) + int.Parse(terms[1])).ToString())
+					{
+						App.Run("tap KeyBtn_" + (digit == '0' ? 10 : digit - '1'), "wait 10");
+					}
+					App.Run("tap Button", "wait 60");
+					// the notice comes once the share dialog is closed (it holds the task paused)
+					Assert.Null(GameObject.Find("DialogM/Buttons Container/Button_0"));
+					ClickOn(GameObject.Find("SharingDialog/Panel/Button_closeIcon"));
+					Assert.True(App.WaitFor(() => GameObject.Find("DialogM/Buttons Container/Button_0") != null, 60), "the privacy notice did not show");
+					Assert.False(Settings.isPictureSharingAllowed);
+					App.Run("wait 30", "tap Button_0");
+					Assert.True(App.WaitFor(() => GameObject.Find("PrivacyScene/WebView") != null, 60), "the privacy page did not show");
+					WebViewObject page = GameObject.Find("PrivacyScene/WebView").GetComponent<WebViewObject>();
+					Assert.StartsWith("https://www.kids-learning.example/privacy?lang=", page.Url);
+					Assert.True(page.GetVisibility());
+					// its answers under the page
+					Transform accept = Array.Find(GameObject.Find("PrivacyScene").GetComponentsInChildren<Transform>(), t => t.name == "caption" && t.GetComponent<ISunText>().text == "Accept");
+					Assert.NotNull(accept);
 				}
 				finally
 				{
