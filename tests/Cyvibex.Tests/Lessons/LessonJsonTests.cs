@@ -11,15 +11,6 @@ namespace Cyvibex.Tests.Lessons
 	// The shipped lessons: the level list makes the lessons, and each lesson's JSON makes its tasks, one model a task type.
 	public class LessonJsonTests
 	{
-		// the level list as the app reads it at its start, where Main has made the download controllers' parent (the
-		// default music's system lesson downloads at once)
-		static bool InitializeLessons()
-		{
-			FrameLoop.Reset();
-			CyvibexController.tempObj = new GameObject("Temp");
-			return Lesson.InitializeLessonsFromJson(Shipped("api/v6/lessons/en-us/level1.json"));
-		}
-
 		internal static string Shipped(string path)
 		{
 			string dir = AppContext.BaseDirectory;
@@ -33,7 +24,8 @@ namespace Cyvibex.Tests.Lessons
 		[Fact]
 		public void EveryTaskOfTheShippedLessonsGetsTheModelOfItsType()
 		{
-			Assert.True(InitializeLessons());
+			FrameLoop.Reset();
+			Assert.True(Lesson.InitializeLessonsFromJson(Shipped("api/v6/lessons/en-us/level1.json")));
 			foreach (int number in new[] { 1, 2, 3, 4, 5, 6 })
 			{
 				string json = Shipped("lessons/json/" + number + "/en-us.json");
@@ -56,7 +48,8 @@ namespace Cyvibex.Tests.Lessons
 		[Fact]
 		public void TaskResultSurvivesItsJson()
 		{
-			InitializeLessons();
+			FrameLoop.Reset();
+			Lesson.InitializeLessonsFromJson(Shipped("api/v6/lessons/en-us/level1.json"));
 			Lesson lesson = Lesson.GetLessonByNumber(1);
 			lesson.UpdateFromJson(Shipped("lessons/json/1/en-us.json"), Lesson.TaskParsing.FullTaskParsing);
 			int taskId = lesson.GetTaskByIndex(5).taskId;
