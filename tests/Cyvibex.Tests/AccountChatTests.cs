@@ -22,9 +22,9 @@ namespace Cyvibex.Tests
 			DBChat.currentRoom = null;
 			App.Boot(name, false);
 			App.FirstRun();
-			App.Run("tap Button", "wait 60", "tap Button_groupIcon", "wait 60", "tap Button_gearIcon", "wait 200",
-				"tap MusicLabel", "wait 5", "tap MusicLabel", "wait 5", "tap MusicLabel", "wait 5", "press 277 54 150", "wait 60",
-				"click 492 54", "wait 120");
+			App.Run("tap Button", "wait 60");
+			App.DeveloperMode();
+			App.Run("click 492 54", "wait 120");
 			Assert.NotNull(GameObject.Find("ConsoleScene"));
 			// the console's list dragged up until the check box is on screen
 			App.Run("drag 277 100 277 250", "wait 60", "tap EnableChatCheckBox", "wait 30");
@@ -164,9 +164,9 @@ namespace Cyvibex.Tests
 					string log = output.ToString();
 					Assert.InRange(log.IndexOf("POST /api/session/start -> 200"), 0, log.IndexOf("POST /api/account/create -> 200"));
 					Assert.True(Settings.BackendAccountId > 0);
-					App.Run("tap Button", "wait 60", "tap Button_groupIcon", "wait 60", "tap Button_gearIcon", "wait 200",
-						"tap MusicLabel", "wait 5", "tap MusicLabel", "wait 5", "tap MusicLabel", "wait 5", "press 277 54 150", "wait 60",
-						"click 492 54", "wait 120", "drag 277 100 277 250", "wait 60", "tap EnableChatCheckBox", "wait 30", "tap Home", "wait 200");
+					App.Run("tap Button", "wait 60");
+					App.DeveloperMode();
+					App.Run("click 492 54", "wait 120", "drag 277 100 277 250", "wait 60", "tap EnableChatCheckBox", "wait 30", "tap Home", "wait 200");
 					App.Run("tap Icon_2", "wait 300", "tap Icon_2");
 					Assert.True(App.WaitFor(() => GameObject.Find("LessonScreen") != null), "lesson 3 did not open");
 					App.Run("wait 300", "tap TaskLineNavigationItem(Clone)_12");

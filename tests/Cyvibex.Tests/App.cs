@@ -42,5 +42,13 @@ namespace Cyvibex.Tests
 		{
 			Run("wait 1500", "tap ru", "wait 60", "tap ButtonOk", "wait 700", "drag 277 354 277 250", "wait 200", "tap ButtonOk", "wait 300");
 		}
+
+		// from Home, the app's own gesture for developer mode: the menu, the gear, three taps on the Music label, and the
+		// Home button held over two seconds; Settings stays open (Home at 277 54, the console at 492 54)
+		public static void DeveloperMode()
+		{
+			Run("tap Button_groupIcon", "wait 60", "tap Button_gearIcon", "wait 200",
+				"tap MusicLabel", "wait 5", "tap MusicLabel", "wait 5", "tap MusicLabel", "wait 5", "press 277 54 150", "wait 60");
+		}
 	}
 }

@@ -82,8 +82,8 @@ namespace Cyvibex.Tests
 		static void BootToLessonThree(bool chat)
 		{
 			App.FirstRun();
-			App.Run("tap Button", "wait 60", "tap Button_groupIcon", "wait 60", "tap Button_gearIcon", "wait 200",
-				"tap MusicLabel", "wait 5", "tap MusicLabel", "wait 5", "tap MusicLabel", "wait 5", "press 277 54 150", "wait 60");
+			App.Run("tap Button", "wait 60");
+			App.DeveloperMode();
 			if (chat)
 			{
 				// the console (the settings' gear in developer mode), its list dragged up to the EnableChat check box

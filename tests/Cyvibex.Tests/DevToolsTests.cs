@@ -110,8 +110,8 @@ namespace Cyvibex.Tests
 				try
 				{
 					App.FirstRun();
-					App.Run("tap Button", "wait 60", "tap Button_groupIcon", "wait 60", "tap Button_gearIcon", "wait 200",
-						"tap MusicLabel", "wait 5", "tap MusicLabel", "wait 5", "tap MusicLabel", "wait 5", "press 277 54 150", "wait 60");
+					App.Run("tap Button", "wait 60");
+					App.DeveloperMode();
 					App.Run("tap devPanelIconProt", "wait 60", "tap AT_Accelerate optionCheckBox", "wait 10", "tap Enable AutoTest(AT)CheckBox", "wait 60",
 						"click 277 54", "wait 600");
 					Assert.True(Settings.AutoTest);

@@ -17,8 +17,9 @@ namespace Cyvibex.Tests
 			try
 			{
 				App.FirstRun();
-				App.Run("tap Button", "wait 60", "tap Button_groupIcon", "wait 60", "tap Button_gearIcon", "wait 200");
-				App.Run("tap MusicLabel", "wait 5", "tap MusicLabel", "wait 5", "tap MusicLabel", "wait 5", "press 277 54 150", "wait 60", "click 277 54", "wait 200");
+				App.Run("tap Button", "wait 60");
+				App.DeveloperMode();
+				App.Run("click 277 54", "wait 200");
 				App.Run("tap Icon_1", "wait 300", "tap Icon_1");
 				Assert.True(App.WaitFor(() => GameObject.Find("LessonScreen") != null), "lesson 2 did not open");
 				App.Run("wait 300", "tap TaskLineNavigationItem(Clone)_5");

@@ -34,8 +34,9 @@ namespace Cyvibex.Tests
 			}
 			s_server = App.Boot("story", true);
 			App.FirstRun();
-			App.Run("tap Button", "wait 60", "tap Button_groupIcon", "wait 60", "tap Button_gearIcon", "wait 200");
-			App.Run("tap MusicLabel", "wait 5", "tap MusicLabel", "wait 5", "tap MusicLabel", "wait 5", "press 277 54 150", "wait 60", "click 277 54", "wait 200");
+			App.Run("tap Button", "wait 60");
+			App.DeveloperMode();
+			App.Run("click 277 54", "wait 200");
 			App.Run("tap Icon_0");
 			Assert.True(App.WaitFor(() => GameObject.Find("LessonScreen") != null), "the lesson screen did not open");
 			App.Run("wait 120");

@@ -322,8 +322,9 @@ namespace Cyvibex.Tests
 				var server = BootWithSystemLesson("welcome", CyvibexController.SystemLesson.WelcomeScene);
 				try
 				{
-					App.Run("wait 60", "tap Button_groupIcon", "wait 60", "tap Button_gearIcon", "wait 200");
-					App.Run("tap MusicLabel", "wait 5", "tap MusicLabel", "wait 5", "tap MusicLabel", "wait 5", "press 277 54 150", "wait 60", "click 277 54", "wait 200");
+					App.Run("wait 60");
+					App.DeveloperMode();
+					App.Run("click 277 54", "wait 200");
 					Assert.True(Settings.DeveloperMode);
 
 					int diamonds = Scores.TotalAdditionalScores;

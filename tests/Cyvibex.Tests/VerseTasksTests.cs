@@ -64,9 +64,8 @@ namespace Cyvibex.Tests
 			App.Run("tap Button", "wait 60");
 			if (developerMode)
 			{
-				// Home's menu, the gear, three taps on the Music label, Home held over two seconds
-				App.Run("tap Button_groupIcon", "wait 60", "tap Button_gearIcon", "wait 200");
-				App.Run("tap MusicLabel", "wait 5", "tap MusicLabel", "wait 5", "tap MusicLabel", "wait 5", "press 277 54 150", "wait 60", "click 277 54", "wait 200");
+				App.DeveloperMode();
+				App.Run("click 277 54", "wait 200");
 			}
 			App.Run("tap " + icon);
 			// the first tap downloads the lesson, the next opens it

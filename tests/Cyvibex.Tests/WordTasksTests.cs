@@ -32,8 +32,8 @@ namespace Cyvibex.Tests
 		static void DeveloperMode()
 		{
 			App.FirstRun();
-			App.Run("tap Button", "wait 60", "tap Button_groupIcon", "wait 60", "tap Button_gearIcon", "wait 200");
-			App.Run("tap MusicLabel", "wait 5", "tap MusicLabel", "wait 5", "tap MusicLabel", "wait 5", "press 277 54 150", "wait 60");
+			App.Run("tap Button", "wait 60");
+			App.DeveloperMode();
 		}
 
 		static void OpenLesson(string icon)

@@ -10,11 +10,10 @@ namespace UnityEngine
 		// As in Unity: a box added to an object that has a mesh takes the mesh's bounds (a flat sprite's mesh: no depth)
 		internal void FitToMesh()
 		{
-			MeshFilter filter = GetComponent<MeshFilter>();
-			if (filter != null && filter.sharedMesh != null && filter.sharedMesh.bounds.size != Vector3.zero)
+			if (MeshFilter.MeshBounds(this, out Bounds bounds))
 			{
-				center = filter.sharedMesh.bounds.center;
-				size = filter.sharedMesh.bounds.size;
+				center = bounds.center;
+				size = bounds.size;
 			}
 		}
 

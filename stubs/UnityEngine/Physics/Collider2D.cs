@@ -109,11 +109,10 @@ namespace UnityEngine
 		// As in Unity: a box added to an object that has a mesh takes the mesh's bounds in its plane
 		internal void FitToMesh()
 		{
-			MeshFilter filter = GetComponent<MeshFilter>();
-			if (filter != null && filter.sharedMesh != null && filter.sharedMesh.bounds.size != Vector3.zero)
+			if (MeshFilter.MeshBounds(this, out Bounds bounds))
 			{
-				offset = new Vector2(filter.sharedMesh.bounds.center.x, filter.sharedMesh.bounds.center.y);
-				size = new Vector2(filter.sharedMesh.bounds.size.x, filter.sharedMesh.bounds.size.y);
+				offset = new Vector2(bounds.center.x, bounds.center.y);
+				size = new Vector2(bounds.size.x, bounds.size.y);
 			}
 		}
 

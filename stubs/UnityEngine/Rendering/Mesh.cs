@@ -189,6 +189,14 @@ namespace UnityEngine
 
 		public Mesh sharedMesh { get { return m_SharedMesh; } set { m_SharedMesh = value; } }
 
+		// the bounds of the mesh on the object, where it has one that is not empty (a collider added to it takes them)
+		internal static bool MeshBounds(Component component, out Bounds bounds)
+		{
+			MeshFilter filter = component.GetComponent<MeshFilter>();
+			bounds = filter != null && filter.sharedMesh != null ? filter.sharedMesh.bounds : default(Bounds);
+			return bounds.size != Vector3.zero;
+		}
+
 		// As in Unity: the filter's own mesh; a mesh it does not own yet (shared, or copied over by Instantiate) is
 		// duplicated the first time, an empty one is made when there is none.
 		public Mesh mesh
