@@ -1,7 +1,10 @@
 // Stands in for the Firebase SDK (Firebase.Database): the in-memory tree behind FirebaseDatabase (values kept as Firebase
 // keeps them: objects, long, double, bool, string; nulls and empty objects are not stored), query evaluation
 // (OrderByChild, StartAt, EndAt, LimitToLast, in Firebase's ordering), push ids, and the listeners: after each write
-// every listener's result is computed again and the differences are raised on the main thread.
+// every listener's result is computed again and the differences are raised on the main thread. With CYVIBEX_FIREBASE
+// naming a file, the tree is kept there, shared by every app process given the same file (the clients of one Firebase
+// project): each write is made under a lock file on the file's latest data, and a change written by another process is
+// read back within a tenth of a second and raised to the listeners, as Firebase pushes it.
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -120,6 +123,9 @@ namespace Firebase.Database
 		long m_LastPushTime;
 		readonly int[] m_LastRandChars = new int[12];
 		readonly Random m_Random = new Random();
+		readonly string m_File = Environment.GetEnvironmentVariable("CYVIBEX_FIREBASE");
+		DateTime m_FileTime;
+		System.Threading.Timer m_Poll;
 
 		public DatabaseStore()
 		{
@@ -135,6 +141,54 @@ namespace Firebase.Database
 				using (JsonDocument doc = JsonDocument.Parse(System.IO.File.ReadAllText(file)))
 					m_Root = FromJson(doc.RootElement);
 			}
+			if (!string.IsNullOrEmpty(m_File))
+			{
+				using (System.IO.FileStream fileLock = LockFile())
+				{
+					if (!Pull())
+						Save();
+				}
+				m_Poll = new System.Threading.Timer(_ => { lock (m_Lock) { if (Pull()) foreach (Listener listener in m_Listeners) Refresh(listener, false); } }, null, 100, 100);
+			}
+		}
+
+		// ---- the shared file
+
+		System.IO.FileStream LockFile()
+		{
+			for (int i = 0; ; i++)
+			{
+				try
+				{
+					return new System.IO.FileStream(m_File + ".lock", System.IO.FileMode.OpenOrCreate, System.IO.FileAccess.ReadWrite, System.IO.FileShare.None);
+				}
+				catch (System.IO.IOException) when (i < 500)
+				{
+					System.Threading.Thread.Sleep(10);
+				}
+			}
+		}
+
+		// Reads the file when another process has written it since: true when it did.
+		bool Pull()
+		{
+			if (string.IsNullOrEmpty(m_File) || !System.IO.File.Exists(m_File))
+				return false;
+			DateTime time = System.IO.File.GetLastWriteTimeUtc(m_File);
+			if (time == m_FileTime)
+				return false;
+			m_FileTime = time;
+			using (JsonDocument doc = JsonDocument.Parse(System.IO.File.ReadAllText(m_File)))
+				m_Root = FromJson(doc.RootElement);
+			return true;
+		}
+
+		void Save()
+		{
+			string temp = m_File + ".new";
+			System.IO.File.WriteAllText(temp, ToJson(m_Root, null));
+			System.IO.File.Move(temp, m_File, true);
+			m_FileTime = System.IO.File.GetLastWriteTimeUtc(m_File);
 		}
 
 		// ---- paths
@@ -421,6 +475,9 @@ namespace Firebase.Database
 		{
 			lock (m_Lock)
 			{
+				if (Pull())
+					foreach (Listener listener in m_Listeners)
+						Refresh(listener, false);
 				List<string> order;
 				object data = Evaluate(path, spec, out order);
 				return new DataSnapshot(LastKey(path), data, order);
@@ -451,8 +508,14 @@ namespace Firebase.Database
 					}
 					sets.Add(new KeyValuePair<string[], object>(path, value));
 				}
-				foreach (var set in sets)
-					m_Root = SetAt(m_Root, set.Key, 0, set.Value);
+				using (System.IO.FileStream fileLock = string.IsNullOrEmpty(m_File) ? null : LockFile())
+				{
+					Pull();
+					foreach (var set in sets)
+						m_Root = SetAt(m_Root, set.Key, 0, set.Value);
+					if (fileLock != null)
+						Save();
+				}
 				foreach (Listener listener in m_Listeners)
 					Refresh(listener, false);
 			}

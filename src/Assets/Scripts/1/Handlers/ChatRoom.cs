@@ -75,9 +75,11 @@ namespace Cyvibex.Handlers
         view = CreateView(title, icon, CyvibexController.ButtonTypes.UpArrow, OnConfirmClick);
 
         BottomAreaColor = Color.clear;
+      }
+      else this.title.text = title;
 
         #region Group Chat Header Settings
-        if (DBChat.currentRoom != null)
+        if (DBChat.currentRoom != null && chatSettingsBtn == null)
         {
           var btnSize = new Vector2(40, 40);
           chatSettingsBtn = ButtonS_UI.CreateButtonS(topArea.transform, new Vector3((CyvibexController.ScreenWidth - btnSize.x) / 2f - padding, 0f, -.1f), CyvibexController.ButtonTypes.GroupV, btnSize, CyvibexController.ButtonColors.Red);
@@ -93,8 +95,6 @@ namespace Cyvibex.Handlers
           }
         }
         #endregion
-      }
-      else this.title.text = title;
     }
 
     private void OnChatSetting(int n) => ShowChatSettings(!extendedHeader);
