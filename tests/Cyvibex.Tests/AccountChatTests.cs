@@ -13,6 +13,19 @@ namespace Cyvibex.Tests
 	// console (the settings' hidden gesture), Home's chat button, the chat's login dialog, the rooms of the Firebase stand-in.
 	public class AccountChatTests
 	{
+		// the Firebase project of this run: a file every player process of the run is given (CYVIBEX_FIREBASE)
+		static readonly string Firebase = Path.Combine(Path.GetTempPath(), "cyvibex-firebase-" + Guid.NewGuid().ToString("N") + ".json");
+
+		// From Home: the developer gesture, the console, its EnableChat check box (the list dragged up until it is on
+		// screen), back to Home, Home's chat button.
+		static readonly string[] ToChat = { "tap Button", "wait 60", "tap Button_groupIcon", "wait 60", "tap Button_gearIcon", "wait 200",
+			"tap MusicLabel", "wait 5", "tap MusicLabel", "wait 5", "tap MusicLabel", "wait 5", "press 277 54 150", "wait 60",
+			"click 492 54", "wait 120", "drag 277 100 277 250", "wait 60", "tap EnableChatCheckBox", "wait 30",
+			"tap Home", "wait 120", "tap Button_chatIcon", "wait 120" };
+
+		// the chat list's search finds the room the Firebase stand-in holds (stubs/Firebase/Database/database.json); tapped
+		static readonly string[] OpenCreation = { "click 248 25", "wait 10", "type Crea", "wait 10", "click 523 50", "wait 60", "tap ChatListItem_1", "wait 120" };
+
 		// A new device booted to Home, the chat switched on through the console's EnableChat check box, back to Home, and
 		// Home's chat button tapped: the chat list, which asks for a login (nobody is signed in).
 		static void BootToChat(string name)
@@ -20,17 +33,18 @@ namespace Cyvibex.Tests
 			FirebaseAuthUtils.DOSignOut();
 			DBChat.currentUser = null;
 			DBChat.currentRoom = null;
+			Environment.SetEnvironmentVariable("CYVIBEX_FIREBASE", Firebase);
 			App.Boot(name, false);
 			App.FirstRun();
-			App.Run("tap Button", "wait 60");
-			App.DeveloperMode();
-			App.Run("click 492 54", "wait 120");
-			Assert.NotNull(GameObject.Find("ConsoleScene"));
-			// the console's list dragged up until the check box is on screen
-			App.Run("drag 277 100 277 250", "wait 60", "tap EnableChatCheckBox", "wait 30");
+			App.Run(ToChat);
 			Assert.True(CyvibexController.enableChat);
-			App.Run("tap Home", "wait 120", "tap Button_chatIcon", "wait 120");
 			Assert.Equal("LogIn", LoginDialog.Instance.DialogMode.ToString());
+		}
+
+		// a message typed in the room's input field and sent
+		static string[] Say(string text)
+		{
+			return new[] { "click 273 30", "wait 10", "type " + text, "wait 10", "click 523 50", "wait 60" };
 		}
 
 		// The text of the popup on screen, null when none.
@@ -43,11 +57,18 @@ namespace Cyvibex.Tests
 		// The dialog's fields filled as the child types them, OK tapped.
 		static void Fill(params string[] fieldsAndTexts)
 		{
+			App.Run(Typed(fieldsAndTexts));
+		}
+
+		static string[] Typed(params string[] fieldsAndTexts)
+		{
+			var commands = new System.Collections.Generic.List<string>();
 			for (int i = 0; i < fieldsAndTexts.Length; i += 2)
 			{
-				App.Run("tap " + fieldsAndTexts[i], "wait 10", "type " + fieldsAndTexts[i + 1], "wait 10");
+				commands.AddRange(new[] { "tap " + fieldsAndTexts[i], "wait 10", "type " + fieldsAndTexts[i + 1], "wait 10" });
 			}
-			App.Run("tap ButtonOk", "wait 30");
+			commands.AddRange(new[] { "tap ButtonOk", "wait 30" });
+			return commands.ToArray();
 		}
 
 		// the popup's time runs out, the dialog under it takes taps again
@@ -105,7 +126,7 @@ namespace Cyvibex.Tests
 		}
 
 		[Fact]
-		public void MessageTypedInARoomFoundInTheChatListShowsInTheRoom()
+		public void MessageTypedInAJoinedRoomShowsInItAndAnotherUsersMessageMarksHomesChatButton()
 		{
 			BootToChat("chat");
 			App.Run("tap RegisterButton", "wait 30");
@@ -115,11 +136,14 @@ namespace Cyvibex.Tests
 			App.Run("wait 60");
 			Assert.Equal("Reader", DBChat.currentUser.name);
 
-			// the room the Firebase stand-in holds (stubs/Firebase/Database/database.json), found by the list's search
-			App.Run("click 248 25", "wait 10", "type Crea", "wait 10", "click 523 50", "wait 60", "tap ChatListItem_" + DBChat.ChatRoomId(1), "wait 120");
+			// the room found by the list's search, not joined yet: its header offers to join, its send box is hidden
+			App.Run(OpenCreation);
 			Assert.Equal("Creation", GameObject.Find("Chat/Header/Title").GetComponent<UiText>().text);
+			Assert.Null(GameObject.Find("Chat/InputArea/SunInputText"));
+			App.Run("click 277 681", "wait 60");
+			Assert.True(DBChat.currentUser.groups.ContainsKey("1"));
 
-			App.Run("click 273 30", "wait 10", "type Hello from Reader", "wait 10", "click 523 50", "wait 60");
+			App.Run(Say("Hello from Reader"));
 			GameObject view = GameObject.Find("Chat/View/content");
 			UiText sent = null;
 			foreach (UiText text in view.GetComponentsInChildren<UiText>())
@@ -132,13 +156,42 @@ namespace Cyvibex.Tests
 			Assert.NotNull(sent);
 			Assert.StartsWith("Message_", sent.transform.parent.parent.name);
 
-			// the room's back button: the chat list of the user's own rooms (a room found by the search is not joined: none);
-			// the list's back button: Home
+			// the room's back button: the chat list of the user's own rooms (the joined room); the list's back button: Home,
+			// no new message
 			App.Run("tap BackButton", "wait 120");
 			Assert.Equal(Cyvibex.L10n.Localization.Translate("ChatList"), GameObject.Find("Chat/Header/Title").GetComponent<UiText>().text);
-			Assert.Equal(Cyvibex.L10n.Localization.Translate("ChatListEmpty"), GameObject.Find("Chat/View/content/EmptyList").GetComponent<UiText>().text);
+			Assert.Equal("Creation", GameObject.Find("Chat/View/content/ChatListItem_1").GetComponentInChildren<UiText>().text);
 			App.Run("tap BackButton", "wait 200");
-			Assert.NotNull(GameObject.Find("Home/BottomBar/Button_chatIcon"));
+			Transform mark = GameObject.Find("Home/BottomBar/Button_chatIcon/mark").transform;
+			Assert.NotEqual(Vector3.one, mark.localScale);
+
+			// another user on another device (a second player process, its own data folder, the same Firebase project)
+			// joins the room and writes in it; the first device, left at Home, gets the message and marks the chat button
+			var second = new System.Collections.Generic.List<string> { "wait 1500", "tap ru", "wait 60", "tap ButtonOk", "wait 700",
+				"drag 277 354 277 250", "wait 200", "tap ButtonOk", "wait 300" };
+			second.AddRange(ToChat);
+			second.AddRange(new[] { "tap RegisterButton", "wait 30" });
+			second.AddRange(Typed("LoginInput", NewEmail(), "PassInput", "psalm-23", "Pass2Input", "psalm-23"));
+			second.Add("wait 400");
+			second.AddRange(Typed("LoginInput", "Writer"));
+			second.Add("wait 60");
+			second.AddRange(OpenCreation);
+			second.AddRange(new[] { "click 277 681", "wait 60" });
+			second.AddRange(Say("Hello from Writer"));
+			second.AddRange(new[] { "dump", "quit" });
+			string data = Environment.GetEnvironmentVariable("CYVIBEX_DATA");
+			string output;
+			try
+			{
+				Environment.SetEnvironmentVariable("CYVIBEX_DATA", Directory.CreateDirectory(data + "-second").FullName);
+				output = LessonTests.SecondRun(second.ToArray());
+			}
+			finally
+			{
+				Environment.SetEnvironmentVariable("CYVIBEX_DATA", data);
+			}
+			Assert.Contains("\"Hello from Writer\"", output);
+			Assert.True(App.WaitFor(() => mark.localScale == Vector3.one), "Home's chat button was not marked");
 		}
 
 		// The chat task of lesson 3 (reached by its score star in developer mode) opens the lesson's room, which the chat
