@@ -195,7 +195,8 @@ namespace Cyvibex.Tests
 		}
 
 		// The chat task of lesson 3 (reached by its score star in developer mode) opens the lesson's room, which the chat
-		// list then holds: Home's chat button, the lesson's title in the list, the room with the task's question
+		// list then holds: Home's chat button, the lesson's title in the list, the room with the task's question. The account
+		// synchronized with the content server: created on the first run, saved again from the account screen in a later run
 		public class LessonRoom
 		{
 			[Fact]
@@ -244,6 +245,14 @@ namespace Cyvibex.Tests
 					Console.SetOut(stdout);
 					Program.StopServer(server);
 				}
+
+				// the app run again on a new server (which knows no session of the last one): the age set again on the account
+				// screen is synchronized: the kept session refused (error code 10), a new one started, the account saved
+				string again = LessonTests.PlayerRun("--server", new[] { "wait 1500", "tap Button_groupIcon", "wait 60", "tap Button_userBoyIcon", "wait 200",
+					"drag 277 354 277 300", "wait 200", "tap ButtonOk", "wait 300", "quit" });
+				int refused = again.IndexOf("\"error_code\":10");
+				Assert.InRange(refused, 0, again.IndexOf("POST /api/session/start -> 200"));
+				Assert.True(again.IndexOf("successful save on backend!") > again.IndexOf("POST /api/session/start -> 200"), "the account was not saved in a new session");
 			}
 		}
 	}

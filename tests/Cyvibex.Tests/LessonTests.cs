@@ -195,9 +195,15 @@ namespace Cyvibex.Tests
 		// the player as a new process on this run's data folder (offline: the content server is stopped); its output
 		internal static string SecondRun(params string[] commands)
 		{
+			return PlayerRun("", commands);
+		}
+
+		// the same with the player's arguments before the script (e.g. --server)
+		internal static string PlayerRun(string arguments, string[] commands)
+		{
 			string script = Path.Combine(Environment.GetEnvironmentVariable("CYVIBEX_DATA"), "second-run.txt");
 			File.WriteAllLines(script, commands);
-			var start = new System.Diagnostics.ProcessStartInfo("dotnet", "\"" + Path.Combine(AppContext.BaseDirectory, "Player.dll") + "\" \"" + script + "\"");
+			var start = new System.Diagnostics.ProcessStartInfo("dotnet", "\"" + Path.Combine(AppContext.BaseDirectory, "Player.dll") + "\" " + arguments + " \"" + script + "\"");
 			start.RedirectStandardOutput = true;
 			using (var player = System.Diagnostics.Process.Start(start))
 			{
