@@ -287,6 +287,65 @@ namespace Cyvibex.Tests
 			}
 		}
 
+		// a class of its own (a boot of its own): lesson 6's sea battle, reached by the lesson screen's star line in developer mode
+		public class SeaBattle
+		{
+			// memorize_key_verse, sea battle: the verse's letters hide in a grid numbered by rows and columns; a cell tapped takes the
+			// aim, the letters' wheel turned sets the shot and the fire button shoots: a wrong letter splashes and the cell stays
+			// hidden, the right one shows it, and the last one ends the task
+			[Fact]
+			public void SeaBattlePlaysWronglyThenRightly()
+			{
+				var server = App.Boot("seabattle", true);
+				try
+				{
+					OpenLesson("Icon_5", true);
+					TaskSeaBattleScript battle = OpenTask<TaskSeaBattleScript>(6);
+					GameObject[] cells = Enumerable.Range(0, 200).Select(i => GameObject.Find("gridLetter_" + i)).Where(g => g != null).ToArray();
+					Func<GameObject[]> hidden = () => cells.Where(c => c.GetComponent<ItemAnim>().selItem == 0).ToArray();
+					Func<GameObject, string> letter = c => c.GetComponentInChildren<ISunText>().text;
+					string verse = ((TaskMemorizeKeyVerse)battle.CurrentTask).verse.ToUpperInvariant();
+					Assert.Equal(verse.Count(char.IsLetter), hidden().Length);
+					WheelAiming letters = GameObject.Find("LettersAdj").GetComponent<WheelAiming>();
+					GameObject fire = GameObject.Find("workArea2/itemButton(Clone)");
+					// one point of the wheel along: a drag to the left of a step of its drum (8 points round)
+					Vector3 step = Camera.main.WorldToScreenPoint(letters.transform.position - letters.transform.right * 45f * Mathf.Deg2Rad * letters.GetComponent<BoxCollider>().size.x / 2f) - ScreenOf(letters.gameObject);
+					Action<GameObject, string> shoot = (cell, shot) =>
+					{
+						Tap(cell.transform.Find("frLetter").gameObject);
+						App.Run("wait 40");
+						for (int tries = 0; tries < 8 && letters.strSelected != shot; tries++)
+						{
+							Drag(ScreenOf(letters.gameObject), ScreenOf(letters.gameObject) + step);
+							App.Run("wait 40");
+						}
+						Assert.Equal(shot, letters.strSelected);
+						Tap(fire);
+						App.Run("wait 150");
+					};
+
+					GameObject target = hidden()[1];
+					shoot(target, hidden().Select(letter).First(l => l != letter(target)));
+					Assert.Equal(0, target.GetComponent<ItemAnim>().selItem);
+					Assert.Equal((Vector2)target.transform.position, (Vector2)GameObject.Find("WaterSplash(Clone)").transform.position);
+					Assert.False(battle.isCorrectAllAnswers);
+
+					for (int tries = 0; tries < 20 && hidden().Length > 0; tries++)
+					{
+						shoot(hidden()[0], letter(hidden()[0]));
+					}
+					Assert.Empty(hidden());
+					Assert.True(battle.isCorrectAllAnswers);
+					Assert.Equal(TaskResult.Status.Done, battle.CurrStatus);
+					AssertDonePanel();
+				}
+				finally
+				{
+					Program.StopServer(server);
+				}
+			}
+		}
+
 		// a class of its own, so that tests/run boots it in a process of its own (a second boot in one process meets the
 		// first one's statics)
 		public class LessonSix

@@ -1632,25 +1632,75 @@ namespace Cyvibex.TaskScripts.Common
         }
 
         /// <summary>
-        /// A grid of letter objects (columnCount a row) in area; gridSize (out) is the size they take. isRandom shuffles the letters.
+        /// A labelled grid of letter cells (name_i, under parent): rows of columnCount letters, each row led by its number, and
+        /// under them the columns' numbers; (columnCount + 1) cells a row, row by row. Letters in brackets (the brackets left out),
+        /// spaces, punctuation and the empty cells of the last row show from the start (ItemAnim.selItem 1); the others are
+        /// hidden (selItem 0); a letter's ItemAnim keeps its row and column numbers (tag1, tag2), the labels take no taps.
+        /// area: the grid's rect in the parent's parent (x its left, y its top), less margin on each side; gridSize (out) is the
+        /// size the grid takes. isRandom shuffles the letters.
         /// </summary>
         public static GameObject[] CreateLettersGrid(GameObject pref, string name, GameObject parent, Rect area, char[] letters, int columnCount,
                                                      Vector2 padding, Vector2 margin, float posZ, float scale, float shiftY, out Vector2 gridSize,
                                                      bool isRandom = false)
         {
-            char[] chars = (char[])letters.Clone();
-            if (isRandom)
-                ShuffleArray(chars);
-            Rect inner = new Rect(area.x + margin.x, area.y + margin.y, area.width - 2 * margin.x, area.height - 2 * margin.y);
-            var res = CreateLettersToArea(pref, name, parent, inner, chars, false, columnCount, padding, posZ, true, false, scale, true);
-            int rows = Mathf.CeilToInt((float)chars.Length / Mathf.Max(1, columnCount));
-            Vector2 cell = res.Length > 0 ? ObjSize(pref) * res[0].transform.localScale.x / Mathf.Max(0.0001f, pref.transform.localScale.x) : Vector2.zero;
-            gridSize = new Vector2(columnCount * cell.x + (columnCount - 1) * padding.x, rows * cell.y + (rows - 1) * padding.y);
-            foreach (var go in res)
+            var chars = new List<char>();
+            var shown = new List<bool>();
+            bool inBrackets = false;
+            foreach (char c in letters)
             {
-                var p = go.transform.localPosition;
-                p.y += shiftY;
-                PlaceItem(go, p);
+                if (c == '[' || c == ']')
+                {
+                    inBrackets = c == '[';
+                    continue;
+                }
+                chars.Add(c);
+                shown.Add(inBrackets || char.IsWhiteSpace(c) || c.IsPunctuationMark());
+            }
+            int[] order = new int[chars.Count];
+            for (int i = 0; i < order.Length; i++)
+                order[i] = i;
+            if (isRandom)
+                ShuffleArray(order);
+            int cols = Mathf.Max(1, columnCount);
+            int rows = Mathf.CeilToInt((float)chars.Count / cols);
+            var collider = pref.GetComponentInChildren<BoxCollider>();
+            Vector2 prefSize = collider != null ? (Vector2)collider.size : ObjSize(pref);
+            Vector2 inner = new Vector2(area.width - 2 * margin.x, area.height - 2 * margin.y);
+            float k = Mathf.Min((inner.x - cols * padding.x) / ((cols + 1) * prefSize.x), (inner.y - rows * padding.y) / ((rows + 1) * prefSize.y));
+            k = Mathf.Max(0.01f, k) * scale;
+            Vector2 cell = prefSize * k;
+            gridSize = new Vector2((cols + 1) * cell.x + cols * padding.x, (rows + 1) * cell.y + rows * padding.y);
+            Vector2 center = new Vector2(area.x + area.width / 2, area.y - area.height / 2) - (Vector2)parent.transform.localPosition;
+            Vector2 topLeft = center + new Vector2(-gridSize.x / 2 + cell.x / 2, gridSize.y / 2 - cell.y / 2 + shiftY);
+
+            var res = new GameObject[(rows + 1) * (cols + 1)];
+            for (int i = 0; i < res.Length; i++)
+            {
+                int r = i / (cols + 1), c = i % (cols + 1);
+                var go = InstantiateItem(pref, name + "_" + i, parent.transform);
+                go.transform.localScale = go.transform.localScale * k;
+                var anim = go.GetComponent<ItemAnim>();
+                anim.itemId = i;
+                string text;
+                if (r < rows && c > 0)
+                {
+                    int at = r * cols + c - 1;
+                    text = at < chars.Count ? chars[order[at]].ToString() : " ";
+                    anim.selItem = at < chars.Count && !shown[order[at]] ? 0 : 1;
+                    anim.isPunctuation = at < chars.Count && chars[order[at]].IsPunctuationMark();
+                    anim.tag1 = (r + 1).ToString();
+                    anim.tag2 = c.ToString();
+                }
+                else
+                {
+                    text = r < rows ? (r + 1).ToString() : c > 0 ? c.ToString() : " ";
+                    anim.selItem = 1;
+                    foreach (var col in go.GetComponentsInChildren<BoxCollider>())
+                        col.enabled = false;
+                }
+                SetLetterText(go, text);
+                PlaceItem(go, new Vector3(topLeft.x + c * (cell.x + padding.x), topLeft.y - r * (cell.y + padding.y), posZ));
+                res[i] = go;
             }
             return res;
         }

@@ -233,7 +233,7 @@ namespace Cyvibex.TaskScripts.Common
 			for (int i = 0; i < count; i++)
 			{
 				string text = texts != null && i < texts.Length ? texts[i] : i.ToString();
-				_pointsString[i] = isHtmlMarkup ? System.Text.RegularExpressions.Regex.Replace(text, "<.*?>", string.Empty) : text;
+				_pointsString[i] = text;
 				GameObject point = CreatePoint("point_" + i, i, cellW);
 
 				GameObject imgGo = new GameObject("Image");
