@@ -220,7 +220,7 @@ namespace Cyvibex.TaskScripts.Common
 		}
 
 		/// <summary>
-		/// Puts count texts around the wheel (with an image each when imagesNames has one: left of the text when isImageLeft,
+		/// Puts count texts around the wheel, the texts over again when fewer (with an image each when imagesNames has one: left of the text when isImageLeft,
 		/// else behind it). Each point is a button named "point_N".
 		/// </summary>
 		public void CreatePointsW(int count, string[] texts, Color color, float strSize = 40f, bool isHtmlMarkup = false,
@@ -232,7 +232,7 @@ namespace Cyvibex.TaskScripts.Common
 			float cellW = CellWidth;
 			for (int i = 0; i < count; i++)
 			{
-				string text = texts != null && i < texts.Length ? texts[i] : i.ToString();
+				string text = texts != null && texts.Length > 0 ? texts[i % texts.Length] : i.ToString();
 				_pointsString[i] = text;
 				GameObject point = CreatePoint("point_" + i, i, cellW);
 
