@@ -290,9 +290,9 @@ namespace Cyvibex.Tests
 		// a class of its own (a boot of its own): lesson 6's sea battle, reached by the lesson screen's star line in developer mode
 		public class SeaBattle
 		{
-			// memorize_key_verse, sea battle: the verse's letters hide in a grid numbered by rows and columns; a cell tapped takes the
-			// aim, the letters' wheel turned sets the shot and the fire button shoots: a wrong letter splashes and the cell stays
-			// hidden, the right one shows it, and the last one ends the task
+			// memorize_key_verse, sea battle: the verse's letters (but those in brackets) hide in a grid numbered by rows and
+			// columns; a cell tapped takes the aim, the letters' wheel turned sets the shot and the fire button shoots: a wrong
+			// letter splashes and the cell stays hidden, the right one shows it, and the last one ends the task
 			[Fact]
 			public void SeaBattlePlaysWronglyThenRightly()
 			{
@@ -304,8 +304,10 @@ namespace Cyvibex.Tests
 					GameObject[] cells = Enumerable.Range(0, 200).Select(i => GameObject.Find("gridLetter_" + i)).Where(g => g != null).ToArray();
 					Func<GameObject[]> hidden = () => cells.Where(c => c.GetComponent<ItemAnim>().selItem == 0).ToArray();
 					Func<GameObject, string> letter = c => c.GetComponentInChildren<ISunText>().text;
-					string verse = ((TaskMemorizeKeyVerse)battle.CurrentTask).verse.ToUpperInvariant();
-					Assert.Equal(verse.Count(char.IsLetter), hidden().Length);
+					// the letters in brackets are given
+					string verse = ((TaskMemorizeKeyVerse)battle.CurrentTask).verse;
+					Assert.Equal(System.Text.RegularExpressions.Regex.Replace(verse, @"\[.*?\]", "").Count(char.IsLetter), hidden().Length);
+					Assert.True(hidden().Length < verse.Count(char.IsLetter));
 					WheelAiming letters = GameObject.Find("LettersAdj").GetComponent<WheelAiming>();
 					GameObject fire = GameObject.Find("workArea2/itemButton(Clone)");
 					// one point of the wheel along: a drag to the left of a step of its drum (8 points round)
