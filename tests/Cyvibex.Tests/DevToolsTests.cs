@@ -100,7 +100,7 @@ namespace Cyvibex.Tests
 
 		// The auto test, switched on from the developer panel: while the panel is shown Home's hand waits; slid closed (a
 		// drag to the left) and back at Home, the app plays by itself, through its simulated input: the hand opens lesson 1
-		// and taps the slideshow through to its end
+		// and taps the slideshow through to its end, then goes on to the next task
 		public class AutoTestRun
 		{
 			[Fact]
@@ -127,6 +127,11 @@ namespace Cyvibex.Tests
 					Assert.True(App.WaitFor(() => CyvibexController._LessonScene.GetCurrentTaskScript().CurrStatus == TaskResult.Status.Done),
 						"the auto test did not play the slideshow to its end");
 					Assert.Same(CyvibexController._LessonScene.GetCurrentTaskScript(), AutoTest.Instance.currentTaskScrpt);
+					// the slideshow ends without a done panel: the auto test goes forward by itself to the next task, well before its
+					// 120 s watch would count the slideshow as not done (about 30 s here)
+					Assert.True(App.WaitFor(() => CyvibexController._LessonScene.lesson.GetCurrentTaskIndex() > 0, 180),
+						"the auto test did not go on from the slideshow");
+					Assert.Empty(AutoTest.failedTasksList);
 				}
 				finally
 				{

@@ -709,6 +709,7 @@ namespace Cyvibex.TaskScripts {
                         if (isForward) {
                             if (!AppConfig.DisableFwdBtnUntilDoneSlideShow || isVoiceOverFinished) {
                                 SetTaskDone();
+                                NotifyOnNewAnswerGiven(isAllAnswerFinish: true, isResultLoading: true);
                             }
                         }
                     }
