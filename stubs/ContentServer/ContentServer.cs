@@ -6,7 +6,7 @@
 // session key and account id); /api/account/create and /update answer that session's account, /api/session/end ends
 // it (a session it did not open is refused with error code 10); every other POST/PUT is read and answered 200 with an
 // empty JSON object (nothing to report: no error code). Each request is printed
-// to standard output as "[content server] METHOD /path -> STATUS (bytes)".
+// to standard output as "[content server] METHOD /path -> STATUS (bytes)"; an auto test report's fields follow it.
 // The default folder is stubs/ContentServer/site: links into src/Assets/Resources/Preloaded (the data shipped with the app).
 using System;
 using System.Collections.Generic;
@@ -168,6 +168,11 @@ namespace ContentServer
 			if (method == "POST" || method == "PUT")
 			{
 				Answer(stream, method, "200 OK", "application/json", Encoding.ASCII.GetBytes("{}"), close, path, body.Length);
+				if (path.Contains("/autotest/"))
+				{
+					// the auto test's report, as the server's log keeps it: its form fields
+					Console.WriteLine("[content server] autotest report: " + Uri.UnescapeDataString(Encoding.UTF8.GetString(body).Replace('+', ' ')).Replace("&", ", "));
+				}
 				return !close;
 			}
 			if (method != "GET" && method != "HEAD")
