@@ -25,7 +25,7 @@ namespace Cyvibex.Scenes {
 		void CreateObj() {
 			float padding = CyvibexController.padding;
 			Vector2 overlaySize = new Vector2( CyvibexController.ScreenWidth+padding, CyvibexController.ScreenHeight );
-			transform.localPosition= new Vector3( 0, 0, -CyvibexController.ScreenHeight/2 + padding*1.5f );
+			transform.localPosition= new Vector3( 0, 0, CyvibexController.dialogPosZ + padding*1.5f );
 			TaskUtils.CreateOverlay( transform, overlaySize, new Color( 0, 0, 0, 0.7f ), "WebViewObj", true, true );
 
 			Vector2 buttonSize = new Vector2( 200, 64 );

@@ -850,6 +850,7 @@ namespace Cyvibex.TaskScripts.Common
         {
             var go = InstantiateArea(pref, name, parent);
             SetAreaSize(go, size);
+            go.GetComponent<BoxCollider>().size = size; // flat as its sprite, as Unity fits a box to it: what the caller lays on it lies over it
             SetAreaColor(go, color);
             go.transform.localPosition = pos;
             var anim = go.GetComponent<ItemAnim>();

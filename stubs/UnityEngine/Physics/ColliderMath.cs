@@ -62,6 +62,17 @@ namespace UnityEngine
 			return new Bounds((min + max) * 0.5f, max - min);
 		}
 
+		// A world vector (a direction with its length) in the transform's space: turned and scaled back, not moved (taking
+		// it as the difference of two far points would lose its digits)
+		static Vector3 LocalVector(Transform t, Vector3 v)
+		{
+			if (t.parent != null)
+				v = LocalVector(t.parent, v);
+			v = Quaternion.Inverse(t.localRotation) * v;
+			Vector3 s = t.localScale;
+			return new Vector3(v.x / s.x, v.y / s.y, v.z / s.z);
+		}
+
 		// Ray against a local box (center, size) turned, moved and scaled by the transform: the ray is taken into the
 		// box's local space, where the distance along it is kept (affine map), and clipped against the three slabs.
 		internal static bool RaycastOrientedBox(Transform t, Vector3 center, Vector3 size, Ray ray, out float distance, out Vector3 normal)
@@ -71,7 +82,7 @@ namespace UnityEngine
 			if (HasZeroScale(t))
 				return false;
 			Vector3 lo = t.InverseTransformPoint(ray.origin);
-			Vector3 ld = t.InverseTransformPoint(ray.origin + ray.direction) - lo;
+			Vector3 ld = LocalVector(t, ray.direction);
 			float tMin = float.NegativeInfinity;
 			float tMax = float.PositiveInfinity;
 			int hitAxis = -1;

@@ -18,13 +18,32 @@ namespace UnityEngine
 			bool found = false;
 			foreach (RaycastHit hit in Cast(ray, maxDistance, layerMask))
 			{
-				if (!found || hit.distance < hitInfo.distance)
+				if (!found || Nearer(hit, hitInfo))
 				{
 					hitInfo = hit;
 					found = true;
 				}
 			}
 			return found;
+		}
+
+		// The nearer of two hits; at one distance a child (a button on its panel) lies over its parent, as it is drawn over it
+		static bool Nearer(RaycastHit hit, RaycastHit than)
+		{
+			Transform a = hit.collider.transform, b = than.collider.transform;
+			if (Math.Abs(hit.distance - than.distance) <= 1e-3f && (IsBelow(a, b) || IsBelow(b, a)))
+				return IsBelow(a, b);
+			return hit.distance < than.distance;
+		}
+
+		static bool IsBelow(Transform child, Transform parent)
+		{
+			for (Transform t = child.parent; t != null; t = t.parent)
+			{
+				if (t == parent)
+					return true;
+			}
+			return false;
 		}
 
 		public static bool Raycast(Vector3 origin, Vector3 direction, out RaycastHit hitInfo, float maxDistance = float.PositiveInfinity, int layerMask = DefaultRaycastLayers)
