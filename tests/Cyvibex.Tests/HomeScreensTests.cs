@@ -172,6 +172,10 @@ namespace Cyvibex.Tests
 					Assert.Equal(20, GameObject.Find("Icon_6").GetComponent<LessonIconController>().Lesson.number);
 					App.Run("tap Icon_6", "wait 120");
 					Assert.Equal(new[] { 20, 4, 6 }, Array.ConvertAll(GroupIcons(), icon => icon.Lesson.number));
+					// its close button (on the group's panel) closes it; the group's icon opens it again
+					App.Run("tap Button_closeIcon");
+					Assert.True(App.WaitFor(() => GameObject.Find("LessonsGroupObj") == null, 60), "the close button did not close the group");
+					App.Run("tap Icon_6", "wait 120");
 					App.Run("tap Item_2", "wait 300", "tap Item_2");
 					Assert.True(App.WaitFor(() => GameObject.Find("LessonScreen") != null, 100), "the group's lesson did not open");
 					Assert.Equal(6, CyvibexController._LessonScene.lesson.number);
@@ -199,12 +203,50 @@ namespace Cyvibex.Tests
 
 		// the privacy screen, where the app puts it: a painted picture (lesson 5's colorize task) sent from the done task's
 		// share button asks the parent gate, then, the first time, the privacy notice; Read opens the privacy page in the web
-		// view
+		// view, over the lesson's navigation bar. Reject closes it and the picture stays unsent (the app records the refusal);
+		// the next time (the task opened again) Accept allows the sharing and sends the picture to the server.
 		public class Privacy
 		{
-			[Fact]
-			public void PaintedPictureSentPastTheParentGateOpensThePrivacyPage()
+			// the colorize task on screen: paint, end it, share, pass the parent gate, close the dialog, Read the notice
+			static void OpenThePrivacyPage()
 			{
+				Assert.True(App.WaitFor(() => GameObject.Find("TaskColorizeImages/workArea_0/goPic_0") != null), "the colorize task did not show");
+				App.Run("wait 60", "tap color_3", "wait 10", "tap goPic_0", "wait 30", "tap btn4");
+				Assert.True(App.WaitFor(() => GameObject.Find("DonePanelObj/DonePanelBkgrd") != null, 60), "the task did not end");
+				App.Run("wait 60", "tap btn0");
+				Assert.True(App.WaitFor(() => GameObject.Find("SharingDialog/Panel/Button_arrowIcon") != null, 60), "the share dialog did not show");
+				App.Run("wait 60");
+				ClickOn(GameObject.Find("SharingDialog/Panel/Button_arrowIcon"));
+				Assert.True(App.WaitFor(() => GameObject.Find("Captcha/CustomKeyboard/KeyBtn_10") != null, 60), "the parent gate did not show");
+				App.Run("wait 60");
+				string question = TextOf("Captcha/Question");
+				string[] terms = question.Substring(0, question.IndexOf('=')).Split('+');
+				foreach (char digit in (int.Parse(terms[0]) + int.Parse(terms[1])).ToString())
+				{
+					App.Run("tap KeyBtn_" + (digit == '0' ? 10 : digit - '1'), "wait 10");
+				}
+				App.Run("tap Button", "wait 60");
+				// the notice comes once the share dialog is closed (it holds the task paused)
+				Assert.Null(GameObject.Find("DialogM/Buttons Container/Button_0"));
+				ClickOn(GameObject.Find("SharingDialog/Panel/Button_closeIcon"));
+				Assert.True(App.WaitFor(() => GameObject.Find("DialogM/Buttons Container/Button_0") != null, 60), "the privacy notice did not show");
+				App.Run("wait 30", "tap Button_0");
+				Assert.True(App.WaitFor(() => GameObject.Find("PrivacyScene/WebView") != null, 60), "the privacy page did not show");
+				App.Run("wait 30");
+			}
+
+			static GameObject Answer(string caption)
+			{
+				return Array.Find(GameObject.Find("PrivacyScene").GetComponentsInChildren<Transform>(), t => t.name == "caption" && t.GetComponent<ISunText>().text == caption).parent.gameObject;
+			}
+
+			[Fact]
+			public void PaintedPictureSentPastTheParentGateOpensThePrivacyPageRejectKeepsItAcceptSendsIt()
+			{
+				StringWriter output = new StringWriter();
+				TextWriter stdout = Console.Out;
+				Console.SetOut(TextWriter.Synchronized(output));
+				AmplitudeSDK.Amplitude.Instance.logging = true;
 				var server = App.Boot("privacy", true);
 				try
 				{
@@ -212,38 +254,39 @@ namespace Cyvibex.Tests
 					App.Run("tap Button", "wait 60", "tap Icon_4", "wait 300", "tap Icon_4");
 					Assert.True(App.WaitFor(() => GameObject.Find("LessonScreen") != null), "lesson 5 did not open");
 					App.Run("wait 120", "tap btn4");
-					Assert.True(App.WaitFor(() => GameObject.Find("TaskColorizeImages/workArea_0/goPic_0") != null), "the colorize task did not show");
-					App.Run("wait 60", "tap color_3", "wait 10", "tap goPic_0", "wait 30", "tap btn4");
-					Assert.True(App.WaitFor(() => GameObject.Find("DonePanelObj/DonePanelBkgrd") != null, 60), "the task did not end");
-					App.Run("wait 60", "tap btn0");
-					Assert.True(App.WaitFor(() => GameObject.Find("SharingDialog/Panel/Button_arrowIcon") != null, 60), "the share dialog did not show");
-					App.Run("wait 60");
-					ClickOn(GameObject.Find("SharingDialog/Panel/Button_arrowIcon"));
-					Assert.True(App.WaitFor(() => GameObject.Find("Captcha/CustomKeyboard/KeyBtn_10") != null, 60), "the parent gate did not show");
-					App.Run("wait 60");
-					string question = TextOf("Captcha/Question");
-					string[] terms = question.Substring(0, question.IndexOf('=')).Split('+');
-					foreach (char digit in (int.Parse(terms[0]) + int.Parse(terms[1])).ToString())
-					{
-						App.Run("tap KeyBtn_" + (digit == '0' ? 10 : digit - '1'), "wait 10");
-					}
-					App.Run("tap Button", "wait 60");
-					// the notice comes once the share dialog is closed (it holds the task paused)
-					Assert.Null(GameObject.Find("DialogM/Buttons Container/Button_0"));
-					ClickOn(GameObject.Find("SharingDialog/Panel/Button_closeIcon"));
-					Assert.True(App.WaitFor(() => GameObject.Find("DialogM/Buttons Container/Button_0") != null, 60), "the privacy notice did not show");
-					Assert.False(Settings.isPictureSharingAllowed);
-					App.Run("wait 30", "tap Button_0");
-					Assert.True(App.WaitFor(() => GameObject.Find("PrivacyScene/WebView") != null, 60), "the privacy page did not show");
+					OpenThePrivacyPage();
 					WebViewObject page = GameObject.Find("PrivacyScene/WebView").GetComponent<WebViewObject>();
 					Assert.StartsWith("https://www.kids-learning.example/privacy?lang=", page.Url);
 					Assert.True(page.GetVisibility());
-					// its answers under the page
-					Transform accept = Array.Find(GameObject.Find("PrivacyScene").GetComponentsInChildren<Transform>(), t => t.name == "caption" && t.GetComponent<ISunText>().text == "Accept");
-					Assert.NotNull(accept);
+					Assert.False(Settings.isPictureSharingAllowed);
+
+					// Reject: the page closes, the sharing stays refused, nothing is sent, the refusal is recorded
+					ClickOn(Answer("Reject"));
+					Assert.True(App.WaitFor(() => GameObject.Find("PrivacyScene") == null, 30), "Reject did not close the page");
+					Assert.False(Settings.isPictureSharingAllowed);
+					Assert.Matches("\\[Amplitude\\] event shareShown \\{request: sendPictureToContest, response: rejectPrivacy", output.ToString());
+					Assert.DoesNotContain("/api/result/attachment/save", output.ToString());
+
+					// the lesson left (up twice, Home) and opened again: its colorize task anew, the page again; Accept
+					App.Run("tap btn2", "wait 120", "tap btn2", "wait 60", "tap btn1");
+					Assert.True(App.WaitFor(() => GameObject.Find("Icon_4") != null, 100), "Home did not come back");
+					App.Run("wait 60", "tap Icon_4");
+					Assert.True(App.WaitFor(() => GameObject.Find("LessonScreen") != null), "lesson 5 did not open again");
+					App.Run("wait 120", "tap btn4");
+					OpenThePrivacyPage();
+					int diamonds = int.Parse(TextOf("TopBar/diamond_score/Text"));
+					ClickOn(Answer("Accept"));
+					Assert.True(App.WaitFor(() => GameObject.Find("PrivacyScene") == null, 30), "Accept did not close the page");
+					Assert.True(Settings.isPictureSharingAllowed);
+					Assert.True(App.WaitFor(() => output.ToString().Contains("POST /api/result/attachment/save"), 60), "the picture was not sent");
+					Assert.Matches("\\[Amplitude\\] event shareShown \\{request: sharePicture, response: willShare", output.ToString());
+					// the shared picture's reward
+					Assert.True(App.WaitFor(() => int.Parse(TextOf("TopBar/diamond_score/Text")) > diamonds, 60), "no diamonds for the shared picture");
 				}
 				finally
 				{
+					Console.SetOut(stdout);
+					AmplitudeSDK.Amplitude.Instance.logging = false;
 					Program.StopServer(server);
 				}
 			}
