@@ -87,8 +87,9 @@ namespace Cyvibex.Tests
 		static void OpenLessonOneInDeveloperMode()
 		{
 			App.FirstRun();
-			App.Run("tap Button", "wait 60", "tap Button_groupIcon", "wait 60", "tap Button_gearIcon", "wait 200");
-			App.Run("tap MusicLabel", "wait 5", "tap MusicLabel", "wait 5", "tap MusicLabel", "wait 5", "press 277 54 150", "wait 60", "click 277 54", "wait 200");
+			App.Run("tap Button", "wait 60");
+			App.DeveloperMode();
+			App.Run("click 277 54", "wait 200");
 			App.Run("tap Icon_0", "wait 300", "tap Icon_0");
 			Assert.True(App.WaitFor(() => GameObject.Find("LessonScreen") != null), "lesson 1 did not open");
 			App.Run("wait 300");
@@ -194,9 +195,15 @@ namespace Cyvibex.Tests
 		// the player as a new process on this run's data folder (offline: the content server is stopped); its output
 		internal static string SecondRun(params string[] commands)
 		{
+			return PlayerRun("", commands);
+		}
+
+		// the same with the player's arguments before the script (e.g. --server)
+		internal static string PlayerRun(string arguments, string[] commands)
+		{
 			string script = Path.Combine(Environment.GetEnvironmentVariable("CYVIBEX_DATA"), "second-run.txt");
 			File.WriteAllLines(script, commands);
-			var start = new System.Diagnostics.ProcessStartInfo("dotnet", "\"" + Path.Combine(AppContext.BaseDirectory, "Player.dll") + "\" \"" + script + "\"");
+			var start = new System.Diagnostics.ProcessStartInfo("dotnet", "\"" + Path.Combine(AppContext.BaseDirectory, "Player.dll") + "\" " + arguments + " \"" + script + "\"");
 			start.RedirectStandardOutput = true;
 			using (var player = System.Diagnostics.Process.Start(start))
 			{
