@@ -148,7 +148,7 @@ namespace Firebase.Database
 					if (!Pull())
 						Save();
 				}
-				m_Poll = new System.Threading.Timer(_ => { lock (m_Lock) { if (Pull()) foreach (Listener listener in m_Listeners) Refresh(listener, false); } }, null, 100, 100);
+				m_Poll = new System.Threading.Timer(_ => { lock (m_Lock) PullToListeners(); }, null, 100, 100);
 			}
 		}
 
@@ -181,6 +181,14 @@ namespace Firebase.Database
 			using (JsonDocument doc = JsonDocument.Parse(System.IO.File.ReadAllText(m_File)))
 				m_Root = FromJson(doc.RootElement);
 			return true;
+		}
+
+		// Reads what another process has written since, and raises it to the listeners
+		void PullToListeners()
+		{
+			if (Pull())
+				foreach (Listener listener in m_Listeners)
+					Refresh(listener, false);
 		}
 
 		void Save()
@@ -475,9 +483,7 @@ namespace Firebase.Database
 		{
 			lock (m_Lock)
 			{
-				if (Pull())
-					foreach (Listener listener in m_Listeners)
-						Refresh(listener, false);
+				PullToListeners();
 				List<string> order;
 				object data = Evaluate(path, spec, out order);
 				return new DataSnapshot(LastKey(path), data, order);
