@@ -295,17 +295,17 @@ namespace Cyvibex.Tests
 						"tap PassInput", "wait 10", "type psalm-23", "wait 10", "tap Pass2Input", "wait 10", "type psalm-23", "wait 10", "tap ButtonOk", "wait 420");
 					App.Run("tap LoginInput", "wait 10", "type Reader", "wait 10", "tap ButtonOk");
 					string question = CyvibexController._LessonScene.lesson.GetTaskById(202).title;
-					Assert.True(App.WaitFor(() => GameObject.Find("TaskInputText/Chat/View/content") != null && ChatTexts("TaskInputText").Contains(question)), "the chat did not ask");
+					Assert.True(App.WaitFor(() => GameObject.Find("TaskChat/Chat/View/content") != null && ChatTexts("TaskChat").Contains(question)), "the chat did not ask");
 					App.Run("wait 60");
-					int asked = ChatTexts("TaskInputText").Length;
+					int asked = ChatTexts("TaskChat").Length;
 					App.Run(TapInput(), "wait 10", "tap Button_upArrowIcon", "wait 60");
-					Assert.Equal(asked, ChatTexts("TaskInputText").Length);
+					Assert.Equal(asked, ChatTexts("TaskChat").Length);
 					App.Run(TapInput(), "wait 10", "type " + (ru ? "Я" : "I"), "wait 10", "tap Button_upArrowIcon", "wait 120");
-					Assert.Equal(asked + 1, ChatTexts("TaskInputText").Length);
+					Assert.Equal(asked + 1, ChatTexts("TaskChat").Length);
 					Assert.False(Done(202));
 					string answer = ru ? "Ковчег" : "The ark";
 					App.Run(TapInput(), "wait 10", "type " + answer, "wait 10", "tap Button_upArrowIcon", "wait 120");
-					Assert.Contains(answer, ChatTexts("TaskInputText"));
+					Assert.Contains(answer, ChatTexts("TaskChat"));
 					Assert.True(App.WaitFor(() => Ended(202)), "input text did not end");
 
 					// Home (the pause panel's button), lesson 4, its chat task
