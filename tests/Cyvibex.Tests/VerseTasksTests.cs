@@ -198,12 +198,24 @@ namespace Cyvibex.Tests
 		}
 
 		[Fact]
-		public void MarkWordsMemorizeVerseAndUnjumbleWordsPlayWronglyThenRightly()
+		public void InputTextMarkWordsMemorizeVerseAndUnjumbleWordsPlayWronglyThenRightly()
 		{
 			var server = App.Boot("verse", true);
 			try
 			{
 				OpenLesson("Icon_1", true);
+
+				// input_text, plain view (the chat off): the question in the bubble; an empty answer sent does nothing; the field
+				// tapped, a text typed and sent ends the task, the text kept in its result
+				TaskInputTextScript input = OpenTask<TaskInputTextScript>(0);
+				Assert.Equal(input.CurrentTask.title, GameObject.Find("TaskInputText/headerArea/BubbleTitle/bubbleSprite/titleText").GetComponent<ISunText>().text);
+				App.Run("tap Button_upArrowIcon", "wait 120");
+				Assert.Null(LessonResult.GetTaskResult(input.CurrentTask));
+				Assert.Null(GameObject.Find("DonePanelObj/DonePanelBkgrd"));
+				App.Run("tap AnswerInput", "wait 10", "type Noah's ark", "wait 10", "tap Button_upArrowIcon");
+				AssertDonePanel();
+				Assert.Equal(TaskResult.Status.Done, input.CurrStatus);
+				Assert.Equal("Noah's ark", ((TaskInputTextResult)LessonResult.GetTaskResult(input.CurrentTask)).text);
 
 				// mark_words: the distractor marked first leaves the task undone; the animal marked ends it
 				TaskMarkWordsScript mark = OpenTask<TaskMarkWordsScript>(2);
