@@ -142,6 +142,15 @@ namespace Cyvibex.Tests
 				Vector3 at = Camera.main.WorldToScreenPoint(yes.position);
 				App.Run("click " + (int)at.x + " " + (int)at.y, "wait 30");
 				Assert.Equal(1, PlayerPrefs.GetInt("timesRateAppPressed", 0));
+
+				// Settings' Notify with no reminder set yet: "No, thanks!" (below it only the wheel's hint) turns the reminders off and closes it
+				Assert.True(App.WaitFor(AtHome, 100), "the rate scene did not close back to Home");
+				App.Run("wait 60", "tap Button_groupIcon", "wait 60", "tap Button_gearIcon", "wait 100", "tap Notify");
+				Transform no = null;
+				Assert.True(App.WaitFor(() => (no = ButtonCaptioned("NotifyObj", "Нет, спасибо!|No, thanks!")) != null && no.localScale.x > 0.85f, 100), "the notify scene did not show");
+				ClickAt(no);
+				Assert.True(App.WaitFor(AtHome, 100), "No, thanks! did not close the notify scene");
+				Assert.Equal(-2, Settings.UserNotifyMinute);
 			}
 			finally
 			{
