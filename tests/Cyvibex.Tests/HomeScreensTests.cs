@@ -161,14 +161,15 @@ namespace Cyvibex.Tests
 				var server = App.Boot("texts", true);
 				try
 				{
-					App.Run("wait 1500", "tap en", "wait 60", "tap ButtonOk", "wait 700", "drag 277 354 277 250", "wait 200", "tap ButtonOk", "wait 300", "tap Button", "wait 60");
+					// level 1 chosen on the first run's level panel (open at Home), then its OK: the level is kept
+					App.Run("wait 1500", "tap en", "wait 60", "tap ButtonOk", "wait 700", "drag 277 354 277 250", "wait 200", "tap ButtonOk", "wait 300", "tap LevelLabel_0", "wait 60", "tap Button", "wait 200");
+					Assert.Equal("0", PlayerPrefs.GetString("level_diff"));
 					// the default music: the system lesson's track from the server, in place of the app's main theme
 					Func<string> music = () => CyvibexController.backgroundAudio.audioSource?.Url;
 					Assert.True(App.WaitFor(() => music() != null && music().EndsWith("/lessons/audios/1001/default_music.mp3") && CyvibexController.backgroundAudio.IsPlaying(), 100), "the default music did not play");
 
 					// level 1 adds the group of Joseph's lessons: its icon opens the group's icons, and a lesson of the group is
 					// downloaded by a tap on its icon and opened by the next
-					App.Run("tap LevelLabel_0", "wait 60", "tap Button", "wait 200");
 					Assert.Equal(20, GameObject.Find("Icon_6").GetComponent<LessonIconController>().Lesson.number);
 					App.Run("tap Icon_6", "wait 120");
 					Assert.Equal(new[] { 20, 4, 6 }, Array.ConvertAll(GroupIcons(), icon => icon.Lesson.number));

@@ -544,6 +544,7 @@ namespace Cyvibex.Scenes
                 tweenSequence.Join(t);
             } else
             {
+                infoBubbleConfirmBtn.Id = showIntro ? 0 : 1;
                 SelectLevel(level);
             }
         }
