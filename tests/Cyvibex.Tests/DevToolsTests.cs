@@ -45,7 +45,9 @@ namespace Cyvibex.Tests
 						report = Camera.main.WorldToScreenPoint(child.position);
 					}
 				}
-				App.Run("click " + report.x + " " + report.y, "wait 60", "tap Input", "wait 10", "type The dove flew away", "wait 30", "tap ButtonOk");
+				App.Run("click " + report.x + " " + report.y, "wait 60");
+				Assert.Matches("^(Напиши здесь|Type here)$", GameObject.Find("ReportDialog/panel/Input/content/prefTextMesh").GetComponent<ISunText>().text);
+				App.Run("tap Input", "wait 10", "type The dove flew away", "wait 30", "tap ButtonOk");
 				Assert.True(App.WaitFor(() => output.ToString().Contains("POST /api/feedback")), "the report did not reach the server");
 				Console.SetOut(stdout);
 
@@ -76,6 +78,7 @@ namespace Cyvibex.Tests
 			{
 				App.FirstRun();
 				Assert.True(App.WaitFor(() => GameObject.Find("DialogM/Buttons Container/Button_1") != null), "the link's dialog did not show");
+				Assert.Matches("^(Перейти по ссылке|Follow the link)$", GameObject.Find("DialogM/Title").GetComponent<ISunText>().text);
 				App.Run("tap Button_1");
 				Assert.True(App.WaitFor(() => GameObject.Find("LessonScreen") != null), "the lesson did not open");
 				App.Run("wait 60");

@@ -231,6 +231,8 @@ namespace Cyvibex.Tests
 				Assert.Null(GameObject.Find("DialogM/Buttons Container/Button_0"));
 				ClickOn(GameObject.Find("SharingDialog/Panel/Button_closeIcon"));
 				Assert.True(App.WaitFor(() => GameObject.Find("DialogM/Buttons Container/Button_0") != null, 60), "the privacy notice did not show");
+				Assert.Matches("^(Конфиденциальность|Privacy)$", TextOf("DialogM/Title"));
+				Assert.Matches("^(Мы хотим сохранить твои рисунки|We'd like to store your pictures)", TextOf("DialogM/Description"));
 				App.Run("wait 30", "tap Button_0");
 				Assert.True(App.WaitFor(() => GameObject.Find("PrivacyScene/WebView") != null, 60), "the privacy page did not show");
 				App.Run("wait 30");
