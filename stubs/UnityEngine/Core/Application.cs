@@ -96,7 +96,7 @@ namespace UnityEngine
 
 		public static string temporaryCachePath
 		{
-			get { return Folder("CYVIBEX_CACHE", Path.Combine(Path.GetTempPath(), "Cyvibex")); }
+			get { return Folder("CYVIBEX_CACHE", persistentDataPath.TrimEnd(Path.DirectorySeparatorChar) + "-cache"); }
 		}
 
 		public static string streamingAssetsPath
