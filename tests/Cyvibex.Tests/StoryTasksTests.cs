@@ -117,7 +117,8 @@ namespace Cyvibex.Tests
 			return task.GetComponentsInChildren<StickerPhScript>().ToDictionary(p => p.stickerId, p => p.gameObject);
 		}
 
-		// a match task: the first sticker to the second's place (wrong), then each to its own place; returns where the wrong one was left
+		// a match task: the second sticker to its place, the first onto that filled place (wrong), then each to its own place;
+		// returns where the wrong one was left
 		static Vector3 PlayMatch(TaskMatchStickersScript script)
 		{
 			Dictionary<int, GameObject> stickers = Stickers(script.gameObject);
@@ -126,6 +127,7 @@ namespace Cyvibex.Tests
 			Assert.Equal(stickers.Keys.OrderBy(k => k), places.Keys.OrderBy(k => k));
 			int first = stickers.Keys.Min(), second = stickers.Keys.Max();
 
+			Drag(stickers[second], places[second]);
 			Drag(stickers[first], places[second]);
 			Vector3 wrongLeftAt = Camera.main.WorldToScreenPoint(stickers[first].transform.position);
 			Assert.NotEqual(TaskResult.Status.Done, script.CurrStatus);
@@ -158,8 +160,9 @@ namespace Cyvibex.Tests
 			Assert.True(App.WaitFor(() => bubble.CurrStatus == TaskResult.Status.FullyViewed, 150), "the bubble was not viewed");
 		}
 
-		// default (lesson 2) and stickers (lesson 5): a wrong sticker stays on the place it was dropped on, not done; puzzle: a
-		// wrong piece is refused (goes back); images: as stickers; each done with every sticker on its own place
+		// default (lesson 2) and stickers (lesson 5): a wrong sticker stays on the filled place it was dropped on (the one there
+		// goes back), not done; puzzle: a wrong piece is refused (goes back), and the piece on that place keeps it; images: as
+		// stickers; each done with every sticker on its own place
 		[Fact]
 		public void MatchViewsAreDoneWithEveryStickerOnItsPlaceAfterAWrongOne()
 		{

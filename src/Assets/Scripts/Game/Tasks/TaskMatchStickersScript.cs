@@ -895,7 +895,7 @@ namespace Cyvibex.TaskScripts
                     itemScrt.isMarked = false;
                     itemScrt.selItem = -1;
 
-                    if (phScrtInfo != null)
+                    if (phScrtInfo != null && phScrtInfo.itemId == itemScrt.itemId)
                     {
                         phScrtInfo.itemId = -1;
                     }
