@@ -121,9 +121,13 @@ namespace Cyvibex.Tests
 				Tap(cells + "cell_0/0_smiley_spine/cant1_box");
 				Assert.True(App.WaitFor(DonePanelShown, 60), "the smileys task did not end with its done panel");
 
-				// map: once its story has played, the wrong place chosen leaves the task open, the right one ends it
+				// map: its question in the bubble, its places' texts; once its story has played, the wrong place chosen leaves the
+				// task open, the right one ends it
 				App.Run("tap btn4");
 				Assert.True(App.WaitFor(() => GameObject.Find("TaskMap/BackGrdObj/img_1") != null), "the map did not show its places");
+				Func<string, string> shown = path => GameObject.Find("TaskMap/" + path).GetComponent<ISunText>().text.Trim();
+				Assert.Matches("^(Where did God give the law\\?|Где Бог дал закон\\?)$", shown("bubbleArea /BubbleUI/bubbleSprite/titleText"));
+				Assert.Matches("^(On Mount Sinai|На горе Синай) (In Egypt|В Египте)$", shown("BackGrdObj/img_0/TextField") + " " + shown("BackGrdObj/img_1/TextField"));
 				App.Run("wait 300", "tap img_1", "wait 60");
 				Assert.False(DonePanelShown());
 				App.Run("tap img_1", "wait 30", "tap img_0");
