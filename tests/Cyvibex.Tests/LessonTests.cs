@@ -128,10 +128,11 @@ namespace Cyvibex.Tests
 					App.Run("wait 60", "press Button_0 5");
 					Assert.True(App.WaitFor(() => GameObject.Find("Task/TaskFillBlanks") != null), "the lesson did not go on after the dialog");
 
-					// forward from the last task with a star (first letter): the task of a type the app does not know is left off
-					// the lesson's way (the error model is not visible), the final screen shows the lesson's result
-					App.Run("wait 60", "tap btn2", "wait 120", "tap TaskLineNavigationItem(Clone)_8");
-					Assert.True(App.WaitFor(() => GameObject.Find("Task/TaskFirstLetter") != null), "the star line did not jump to first letter");
+					// forward from the last task with a star (the dummy whose additional data names choose_answers): the task of a
+					// type the app does not know is left off the lesson's way (the error model is not visible), the final screen
+					// shows the lesson's result
+					App.Run("wait 60", "tap btn2", "wait 120", "tap TaskLineNavigationItem(Clone)_9");
+					Assert.True(App.WaitFor(() => GameObject.Find("Task/TaskChooseAnswers") != null), "the star line did not jump to the dummy");
 					App.Run("wait 60", "tap btn4");
 					bool error = false;
 					Assert.True(App.WaitFor(() =>

@@ -18,11 +18,20 @@ namespace Cyvibex.Tests
 			{
 				App.FirstRun();
 				App.Run("tap Button", "wait 60");
+				// write_first_letter (214, tagged level-dev: nothing here plays it) is out of a child's lesson (its star line,
+				// the tasks a child plays) and in the developer's
+				App.Run("tap Icon_1", "wait 300", "tap Icon_1");
+				Assert.True(App.WaitFor(() => GameObject.Find("LessonScreen") != null), "lesson 2 did not open");
+				App.Run("wait 300");
+				Assert.DoesNotContain(214, StarTasks());
+				App.Run("tap btn1", "wait 400");
 				App.DeveloperMode();
 				App.Run("click 277 54", "wait 200");
 				App.Run("tap Icon_1", "wait 300", "tap Icon_1");
 				Assert.True(App.WaitFor(() => GameObject.Find("LessonScreen") != null), "lesson 2 did not open");
-				App.Run("wait 300", "tap TaskLineNavigationItem(Clone)_5");
+				App.Run("wait 300");
+				Assert.Contains(214, StarTasks());
+				App.Run("tap TaskLineNavigationItem(Clone)_5");
 				const string start = "TaskMiniGame/workArea2/Button";
 				Assert.True(App.WaitFor(() => GameObject.Find(start) != null), "the mini game task did not show its start button");
 				App.Run("wait 60");
@@ -56,6 +65,11 @@ namespace Cyvibex.Tests
 			{
 				Cyvibex.Player.Program.StopServer(server);
 			}
+		}
+
+		static int[] StarTasks()
+		{
+			return System.Array.ConvertAll(GameObject.Find("scoreStarsArea").GetComponentsInChildren<Cyvibex.TaskScripts.Common.ItemAnim>(), star => star.taskId);
 		}
 	}
 }
