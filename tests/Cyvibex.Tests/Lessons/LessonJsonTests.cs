@@ -35,7 +35,9 @@ namespace Cyvibex.Tests.Lessons
 				Assert.True(tasks.Count > 0);
 				for (int i = 0; i < tasks.Count; i++)
 				{
-					string type = tasks[i]["type"].Value;
+					// a dummy whose additional data names a type is that type (lesson 1's 117: choose_answers)
+					string type = tasks[i]["additional_data"]["task_type"].Value;
+					type = type != "" ? type : tasks[i]["type"].Value;
 					// a type the app does not know (lesson 1's error task) gets the error task; some types share a model
 					string model = type == "puzzle_from_the_future" ? "TaskError" : type == "fill_blanks_with_images" ? "TaskFillBlanks"
 						: "Task" + string.Concat(type.Split('_').Select(w => char.ToUpper(w[0]) + w.Substring(1)));
