@@ -9,7 +9,8 @@ using Xunit;
 namespace Cyvibex.Tests
 {
 	// Settings' buttons and Home's lesson search, as a child taps them from the start (one boot with the content server):
-	// the lesson search, teacher mode, reset all results after lesson 1's slideshow, exit; the next run shows what was kept.
+	// the lesson search, teacher mode, reset all results after lesson 1's slideshow (an achievement's reward stays), exit;
+	// the next run shows what was kept.
 	public class SettingsButtonsTests
 	{
 		[Fact]
@@ -43,18 +44,20 @@ namespace Cyvibex.Tests
 				App.Run("wait 200");
 				Assert.Null(GameObject.Find("SettingsScene"));
 
-				// lesson 1's slideshow played to its end: its star reaches the top bar (as LessonTests plays it)
+				// lesson 1's slideshow played to its end and left by forward: its star and the first done task's achievement
+				// (its popup, then its reward of 10) reach the top bar
 				App.Run("tap Icon_0");
 				Assert.True(App.WaitFor(() => GameObject.Find("LessonScreen") != null), "the lesson screen did not open");
 				App.Run("wait 120", "tap btn4");
 				Assert.True(App.WaitFor(() => GameObject.Find("TaskSlideshow/Slides/Current") != null), "the slideshow did not show");
 				App.Run("wait 300", "drag 450 450 50 450", "wait 120", "drag 450 450 50 450", "wait 300");
-				App.Run("tap btn2", "wait 120", "drag 277 190 277 1", "wait 90", "tap btn2", "wait 120", "tap TaskLineNavigationItem(Clone)_1");
-				Assert.True(App.WaitFor(() => StarTotal() == "1"), "the star did not reach the top bar");
+				App.Run("tap btn2", "wait 120", "drag 277 190 277 1", "wait 90", "tap btn4");
+				Assert.True(App.WaitFor(() => StarTotal() == "11"), "the star and the reward did not reach the top bar");
 				App.Run("wait 200", "tap btn2", "wait 120", "tap btn2", "wait 60", "tap btn1", "wait 400");
 				Assert.Matches("^1$", GameObject.Find("Icon_0/prefIns/Status/ISunText").GetComponent<ISunText>().text);
 
-				// reset all results: its confirmation, OK; the results of lesson 1 are gone, Home shows none
+				// reset all results: its confirmation, OK; the results of lesson 1 are gone, Home shows none; the achievement's
+				// reward stays (the app counts the unlocked achievements' rewards again at each start)
 				App.Run("tap Button_groupIcon", "wait 60", "tap Button_gearIcon", "wait 200", "tap Clean", "wait 60");
 				Assert.Matches("Все твои результаты будут удалены.|All your results will be deleted.", GameObject.Find("DialogM/Description").GetComponent<ISunText>().text);
 				App.Run("tap Button_0", "wait 60");
@@ -62,7 +65,7 @@ namespace Cyvibex.Tests
 				Assert.Equal(0, Scores.currLangScores.CurrentLangTotalScore);
 				Tap("SettingsScene/Home");
 				App.Run("wait 200");
-				Assert.Equal("0", StarTotal());
+				Assert.Equal("10", StarTotal());
 				Assert.Equal("0", GameObject.Find("Icon_0/prefIns/Status/ISunText").GetComponent<ISunText>().text);
 
 				// exit (Settings again): its question, OK; the player ends
@@ -76,12 +79,12 @@ namespace Cyvibex.Tests
 				Program.StopServer(server);
 			}
 
-			// the next run (offline, on this data folder): no stars on the top bar nor on lesson 1's icon; lesson 3's
-			// course label shown on its icon, as Home shows them in teacher mode
+			// the next run (offline, on this data folder): the reward alone on the top bar (once), no star on lesson 1's icon;
+			// lesson 3's course label shown on its icon, as Home shows them in teacher mode
 			FrameLoop.SendApplicationMessage("OnApplicationQuit");
 			PlayerPrefs.Save();
 			string home = LessonTests.SecondRun("wait 1500", "dump", "quit");
-			Assert.Matches("TopBar/star_score/Text \\([0-9-]+, [0-9-]+\\) \"0\"", home);
+			Assert.Matches("TopBar/star_score/Text \\([0-9-]+, [0-9-]+\\) \"10\"", home);
 			Assert.Matches("Icon_0/prefIns/Status/ISunText \\([0-9-]+, [0-9-]+\\) \"0\"", home);
 			Assert.Matches("Icon_2/prefIns/Label/ISunText \\([0-9-]+, [0-9-]+\\) \"BT1\"", home);
 		}

@@ -28,8 +28,6 @@ public class Scores
 	public static Dictionary<string, Scores> langScoresList = new Dictionary<string, Scores>();
 	public static int[] lessonsDoneCountByLevel;
 
-	const string rewardPrefsKey = "rewardScores";
-
 	string lang;
 	int totalScore;
 	int totalAdditionalScore;
@@ -42,11 +40,8 @@ public class Scores
 
 	#region totals
 
-	public static int RewardScores
-	{
-		get { return PlayerPrefs.GetInt(rewardPrefsKey, 0); }
-		set { PlayerPrefs.SetInt(rewardPrefsKey, value); }
-	}
+	/// <summary>Stars of the unlocked achievements' rewards, added up again at each start (AchievementsHandler.InitAchievements)</summary>
+	public static int RewardScores;
 
 	/// <summary>Stars of all languages and of the rewards</summary>
 	public static int TotalScores
