@@ -32,6 +32,8 @@ namespace Cyvibex.Tests
 				App.Run("wait 120");
 				Transform player = GameObject.Find("AnimatedPlayer").transform;
 				float x = player.position.x;
+				const string score = "GameMenu/ScorePanel/ScoreText"; // the score shown
+				Assert.Equal("0", GameObject.Find(score).GetComponent<ISunText>().text);
 
 				// D walks right, K jumps; the apple gives health and score
 				App.Run("key D 60");
@@ -41,6 +43,7 @@ namespace Cyvibex.Tests
 				App.Run("wait 30", "key D 120", "wait 30");
 				Assert.True(HealthHandler.points > 100);
 				Assert.True(ScoreHandler.points >= 5);
+				Assert.Equal(ScoreHandler.points.ToString(), GameObject.Find(score).GetComponent<ISunText>().text);
 
 				// the dove speaks; its bubble tapped puts it in the inventory
 				Assert.Equal(LocalizationM.Translate("dove_hello"), GameObject.Find("BubbleText/Text").GetComponent<ISunText>().text);
