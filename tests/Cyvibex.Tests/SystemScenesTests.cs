@@ -131,11 +131,16 @@ namespace Cyvibex.Tests
 				Assert.True(App.WaitFor(() => GameObject.Find("Phone/PhoneStar") != null, 100), "the rate scene did not show");
 				App.Run("wait 200");
 				Assert.Matches("Тебе нравится приложение\\?|Do you like the app\\?", TextOf("TaskAnimatedStory/bubbleArea /BubbleUI/bubbleSprite/titleText"));
+				const string girl = "Phone/GirlBubble/bubbleSprite/titleText";
+				Assert.Matches("Поймай для нас звёзды!|Catch the stars for us!", TextOf(girl));
+				string said = "";
 				for (int i = 0; i < 40 && GameObject.Find("TaskAnimatedStory/StarFly") != null; i++)
 				{
 					App.Run("wait 40", "tap StarFly");
+					said += TextOf(girl) + "|";
 				}
 				Assert.Null(GameObject.Find("TaskAnimatedStory/StarFly"));
+				Assert.Matches("Ещё две!|Two more!", said); // the girl's words at the third star
 				Assert.Equal(0, PlayerPrefs.GetInt("timesRateAppPressed", 0));
 				Transform yes = null;
 				Assert.True(App.WaitFor(() => (yes = ButtonCaptioned("Phone", "Да|Yes")) != null && yes.localScale.x > 0.5f, 100), "Yes was not offered");
