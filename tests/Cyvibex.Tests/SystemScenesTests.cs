@@ -91,6 +91,27 @@ namespace Cyvibex.Tests
 				Assert.True(App.WaitFor(() => GameObject.Find(items + "Placeholder_1/Text") != null, 100), "the shop did not show");
 				Assert.Matches("Музыка|Music", TextOf(items + "Placeholder_0/Text"));
 				Assert.Matches("Видео|Video", TextOf(items + "Placeholder_1/Text"));
+
+				// Music: a track tapped plays at once and on past its end, with no exception logged; the back arrow returns to the shop
+				StringWriter output = new StringWriter();
+				TextWriter stdout = Console.Out;
+				Console.SetOut(TextWriter.Synchronized(output));
+				try
+				{
+					App.Run("wait 60", "tap Placeholder_0");
+					Assert.True(App.WaitFor(() => GameObject.Find("IconsConteinerObj/content/icon_0/Title") != null, 100), "the music scene did not show");
+					App.Run("wait 120", "tap icon_0");
+					Assert.True(App.WaitFor(() => Audio() != null && Audio().Url.EndsWith("/lessons/audios/1000/track1.mp3") && Audio().isPlaying, 10), "the track did not play");
+					App.Run("wait 200");
+					Assert.True(Audio().isPlaying);
+				}
+				finally
+				{
+					Console.SetOut(stdout);
+				}
+				Assert.DoesNotContain("NullReferenceException", output.ToString());
+				App.Run("tap Button_arrowIcon");
+				Assert.True(App.WaitFor(() => GameObject.Find(items + "Placeholder_1/Text") != null, 100), "the music scene did not close back to the shop");
 				App.Run("tap Button_arrowIcon");
 				Assert.True(App.WaitFor(() => GameObject.Find("Home/BottomBar/Button_groupIcon") != null, 100), "the shop did not close back to Home");
 

@@ -307,7 +307,6 @@ namespace Cyvibex.Controllers
         if (bg.audioSource != null && !isStory && !IsAudioStory) {
           Settings.BackgroundAudioTime = bg.audioSource.time;
         }
-        bg.StopAudio();
 
         bool isLoaded = false;
         StreamingAudioSourceInterop source = null;
@@ -329,6 +328,7 @@ namespace Cyvibex.Controllers
           if (onProgress != null) onProgress(Mathf.Clamp01(waited / 30f));
           yield return null;
         }
+        bg.StopAudio(); // once loaded: AudioControlBase.Update reads the source on after it asked for the track again
         if (source == null) {
           Dbg.LogWarning("BackgrdMusicController: cannot load " + filePath);
           if (onLoadMedia != null) onLoadMedia(false);
@@ -368,6 +368,7 @@ namespace Cyvibex.Controllers
       }
       else {
         bg.PlayAudio(isLoop);
+        if (!src.isPlaying) src.Play(); // the asked track plays: the music scene turns the music off as it stops the last one (on again in onPlay)
         if (onPlay != null) onPlay(isLoop);
         if (onIconPlayState != null) onIconPlayState();
       }
