@@ -238,10 +238,11 @@ namespace Cyvibex.Tests
 			return CyvibexController.backgroundAudio.audioSource != null && CyvibexController.backgroundAudio.audioSource.isPlaying;
 		}
 
-		// UserInfo and the Shop, on a device of their own (a second boot): lesson 3's user info task (its star) asks the age on
-		// its wheel, the age released on it is kept and Home comes; Home's store (the system lesson's Shop) takes taps on its
-		// items: Music opens the music scene, whose tracks are free (no price: no diamond spent), back returns to the shop
-		// (the playing track's item framed by its progress), Video opens the videos
+		// UserInfo and the Shop, on a device of their own (a second boot): lesson 3's audio story (its star) goes on by the
+		// lesson's forward to the music, the video and the user info task, which asks the age on its wheel, the age released on
+		// it is kept and Home comes; Home's store (the system lesson's Shop) takes taps on its items: Music opens the music
+		// scene, whose tracks are free (no price: no diamond spent), back returns to the shop (the playing track's item framed
+		// by its progress), Video opens the videos
 		public class UserInfoAndShop
 		{
 			[Fact]
@@ -251,7 +252,13 @@ namespace Cyvibex.Tests
 				try
 				{
 					BootToLessonThree(false);
-					App.Run("tap TaskLineNavigationItem(Clone)_14");
+					App.Run("tap TaskLineNavigationItem(Clone)_13");
+					foreach (int next in new[] { 340, 341, 342 })
+					{
+						Assert.True(App.WaitFor(() => GameObject.Find("IconsConteinerObj/content/icon_0/Title") != null, 100), "no media before " + next);
+						App.Run("wait 120", "tap btn4");
+						Assert.True(App.WaitFor(() => CyvibexController._LessonScene.lesson.GetCurrentTaskIndex() == CyvibexController._LessonScene.lesson.GetTaskIdxByTaskId(next), 100), "forward did not bring " + next);
+					}
 					Assert.True(App.WaitFor(() => GameObject.Find("TaskChooseAnswers/UserInfoScene/WheelMesh") != null), "the user info task did not show its wheel");
 					App.Run("wait 120");
 					Assert.Matches("Сколько тебе лет\\?|How old are you\\?", TextOf("TaskChooseAnswers/UserInfoScene/Title"));

@@ -284,6 +284,9 @@ namespace Cyvibex.Tests
 					Assert.True(App.WaitFor(() => GameObject.Find("IconsConteinerObj/content/icon_0/Title") != null
 						&& CyvibexController._LessonScene.GetCurrentTaskScript().CurrentTask.taskId == 1014, 100), "the store's Stories did not open the stories");
 					Assert.Matches("Сотворение мира|The creation", TextOf("IconsConteinerObj/content/icon_0/Title"));
+					ClickAt(GameObject.Find("naviArea/Button_infoIcon").transform); // its Info (Home's bar has one of that name too)
+					App.Run("wait 30");
+					Assert.Matches("Нажми на историю, чтобы послушать её|Tap a story to listen to it", TextOf("MessagePanel_0/Hint"));
 					App.Run("wait 60", "tap Button_homeIcon");
 					Assert.True(App.WaitFor(AtHome, 100), "the stories did not close back to Home");
 				}

@@ -576,7 +576,8 @@ namespace Cyvibex.TaskScripts
         public override void RunTask(bool isRunPlayVoiceover = true)
         {
             forceHintHide = true;
-            base.RunTask(false);
+            naviArea.SetActive(task.lesson.isSystem);
+            base.RunTask(!task.lesson.isSystem);
         }
 
         //MARK: First Hint
