@@ -353,14 +353,19 @@ namespace UnityEngine
 
 		// ---- frame phases ----
 
+		// Start of what a Start adds runs in the same pass, as Unity does (before the end-of-frame destroys)
 		internal static void RunStarts()
 		{
-			foreach (Component c in LiveComponents())
+			for (bool started = true; started; )
 			{
-				if (!c.m_started && c.m_enableCalled && !c.m_destroyed && c.m_gameObject.activeInHierarchy)
+				started = false;
+				foreach (Component c in LiveComponents())
 				{
-					c.m_started = true;
-					Call(c, "Start");
+					if (!c.m_started && c.m_enableCalled && !c.m_destroyed && c.m_gameObject.activeInHierarchy)
+					{
+						c.m_started = started = true;
+						Call(c, "Start");
+					}
 				}
 			}
 		}

@@ -1056,7 +1056,7 @@ namespace Cyvibex.TaskScripts
                 if (Physics.Raycast(MainCamera.ScreenPointToRay(posMouse), out RaycastHit hit, RayDistance))
                 {
                     //If the letter is selected
-                    if (hit.collider.name.IndexOf("Item") > -1)
+                    if (hit.collider.name.IndexOf("Item") == 0)
                     {
                         dragObj = hit.collider.gameObject;
                         itemScrt = dragObj.GetComponent<ItemAnim>();
