@@ -2161,6 +2161,10 @@ namespace Cyvibex.TaskScripts
                 {
                     TransitionScreen.Instance.Hide(0.1f);
                 }
+                if (isFail)
+                {
+                    SetPause(false); // Hide stopped ShowRewardAndDonePanel, which unpauses the task after the Oops panel
+                }
 
                 frwButtonTScript.SetCircleTimer(0,!isFail);
             });
