@@ -11,7 +11,8 @@ using Xunit;
 namespace Cyvibex.Tests
 {
 	// The choose-answers views of lesson 3 (Abraham), played in turn from its lesson screen as a child plays them: a wrong choice
-	// first, then the right ones, each task ending with its done panel and its star. One boot with the content server.
+	// first (images, carousel and opposites: checked, its Oops panel swiped down), then the right ones, each task ending with
+	// its done panel and its star. One boot with the content server.
 	public class ChooseAnswersTests
 	{
 		static TaskScript Task
@@ -77,9 +78,19 @@ namespace Cyvibex.Tests
 		static void AssertDone(int id)
 		{
 			Assert.True(App.WaitFor(() => IsDone, 60), "task " + id + " was not done");
-			Assert.True(App.WaitFor(() => Find("DonePanelObj/DonePanelBkgrd") != null && Find("ResultStar/BorderStar/GoldStar") != null, 60),
+			// (the done panel in place of an Oops panel swiped down)
+			Assert.True(App.WaitFor(() => Find("ResultStar/BorderStar/GoldStar") != null
+				&& System.Text.RegularExpressions.Regex.IsMatch(Text("DonePanelObj/DonePanelBkgrd/Text") ?? "", "^(Готово!|Done!)$"), 60),
 				"task " + id + " ended without its done panel and star");
-			Assert.Matches("^(Готово!|Done!)$", Text("DonePanelObj/DonePanelBkgrd/Text"));
+		}
+
+		// the wrong choice checked (the check mark): the app's red done panel, swiped down at once (before it would let the
+		// task go on by itself); the child chooses again
+		static void CheckWrongAndSwipe()
+		{
+			App.Run("tap btn4", "wait 60");
+			Assert.Matches("^(Ой!|Oops!)$", Text("DonePanelObj/DonePanelBkgrd/Text"));
+			App.Run("drag 277 190 277 1", "wait 90");
 		}
 
 		static void TapRadio(AwButtonAnim button)
@@ -113,11 +124,7 @@ namespace Cyvibex.Tests
 				Tap("cell_0");
 				Assert.True(Find("cell_0").GetComponent<ItemAnim>().isSelected);
 				Assert.False(IsDone);
-				// the wrong choice checked (the check mark): the app's red done panel
-				App.Run("tap btn4", "wait 150");
-				Assert.Matches("^(Ой!|Oops!)$", Text("DonePanelObj/DonePanelBkgrd/Text"));
-				// the done panel swiped down, the child chooses again
-				App.Run("drag 277 190 277 1", "wait 90");
+				CheckWrongAndSwipe();
 				Tap("cell_1");
 				Assert.False(Find("cell_0").GetComponent<ItemAnim>().isSelected);
 				AssertDone(301);
@@ -146,6 +153,7 @@ namespace Cyvibex.Tests
 				Tap("prefCloud0");
 				Assert.True(Find("prefCloud0").GetComponent<ItemAnim>().isSelected);
 				Assert.False(IsDone);
+				CheckWrongAndSwipe();
 				Vector3 front = Find("prefCloud0").transform.position;
 				Drag(Find("prefCloud0"), Find("prefCloud1"));
 				App.Run("wait 60");
@@ -188,6 +196,7 @@ namespace Cyvibex.Tests
 				Tap("prefOpposit_0");
 				Assert.True(Find("prefOpposit_0").GetComponent<ItemAnim>().isSelected);
 				Assert.False(IsDone);
+				CheckWrongAndSwipe();
 				Tap("prefOpposit_1");
 				AssertDone(306);
 

@@ -1,5 +1,6 @@
 using System;
 using System.Globalization;
+using System.IO;
 using System.Linq;
 using Cyvibex.TaskScripts;
 using Cyvibex.TaskScripts.Common;
@@ -51,8 +52,8 @@ namespace Cyvibex.Tests
 			string item = "TaskLineNavigationItem(Clone)_" + star;
 			if (GameObject.Find("LessonScreen") == null)
 			{
-				// from a task ended: its done panel shown, then the up button
-				App.WaitFor(() => DonePanel.IsInstance && DonePanel.Instance.IsPanelShown, 60);
+				// from a task: its done panel shown when it ended, then the up button
+				App.WaitFor(() => !Done(CyvibexController._LessonScene.GetCurrentTaskScript().CurrentTask.taskId) || DonePanel.IsInstance && DonePanel.Instance.IsPanelShown, 60);
 				App.Run("wait 60", "tap btn2", "wait 120");
 			}
 			Assert.True(App.WaitFor(() => { if (GameObject.Find(item) == null) App.Run("tap btn2", "wait 120"); return GameObject.Find(item) != null; }, 5), "no star of task " + taskId);
@@ -85,6 +86,23 @@ namespace Cyvibex.Tests
 		{
 			Vector3 a = Camera.main.WorldToScreenPoint(from.transform.position), b = Camera.main.WorldToScreenPoint(to.transform.position);
 			App.Run(string.Format(CultureInfo.InvariantCulture, "drag {0:0} {1:0} {2:0} {3:0}", a.x, a.y, b.x, b.y), "wait 10");
+		}
+
+		// what the app logs (its standard output) while the commands run
+		static string Logged(Action commands)
+		{
+			TextWriter output = Console.Out;
+			StringWriter log = new StringWriter();
+			Console.SetOut(TextWriter.Synchronized(log));
+			try
+			{
+				commands();
+			}
+			finally
+			{
+				Console.SetOut(output);
+			}
+			return log.ToString();
 		}
 
 		// a word dropped on the other word's blank stays there, not done; dragged from there onto its own blank, then the other word
@@ -146,10 +164,24 @@ namespace Cyvibex.Tests
 				Assert.Null(GameObject.Find(grid + "cell_0_3/ltr"));
 				Assert.True(App.WaitFor(() => Ended(110)), "the crossword did not end");
 
-				// fill blanks: a word dropped on the other word's blank stays there, not done; dragged from there onto its own blank, then the other word
+				// fill blanks, left unfinished by a star of the pause panel's line (the up button) over it, which it does not take for one
+				// of its words; find words' back button opens it again (its pictures on the device now): a word dropped on the other
+				// word's blank stays there, not done; dragged from there onto its own blank, then the other word; and no exception
 				OpenTask(113, "TaskFillBlanks/workArea2/HideBox");
-				PlayFillBlanks();
-				Assert.True(App.WaitFor(() => Ended(113)), "fill blanks did not end");
+				string log = Logged(() =>
+				{
+					// find words: the rows of a 4x4 grid
+					OpenTask(114, "TaskFindWords/workArea/FindWordsLetterGrid/Letter_15");
+					PlayFindWords(114, new[] { 0, 3 }, ru ? new[] { new[] { 0, 2 }, new[] { 4, 7 }, new[] { 8, 11 }, new[] { 12, 15 } }
+						: new[] { new[] { 0, 2 }, new[] { 4, 6 }, new[] { 8, 10 }, new[] { 12, 15 } });
+					Assert.True(App.WaitFor(() => Ended(114)), "find words did not end");
+					App.Run("wait 60", "tap btn0");
+					Assert.True(App.WaitFor(() => GameObject.Find("TaskFillBlanks/workArea2/HideBox") != null), "back did not open fill blanks again");
+					App.Run("wait 60");
+					PlayFillBlanks();
+					Assert.True(App.WaitFor(() => Ended(113)), "fill blanks did not end");
+				});
+				Assert.DoesNotMatch("(?m)^Exception: |error inside a tween callback", log);
 
 				// first letter: a letter dragged onto another letter's picture goes back, then each onto its own
 				OpenTask(115, "TaskFirstLetter/workArea2/letter_2");
@@ -167,12 +199,6 @@ namespace Cyvibex.Tests
 				}
 				Assert.True(letters.All(l => l.GetComponent<ItemAnim>().isSelected));
 				Assert.True(App.WaitFor(() => Ended(115)), "first letter did not end");
-
-				// find words: the rows of a 4x4 grid
-				OpenTask(114, "TaskFindWords/workArea/FindWordsLetterGrid/Letter_15");
-				PlayFindWords(114, new[] { 0, 3 }, ru ? new[] { new[] { 0, 2 }, new[] { 4, 7 }, new[] { 8, 11 }, new[] { 12, 15 } }
-					: new[] { new[] { 0, 2 }, new[] { 4, 6 }, new[] { 8, 10 }, new[] { 12, 15 } });
-				Assert.True(App.WaitFor(() => Ended(114)), "find words did not end");
 			}
 			finally
 			{
