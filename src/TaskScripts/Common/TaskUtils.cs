@@ -1127,6 +1127,8 @@ namespace Cyvibex.TaskScripts.Common
                     PlaceItem(go, new Vector3(x + sz.x / 2, y - lh / 2, Mathf.Min(go.transform.localPosition.z, front - 0.1f)));
                     if (colorIdx >= 0 && go.GetComponent<ItemAnim>() != null)
                         go.GetComponent<ItemAnim>().idxColorDef = colorIdx;
+                    if (go.GetComponent<ItemAnim>() != null)
+                        go.GetComponent<ItemAnim>().itemId = i;
                     x += sz.x + spacing.x;
                 }
                 y -= lh + spacing.y;
