@@ -49,13 +49,11 @@ namespace Cyvibex.Tests
 				App.Run("drag 277 190 277 1", "wait 90");
 				Assert.Matches("^(Готово!|Done!)$", GameObject.Find("DonePanelObj/DonePanelBkgrd/Text").GetComponent<ISunText>().text);
 
-				// the lesson's stars (the pause panel again) jump to the task after the done slideshow (the bubble): the
-				// slideshow's star reaches the top bar's total; forward (once its timer has run), the next task starts
+				// the lesson's stars (the pause panel again) jump to the next task with a star (choose answers: the animated
+				// story and the bubble, only seen, have none): the slideshow's star reaches the top bar's total
 				App.Run("tap btn2", "wait 120", "tap TaskLineNavigationItem(Clone)_1");
-				Assert.True(App.WaitFor(() => GameObject.Find("Task/TaskBubble") != null), "the lesson's star did not jump to its task");
+				Assert.True(App.WaitFor(() => GameObject.Find("TaskChooseAnswers/workArea/cell_1") != null), "the lesson's star did not jump to its task");
 				Assert.True(App.WaitFor(() => StarTotal() == "1"), "the star did not reach the top bar");
-				App.Run("wait 1000", "tap btn4");
-				Assert.True(App.WaitFor(() => GameObject.Find("TaskChooseAnswers/workArea/cell_1") != null), "the next task did not start");
 
 				// a wrong answer ("Who made the world?": the fish), checked: the red done panel, no star, no diamonds
 				string diamonds = GameObject.Find("TopBar/diamond_score/Text").GetComponent<ISunText>().text;
@@ -113,7 +111,7 @@ namespace Cyvibex.Tests
 				try
 				{
 					OpenLessonOneInDeveloperMode();
-					App.Run("tap TaskLineNavigationItem(Clone)_7");
+					App.Run("tap TaskLineNavigationItem(Clone)_6");
 					Assert.True(App.WaitFor(() => GameObject.Find("Task/TaskFindWords") != null), "the star line did not jump to find words");
 
 					// back (the navigation bar's back button) returns to the task before, then to the one before that: the dummy
@@ -131,7 +129,7 @@ namespace Cyvibex.Tests
 					// forward from the last task with a star (the dummy whose additional data names choose_answers): the task of a
 					// type the app does not know is left off the lesson's way (the error model is not visible), the final screen
 					// shows the lesson's result
-					App.Run("wait 60", "tap btn2", "wait 120", "tap TaskLineNavigationItem(Clone)_9");
+					App.Run("wait 60", "tap btn2", "wait 120", "tap TaskLineNavigationItem(Clone)_8");
 					Assert.True(App.WaitFor(() => GameObject.Find("Task/TaskChooseAnswers") != null), "the star line did not jump to the dummy");
 					App.Run("wait 60", "tap btn4");
 					bool error = false;
