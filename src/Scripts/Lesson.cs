@@ -2089,6 +2089,7 @@ public class Lesson
                 }
 
                 task.flow = somePropertiesOfTasks[i].flow;
+                task.isResultHidden = somePropertiesOfTasks[i].isResultHidden;
 
                 task.isHasThumbnail = somePropertiesOfTasks[i].points > 0 || (somePropertiesOfTasks[i].isBibleTimeCam && task.flow == Task.Flow.Normal);
 

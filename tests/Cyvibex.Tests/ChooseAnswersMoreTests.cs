@@ -238,7 +238,7 @@ namespace Cyvibex.Tests
 			return CyvibexController.backgroundAudio.audioSource != null && CyvibexController.backgroundAudio.audioSource.isPlaying;
 		}
 
-		// UserInfo and the Shop, on a device of their own (a second boot): lesson 3's audio story (its star) goes on by the
+		// UserInfo and the Shop, on a device of their own (a second boot): lesson 3's audio story (forward from the chat's star) goes on by the
 		// lesson's forward to the music, the video and the user info task, which asks the age on its wheel, the age released on
 		// it is kept and Home comes; Home's store (the system lesson's Shop) takes taps on its items: Music opens the music
 		// scene, whose tracks are free (no price: no diamond spent), back returns to the shop (the playing track's item framed
@@ -252,7 +252,14 @@ namespace Cyvibex.Tests
 				try
 				{
 					BootToLessonThree(false);
-					App.Run("tap TaskLineNavigationItem(Clone)_13");
+					// the story keeps no result (result_hidden): no star; the chat's star (323), then forward
+					App.Run("tap TaskLineNavigationItem(Clone)_12", "wait 120");
+					Assert.True(App.WaitFor(() =>
+					{
+						if (GameObject.Find("IconsConteinerObj/content/icon_0/Title") != null) return true;
+						App.Run("tap btn4", "wait 60");
+						return false;
+					}, 60), "forward did not bring the story");
 					foreach (int next in new[] { 340, 341, 342 })
 					{
 						Assert.True(App.WaitFor(() => GameObject.Find("IconsConteinerObj/content/icon_0/Title") != null, 100), "no media before " + next);

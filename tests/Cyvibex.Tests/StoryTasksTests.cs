@@ -17,7 +17,7 @@ namespace Cyvibex.Tests
 	// from the lessons' screens, on one boot: the tests run in the order they are written, each going on from where the one
 	// before left the app. Developer mode is on (as MiniGameTests turns it on), so the lesson screen's star line jumps to any
 	// task of the lesson (the app's rule; a child reaches it after the tasks before it): lesson 1's animated story by the
-	// forward button from its slideshow, its bubble (no star: it is only read) by the forward button; lesson 2's default match, lesson 5's match views, lesson 2's
+	// forward button from its slideshow, its bubble (no star: it is only read) by back from the next task's star; lesson 2's default match, lesson 5's match views, lesson 2's
 	// sort by their stars, its video by the forward button from the sort.
 	[TestCaseOrderer("Cyvibex.Tests.InWrittenOrder", "Cyvibex.Tests")]
 	public class StoryTasksTests
@@ -155,7 +155,10 @@ namespace Cyvibex.Tests
 		public void BubbleShowsItsTextAndIsViewedWhenTheForwardTimerRunsOut()
 		{
 			OpenLessonOne();
-			TaskBubbleScript bubble = Forward<TaskBubbleScript>("TaskBubble");
+			Jump<TaskScript>("TaskChooseAnswers", 1, true);
+			App.Run("tap btn0");
+			Assert.True(App.WaitFor(() => GameObject.Find("LessonScene/Task/TaskBubble") != null), "back did not return to the bubble");
+			TaskBubbleScript bubble = GameObject.Find("TaskBubble").GetComponent<TaskBubbleScript>();
 			Assert.Matches("Бог создал солнце, луну и звёзды.|God made the sun, the moon and the stars.", GameObject.Find("TaskBubble/bubbleArea /BubbleUI/bubbleSprite/titleText").GetComponent<ISunText>().text);
 			Assert.True(App.WaitFor(() => bubble.CurrStatus == TaskResult.Status.FullyViewed, 150), "the bubble was not viewed");
 		}
