@@ -64,7 +64,7 @@ namespace Cyvibex.Tests
 			App.Run("drag " + (int)p.x + " " + (int)p.y + " " + ((int)p.x + dx) + " " + (int)p.y, "wait 60");
 		}
 
-		// the forward button (after a done task: its check mark, then forward) until the task of that id shows its answers
+		// the forward button (after a done task: the done panel's forward) until the task of that id shows its answers
 		static void Forward(int id, string answer)
 		{
 			for (int i = 0; i < 12 && !(IsTask(id) && Find(answer) != null); i++)
@@ -128,6 +128,9 @@ namespace Cyvibex.Tests
 				Tap("cell_1");
 				Assert.False(Find("cell_0").GetComponent<ItemAnim>().isSelected);
 				AssertDone(301);
+				// the check mark turned forward as the done panel came: one tap goes on (not a second check and star)
+				App.Run("tap btn4");
+				Assert.True(App.WaitFor(() => IsTask(302), 60), "forward after the right choice did not go on");
 
 				// image pairs: cards face down; two of different answers turn back, each pair found stays open
 				Forward(302, "TaskChooseAnswers/workArea/cell_3");

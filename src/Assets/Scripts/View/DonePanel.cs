@@ -175,12 +175,12 @@ public class DonePanel : DraggablePanel
             OnChangeStatePanelEvent(state);
         }
 
+        if (state == DraggingHandler.StateOfShow.Showing && NaviBar.IsInstance && !isFail)
+        {
+            NaviBar.Instance.SetDonePanelMode(); // the bar's done buttons (a painted picture's share) as a done task's panel comes
+        }
         if (state == DraggingHandler.StateOfShow.Shown)
         {
-            if (NaviBar.IsInstance)
-            {
-                NaviBar.Instance.SetDonePanelMode(); // the bar's done buttons (a painted picture's share)
-            }
             if (OnShownPanel != null)
             {
                 OnShownPanel();
