@@ -354,6 +354,9 @@ namespace Cyvibex.Tests
 					string[][] names = ((TaskUnjumble)codelock.CurrentTask).text.Split('\n').Select(l => l.Split(new[] { '[', ']' }, StringSplitOptions.RemoveEmptyEntries)).ToArray();
 					WheelAiming[] wheels = Enumerable.Range(0, 2).Select(i => GameObject.Find("CodeLockItem" + i).GetComponent<WheelAiming>()).ToArray();
 					Func<string> given = () => GameObject.Find("AnswersTextContainer").GetComponent<ISunText>().text;
+					// the lock takes a touch from the start: its wheel, not the wheel's front part (its points are no buttons)
+					Assert.True(Physics.Raycast(Camera.main.ScreenPointToRay(ScreenOf(wheels[0].gameObject)), out RaycastHit lockHit, 10000f));
+					Assert.Equal("CodeLockItem0", lockHit.collider.name);
 					Tap(wheels[0].gameObject);
 					App.Run("wait 150");
 					Assert.Equal("", given());

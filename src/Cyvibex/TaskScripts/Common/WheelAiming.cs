@@ -37,6 +37,7 @@ namespace Cyvibex.TaskScripts.Common
 
 		private bool isPaused;
 		private bool isPressed;
+		private bool isPointsChecked;
 		private bool isDrag;
 		private Vector3 pressPoint;
 		private float pressAngle;
@@ -508,6 +509,12 @@ namespace Cyvibex.TaskScripts.Common
 
 		private void Update()
 		{
+			// and again at the first update: buttons taken off in the frame the wheel started are gone only at that frame's end
+			if (!isPointsChecked)
+			{
+				isPointsChecked = true;
+				UpdatePoints();
+			}
 			if (isPaused || mainCamera == null || points.Length == 0)
 			{
 				return;
