@@ -501,15 +501,10 @@ namespace Cyvibex.TaskScripts.Common
 			}
 		}
 
-		// the points as their callers left them (buttons taken off at their creation are gone by now)
-		private void Start()
-		{
-			UpdatePoints();
-		}
-
 		private void Update()
 		{
-			// and again at the first update: buttons taken off in the frame the wheel started are gone only at that frame's end
+			// the points as their callers left them, at the first update: buttons taken off in the frame the wheel started are
+			// gone only at that frame's end
 			if (!isPointsChecked)
 			{
 				isPointsChecked = true;
