@@ -146,6 +146,14 @@ namespace Cyvibex.Tests
 			{
 				Program.StopServer(server);
 			}
+
+			// a later run: the map, reopened by its star (the pause panel's line), shows its places and its kept answer (done)
+			FrameLoop.SendApplicationMessage("OnApplicationQuit");
+			PlayerPrefs.Save();
+			string map = LessonTests.SecondRun("wait 1500", "tap btn2", "wait 120", "tap TaskLineNavigationItem(Clone)_4", "wait 600", "dump", "quit");
+			Assert.Matches("TaskMap/BackGrdObj/img_0/TextField \\([0-9-]+, [0-9-]+\\) \"(On Mount Sinai|На горе Синай)\"", map);
+			Assert.Matches("DonePanelBkgrd/Text \\([0-9-]+, [0-9-]+\\) \"(Done!|Готово!)\"", map);
+			Assert.DoesNotContain("InvalidCastException", map);
 		}
 	}
 }

@@ -199,7 +199,7 @@ namespace Cyvibex.Tests
 		{
 			OpenLessonOne();
 			OpenLesson(1, false);
-			TaskSortScript sort = Jump<TaskSortScript>("TaskSort", 7, false);
+			TaskSortScript sort = Jump<TaskSortScript>("TaskChooseAnswers", 7, false);
 			List<ItemAnim> items = sort.transform.Find("workArea").GetComponentsInChildren<ItemAnim>().Where(i => i.transform.parent.name == "workArea").ToList();
 			Assert.Equal(4, items.Count);
 			Func<int, ItemAnim> atRank = rank => items.OrderByDescending(i => i.transform.position.y).ElementAt(rank);
@@ -245,9 +245,24 @@ namespace Cyvibex.Tests
 			}
 			finally
 			{
-				// the last of the class: the content server of the shared boot stops
+				// the content server of the shared boot stops
 				Program.StopServer(s_server);
 			}
+		}
+
+		// the last of the class: a later run on the same device; the sort done above, reopened by its star, shows its items in
+		// the order it was done in, and its done panel
+		[Fact]
+		public void SortReopenedOnALaterRunShowsItsKeptOrder()
+		{
+			OpenLessonOne();
+			FrameLoop.SendApplicationMessage("OnApplicationQuit");
+			PlayerPrefs.Save();
+			string run = LessonTests.SecondRun("wait 1500", "tap btn2", "wait 120", "tap TaskLineNavigationItem(Clone)_7", "wait 600", "dump", "quit");
+			string[] cells = run.Split('\n').Select(l => System.Text.RegularExpressions.Regex.Match(l, "TaskChooseAnswers/workArea/cell_[0-9] \\([0-9-]+, ([0-9-]+)\\) \"(.+)\"$"))
+				.Where(m => m.Success).OrderByDescending(m => int.Parse(m.Groups[1].Value)).Select(m => m.Groups[2].Value).ToArray();
+			Assert.Equal(new[] { "Ной строит ковчег", "Идёт дождь", "Голубь приносит лист", "Бог показывает радугу" }, cells);
+			Assert.Matches("DonePanelBkgrd/Text \\([0-9-]+, [0-9-]+\\) \"Готово!\"", run);
 		}
 	}
 

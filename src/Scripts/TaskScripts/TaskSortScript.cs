@@ -78,6 +78,10 @@ namespace Cyvibex.TaskScripts
 
         protected override void SelectButton(int idx, bool isLoad = false)
         {
+            if (dragObj == null)
+            {
+                return;
+            }
             dragObj.transform.DOScale(1.05f, 0.2f);
             CyvibexController.soundControl.PlayNewAudioOnce(CyvibexController.soundControl.buttonClickDown);
         }
