@@ -263,6 +263,13 @@ namespace Cyvibex.Tests
 					foreach (int next in new[] { 340, 341, 342 })
 					{
 						Assert.True(App.WaitFor(() => GameObject.Find("IconsConteinerObj/content/icon_0/Title") != null, 100), "no media before " + next);
+						if (next == 342)
+						{
+							// the video opened (its icon tapped) and played to its end, left open: the lesson's forward still goes on
+							App.Run("wait 120", "tap icon_0");
+							Assert.True(App.WaitFor(() => VideoScreen.Instance != null && VideoScreen.Instance.videoPlayer != null && VideoScreen.Instance.videoPlayer.isPrepared
+								&& !VideoScreen.Instance.videoPlayer.isPlaying && VideoScreen.Instance.videoPlayer.frame == (long)VideoScreen.Instance.videoPlayer.frameCount - 1, 100), "the video did not play to its end");
+						}
 						App.Run("wait 120", "tap btn4");
 						Assert.True(App.WaitFor(() => CyvibexController._LessonScene.lesson.GetCurrentTaskIndex() == CyvibexController._LessonScene.lesson.GetTaskIdxByTaskId(next), 100), "forward did not bring " + next);
 					}

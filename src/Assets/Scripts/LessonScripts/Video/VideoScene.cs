@@ -122,11 +122,15 @@ namespace Cyvibex
             }
             videoCtl.EnableSubTitles(false);
             videoCtl.IsLopping = false;
+            videoCtl.hideNaviBarOnDestroy = task.lesson.isSystem;
 
             CyvibexController._NavigationBar.SetVisible(true);
-            CyvibexController._NavigationBar.SetMode(CyvibexController.NaviMode.Video);
-            CyvibexController._NavigationBar.FwdButtonScrt.SubscribeOnButtonClick(OnButtonInfoScrt);
-            CyvibexController._NavigationBar.SubscribeOnNaviButtons(OnClickNaviBtns);
+            if (task.lesson.isSystem)
+            {
+                CyvibexController._NavigationBar.SetMode(CyvibexController.NaviMode.Video);
+                CyvibexController._NavigationBar.FwdButtonScrt.SubscribeOnButtonClick(OnButtonInfoScrt);
+                CyvibexController._NavigationBar.SubscribeOnNaviButtons(OnClickNaviBtns);
+            }
 
             string url = string.IsNullOrEmpty(videoPath) ? string.Empty : Storage.GetUrlFromPath(videoPath);
             videoCtl.DownloadVideoAndPlay(url);
