@@ -240,7 +240,7 @@ namespace Cyvibex.Tests
 
 			static GameObject Answer(string caption)
 			{
-				return Array.Find(GameObject.Find("PrivacyScene").GetComponentsInChildren<Transform>(), t => t.name == "caption" && t.GetComponent<ISunText>().text == caption).parent.gameObject;
+				return Array.Find(GameObject.Find("PrivacyScene").GetComponentsInChildren<Transform>(), t => t.name == "caption" && System.Text.RegularExpressions.Regex.IsMatch(t.GetComponent<ISunText>().text, "^(" + caption + ")$")).parent.gameObject;
 			}
 
 			[Fact]
@@ -264,7 +264,7 @@ namespace Cyvibex.Tests
 					Assert.False(Settings.isPictureSharingAllowed);
 
 					// Reject: the page closes, the sharing stays refused, nothing is sent, the refusal is recorded
-					ClickOn(Answer("Reject"));
+					ClickOn(Answer("Отклонить|Reject"));
 					Assert.True(App.WaitFor(() => GameObject.Find("PrivacyScene") == null, 30), "Reject did not close the page");
 					Assert.False(Settings.isPictureSharingAllowed);
 					Assert.Matches("\\[Amplitude\\] event shareShown \\{request: sendPictureToContest, response: rejectPrivacy", output.ToString());
@@ -278,7 +278,7 @@ namespace Cyvibex.Tests
 					App.Run("wait 120", "tap btn4");
 					OpenThePrivacyPage();
 					int diamonds = int.Parse(TextOf("TopBar/diamond_score/Text"));
-					ClickOn(Answer("Accept"));
+					ClickOn(Answer("Принять|Accept"));
 					Assert.True(App.WaitFor(() => GameObject.Find("PrivacyScene") == null, 30), "Accept did not close the page");
 					Assert.True(Settings.isPictureSharingAllowed);
 					Assert.True(App.WaitFor(() => output.ToString().Contains("POST /api/result/attachment/save"), 60), "the picture was not sent");
