@@ -186,6 +186,32 @@ namespace Cyvibex.Tests
 			}
 		}
 
+		// a class of its own (a boot of its own): in Russian, the pause panel's thumbnails are titled with the app's texts,
+		// not with their text keys (the tasks' thumbnail aliases)
+		public class ThePausePanelsThumbnails
+		{
+			[Fact]
+			public void ShowTheirTitlesInWords()
+			{
+				var server = App.Boot("thumbnails", true);
+				try
+				{
+					App.FirstRun();
+					App.Run("tap Button", "wait 60", "tap Icon_0");
+					Assert.True(App.WaitFor(() => GameObject.Find("LessonScreen") != null), "lesson 1 did not open");
+					App.Run("wait 120", "tap btn4", "wait 300", "tap btn2", "wait 120");
+					ISunText[] titles = GameObject.Find("NaviPanelObj/ThumbnailsScrollingWidget/thumbDragArea").GetComponentsInChildren<ISunText>();
+					Assert.Equal("Начало", Text("NaviPanelObj/ThumbnailsScrollingWidget/thumbDragArea/Thumb0/Text"));
+					Assert.Equal("Слайд-шоу", Text("NaviPanelObj/ThumbnailsScrollingWidget/thumbDragArea/Thumb1/Text"));
+					Assert.DoesNotContain(titles, t => t.text.StartsWith("tn_"));
+				}
+				finally
+				{
+					Program.StopServer(server);
+				}
+			}
+		}
+
 		static string StarTotal()
 		{
 			return GameObject.Find("TopBar/star_score/Text").GetComponent<ISunText>().text;
