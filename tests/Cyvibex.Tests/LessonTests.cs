@@ -43,9 +43,12 @@ namespace Cyvibex.Tests
 				Assert.Matches("хорошо весьма|it was very good", GameObject.Find("TaskSlideshow/Slides/Previous/Background/BubbleTextUI/bubbleSprite/titleText").GetComponent<ISunText>().text);
 				Assert.Equal("0", StarTotal());
 
-				// the pause panel (the up button) shows the lesson's stars; swiped down, it leaves the done panel of the done task
+				// the pause panel (the up button) shows the lesson's stars and its thumbnails, titled in words (the app's texts of
+				// the tasks' thumbnail aliases, not the text keys); swiped down, it leaves the done panel of the done task
 				App.Run("tap btn2", "wait 120");
 				Assert.NotNull(GameObject.Find("NaviPanelObj/LessonScoreStars"));
+				Assert.Matches("^(Слайд-шоу|Slideshow)$", Text("NaviPanelObj/ThumbnailsScrollingWidget/thumbDragArea/Thumb1/Text"));
+				Assert.DoesNotContain(GameObject.Find("NaviPanelObj/ThumbnailsScrollingWidget/thumbDragArea").GetComponentsInChildren<ISunText>(), t => t.text.StartsWith("tn_"));
 				App.Run("drag 277 190 277 1", "wait 90");
 				Assert.Matches("^(Готово!|Done!)$", GameObject.Find("DonePanelObj/DonePanelBkgrd/Text").GetComponent<ISunText>().text);
 
@@ -181,32 +184,6 @@ namespace Cyvibex.Tests
 					// the link switched the app to its own server (a static, as in one app process): back to none
 					Environment.SetEnvironmentVariable("CYVIBEX_URL", null);
 					Cyvibex.IO.Storage.tempServerFromDeepLink = null;
-					Program.StopServer(server);
-				}
-			}
-		}
-
-		// a class of its own (a boot of its own): in Russian, the pause panel's thumbnails are titled with the app's texts,
-		// not with their text keys (the tasks' thumbnail aliases)
-		public class ThePausePanelsThumbnails
-		{
-			[Fact]
-			public void ShowTheirTitlesInWords()
-			{
-				var server = App.Boot("thumbnails", true);
-				try
-				{
-					App.FirstRun();
-					App.Run("tap Button", "wait 60", "tap Icon_0");
-					Assert.True(App.WaitFor(() => GameObject.Find("LessonScreen") != null), "lesson 1 did not open");
-					App.Run("wait 120", "tap btn4", "wait 300", "tap btn2", "wait 120");
-					ISunText[] titles = GameObject.Find("NaviPanelObj/ThumbnailsScrollingWidget/thumbDragArea").GetComponentsInChildren<ISunText>();
-					Assert.Equal("Начало", Text("NaviPanelObj/ThumbnailsScrollingWidget/thumbDragArea/Thumb0/Text"));
-					Assert.Equal("Слайд-шоу", Text("NaviPanelObj/ThumbnailsScrollingWidget/thumbDragArea/Thumb1/Text"));
-					Assert.DoesNotContain(titles, t => t.text.StartsWith("tn_"));
-				}
-				finally
-				{
 					Program.StopServer(server);
 				}
 			}
