@@ -145,6 +145,13 @@ namespace Cyvibex.Tests
 					App.Run("wait 60");
 					Assert.Matches("^(Урок ещё не пройден|The lesson is not done yet)$", Text(LessonTitle));
 
+					// its back: the last task the child sees (the dummy), not the final screen again; forward: the result again
+					App.Run("tap btn0");
+					Assert.True(App.WaitFor(() => GameObject.Find("Task/TaskChooseAnswers") != null), "back did not return to the last task");
+					App.Run("wait 60", "tap btn4");
+					Assert.True(App.WaitFor(() => CyvibexController._LessonScene.ShowingResult()), "forward did not return to the lesson's result");
+					App.Run("wait 60");
+
 					// its forward: the next lesson
 					App.Run("tap btn4");
 					Assert.True(App.WaitFor(() => GameObject.Find(LessonTitle) != null && System.Text.RegularExpressions.Regex.IsMatch(Text(LessonTitle), "Ноев ковчег|Noah's Ark")), "lesson 2 did not open");

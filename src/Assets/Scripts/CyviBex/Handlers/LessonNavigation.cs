@@ -363,6 +363,8 @@ namespace Cyvibex.Handlers
 				{
 					prevTaskId = _lesson.TaskCount - 1;
 					prevTaskId = GetPrevRelevantTask(prevTaskId);
+					if (_lesson.GetTaskByIndex(prevTaskId) is Models.Tasks.TaskFinalScreen)
+						prevTaskId = GetPrevRelevantTask(prevTaskId - 1);
 				} else
 				{
 					return;
