@@ -132,6 +132,8 @@ namespace Cyvibex.IO
 
 			for (int pri = totalPriorities - 1; pri >= 0; pri--)
 				concurrentDownloads[ pri ] = 0;
+
+			instHash.Clear();
         }
 
 
@@ -203,12 +205,16 @@ namespace Cyvibex.IO
 			public void StartDownloadAudio(string url, Storage.AudioCallback callback)
 			{
 				urls = url;
-				StartCoroutine(DoDownloadAudio(url, callback));
+				DoDownloadAudioCo = StartCoroutine(DoDownloadAudio(url, callback));
 			}
 			public void StopDownloadingAudio()
 			{
 				if (null != DoDownloadAudioCo)
+				{
 					StopCoroutine(DoDownloadAudioCo);
+					DoDownloadAudioCo = null;
+					FinalizeDownload();
+				}
 			}
 
 			public static void ReportWWWErrorIfNeeded(string url, string errStr, string type = "na")
