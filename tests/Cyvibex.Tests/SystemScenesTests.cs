@@ -154,6 +154,19 @@ namespace Cyvibex.Tests
 				Assert.Matches("Тебе нравится приложение\\?|Do you like the app\\?", TextOf("TaskAnimatedStory/bubbleArea /BubbleUI/bubbleSprite/titleText"));
 				const string girl = "Phone/GirlBubble/bubbleSprite/titleText";
 				Assert.Matches("Поймай для нас звёзды!|Catch the stars for us!", TextOf(girl));
+				// the child taps the first star, and taps it again while it fades falling into the phone: it counts once, one phone star shines
+				Func<float> fade = () => GameObject.Find("TaskAnimatedStory/StarFly").GetComponent<SpriteRenderer>().color.a;
+				for (int i = 0; i < 40 && fade() == 1f; i++)
+				{
+					App.Run("wait 40", "tap StarFly");
+				}
+				App.Run("tap StarFly", "wait 100");
+				int shining = 0;
+				foreach (Transform star in GameObject.Find("Phone").transform)
+				{
+					shining += star.name == "PhoneStar" && star.GetComponent<SpriteRenderer>().color.a > 0.5f ? 1 : 0;
+				}
+				Assert.Equal(1, shining);
 				string said = "";
 				for (int i = 0; i < 40 && GameObject.Find("TaskAnimatedStory/StarFly") != null; i++)
 				{

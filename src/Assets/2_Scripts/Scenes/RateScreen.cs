@@ -104,7 +104,7 @@ namespace Cyvibex.Scenes
         Transform phoneTrf;
         float idle_time, smile_time, needhelp_time, skip_time;
         int star_count;
-        bool flying, smiling, needhelp, feedback_asked, show_skip, skip_pressed;
+        bool flying, smiling, needhelp, feedback_asked, show_skip, skip_pressed, falling;
         const float PERCENT_WIDTH_TO_MOVE_IN = 0.5f;
         Coroutine SayThanksCoroutine;
         bool isSelectGive;
@@ -230,6 +230,7 @@ namespace Cyvibex.Scenes
             }
 
             flying = false;
+            falling = false;
             if ((starObj != null) && (starObj[star_count] != null))
             {
                 starObj[star_count].GetComponent<SpriteRenderer>().DOColor(new Color(1, 1, 1, 1), 0.5f);
@@ -432,8 +433,11 @@ namespace Cyvibex.Scenes
             starObj[4].transform.localPosition = new Vector3(-108 * aspectScale, -139 * aspectScale, -4);
 
             //spine dog
-            skeletonAnimation.transform.SetParent(phoneTrf);
-            skeletonObjs[0].transform.localPosition = new Vector3(-8*aspectScale, -128*aspectScale, -3f);
+            if (skeletonAnimation != null)
+            {
+                skeletonAnimation.transform.SetParent(phoneTrf);
+                skeletonObjs[0].transform.localPosition = new Vector3(-8*aspectScale, -128*aspectScale, -3f);
+            }
 
             Vector2 phoneSize = trfPhoneSprite.GetComponent<BoxCollider>().size;
             btn_back_script = ButtonS_UI.CreateButtonS(phoneTrf, new Vector3(phoneSize.x / 2f - CyvibexController.padding * 6 / 3, phoneSize.y/2f - CyvibexController.padding*6 / 3, -CyvibexController.padding), CyvibexController.ButtonTypes.Close, CyvibexController.ButtonColors.Blue);
@@ -545,8 +549,9 @@ namespace Cyvibex.Scenes
             {
                 RaycastHit hit;
                 Physics.Raycast(CyvibexController.mainCamera.ScreenPointToRay(posMouse), out hit, CyvibexController.RayDistance);
-                if ((hit.collider != null) && (hit.collider.gameObject.name == "StarFly"))
+                if ((hit.collider != null) && (hit.collider.gameObject.name == "StarFly") && !falling)
                 {
+                    falling = true;
                     StopCoroutine(StarFlyCo);
                     StartCoroutine(StarFall());
                 }
