@@ -223,6 +223,12 @@ public class AudioTest : MonoBehaviour
             }
             Debug.Log("Загружено байтов: " + request.downloadedBytes);
 
+            if (audioClip == null && request.isDone)
+            {
+                Debug.LogWarning("Failed to load audioClip: " + request.error);
+                yield break;
+            }
+
             yield return null;
         }
 
