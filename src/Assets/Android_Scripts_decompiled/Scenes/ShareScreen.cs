@@ -405,6 +405,7 @@ namespace Cyvibex.Scenes
 				if (SayThanksCoroutine != null)
 				{
 					StopCoroutine(SayThanksCoroutine);
+					SayThanksCoroutine = null;
 				}
 			}
 			else if (skeletonAnimation != null && go_share)
@@ -412,7 +413,7 @@ namespace Cyvibex.Scenes
 				skeletonAnimation.timeScale = 0.9f;
 				ti = skeletonAnimation.state.GetCurrent(0);
 				ti.TrackTime = 1.9f;
-				StartCoroutine(SayThanksIe(1.3f));
+				SayThanksCoroutine = StartCoroutine(SayThanksIe(1.3f));
 			}
 		}
 
@@ -496,7 +497,7 @@ namespace Cyvibex.Scenes
 					isAdded = true;
 				}
 				ti = skeletonAnimation.state.GetCurrent(0);
-				if (ti.TrackTime > 0.2f)
+				if (ti.TrackTime > 0.2f && SayThanksCoroutine == null)
 				{
 					SayThanksCoroutine = StartCoroutine(SayThanksIe(4.5f));
 				}
