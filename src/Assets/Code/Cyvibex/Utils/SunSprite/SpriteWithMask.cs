@@ -23,6 +23,7 @@ public class SpriteWithMask : SunSprite
 		var sunSprite = go.AddComponent<SpriteWithMask>();
         sunSprite.CreateSprite(texture, parentTrf, size, isCollider3d, isCollider2d, roundEdges, "UI Extensions/SoftMaskShader");
 		sunSprite.SetMaterial("Materials/CustomMask");
+		sunSprite.sprRenderer.material.mainTexture = texture;
 		sunSprite.SetDisplayMode(DisplayMode.Full);
 
 		return sunSprite;
