@@ -144,7 +144,7 @@ namespace Cyvibex.Scenes
 			if (System.IO.File.Exists(fullFilePath)) {
 				url = "file://" + fullFilePath + parms;
 			} else {
-				url = "http://www.learning-portal.example" + htmlPage + parms;
+				url = "https://www.learning-portal.example" + htmlPage + parms;
 			}
 
 			if (null == webViewObj) {
