@@ -136,8 +136,11 @@ namespace Cyvibex.Tests
 				Assert.False(DonePanelShows("Done!"));
 				// left unfinished (forward) and opened again (back): it shows the order it was left in, and plays on
 				string[] left = SortTexts();
-				App.Run("tap btn4", "wait 200", "tap btn0");
-				Assert.True(App.WaitFor(() => GameObject.Find(Work + "/cell_2") != null && CyvibexController._LessonScene.GetCurrentTaskScript().IsLoaded), "the sort did not open again");
+				// (forward shows the reward panel before the next task loads)
+				App.Run("tap btn4");
+				Assert.True(App.WaitFor(() => CyvibexController._LessonScene.GetCurrentTaskScript().CurrentTask.taskId != 320 && CyvibexController._LessonScene.GetCurrentTaskScript().IsLoaded), "forward did not leave the sort");
+				App.Run("wait 60", "tap btn0");
+				Assert.True(App.WaitFor(() => CyvibexController._LessonScene.GetCurrentTaskScript().CurrentTask.taskId == 320 && GameObject.Find(Work + "/cell_2") != null && CyvibexController._LessonScene.GetCurrentTaskScript().IsLoaded), "the sort did not open again");
 				App.Run("wait 60");
 				Assert.Equal(left, SortTexts());
 				for (int tries = 0; tries < 3 && !SortTexts().SequenceEqual(order); tries++)

@@ -88,9 +88,13 @@ namespace Cyvibex.Tests
 		// task go on by itself); the child chooses again
 		static void CheckWrongAndSwipe()
 		{
-			App.Run("tap btn4", "wait 60");
+			// (the reward panel comes first; the task takes taps again when the transition lets it go on)
+			App.Run("tap btn4");
+			Assert.True(App.WaitFor(() => DonePanel.IsInstance && DonePanel.Instance.State == Cyvibex.Handlers.DraggingHandler.StateOfShow.Shown, 20), "the done panel did not show");
 			Assert.Matches("^(Ой!|Oops!)$", Text("DonePanelObj/DonePanelBkgrd/Text"));
-			App.Run("drag 277 190 277 1", "wait 90");
+			App.Run("drag 277 190 277 1");
+			Assert.True(App.WaitFor(() => CyvibexController._LessonNavigation.ShowRewardAndDonePanelCo == null, 30), "the transition did not end");
+			App.Run("wait 60");
 		}
 
 		static void TapRadio(AwButtonAnim button)

@@ -283,7 +283,7 @@ namespace Cyvibex.Handlers
                     RewardPanel.Instance.StopAllCoroutines();
                     RewardPanel.DestroyInstance();
                 }
-                if (RewardPanel.IsInstance)
+                if (RewardPanel.Instance != null)
                 {
                     Coroutine showPanelCo = StartCoroutine(RewardPanel.Instance.ShowPanelIe(animShowOverlayDuration));
                     if (taskScript != null && !taskScript.isCorrectAllAnswers && !isDone)
@@ -531,7 +531,7 @@ namespace Cyvibex.Handlers
                 StarScorePanel.Instance.SetFullHiddenMode(currFullHideMode);
                 if (currTask != null && (currTask.screenType == TaskScript.ScreenType.LessonInfo || currTask.screenType == TaskScript.ScreenType.ResultInfo))
                 {
-                    DisplayLessonScreen displayLessonScreen = (DisplayLessonScreen)taskScript;
+                    DisplayLessonScreen displayLessonScreen = currTask as DisplayLessonScreen;
                     if (displayLessonScreen != null)
                     {
                         displayLessonScreen.ShowLessonScoreStars();
