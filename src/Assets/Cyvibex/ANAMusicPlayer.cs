@@ -106,6 +106,9 @@ public class ANAMusicPlayer : MonoBehaviour
             }
         }
 
+        if (musicID > -1)
+            Release();
+
         // В конце присваивает musicID значение -1 (обратно)
         musicID = -1;
     }
