@@ -90,7 +90,8 @@ namespace Cyvibex.TaskScripts
         void CreateChatView(DBUser u)
         {
             if (u == null) {
-                chat.ShowChat(task.taskId, task.lesson.title);
+                if (chat != null)
+                    chat.ShowChat(task.taskId, task.lesson.title);
                 return;
             }
             DBChat.currentUser = u;
