@@ -76,6 +76,11 @@ namespace Cyvibex.Scenes
                 spineTask = gameObject.AddComponent<SpineTask>();
                 spineTask.LoadSpineSkeletons(lstSpines.ToArray(), null, null, new Vector2(1024, 1024), SetSpineGO);
             }
+            else
+            {
+                InitScene();
+                SetTask();
+            }
         }
 
         protected virtual void SetSpineGO(GameObject[] oSceletons, cSkeleton[] skeleton)
@@ -134,24 +139,28 @@ namespace Cyvibex.Scenes
             {
                 if (task.storyImages[i].storySpine == null)
                 {
-                    texturePaths[i] = task.storyImages[i].imagePath;
                     storyImg.Add(task.storyImages[i]);
                 }
+            }
+
+            storyImg.Sort( delegate(storyImage obj1, storyImage obj2)
+                {
+                    if (obj1.position.x < obj2.position.x)
+                    {
+                        return -1;
+                    }
+
+                    return 1;
+                }
+            );
+            for (int i = 0; i < storyImg.Count; i++)
+            {
+                texturePaths[i] = storyImg[i].imagePath;
             }
 
             taskAnswerImageObjs = new GameObject[texturePaths.Length];
             Storage.GetTextures(texturePaths, delegate(Texture2D[] textures)
             {
-                storyImg.Sort( delegate(storyImage obj1, storyImage obj2)
-                    {
-                        if (obj1.position.x < obj2.position.x)
-                        {
-                            return -1;
-                        }
-
-                        return 1;
-                    }
-                );
                 for (int i = 0; i < storyImg.Count; i++)
                 {
                     if (textures[i] != null && textures[i].width > 1)
