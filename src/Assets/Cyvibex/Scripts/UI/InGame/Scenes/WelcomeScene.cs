@@ -396,7 +396,7 @@ namespace Cyvibex.Scenes
 
             // if 12 seconds do staring timeout animation
             // if 27 seconds do closing timeout animation and switch to lesson scene
-            if (idle_time > 12f && CountDownCo == null)
+            if (idle_time > 12f && CountDownCo == null && !isClicked)
             {
                 CountDownCo = StartCoroutine(CountDown(5));
                 ISubTitleText.text = helpTxt;
