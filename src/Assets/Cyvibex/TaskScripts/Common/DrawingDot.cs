@@ -115,7 +115,7 @@ public class DrawingDot : MonoBehaviour {
                 dot.transform.DOScale(Vector3.one * 2, .3f).SetLoops(-1, LoopType.Yoyo);
                 RaisePoint(true);
             }
-            else if (isPingPong) {
+            else if (!value && isPingPong) {
                 dot.transform.DOKill(true);
                 dot.transform.localScale = Vector3.one;
                 RaisePoint(false);
