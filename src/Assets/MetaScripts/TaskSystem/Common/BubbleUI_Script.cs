@@ -153,7 +153,10 @@ namespace Cyvibex.TaskScripts
             Color start = scptTextUI.color; start.a = endValue;
             scptTextUI.DoColor(start, duration, () => { callback?.Invoke(); });
             if (scrtSubTextUI!=null)
-                scrtSubTextUI.DoColor(start, duration);
+            {
+                Color subStart = scrtSubTextUI.color; subStart.a = endValue;
+                scrtSubTextUI.DoColor(subStart, duration);
+            }
             if (scrtAnswTextUI != null)
                 scrtAnswTextUI.DoColor(start, duration);
         }
@@ -304,9 +307,10 @@ namespace Cyvibex.TaskScripts
         /// </summary>
         public void DestroySpriteBubbles()
         {
-            foreach (var go in spriteBubbles)
+            if (spriteBubbles == null) return;
+            for (int i = 1; i < spriteBubbles.Length; i++)
             {
-                Destroy(go);
+                Destroy(spriteBubbles[i]);
             }
             spriteBubbles = null;
         }
@@ -326,23 +330,23 @@ namespace Cyvibex.TaskScripts
 
             for (int ir = 0; ir < answerTexts.Length; ir++)
             {
+                int i = ir + 1;
+                if (i < answerTexts.Length && spriteBubbles[i] == null)
+                {
+                    spriteBubbles[i] = Instantiate(oBubbleSprite.gameObject);
+                    spriteBubbles[i].GetComponent<RectTransform>().SetParent(oBubbleSprite.parent);
+
+                    spriteBubbles[i].transform.SetAsFirstSibling();
+                    spriteBubbles[i].name = "bubbleSprite_" + i;
+
+                    spriteBubbles[i].transform.localPosition = oBubbleSprite.transform.localPosition;
+
+                    spriteBubbles[i].GetComponentInChildren<ISunText>().horizontalOverflow = HorizontalWrapMode.Wrap;
+                    spriteBubbles[i].GetComponentInChildren<ISunText>().text = "";
+                }
+
                 if (!string.IsNullOrEmpty(answerTexts[ir]))
                 {
-                    int i = ir + 1;
-                    if (i < answerTexts.Length && spriteBubbles[i] == null)
-                    {
-                        spriteBubbles[i] = Instantiate(oBubbleSprite.gameObject);
-                        spriteBubbles[i].GetComponent<RectTransform>().SetParent(oBubbleSprite.parent);
-
-                        spriteBubbles[i].transform.SetAsFirstSibling();
-                        spriteBubbles[i].name = "bubbleSprite_" + i;
-
-                        spriteBubbles[i].transform.localPosition = oBubbleSprite.transform.localPosition;
-
-                        spriteBubbles[i].GetComponentInChildren<ISunText>().horizontalOverflow = HorizontalWrapMode.Wrap;
-                        spriteBubbles[i].GetComponentInChildren<ISunText>().text = "";
-                    }
-
                     ISunText textUI = spriteBubbles[ir].GetComponentInChildren<ISunText>();
 
                     textUI.alignment = TextAnchor.MiddleCenter;
@@ -421,8 +425,6 @@ namespace Cyvibex.TaskScripts
             }
 
             trSprBubble.sizeDelta = fitSize;
-
-            trSprBubble.sizeDelta = _fitSize;
             if (bubbleBoxCollider)
             {
                 bubbleBoxCollider.size = trSprBubble.sizeDelta;
