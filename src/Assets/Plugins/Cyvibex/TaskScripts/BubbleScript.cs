@@ -84,7 +84,7 @@ namespace Cyvibex.TaskScripts
 			vQuestInstPos.y = 0 + textBackgrImage.dimensions.y / 2 - ((allText) / 15);
 			textInst.localPosition = vQuestInstPos;
 
-			answTextInst.localPosition = new Vector3(answTextInst.position.x, textInst.localPosition.y - fQustLen, answTextInst.localPosition.z);
+			answTextInst.localPosition = new Vector3(answTextInst.localPosition.x, textInst.localPosition.y - fQustLen, answTextInst.localPosition.z);
 
 			return textBackgrImage.dimensions.y;
 
@@ -105,7 +105,7 @@ namespace Cyvibex.TaskScripts
 				defScaleQ = txt.rectTransform.localScale;
 			}
 			txt.text = sText;
-			if (fScale != 1) txt.rectTransform.localScale = new Vector3(txt.rectTransform.localScale.x * fScale, txt.rectTransform.localScale.y * fScale, txt.rectTransform.localScale.z);
+			if (fScale != 1) txt.rectTransform.localScale = new Vector3(defScaleQ.x * fScale, defScaleQ.y * fScale, txt.rectTransform.localScale.z);
 			else txt.rectTransform.localScale = defScaleQ;
 			txt.ForceMeshUpdate();
 
@@ -122,7 +122,7 @@ namespace Cyvibex.TaskScripts
 				defScaleA = txt.rectTransform.localScale;
 			}
 			txt.text = sText;
-			if (fScale != 1) txt.rectTransform.localScale = new Vector3(txt.rectTransform.localScale.x * fScale, txt.rectTransform.localScale.y * fScale, txt.rectTransform.localScale.z);
+			if (fScale != 1) txt.rectTransform.localScale = new Vector3(defScaleA.x * fScale, defScaleA.y * fScale, txt.rectTransform.localScale.z);
 			else txt.rectTransform.localScale = defScaleA;
 			txt.ForceMeshUpdate();
 
