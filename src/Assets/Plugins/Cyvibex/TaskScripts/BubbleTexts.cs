@@ -18,7 +18,7 @@ namespace Cyvibex.TaskScripts
 			{
 				if (sAnswerText[0] == '\n') sAnswerText = sAnswerText.Substring(1);
 				answTextInstLen = SetTextAnswer(sAnswerText, answTextInst, bScale);
-				answTextInst.localPosition = new Vector3(answTextInst.position.x, questTextInst.localPosition.y - fQustLen - Mathf.Abs(questTextInst.localPosition.y) / 2, answTextInst.localPosition.z);
+				answTextInst.localPosition = new Vector3(answTextInst.localPosition.x, questTextInst.localPosition.y - fQustLen - Mathf.Abs(questTextInst.localPosition.y) / 2, answTextInst.localPosition.z);
 			}
 			else
 			{
@@ -50,7 +50,7 @@ namespace Cyvibex.TaskScripts
 				defScaleQ = txt.rectTransform.localScale;
 			}
 			txt.text = sText;
-			if (bScale) txt.rectTransform.localScale = new Vector3(txt.rectTransform.localScale.x * 0.8f, txt.rectTransform.localScale.y * 0.8f, txt.rectTransform.localScale.z * 0.8f);
+			if (bScale) txt.rectTransform.localScale = defScaleQ * 0.8f;
 			else txt.rectTransform.localScale = defScaleQ;
 			txt.ForceMeshUpdate();
 
@@ -66,7 +66,7 @@ namespace Cyvibex.TaskScripts
 				defScaleA = txt.rectTransform.localScale;
 			}
 			txt.text = sText;
-			if (bScale) txt.rectTransform.localScale = new Vector3(txt.rectTransform.localScale.x * 0.8f, txt.rectTransform.localScale.y * 0.8f, txt.rectTransform.localScale.z * 0.8f);
+			if (bScale) txt.rectTransform.localScale = defScaleA * 0.8f;
 			else txt.rectTransform.localScale = defScaleA;
 			txt.ForceMeshUpdate();
 
