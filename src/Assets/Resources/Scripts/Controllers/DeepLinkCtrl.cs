@@ -82,6 +82,7 @@ namespace Cyvibex.Controllers
             if (string.IsNullOrEmpty(hash))
             {
                 Dbg.Log(LOGTAG + "Hash is empty, nowhere to go, quitting.", Color.red);
+                GotoCo = null;
                 yield break;
             }
 
@@ -422,6 +423,7 @@ namespace Cyvibex.Controllers
                     iconController = iconsCtrls[0];
                     if (iconController == null || iconController.Lesson == null)
                     {
+                        GotoCo = null;
                         yield break;
                     }
                     isSystemScene = iconController.Lesson.isSystem;
@@ -478,7 +480,10 @@ namespace Cyvibex.Controllers
                                     List<GameObject> iconCtrlGobList = new List<GameObject>();
                                     for (int i = 0; i < iconsCtrls.Length; i++)
                                     {
-                                        iconCtrlGobList.Add(iconsCtrls[i].gameObject);
+                                        if (iconsCtrls[i] != null)
+                                        {
+                                            iconCtrlGobList.Add(iconsCtrls[i].gameObject);
+                                        }
                                     }
                                     DialogM.Show(iconCtrlGobList, dialogTitle, dialogDescription, btnNames, false, false, false);
                                 }
