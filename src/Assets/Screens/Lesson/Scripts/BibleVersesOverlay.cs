@@ -18,7 +18,8 @@ namespace Cyvibex.Handlers
 		{
             bibleVersesContainer = GameObject.Find("BibleVerses");
             bibleVersePrefab = transform.Find("BibleVersePrefab").gameObject;
-            if (!bibleVersesContainer.GetComponent<ScrollingHandler>())
+            scroller = bibleVersesContainer.GetComponent<ScrollingHandler>();
+            if (!scroller)
             {
                 scroller = bibleVersesContainer.AddComponent<ScrollingHandler>();
             }
