@@ -79,20 +79,25 @@ namespace Cyvibex.Handlers
       else this.title.text = title;
 
         #region Group Chat Header Settings
-        if (DBChat.currentRoom != null && chatSettingsBtn == null)
+        if (DBChat.currentRoom != null)
         {
+          if (chatSettingsBtn == null)
+          {
           var btnSize = new Vector2(40, 40);
           chatSettingsBtn = ButtonS_UI.CreateButtonS(topArea.transform, new Vector3((CyvibexController.ScreenWidth - btnSize.x) / 2f - padding, 0f, -.1f), CyvibexController.ButtonTypes.GroupV, btnSize, CyvibexController.ButtonColors.Red);
           chatSettingsBtn.ButtonSprite.color = Color.clear;
           chatSettingsBtn.IconSprite.color = cyvibexColors[CyvibexController.CyvibexColors.WarmBrown] * new Vector4(1, 1, 1, 0.65f);
           chatSettingsBtn.IconSprite.scale = new Vector3(.7f, .7f, 1);
           chatSettingsBtn.SubscribeOnButtonClick((n) => OnChatSetting(n));
+          }
           isMember = DBChat.currentUser.groups.ContainsKey(DBChat.currentRoom.Id);
+          if (extendedHeader) ShowChatSettings(false);
           if (!isMember)
           {
             ShowChatSettings(true);
             HideBottomArea(true);
           }
+          else HideBottomArea(false);
         }
         #endregion
     }
@@ -144,8 +149,11 @@ namespace Cyvibex.Handlers
                   DBChat.UpdateChatRoom(DBChat.currentRoom);
                 }
                 isMember = !isMember;
-                btn.ButtonCaptionText = isMember ? leave : join;
-                btn.FadeButtonColor(isMember ? CyvibexController.ButtonColors.Red : CyvibexController.ButtonColors.Blue, 0.3f);
+                if (btn != null)
+                {
+                  btn.ButtonCaptionText = isMember ? leave : join;
+                  btn.FadeButtonColor(isMember ? CyvibexController.ButtonColors.Red : CyvibexController.ButtonColors.Blue, 0.3f);
+                }
                 HideBottomArea(!isMember);
               });
 
@@ -199,7 +207,7 @@ namespace Cyvibex.Handlers
           m.EnableIcon = dbm.from != lastFrom || ts.TotalSeconds > deltaMinutesToShowIcon * 60;
           m.FromTextColor = GetMemberColor(dbm.from);
         }
-        lastFrom = dbm.from;
+        lastFrom = dbm != null ? dbm.from : "";
         m.transform.SetParent(chatScroller.ContentObject.transform);
 
         if (messagesList.Count == 1 && messagesList[0].MessageType == ChatMessage.Type.Utility)
@@ -207,13 +215,13 @@ namespace Cyvibex.Handlers
         m.transform.localPosition = new Vector3(0, -m.Size.y / 2f - contentHeight, mz);
         messagesList.Add(m);
         lastMessageDate = m.CreatedAt;
-        lastMessageModified = m.dbm.edited;
+        if (m.dbm != null) lastMessageModified = m.dbm.edited;
         contentHeight += m.Size.y + padding / 2f;
         var scrollContentSize = new Vector2(_chatSize.x, contentHeight + padding / 2f);
         chatScroller.UpdateContentSize(scrollContentSize);
         if (scrollTo) ScrollTo(m.transform.localPosition.y, m.Size.y);
       }
-      return m.Id;
+      return m != null ? m.Id : null;
     }
 
     private Color GetMemberColor(string memberId)
@@ -286,7 +294,7 @@ namespace Cyvibex.Handlers
 
         chatScroller.Position = lPos;
       }
-      return m.Id;
+      return m != null ? m.Id : null;
     }
 
     public void OnNewDBMessageHandler(DBMessage m)
