@@ -249,7 +249,7 @@ namespace Cyvibex.Handlers
 			}
 			if(diamondScrts == null && indBorderSpr != null) {
 				diamondScrts = new CrystalScrt[_diamondCount];
-				if(diamondCustomTextures == null) {
+				if(!isTimeStampPointerIcon || diamondCustomTextures == null) {
 					pausePointsSprs = new SunSprite[_diamondCount];
 				}
 				for(int i = 0; i < _diamondCount; i++) {
