@@ -277,7 +277,7 @@ namespace Cyvibex.Handlers {
 				}
 
 				Dbg.LogDevWarning(path + " flags status: IsEnabled=" + Enabled
-					+ " isPaused=" + isPaused + " LoadingProgressActive=" + mainScript.IsLoadingIndicatorActive(),
+					+ " isPaused=" + isPaused + " LoadingProgressActive=" + (mainScript != null && mainScript.IsLoadingIndicatorActive()),
 					"More than 5 clicks within 1.5 sec.", "ButtonS");
 
 				tapDownCount = 0;
