@@ -900,7 +900,8 @@ namespace Cyvibex.Common {
 				string lang = kv.Key;
 				Storage.SerealizeObj(listName, lang, kv.Value); // Write list to storage
 				if (lang == oldLang) {
-					list = kv.Value;
+					list.Clear();
+					list.AddRange(kv.Value);
 				}
 			}
 			PlayerPrefs.DeleteKey(key);
