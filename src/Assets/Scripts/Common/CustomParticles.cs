@@ -90,6 +90,7 @@ namespace Cyvibex.Common
             var sizeOverLifetime = size.size;
             sizeOverLifetime.constantMin = 5;
             sizeOverLifetime.constantMax = 50;
+            size.size = sizeOverLifetime;
 
             pSystem.Play( true );
             pSystem.Pause();
@@ -108,6 +109,7 @@ namespace Cyvibex.Common
             var sizeOverLifetime = size.size;
             sizeOverLifetime.constantMin = 25;
             sizeOverLifetime.constantMax = 45;
+            size.size = sizeOverLifetime;
 
             pSystem.Play( true );
             pSystem.Pause();
@@ -128,6 +130,7 @@ namespace Cyvibex.Common
             var sizeOverLifetime = size.size;
             sizeOverLifetime.constantMin = 5;
             sizeOverLifetime.constantMax = 150;
+            size.size = sizeOverLifetime;
 
             pSystem.Play( true );
             pSystem.Pause();
