@@ -181,7 +181,7 @@ public class EncourageData : CyvibexController
             }
 
             if (foundIndex == -1) {
-                for (int j = 0; j < (lastIndex == -1 ? keyList.Count : lastIndex + 1); j++) {
+                for (int j = 0; j < (lastIndex == -1 ? keyList.Count : Math.Min(lastIndex + 1, keyList.Count)); j++) {
                     if (keyList[j].IndexOf(prefix) > -1) {
                         foundIndex = j;
                         break;
@@ -400,7 +400,7 @@ public class EncourageData : CyvibexController
             }
 
             if (foundIndex == -1) {
-                for (int j = 0; j < (lastIndex == -1 ? encourageKeys.Length : lastIndex + 1); j++) {
+                for (int j = 0; j < (lastIndex == -1 ? encourageKeys.Length : Math.Min(lastIndex + 1, encourageKeys.Length)); j++) {
                     if (encourageKeys[j].IndexOf(prefix) > -1) {
                         foundIndex = j;
                         break;
