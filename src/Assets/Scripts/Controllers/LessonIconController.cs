@@ -76,6 +76,7 @@ public class LessonIconController : CyvibexController
 
 	public static bool lessonIconTitle = true;
 	public bool showTitle = false;
+	private bool isGroupedPanel = false;
 	public bool longLabel;
 
 	public void HideStatusObj()
@@ -182,6 +183,7 @@ public class LessonIconController : CyvibexController
 		lessonIconController.transform.SetParent(parentTrf);
 		lessonIconController.Lesson = lesson;
 		lessonIconController.showTitle = showTitle;
+		lessonIconController.isGroupedPanel = isGroupedPanel;
 		lessonIconController.showLabel = showLabel;
 		lessonIconController.longLabel = longLabel;
 		var bx = lessonIconController.GetComponent<BoxCollider>();
@@ -201,7 +203,7 @@ public class LessonIconController : CyvibexController
 	public void SetPrefab()
 	{
 		InitObjs();
-		SetStatusForThisLesson(false, showLabel, longLabel);
+		SetStatusForThisLesson(isGroupedPanel, showLabel, longLabel);
 	}
 		
 	public Color IconFrameColor {
@@ -437,7 +439,7 @@ public class LessonIconController : CyvibexController
 		case Status.Available:
 			downloadObj.SetActive(false);
 			if (status == Status.Available) {
-				typeStatus = Scores.currLangScores.GetLessonScoresAndIsDoneForCurrLevel(lesson.number).isDone ? TypeStatus.GoldStar : TypeStatus.GrayStar;
+				typeStatus = (Scores.currLangScores != null && Scores.currLangScores.GetLessonScoresAndIsDoneForCurrLevel(lesson.number).isDone) ? TypeStatus.GoldStar : TypeStatus.GrayStar;
 			} else {
 				typeStatus = TypeStatus.GoldStar;
 			}
