@@ -240,6 +240,8 @@ public class ScrollingHelper : CyvibexController
    contentObj.SetParent(_tr);
    contentObj.localPosition = new Vector3(0, 0, -1);
 
+   isHor = scrollable == DirectionMode.Horizontal;
+
    if(isHor)
    {
     contentSize.x = contSize.x + contentAreaExtension;
