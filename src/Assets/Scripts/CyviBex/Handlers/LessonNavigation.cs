@@ -179,7 +179,7 @@ namespace Cyvibex.Handlers
 				});
             }
             
-			GoToTask(taskIdx, false, false, CyvibexController.TransitionMode.None, true);
+			GoToTask(taskIdx == -1 ? _lesson.GetCurrentTaskIndex () : taskIdx, false, false, CyvibexController.TransitionMode.None, true);
 			if (NaviPanel.IsInstance)
 				NaviPanel.Instance.HidePanel ();
 		}
@@ -440,7 +440,7 @@ namespace Cyvibex.Handlers
 
 		public void GoForward(bool isForce = false)
 		{
-			Models.Tasks.Task t = CyvibexController._LessonScene.GetCurrentTaskScript ().CurrentTask;
+			Models.Tasks.Task t = CyvibexController._LessonScene.GetCurrentTaskScript () != null ? CyvibexController._LessonScene.GetCurrentTaskScript ().CurrentTask : null;
 			if (t != null && 
 				t.isBouns && AppConfig.goHomeafterBonusTask) 
 			{
@@ -978,10 +978,14 @@ namespace Cyvibex.Handlers
 		IEnumerator AnimHelperToFwdIe(float delay, bool isGoHome)
 		{
 			yield return new WaitForSeconds (delay);
-			if (this == null || CyvibexController._NavigationBar == null)
+			if (this == null || CyvibexController._NavigationBar == null) {
+				AnimHelperToFwdCo = null;
 				yield break;
-			if (currentTaskScrpt != null && currentTaskScrpt.IsPaused)
+			}
+			if (currentTaskScrpt != null && currentTaskScrpt.IsPaused) {
+				AnimHelperToFwdCo = null;
 				yield break;
+			}
 			HandHelper.Instance.Show(
 				new Vector3(0, -100, 
 				            CyvibexController.handPosZ),
