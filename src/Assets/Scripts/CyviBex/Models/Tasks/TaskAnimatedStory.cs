@@ -260,6 +260,7 @@ public class TaskAnimatedStory : TaskWithResult {
                             }
                         }
                     }
+                }
 
                     var frmData = js_data["frames"];
                 if ((frmData!=null)&&frmData.IsArray){
@@ -280,9 +281,8 @@ public class TaskAnimatedStory : TaskWithResult {
                     isSilenceAudio = js_data["vo_silence"].AsBool;
                     silenceDuration = js_data["vo_duration"].AsFloat;
                     
-            }
             
-            for (var i = 0; i < storyImages.Length; i++)
+            for (var i = 0; storyImages != null && i < storyImages.Length; i++)
             {
                 var d = storyImages[i].data;
                 if (!string.IsNullOrEmpty(d))
@@ -299,7 +299,7 @@ public class TaskAnimatedStory : TaskWithResult {
 
                 var ansSbXCount = 0;
                 int childCount = 0;
-                for (var i = 0; i < storyImages.Length; i++)
+                for (var i = 0; storyImages != null && i < storyImages.Length; i++)
                 {
                     if (storyImages[i].dataArr != null)
                     {
