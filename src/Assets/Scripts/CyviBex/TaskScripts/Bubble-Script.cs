@@ -157,8 +157,8 @@ namespace Cyvibex.TaskScripts
             objTextMesh.text = sText;
             if (fScale != 1f)
             {
-                objTextMesh.rectTransform.localScale = new Vector3(objTextMesh.rectTransform.localScale.x * fScale,
-                                                              objTextMesh.rectTransform.localScale.y * fScale,
+                objTextMesh.rectTransform.localScale = new Vector3(defScaleQ.x * fScale,
+                                                              defScaleQ.y * fScale,
                                                              objTextMesh.rectTransform.localScale.z);
             }
             else
@@ -183,8 +183,8 @@ namespace Cyvibex.TaskScripts
             objAnswerTextMesh.text = sText;
             if (fScale != 1f)
             {
-                objAnswerTextMesh.rectTransform.localScale = new Vector3(objAnswerTextMesh.rectTransform.localScale.x * fScale,
-                                                              objAnswerTextMesh.rectTransform.localScale.y * fScale,
+                objAnswerTextMesh.rectTransform.localScale = new Vector3(defScaleA.x * fScale,
+                                                              defScaleA.y * fScale,
                                                                  objAnswerTextMesh.rectTransform.localScale.z);
             }
             else
