@@ -86,6 +86,7 @@ namespace Cyvibex.TaskScripts
                 }
 
                 objTextMesh.transf.parent.GetComponent<BoxCollider>().enabled = false;
+                cloudsObjs[i].transform.Find("imageBox").GetComponent<BoxCollider>().enabled = false;
 
                 cloudsObjs[i].GetComponent<ItemAnim>().text = cloudsText[i];
                 cloudsObjs[i].GetComponent<tk2dSlicedSprite>().color = new Color(1, 1, 1, _alfa);
@@ -409,10 +410,9 @@ namespace Cyvibex.TaskScripts
                     idMin = i;
                 }
 
-                if (task.answers[i].isCorrect && !cloudsObjs[i].GetComponent<ItemAnim>().isSelected)
+                if (idSelected == -1 && task.answers[i].isCorrect && !cloudsObjs[i].GetComponent<ItemAnim>().isSelected)
                 {
                     idSelected = i;
-                    break;
                 }
             }
 
