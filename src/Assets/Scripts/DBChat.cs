@@ -53,6 +53,7 @@ public class DBChat
 	static EventHandler<ChildChangedEventArgs> msgAddHandler = null;
 	static EventHandler<ChildChangedEventArgs> msgChgHandler = null;
 	static EventHandler<ChildChangedEventArgs> msgRemHandler = null;
+	static Query msgAddQuery = null;
 
 	// Waiting sprite stuff
 	static DG.Tweening.Tween waitingTween = null;
@@ -300,6 +301,7 @@ public class DBChat
 						}
 						else
 							Debug.Log("Can't link credentials to current user: " + status + ". The User remain anonymous");
+						callback(currentUser);
 					});
 				}
 			}
@@ -381,7 +383,7 @@ public class DBChat
 						currentUser = dbU;
 						SetNameDialogProcess((u) =>
 						{
-							if (u.name == String.Empty)
+							if ((u != null) && (u.name == String.Empty))
 								u.name = unnamedName;
 							callback(status, u);
 						});
@@ -467,7 +469,7 @@ public class DBChat
 		{
 			baseRoot.Child(groupsRoot + room.Id + "/members").GetValueAsync().ContinueWithOnMainThread(async task =>
 			{
-				if (task.IsCompleted && (task.Result != null) && (task.Result.Children != null))
+				if ((task.Status == TaskStatus.RanToCompletion) && (task.Result != null) && (task.Result.Children != null))
 				{
 					List<Task<DBUser>> tasks = new List<Task<DBUser>>();
 					foreach (var ds in task.Result.Children)
@@ -483,6 +485,8 @@ public class DBChat
 					DBUser[] users = await Task.WhenAll(tasks);
 					callback(new List<DBUser>(users).ToArray());
 				}
+				else
+					callback(Array.Empty<DBUser>());
 			});
 		}
 		else
@@ -726,7 +730,7 @@ public class DBChat
 				ShowWaitingSprite();
 			baseRoot.Child(usersRoot + u.Id + "/groups").OrderByChild("last_update").GetValueAsync().ContinueWithOnMainThread(async task =>
 			{
-				if (task.IsCompleted && (task.Result != null) && (task.Result.Children != null))
+				if ((task.Status == TaskStatus.RanToCompletion) && (task.Result != null) && (task.Result.Children != null))
 				{
 					List<Task<DBChatRoom>> tasks = new List<Task<DBChatRoom>>();
 					foreach (var ds in task.Result.Children)
@@ -747,6 +751,8 @@ public class DBChat
 					DBChatRoom[] rooms = await Task.WhenAll(tasks);
 					callback(new List<DBChatRoom>(rooms).ToArray());
 				}
+				else
+					callback(Array.Empty<DBChatRoom>());
 				HideWaitingSprite();
 			});
 		}
@@ -923,7 +929,7 @@ public class DBChat
 
 		return baseRoot.UpdateChildrenAsync(upd).ContinueWithOnMainThread(task =>
 		{
-			if (task.IsCompleted)
+			if (task.Status == TaskStatus.RanToCompletion)
 			{
 				var msg = new DBMessage(room.Id, id);
 				msg.type = type;
@@ -961,7 +967,7 @@ public class DBChat
 
 		return baseRoot.Child(PathToMessages(currentRoom) + "/" + msg.Id).UpdateChildrenAsync(upd).ContinueWithOnMainThread(task =>
 		{
-			if (task.IsCompleted)
+			if (task.Status == TaskStatus.RanToCompletion)
 				return msg;
 			else
 				return null;
@@ -1034,7 +1040,8 @@ public class DBChat
 		if (baseRoot != null)
 		{
 			string pathToMessages = PathToMessages(room);
-			baseRoot.Child(pathToMessages).ChildAdded -= msgAddHandler;
+			if (msgAddQuery != null)
+				msgAddQuery.ChildAdded -= msgAddHandler;
 			msgAddHandler = null;
 			msgAddHandler = (sender, args) =>
 			{
@@ -1044,7 +1051,8 @@ public class DBChat
 					callback(ParseDBMessage(args.Snapshot, room.Id));
 				}
 			};
-			baseRoot.Child(pathToMessages).OrderByChild("created_at").EndAt(endAt).LimitToLast(limit).ChildAdded += msgAddHandler;
+			msgAddQuery = baseRoot.Child(pathToMessages).OrderByChild("created_at").EndAt(endAt).LimitToLast(limit);
+			msgAddQuery.ChildAdded += msgAddHandler;
 		}
 	}
 
@@ -1086,7 +1094,9 @@ public class DBChat
 		if ((baseRoot != null) && (room != null))
 		{
 			string pathToMessages = PathToMessages(room);
-			baseRoot.Child(pathToMessages).ChildAdded -= msgAddHandler;
+			if (msgAddQuery != null)
+				msgAddQuery.ChildAdded -= msgAddHandler;
+			msgAddQuery = null;
 			baseRoot.Child(pathToMessages).ChildRemoved -= msgRemHandler;
 			baseRoot.Child(pathToMessages).ChildChanged -= msgChgHandler;
 			baseRoot.Child(groupsRoot + room.Id + "/members").ChildAdded -= memberAddHandler;
