@@ -175,6 +175,22 @@ namespace Cyvibex.Tests
 			foreach (string title in new[] { "Соедини|Match", "Соедини с картинками|Match the pictures", "Собери пазл|Put the puzzle together", "Соедини слова с картинками|Match the words to the pictures" })
 			{
 				Assert.Matches("^(" + title + ")$", GameObject.Find("TaskMatch/bubbleArea /BubbleUI/bubbleSprite/titleText").GetComponent<ISunText>().text.Trim());
+				if (title.StartsWith("Соедини с картинками"))
+				{
+					// stickers (530): the child puts a sticker on its place, picks it up again and drops it outside (where it came
+					// from), then puts the other on its own place; left and reopened, the first is not on its place, not done
+					Dictionary<int, GameObject> stickers = Stickers(match.gameObject), at = Places(match.gameObject);
+					int one = stickers.Keys.Min();
+					Vector3 home = Camera.main.WorldToScreenPoint(stickers[one].transform.position), placed = Camera.main.WorldToScreenPoint(at[one].transform.position);
+					Drag(stickers[one], at[one]);
+					App.Run("drag " + placed.x + " " + placed.y + " " + home.x + " " + home.y, "wait 60");
+					Drag(stickers[stickers.Keys.Max()], at[stickers.Keys.Max()]);
+					Jump<TaskScript>("TaskMap", 4, true);
+					match = Jump<TaskMatchStickersScript>("TaskMatch", 5, true);
+					Assert.NotEqual(TaskResult.Status.Done, match.CurrStatus);
+					Vector2 shown = Camera.main.WorldToScreenPoint(Stickers(match.gameObject)[one].transform.position);
+					Assert.True(Vector2.Distance(shown, Camera.main.WorldToScreenPoint(Places(match.gameObject)[one].transform.position)) > 2f, "the sticker taken off its place is shown on it again at " + shown);
+				}
 				Dictionary<int, GameObject> places = Places(match.gameObject);
 				Vector3 wrongLeftAt = PlayMatch(match);
 				bool puzzle = title.StartsWith("Собери");

@@ -404,7 +404,7 @@ namespace Cyvibex.TaskScripts
 
                     float biggestSide = 0;
 
-                    Texture2D txt = isImagesView ? textures[txtCunt] : (Texture2D)Resources.Load("Textures/stickers-placeholder");
+                    Texture2D txt = isImagesView ? textures[i] : (Texture2D)Resources.Load("Textures/stickers-placeholder");
                     #region Aligning texture
                     float txtSide = (float)txt.height / (float)txt.width;
 
@@ -439,15 +439,15 @@ namespace Cyvibex.TaskScripts
                     placeholderHeight = maxPzHeight;
 
                     StickerPhScript stickerPhScrt = οQuad.AddComponent<StickerPhScript>();
-                    stickerPhScrt.stickerId = task.matchItems[txtCunt].id;
-                    stickerPhScrt.stickerName = task.matchItems[txtCunt].part2Text;
+                    stickerPhScrt.stickerId = task.matchItems[i].id;
+                    stickerPhScrt.stickerName = task.matchItems[i].part2Text;
 
                     phScripts[txtCunt] = stickerPhScrt;
                     phScripts[txtCunt].id = txtCunt;
 
                     if (!isImagesView)
                     {
-                        oB[txtCunt] = TaskUtils.CreateBubble(task.matchItems[txtCunt].part1Text, new Vector2(bubblesW, bubblesHeight), "BubblePlaceholder_" + txtCunt,
+                        oB[txtCunt] = TaskUtils.CreateBubble(task.matchItems[i].part1Text, new Vector2(bubblesW, bubblesHeight), "BubblePlaceholder_" + txtCunt,
                                                             oPlaceholdersAreas[txtCunt].transform, -5,
                                                             padding: new Vector4(CyvibexController.padding, CyvibexController.padding, CyvibexController.padding, CyvibexController.padding),
                                                             colorBg: new Color(1, 1, 1, 0), textColor: itemTextColor, textEffectColor: itemTextEffectColor,
@@ -533,7 +533,7 @@ namespace Cyvibex.TaskScripts
                                                          rowCount2, out Vector2[] positions, Vector2.one * CyvibexController.padding * 3,
                                                          new Vector2(CyvibexController.padding * 5, CyvibexController.padding * 6));
 
-                SunSprite[] puzzlesSprs = CreatePuzzles(randTxtr, _puzzleSize, colCount, rowCount2, ref _preloadedPoints, null);
+                SunSprite[] puzzlesSprs = CreatePuzzles(textures, _puzzleSize, colCount, rowCount2, ref _preloadedPoints, null);
 
                 stickersObj = new GameObject[puzzlesSprs.Length];
 
@@ -733,6 +733,7 @@ namespace Cyvibex.TaskScripts
                         if (itemScrt.selItem > -1)
                         {
                             phScripts[itemScrt.selItem].itemId = -1;
+                            phScripts[itemScrt.selItem].stickerSticked.stickerName = null;
 
                             if (isImagesView)
                             {
