@@ -163,9 +163,9 @@ namespace Cyvibex.Handlers
 
                 if (tempTxt.Length > keybTextLength_Last)
                 {
-                    keybTextLength_Last = tempTxt.Length;
+                    ret_Char = tempTxt.Substring((int)keybTextLength_Last);
 
-                    ret_Char = (tempTxt[tempTxt.Length - 1].ToString());
+                    keybTextLength_Last = tempTxt.Length;
                 }
                 else if (tempTxt.Length < keybTextLength_Last)
                 {
