@@ -326,6 +326,10 @@ public class HintsPanel : DraggablePanel {
     }
 
     public void ShowBibleHintForce() {
+        selectedButtonId = Array.FindIndex(_hintsProp, h => h.name == HintButtonName.BibleHint);
+        if (selectedButtonId < 0) {
+            return;
+        }
         OnClickOkTaskMessageBox("BibleHint");
     }
 
