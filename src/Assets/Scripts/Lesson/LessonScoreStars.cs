@@ -235,6 +235,7 @@ namespace Cyvibex.Handlers{
                 }
                 scoreStarsArea.transform.SetParent(scoreResults.transform);
                 scoreStarsArea.transform.localPosition = Vector3.zero;
+                trf = scoreStarsArea.transform;
             } else {
                 if (!scoreResults.activeSelf) {
                     scoreResults.SetActive(true);
