@@ -8,6 +8,7 @@ namespace Friends2d {
 		private static Hashtable arrayTranslations;
 		private static Hashtable keyTags = null;
 		private static Hashtable missingTranslations = new Hashtable();
+		private static string loadedMiniGameName = null;
 
 		public static bool IsInitialized {
 			get {
@@ -61,11 +62,12 @@ namespace Friends2d {
 		}
 
 		public static void Init(string miniGameName, TextAsset remoteTextsAsset) {
-			if (IsInitialized) {
+			if (IsInitialized && loadedMiniGameName == miniGameName) {
 				Debug.Log("Localization seems to be initialized already.");
 				return;
 			}
 		
+			loadedMiniGameName = miniGameName;
 			translations = new Hashtable();
 			arrayTranslations = new Hashtable();
 			keyTags = new Hashtable();
