@@ -341,6 +341,8 @@ public class Main : AppStateController
 			PlayerPrefs.SetInt(hoursKey, curHour);
 			inRow++;
 		} else if(curDay - prevDay > 1) {
+			PlayerPrefs.SetInt(daysKey, curDay);
+			PlayerPrefs.SetInt(hoursKey, curHour);
 			inRow = 1;
 		}
 		PlayerPrefs.SetInt(inRowKey, inRow);
