@@ -181,6 +181,7 @@ namespace Cyvibex.Models
 						try {
 							obj = SimpleJSON.JSONNode.Parse(json);
 						} catch (System.Exception e) {
+							errorCode = 91;
 							errorMessage = "Error while parsing response JSON: “" + e.Message + "”.";
 						}
 						if (obj != null) {
