@@ -43,13 +43,12 @@ namespace Cyvibex.Models.Bible {
             var versionObj = versionsObj[bibleTranslation];
             if (versionObj != null && !versionObj.IsNull) {
                 GetBibleTextAndAudioFiles(versionObj);
-                if (versionsObj != null && versionsObj.IsArray) {
+            } else if (versionsObj != null && versionsObj.IsArray) {
                     if(versionsObj.AsArray.Count > 0) {
                         GetBibleTextAndAudioFiles(versionsObj.AsArray[0]);
                     } else {
                         Dbg.Log("BibleVerse.cs: No Bible text is found for version " + bibleTranslation + " out of " + versionsObj.ToString());
                     }                    
-                }
             } else {
                 Dbg.Log("BibleVerse.cs: versionObj = null  for version " + bibleTranslation, Color.yellow, false);
             }                   
