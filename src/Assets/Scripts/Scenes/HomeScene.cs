@@ -1853,7 +1853,7 @@ namespace Cyvibex.Scenes {
       bool isLesson = id >= 0;
       ButtonS button = iconCtrls [isLesson ? id : 0].ButtonScrt;
       if (!isLesson) {
-        button = GetBottomBarButton(id == -1 ? CyvibexController.ButtonTypes.Achievement : CyvibexController.ButtonTypes.ListSearch);
+        button = GetBottomBarButton(id == -1 ? CyvibexController.ButtonTypes.Shop : CyvibexController.ButtonTypes.ListSearch);
       }
       Vector3 btnPosition = button.transform.position;
       Vector3 iPos = new Vector3 (btnPosition.x, btnPosition.y, 0);
