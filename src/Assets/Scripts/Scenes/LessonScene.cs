@@ -516,6 +516,11 @@ namespace Cyvibex.Scenes
 			if (task == null) {
 				Debug.LogWarning ("!!! no current task" + "  -> LoadHome");
 				isLoadingFail = true;
+				CyvibexController.LoadHome (false);
+				isLoadingTask = false;
+				CyvibexController.HideLoadingIndicatorSimple();
+				doLoadingTaskCo = null;
+				yield break;
 			}
 			
 			// Add gameobject to store this task (which prefab we load next)
