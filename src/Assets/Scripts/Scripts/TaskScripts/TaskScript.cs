@@ -188,7 +188,7 @@ namespace Cyvibex.TaskScripts
 
                 InitOnAwake();
 
-                if (screenType == ScreenType.task && !lesson.isSystem && Settings.AutoTest && AutoTest.IsInstance)
+                if (screenType == ScreenType.task && lesson != null && !lesson.isSystem && Settings.AutoTest && AutoTest.IsInstance)
                 {
                     AutoTest.Instance.InitAutoTestInTask(this);
                 }
@@ -380,7 +380,7 @@ namespace Cyvibex.TaskScripts
             {
                 Dbg.LogWarning("####!=> CurrentTask.lesson == null");
 
-                Lesson lesson = CyvibexController._LessonScene.lesson;
+                CurrentTask.lesson = CyvibexController._LessonScene.lesson;
             }
 
             //stop previous task "=== Congratilations ===="  voiceOver 
@@ -2719,7 +2719,7 @@ namespace Cyvibex.TaskScripts
             {
                 bool hasAreaBgFile = !string.IsNullOrEmpty(areasData[i].areaImagePath) && areaBgTextures[i] != null;
 
-                if (hasAreaBgFile && areaImagesContainerTransform == null)
+                if (hasAreaBgFile)
                 {
                     areaImagesContainerTransform = new GameObject("AreaImagesContainer").transform;
                 }
