@@ -26,6 +26,7 @@ namespace Cyvibex.TaskScripts.Common
         float circlPosZ = 0.0f;
         float depthStepCoef = 0.5f;
         float anim_speedCircle = 1;
+        float _angleRemainder = 0f; // fractional degrees carried between frames
 
         bool _isColorEffect = false;
         bool _isFadeEffect = false;
@@ -58,7 +59,10 @@ namespace Cyvibex.TaskScripts.Common
         {
             if (_animCircleMotion)
             {
-                _angle += ((int)(anim_speedCircle * Time.deltaTime)) * _sign;
+                float angleStep = anim_speedCircle * Time.deltaTime + _angleRemainder;
+                int angleStepInt = (int)angleStep;
+                _angleRemainder = angleStep - angleStepInt;
+                _angle += angleStepInt * _sign;
                 if (_angle >= 360f)
                 {
                     _angle = 0;
