@@ -184,22 +184,25 @@ public class SunInputText : CyvibexController
         //ВВОД ТЕКСТА 
         inputStr += Input.inputString.Replace("\r", "\n");
         if (inputStr.Length > 0) {
+            newTextStr = allText1;
             for (int i = 0; i < inputStr.Length; i++) {
                 if (inputStr[i] != '\b') {
-                    if (cursorPosIdx >= 0 && cursorPosIdx < allText1.Length - 1) {
-                        newTextStr = allText1.Insert(cursorPosIdx + 1, inputStr);
+                    if (newTextStr == "\0")
+                        newTextStr = string.Empty;
+                    if (cursorPosIdx >= 0 && cursorPosIdx < newTextStr.Length - 1) {
+                        newTextStr = newTextStr.Insert(cursorPosIdx + 1, inputStr[i].ToString());
                     }
                     else {
-                        newTextStr = allText1 + inputStr;
+                        newTextStr = newTextStr + inputStr[i];
                     }
                     cursorPosIdx++;
                 }
-                else if (allText1.Length > 1) {
-                    if (cursorPosIdx >= 0 && cursorPosIdx < allText1.Length) {
-                        newTextStr = allText1.Remove(cursorPosIdx, 1);
+                else if (newTextStr.Length > 1) {
+                    if (cursorPosIdx >= 0 && cursorPosIdx < newTextStr.Length) {
+                        newTextStr = newTextStr.Remove(cursorPosIdx, 1);
                     }
                     else {
-                        newTextStr = allText1.Substring(0, allText1.Length - 1);
+                        newTextStr = newTextStr.Substring(0, newTextStr.Length - 1);
                     }
                     cursorPosIdx--;
                 }
