@@ -276,7 +276,8 @@ namespace Cyvibex.Scenes
                 return -1;
 
             backBtn.gameObject.transform.DOScale(Vector3.zero, 0.4f * slideChangeTime);
-            bg.transform.DOLocalMoveX(bgInitPos - bgMoveStep * nextSlideNum, slideChangeTime, false);
+            if (bg != null)
+                bg.transform.DOLocalMoveX(bgInitPos - bgMoveStep * nextSlideNum, slideChangeTime, false);
             switch (nextSlideNum)
             {
                 case 0: Slide0SetState(true); break;
@@ -733,8 +734,7 @@ namespace Cyvibex.Scenes
                         yesBtn = ButtonS_UI.CreateButtonS(slide[4].transform, new Vector3(0f, -30, -10), CyvibexController.ButtonTypes.NoIcon,
                             new Vector2(300, 60), CyvibexController.ButtonColors.Blue, yesTxt, 0, 45);
                         yesBtn.gameObject.name = ("YesButton");
-                        response = "accepted";
-                        yesBtn.SubscribeOnButtonClick((int idx)=> { if (Features.HasFlag("okToPaperCaptcha")) ShowCaptcha();  else OnInputDialogOkButtonClick(); });
+                        yesBtn.SubscribeOnButtonClick((int idx)=> { response = "accepted"; if (Features.HasFlag("okToPaperCaptcha")) ShowCaptcha();  else OnInputDialogOkButtonClick(); });
                     }
                     if (laterBtn == null)
                     {
@@ -889,9 +889,12 @@ namespace Cyvibex.Scenes
                 }
             }
             bgInitPos = CyvibexController.ScreenHeight * (1 - aspect) / 2.0f;
-            Vector3 moveOnY = bg.transform.localPosition;
-            moveOnY.x = bgInitPos;
-            bg.transform.localPosition = moveOnY;
+            if (bg != null)
+            {
+                Vector3 moveOnY = bg.transform.localPosition;
+                moveOnY.x = bgInitPos;
+                bg.transform.localPosition = moveOnY;
+            }
             bgMoveStep = (CyvibexController.ScreenHeight - CyvibexController.ScreenWidth) / 4;
 
             slide = new GameObject[5];
