@@ -1,5 +1,5 @@
 // Stands in for DOTween (DG.Tweening): TweenSettingsExtensions, the chained settings (SetEase, SetLoops, SetDelay,
-// SetRelative, OnComplete, OnKill) and the Sequence building methods (Append, Join, Insert, AppendInterval).
+// SetRelative, SetTarget, OnComplete, OnKill) and the Sequence building methods (Append, Join, Insert, AppendInterval).
 namespace DG.Tweening
 {
 	public static partial class TweenSettingsExtensions
@@ -63,6 +63,16 @@ namespace DG.Tweening
 			if (CanSet(t))
 			{
 				t.isRelative = true;
+			}
+			return t;
+		}
+
+		// The tween's target, by which Kill/Complete/IsTweening find it.
+		public static T SetTarget<T>(this T t, object target) where T : Tween
+		{
+			if (t != null && t.active)
+			{
+				t.target = target;
 			}
 			return t;
 		}

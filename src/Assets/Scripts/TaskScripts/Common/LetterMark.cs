@@ -38,9 +38,9 @@ namespace Cyvibex.TaskScripts.FindWords
                 targetColor = doubleSelectedColor;
             }
 
-            if (sprite.color != targetColor && !DG.Tweening.DOTween.IsTweening(sprite.color))
+            if (sprite.color != targetColor && !DG.Tweening.DOTween.IsTweening(this))
             {
-                DG.Tweening.DOTween.To(() => sprite.color, (Color x) => sprite.color = x, targetColor, 0.3f);
+                DG.Tweening.DOTween.To(() => sprite.color, (Color x) => sprite.color = x, targetColor, 0.3f).SetTarget(this);
             }
         }
     }
