@@ -474,7 +474,9 @@ namespace Cyvibex.TaskScripts
 
 					for (int nonIdx = 0; nonIdx < task.nonColorableColors.Length; nonIdx++)
 					{
-						if (checkColor.r != task.nonColorableColors[nonIdx].r && checkColor.g != task.nonColorableColors[nonIdx].g && checkColor.b != task.nonColorableColors[nonIdx].b)
+						if (checkColor.r == task.nonColorableColors[nonIdx].r && checkColor.g == task.nonColorableColors[nonIdx].g && checkColor.b == task.nonColorableColors[nonIdx].b)
+							break;
+						if (nonIdx == task.nonColorableColors.Length - 1)
 						{
 							int colorIdx = -1;
 
@@ -536,7 +538,7 @@ namespace Cyvibex.TaskScripts
 				
 				int width = texsPaint[lp].width;
 				int height = texsPaint[lp].height;
-				brushScale = height / 1024; 
+				brushScale = height / 1024f; 
 				TexsPixels[lp].Pixels = new byte[width * height * 4];
 
 				Color32[] mask = null;
@@ -700,7 +702,9 @@ namespace Cyvibex.TaskScripts
 					}
 					Debug.Log(texsPaint[lp].width + " x " + texsPaint[lp].height);
 					bool noMipmap = (isPot && texsPaint[lp].width == texsPaint[lp].height) ? false : true;
-					texsPaint[lp] = new Texture2D(texsPaint[lp].width, texsPaint[lp].height, TextureFormat.ARGB32, noMipmap, false);
+					texsPaint[lp] = new Texture2D(texsPaint[lp].width, texsPaint[lp].height, TextureFormat.ARGB32, false, false);
+					texsPaint[lp].filterMode = FilterMode.Bilinear;
+					texsPaint[lp].wrapMode = TextureWrapMode.Clamp;
 				}
 
 				texsPaint[lp].LoadRawTextureData(TexsPixels[lp].Pixels);
@@ -1607,7 +1611,7 @@ namespace Cyvibex.TaskScripts
 		{
 			base.OnDestroyTask();
 
-			for (int lp = 0; lp < goPics.Length; lp++) {
+			for (int lp = 0; goPics != null && lp < goPics.Length; lp++) {
 				TaskUtils.RemoveTexture(goPics [lp]);
 			}
 			SharingDialog.Hide();
@@ -1886,7 +1890,7 @@ namespace Cyvibex.TaskScripts
 						}
 					} else {
 						skipChecks = allPixelsCheck [i].a >= 254;
-						counter ++;
+						if (skipChecks) counter ++;
 					}
 
 					if (!skipChecks)
