@@ -275,7 +275,8 @@ namespace Cyvibex.TaskScripts
       descrPos.y = descrHiddenPozY;
       descriptionPanelObj.transform.DOLocalMove(descrPos, PERCENT_WIDTH_TO_MOVE_IN).OnComplete(() => descriptionPanelObj.SetActive(false));
 
-      keybTrf.DOLocalMoveY(custKeybHiddenPosY, PERCENT_WIDTH_TO_MOVE_IN);
+      if (keybTrf != null)
+        keybTrf.DOLocalMoveY(custKeybHiddenPosY, PERCENT_WIDTH_TO_MOVE_IN);
 
       isAreasOnTop = false;
     }
