@@ -71,6 +71,7 @@ namespace Cyvibex.TaskScripts
         private bool isTextScrollable;
         private bool areaScrollable;
         private int[] randomIndexes;
+        private FbImage[] mergedImages;
         private Vector3 iconsScale;
         private ISunText[] counters;
         private int counterThreshold;
@@ -248,6 +249,7 @@ namespace Cyvibex.TaskScripts
                 ++i;
             }
             /////////////////////////
+            mergedImages = aFbImages.ToArray();
 
             //--- INIT GLOBAL TASK DATA ---
 
@@ -302,7 +304,9 @@ namespace Cyvibex.TaskScripts
             ///--------
             for (i = 0; i < iconsCount; i++)
             {
-                vToFit[i] = new Vector2(oTexturesTemp[i].width, oTexturesTemp[i].height);
+                vToFit[i] = oTexturesTemp[i] != null
+                    ? new Vector2(oTexturesTemp[i].width, oTexturesTemp[i].height)
+                    : Vector2.zero;
                 if (oTexturesTemp[i] == null || oTexturesTemp[i].width <= 4)
                 {
                     if (i == iconsCount - 1)
@@ -656,7 +660,7 @@ namespace Cyvibex.TaskScripts
 
             int minFontSize = 15;
 
-            int availableSpace = (int)(workArea2Size.x - padding * 2);
+            int availableSpace = (int)(workArea2Size.y - padding * 2);
             if (isSTM)
             {
                 taskTextMesh.TextContainerSize = new Vector2(
@@ -805,8 +809,12 @@ namespace Cyvibex.TaskScripts
                         } while (hasLen < hb.currentText.Length - colorCloseTagLen);
                     }
 
-                    FBScoreDiamond fBScoreDiamond = hb.gameObject.AddComponent<FBScoreDiamond>();
-                    fBScoreDiamond.Init(new Vector2(hb.Size.y*2.4f, hb.Size.y*0.8f), hb.score);
+                    FBScoreDiamond fBScoreDiamond = hb.GetComponent<FBScoreDiamond>();
+                    if (fBScoreDiamond == null)
+                    {
+                        fBScoreDiamond = hb.gameObject.AddComponent<FBScoreDiamond>();
+                        fBScoreDiamond.Init(new Vector2(hb.Size.y*2.4f, hb.Size.y*0.8f), hb.score);
+                    }
                     fBScoreDiamond.bg.transform.localPosition = new Vector3(0, hb.Size.y/2, -5);
 
                     hb.isDotsReady = true;
@@ -840,7 +848,7 @@ namespace Cyvibex.TaskScripts
                 UpdateText();
                 StartCoroutine(SmokeStart());
                 int iconId = dragObj.GetComponent<ItemAnim>().itemId;
-                string voiceOverPath = task.fbImages[randomIndexes[iconId]].voiceOverPath;
+                string voiceOverPath = mergedImages[randomIndexes[iconId]].voiceOverPath;
                 if (!string.IsNullOrEmpty(voiceOverPath))
                 {
                     playVoiceover4Answer(voiceOverPath);
