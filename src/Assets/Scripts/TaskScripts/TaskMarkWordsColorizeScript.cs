@@ -536,7 +536,8 @@ namespace Cyvibex.TaskScripts
                     Vector3 posMiddle = new Vector3(0, -CyvibexController.ScreenHeight / 2 + 400, vertexToSelectPos.z);
                     Vector3 posUp = posMiddle;
                     HandHelper.Instance.AnimHelper(posBelow, posMiddle, posUp, "move1(1.0);down(0.2);move2(0.2);up(0);");
-                    scroller.Position = new Vector2(0, (scroller.Position.y + 100));
+                    if (scroller != null)
+                        scroller.Position = new Vector2(0, (scroller.Position.y + 100));
                 }
                 else
                 {
