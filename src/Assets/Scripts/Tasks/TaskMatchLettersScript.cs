@@ -169,7 +169,7 @@ namespace Cyvibex.TaskScripts {
             string[] textParts2 = new string[task.matchItems.Length];
 
             for (int i = 0; i < task.matchItems.Length; i++) {
-                textParts2[i] = task.matchItems[i].part1Text;
+                textParts2[i] = task.matchItems[i].part2Text;
             }
 
             GameObject stickersParent = new GameObject();
@@ -266,6 +266,7 @@ namespace Cyvibex.TaskScripts {
                             st.ResetSize();
                             st.blankObj.SetActive(true);
                             dragScript = st;
+                            break;
                         }
                         else {
                             dragObj = null;
