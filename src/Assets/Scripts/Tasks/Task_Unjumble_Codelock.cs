@@ -189,7 +189,8 @@ namespace Cyvibex.TaskScripts
                     addToCorrect = false; // can add in bad answers
                 }
 
-                items = itemPointsLines[j].Split(split, System.StringSplitOptions.RemoveEmptyEntries);
+                items = itemPointsLines[j].Trim().Replace("] [", "][")
+                                          .Split(split, System.StringSplitOptions.RemoveEmptyEntries);
                 itemsTotal = string.Empty; // for new correct answ
 
                 for (k = 0; k < items.Length; k++)
@@ -313,7 +314,7 @@ namespace Cyvibex.TaskScripts
                 int notEmptyIdx = 0;
                 foreach (var item in itemPoints[j])
                 {
-                    if (!string.IsNullOrEmpty(item.text.Trim()))
+                    if (!string.IsNullOrWhiteSpace(item.text))
                     {
                         ++notEmptyText;
                         notEmptyIdx = item.id;
