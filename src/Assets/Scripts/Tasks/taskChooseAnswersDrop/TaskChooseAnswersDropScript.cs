@@ -181,7 +181,7 @@ namespace Cyvibex.TaskScripts
             Common.TaskUtils.ShuffleArray(shuffledIdxs);
             if (easyMode) {
                 for (int i = 0; i < (answers.Count > task.answersToShow - 1 ? task.answersToShow : answers.Count); i++) {
-                    horOffs = sign * GetHorizontalOffset(answerObjects[shuffledIdxs[i]], string.IsNullOrEmpty(answers[shuffledIdxs[i]].text.Trim()));
+                    horOffs = sign * GetHorizontalOffset(answerObjects[shuffledIdxs[i]], string.IsNullOrWhiteSpace(answers[shuffledIdxs[i]].text));
                     if (!verticalLayout) horOffs -= 0.17f * CyvibexController.ScreenWidth;
                     SetupAnswer(answersTexts[shuffledIdxs[i]], new Vector3(horOffs, areaHeight / 2 - idx * answerVerticalStep + answerVerticalStep / 2, -2));
                     answersOnTable++;
@@ -197,7 +197,7 @@ namespace Cyvibex.TaskScripts
                         break;
                     
                     randomIndex = UnityEngine.Random.Range(0, answersTexts.Count);
-                    horOffs = sign * GetHorizontalOffset(answerObjects[randomIndex], string.IsNullOrEmpty(answers[randomIndex].text.Trim()));
+                    horOffs = sign * GetHorizontalOffset(answerObjects[randomIndex], string.IsNullOrWhiteSpace(answers[randomIndex].text));
                     if (!verticalLayout) horOffs -= 0.17f * CyvibexController.ScreenWidth;
                     if (SetupAnswer(answersTexts[randomIndex], new Vector3(horOffs, areaHeight / 2 - idx * answerVerticalStep + answerVerticalStep / 2, -2)).isMarked)
                         correctAnswersOnTable++;
