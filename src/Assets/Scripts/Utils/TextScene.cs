@@ -93,7 +93,7 @@ namespace Cyvibex.Utils
             jt.alllessonsInfoList = infoItems;
             jt.fontSize = fontSize;
             jt.verticalStep = verticalStep;
-            ArrayList filteredLessons = String.IsNullOrEmpty(lastSearchText) ? infoItems : jt.FilterLessonsList(infoItems, lastSearchText);
+            ArrayList filteredLessons = !isSearch || String.IsNullOrEmpty(lastSearchText) ? infoItems : jt.FilterLessonsList(infoItems, lastSearchText);
             jt.AddTextInfoObjects(filteredLessons, fontSize, verticalStep);
             jt.SetBoxColliders(sizeA);
             jt.InitScene();
