@@ -604,7 +604,7 @@ public class VideoScreen : CyvibexController
             }
             else if (is3D && stereoFormat == "left-right")
             {
-                block.SetFloat("_Layout", 2);
+                block.SetFloat("_Layout", 1);
                 mesh.SetPropertyBlock(block);
             }
         }
