@@ -590,6 +590,7 @@ public class RaycastCharacterController : MCtrl {
                 else if ( !hasHitObstacle && characterInput.y < 0f && State != CharacterState.JUMPING )
                 {
                     distance = (climbing.speed * frameTime) * -1.5f;
+                    _tr.Translate(0, distance, 0, 0);
                 }
                 else
                 {
