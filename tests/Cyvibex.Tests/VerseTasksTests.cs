@@ -184,6 +184,29 @@ namespace Cyvibex.Tests
 				Tap(key(t => t.Trim() != "" && t != cursor));
 				App.Run("wait 30");
 				Assert.False(verse.isCorrectAllAnswers);
+				// left half done past the first space (a wrong letter at the second word's first place, that place's letter at its second),
+				// forward and back: the kept letters show as they were; the cursor, back on the first place, takes its right letter and
+				// goes on to the next wrong place (not past it, as if it were right)
+				string second = wanted();
+				Tap(key(t => t.Trim() != "" && t != second));
+				App.Run("wait 30");
+				Tap(key(t => t == second));
+				App.Run("wait 30");
+				Func<string[]> verseShown = () => letters.verseLettersObjs.Select(g => g.GetComponentInChildren<ISunText>()).Select(t => t.Visible ? t.text : "").ToArray();
+				string[] kept = verseShown();
+				App.Run("tap btn4");
+				Assert.True(App.WaitFor(() => CyvibexController._LessonScene.GetCurrentTaskScript() != verse && CyvibexController._LessonScene.GetCurrentTaskScript().IsLoaded), "forward did not leave the verse");
+				App.Run("wait 60", "tap btn0");
+				Assert.True(App.WaitFor(() => CyvibexController._LessonScene.GetCurrentTaskScript() is TaskMemorizeKeyVerseScript && CyvibexController._LessonScene.GetCurrentTaskScript().IsLoaded), "back did not open the verse again");
+				App.Run("wait 120");
+				verse = UnityEngine.Object.FindObjectOfType<TaskMemorizeKeyVerseScript>();
+				letters = UnityEngine.Object.FindObjectOfType<TextByLetters>();
+				Assert.Equal(kept, verseShown());
+				Assert.Equal(cursor, wanted());
+				Tap(key(t => t == cursor));
+				App.Run("wait 20");
+				Assert.Equal(cursor, verseShown()[0]);
+				Assert.Equal(second, wanted());
 				for (int tries = 0; tries < 80 && !verse.isCorrectAllAnswers; tries++)
 				{
 					string letter = wanted();

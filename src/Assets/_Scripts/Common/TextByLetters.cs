@@ -1567,9 +1567,9 @@ namespace Cyvibex.Common
                         var curLetObj = verseLettersObjs[i];
                         if (curLetObj.GetComponent<MeshRenderer>().enabled && cTextLetter < resultChars.Length)
                         {
-                            if (resultChars[cTextLetter] != '_' && resultChars[cTextLetter] == verseLettersObjs[cTextLetter].GetComponent<ItemAnim>().text[0])
+                            if (resultChars[cTextLetter] != '_' && resultChars[cTextLetter] == curLetObj.GetComponent<ItemAnim>().text[0])
                             {
-                                verseLettersObjs[cTextLetter].GetComponent<ItemAnim>().isMarked = true;
+                                curLetObj.GetComponent<ItemAnim>().isMarked = true;
                             }
                             cTextLetter++;
                         }
