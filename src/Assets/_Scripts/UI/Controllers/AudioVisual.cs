@@ -19,6 +19,6 @@ public class AudioVisual : MonoBehaviour {
         {
             audioAmplitude += System.Math.Abs(spectrum[i]);
         }
-        transform.localScale = new Vector3(audioAmplitude*amplitude+startScale.y, audioAmplitude * amplitude + startScale.y, audioAmplitude * amplitude + startScale.z);
+        transform.localScale = new Vector3(audioAmplitude*amplitude+startScale.x, audioAmplitude * amplitude + startScale.y, audioAmplitude * amplitude + startScale.z);
 	}
 }
