@@ -84,12 +84,13 @@ namespace Cyvibex.TaskScripts.Common
 			{
 				objSize *= ret;
 				objsPadding *= ret;
+				objsSpacing *= ret;
 				Vector2[] objsSize = new Vector2[objsCount];
 				for(int i = 0; i < objsSize.Length; i++)
                 {
 					objsSize[i] = objSize;
                 }
-				CenteringPosX(ref objsPosition, rowCount, objsCount, objsSize, objsPadding, objsPadding, rectParentArea, TaskUtils.Anchor.MiddleCenter);
+				CenteringPosX(ref objsPosition, rowCount > 0 ? rowCount : Mathf.CeilToInt((float)objsCount / countColumn), objsCount, objsSize, objsPadding, objsSpacing, rectParentArea, TaskUtils.Anchor.MiddleCenter);
 			}
 			return ret * startScale;
 		}
@@ -139,8 +140,8 @@ namespace Cyvibex.TaskScripts.Common
 
 			if (objCount == 1)
 			{
-				ret = CalculateObjsGridScaleAndPosition(ref objPosition, objsSizes[0], 1, 1, 1, objsPadding, objsPadding, rectParentArea, false, anchor);
-				return ret;                                 // стоп, не продолжаем расчитывать - одна цифра
+				ret = CalculateObjsGridScaleAndPosition(ref objPosition, objSz[0], 1, 1, 1, objsPadding, objsPadding, rectParentArea, false, anchor);
+				return ret * startScale;                    // стоп, не продолжаем расчитывать - одна цифра
 			}
 			ret = CalculateObjsScaleAndPosition(ref objPosition, objSz, objSp, objsPadding, rectParentArea, bNotScale, newLines);   // начали расчет
 			ret *= startScale;
@@ -254,7 +255,8 @@ namespace Cyvibex.TaskScripts.Common
 					}
 					if (i > 0 && countIterat < 3)
 					{
-						for (int k = i - 1; k > 0; k--)
+						int k = i - 1;
+						for (; k > 0; k--)
 						{
 							if (isSpaceChar[k] || newLines[k])  // если символ-разделитель или символ в конце слова
 							{
@@ -263,6 +265,12 @@ namespace Cyvibex.TaskScripts.Common
 								pX = objsPadding.x;
 								break;
 							}
+						}
+						if (k <= 0)
+						{
+							i--;
+							rowCount++;
+							pX = objsPadding.x;
 						}
 						if (last == i)
 						{
@@ -491,7 +499,7 @@ namespace Cyvibex.TaskScripts.Common
 				rowCount = Mathf.CeilToInt((float)objsCount / countColumn);
 			}
 			objWidthAreaField = objsPadding.x * 2 + (objsSizes.x + objsSpacing.x) * countColumn - objsSpacing.x;
-			objHeightAreaField = objsPadding.y * 2 + (objsSizes.y + objsPadding.y) * rowCount - objsPadding.y;
+			objHeightAreaField = objsPadding.y * 2 + (objsSizes.y + objsSpacing.y) * rowCount - objsSpacing.y;
 
 			if (objWidthAreaField > rectParentArea.width)				// ширина объектов больше чем ширина парент области
 			{
