@@ -384,7 +384,7 @@ namespace Cyvibex.Controllers {
 							} else {
 								paramStatus		= DoneStatus.Viewed;
 							}
-						} else if (tmList[i] > 0) {
+						} else if (tmList[i] > 0 && i > 0) {
 							TaskResult prevTaskRest	= LessonResult.GetTaskResult(_lesson.GetTaskByIndex(tmList[i-1]));
 							if(prevTaskRest != null && prevTaskRest.status > 0) {
 								paramStatus		= DoneStatus.Open;
