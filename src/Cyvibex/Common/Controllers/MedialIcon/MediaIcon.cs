@@ -218,6 +218,7 @@ namespace Cyvibex.Controllers
 				sequence.Kill(true);
 			}
 			
+			sequence = DOTween.Sequence();
 			if (unfold && isDownloded)
 			{	
 				replayBtn.isVisible = true;
