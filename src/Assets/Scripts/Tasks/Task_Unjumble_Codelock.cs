@@ -224,7 +224,7 @@ namespace Cyvibex.TaskScripts
             }
 
             // check if first and second elements are the same
-            if (itemPoints[0][0].id == itemPoints[1][0].id)
+            if (codeLockItemsCount > 1 && itemPoints[0][0].id == itemPoints[1][0].id)
             {
                 CodeLock.ItemPoint tempItem = itemPoints[0][0];
                 itemPoints[0][0] = itemPoints[0][1];

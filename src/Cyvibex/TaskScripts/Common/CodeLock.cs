@@ -51,7 +51,7 @@ public class CodeLock : CyvibexController
 		lockObj._tr = obj.transform;
 
 		lockObj._size = size == new Vector2() ? new Vector2(CyvibexController.ScreenWidth - padding, ScreenWidth/2f - padding) : size;
-		lockObj._itemsCount = Mathf.Clamp(itemPoints.Length, 2, 6);
+		lockObj._itemsCount = Mathf.Min(itemPoints.Length, 6);
 		lockObj._itemPointsCount = itemPoints[0].Length;
 		lockObj._verticalMode = verticalMode;
 		Color tColor = textColor == new Color() ? ColorUtils.cyvibexColors[CyvibexColors.TextDefault] : textColor;
