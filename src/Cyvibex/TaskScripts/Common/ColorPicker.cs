@@ -70,7 +70,7 @@ public class ColorPicker : CyvibexController {
 
     public static void Show(Transform parent, Vector2 startPos, Color initColor = new Color()) {
         initPos = new Vector3(startPos.x, startPos.y, zPos);
-        if (!IsShown) {
+        if (pickerObject == null) {
 			shown = false;
 			pickerParentTrfm = parent;
 			InitPicker(initColor);
