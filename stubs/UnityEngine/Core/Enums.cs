@@ -1,4 +1,4 @@
-// Stands in for Unity (UnityEngine): the small core enums (SystemLanguage, HideFlags, SendMessageOptions, DeviceType), with Unity's values for the members used.
+// Stands in for Unity (UnityEngine): the small core enums (SystemLanguage, HideFlags, SendMessageOptions, DeviceType, PrimitiveType), with Unity's values for the members used.
 using System;
 namespace UnityEngine
 {
@@ -50,5 +50,10 @@ namespace UnityEngine
 		Handheld = 1,
 		Console = 2,
 		Desktop = 3
+	}
+
+	public enum PrimitiveType
+	{
+		Cylinder = 2
 	}
 }

@@ -1,4 +1,4 @@
-// Stands in for Unity (UnityEngine): GameObject: its Transform and components, name, tag, layer, active flags, component look-ups, Find, SendMessage.
+// Stands in for Unity (UnityEngine): GameObject: its Transform and components, name, tag, layer, active flags, component look-ups, Find, SendMessage, CreatePrimitive.
 using System;
 using System.Collections.Generic;
 namespace UnityEngine
@@ -355,6 +355,19 @@ namespace UnityEngine
 				}
 			}
 			return null;
+		}
+
+		// As Unity makes a primitive: a mesh of its size (the cylinder 1 across, 2 high), its renderer and a collider
+		public static GameObject CreatePrimitive(PrimitiveType type)
+		{
+			GameObject go = new GameObject(type.ToString());
+			Mesh mesh = new Mesh();
+			mesh.name = type.ToString();
+			mesh.bounds = new Bounds(Vector3.zero, new Vector3(1f, 2f, 1f));
+			go.AddComponent<MeshFilter>().sharedMesh = mesh;
+			go.AddComponent<MeshRenderer>();
+			go.AddComponent<BoxCollider>();
+			return go;
 		}
 	}
 }

@@ -72,13 +72,15 @@ namespace Cyvibex.TaskScripts.Common
 			this.isObjMode = isObjMode;
 
 			// the drum itself
-			GameObject mesh = new GameObject("WheelMeshObj");
+			GameObject mesh = GameObject.CreatePrimitive(PrimitiveType.Cylinder);
+			mesh.name = "WheelMeshObj";
+			DestroyImmediate(mesh.GetComponent<Collider>());
 			meshTrf = mesh.transform;
 			meshTrf.SetParent(transform);
 			meshTrf.localPosition = Vector3.zero;
 			meshTrf.localRotation = Quaternion.identity;
 			meshTrf.localScale = new Vector3(scale.x, scale.y / 2f, scale.z);
-			MeshRenderer meshRenderer = mesh.AddComponent<MeshRenderer>();
+			MeshRenderer meshRenderer = mesh.GetComponent<MeshRenderer>();
 			if (wheelMat != null)
 			{
 				meshRenderer.material = wheelMat;
@@ -492,8 +494,12 @@ namespace Cyvibex.TaskScripts.Common
 				}
 				float start = angle;
 				isAnimating = true;
-				spinTw = DOTween.To(() => angle, a => { angle = a; UpdatePoints(); }, start - stepAngle * 0.6f, 0.4f).SetEase(Ease.InOutSine);
-				while (spinTw != null && spinTw.IsActive()) yield return null;
+				Tweener helperTw = spinTw = DOTween.To(() => angle, a => { angle = a; UpdatePoints(); }, start - stepAngle * 0.6f, 0.4f).SetEase(Ease.InOutSine);
+				while (helperTw.IsActive()) yield return null;
+				if (spinTw != helperTw || this == null)
+				{
+					yield break;
+				}
 				spinTw = DOTween.To(() => angle, a => { angle = a; UpdatePoints(); }, start, 0.4f).SetEase(Ease.InOutSine);
 				while (spinTw != null && spinTw.IsActive()) yield return null;
 				spinTw = null;
