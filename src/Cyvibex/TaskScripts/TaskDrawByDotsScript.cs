@@ -297,7 +297,7 @@ namespace Cyvibex.TaskScripts
                                         newPath.points = new DrawingDot[pointsInPath];
                                         newPath.color = cNode.Shapes[0].PathProps.Stroke.Color;
 
-                                        for (byte pathIdx = 0; pathIdx < pointsInPath; pathIdx++)
+                                        for (int pathIdx = 0; pathIdx < pointsInPath; pathIdx++)
                                         {
                                             GameObject p = Instantiate(point, baseSvg.transform);
                                             p.name = "Point_" + pathIdx + "_" + pointIdx;
@@ -308,7 +308,7 @@ namespace Cyvibex.TaskScripts
                                             point_obj.pos = cNode.Shapes[0].Contours[0].Segments[pathIdx].P0;
                                             point_obj.pathId = newPath.id;
                                             point_obj.imageIdx = pointIdx;
-                                            point_obj.pathIdx = pathIdx;
+                                            point_obj.pathIdx = (short)pathIdx;
                                             point_obj.first = pathIdx > 0 ? false : true;
                                             point_obj.last = pathIdx < (pointsInPath - 1) ? false : true;
                                             if (newPath.closed && point_obj.last)
