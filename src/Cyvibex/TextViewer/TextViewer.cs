@@ -123,8 +123,8 @@ namespace Cyvibex
 					animNames a;
 					string [] strArray = an [n].Split (';');
 					a.spineName = (strArray != null && strArray [0] != null) ? strArray [0] : "";
-					a.onIdle = (strArray != null && strArray [1] != null) ? strArray [1] : "";
-					a.onTap = (strArray != null && strArray [2] != null) ? strArray [2] : "";
+					a.onIdle = (strArray != null && strArray.Length > 1 && strArray [1] != null) ? strArray [1] : "";
+					a.onTap = (strArray != null && strArray.Length > 2 && strArray [2] != null) ? strArray [2] : "";
 
 					tv._spineAnimationNames.Add (a);
 				}
@@ -202,7 +202,7 @@ namespace Cyvibex
 								}
 
 								a = _spineAnimationNames.FindIndex (item => item.spineName == key);
-								sa.state.SetAnimation(0, (a >= 0 && _spineAnimationNames[a].spineName != "") ? _spineAnimationNames[a].onIdle : sa.AnimationName, true);
+								sa.state.SetAnimation(0, (a >= 0 && _spineAnimationNames[a].onIdle != "") ? _spineAnimationNames[a].onIdle : sa.AnimationName, true);
 								sa.timeScale = 1f;
 								sa.loop = true;
 
