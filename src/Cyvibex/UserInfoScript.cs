@@ -273,6 +273,7 @@ namespace Cyvibex.Scenes
         ISunText sunText = UTextCreate.CreateUiTextGO(this.cantReadPanel.gameObject, "Note", true);
         sunText.TextContainerSize = new Vector2(size_1.x - CyvibexController.padding, 40f);
         bool flag = Settings.HasFlag("cant_read");
+        this.cantRead = flag;
         sunText.color = ColorUtils.cyvibexColors[CyvibexController.CyvibexColors.TextDefault];
         sunText.FontSize(22f, 16f);
         sunText.text = Localization.Translate(flag ? "CantReadNote" : "CanReadNote");
