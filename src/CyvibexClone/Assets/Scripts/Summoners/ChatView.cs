@@ -179,6 +179,7 @@ namespace Cyvibex.Handlers
             set
             {
                 EnableBottomPanel = value;
+                emojiIcons.Clear();
 
                 if (value)
                 {
