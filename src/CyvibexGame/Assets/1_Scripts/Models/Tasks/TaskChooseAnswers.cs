@@ -322,7 +322,7 @@ namespace Cyvibex.Models.Tasks
 
             if (tData["answers_have_check_mark"] != null)
             {
-                checkMarkDisable = tData["answers_have_check_mark"].AsBool;
+                checkMarkDisable = !tData["answers_have_check_mark"].AsBool;
             }
             if (tData["answers_in_title"] != null)
             {
