@@ -112,9 +112,9 @@ public class ColorizeMapHelper
                     {
                         for (int j = 0; j < nonColorableColors.Length; j++)
                         {
-                            if (colors[i].r != nonColorableColors[j].r &&
-                            colors[i].g != nonColorableColors[j].g &&
-                            colors[i].b != nonColorableColors[j].b)
+                            if (colors[i].r == nonColorableColors[j].r && colors[i].g == nonColorableColors[j].g && colors[i].b == nonColorableColors[j].b)
+                                break;
+                            if (j == nonColorableColors.Length - 1)
                             {
                                 int ind = -1;
                                 for (int j1 = 0; j1 < unicolors.Length; j1++)
