@@ -535,6 +535,14 @@ namespace Cyvibex.Handlers
                         break;
                 }
 
+                if (newMode == CyvibexController.NaviMode.None || newMode == CyvibexController.NaviMode.DoneQ)
+                {
+                    for (int i = 0; i < buttonScripts.Length; i++)
+                    {
+                        buttonScripts[i].transform.localPosition = lPos[i];
+                    }
+                }
+
                 currentMode = newMode;
                 if (CyvibexController._DoneButton != null)
                 {
