@@ -93,7 +93,7 @@ namespace Cyvibex.TaskScripts.Common
 		public void SetShowMode(bool _isShowAsPeriscop = false, bool _isShowText = false, float parentScale = 1f, float _radiusMaxShift = 16f, Color color = default(Color), float _radiusMinShift = 35)
 		{
 			isShowText = _isShowText;
-			if (!isInit)
+			if (!isInit || (isShowText && textMesh == null))
 			{
 				Init();
 			}
@@ -149,6 +149,7 @@ namespace Cyvibex.TaskScripts.Common
 		/// </summary>
 		public delegate void TimerEnd();
 		public static event TimerEnd _onEndTimer;
+		private TimerEnd onEndTimerLocal;
 
 		/// <summary>
 		/// Function callback. Событие по окончанию таймера
@@ -158,7 +159,7 @@ namespace Cyvibex.TaskScripts.Common
 		/// <param name="callback"></param>
 		public void OnEndTimer(TimerEnd callback)
 		{
-			_onEndTimer += callback;
+			onEndTimerLocal += callback;
 		}
 		private void ClearBuffers()
 		{
@@ -402,6 +403,11 @@ namespace Cyvibex.TaskScripts.Common
 				_onEndTimer();
 				_onEndTimer = null;
 			}
+			if (onEndTimerLocal != null)
+			{
+				onEndTimerLocal();
+				onEndTimerLocal = null;
+			}
 			parentButton = transform.parent.GetComponent<ButtonS_UI>();
 			if (parentButton!=null && _setBtnTypeOnEnd != CyvibexController.ButtonTypes.NoIcon) {
 				parentButton.ButtonType = _setBtnTypeOnEnd;
@@ -436,6 +442,8 @@ namespace Cyvibex.TaskScripts.Common
 				current_fraction = 0;
 				if (texTimer)
 				{
+					ClearBuffers();
+					angleStart_last = 0;
 					texTimer.SetPixels32(clear_cols, 0);
 					texTimer.Apply();
 				}
@@ -483,7 +491,7 @@ namespace Cyvibex.TaskScripts.Common
 						}
 						pre_sec = seconds;
 						currentSec += 1;
-						if (isShowAsPeriscop)
+						if (isShowAsPeriscop && textMesh != null)
 						{
 
 							if (_time <= _RedThreshold)
