@@ -590,7 +590,11 @@ namespace Cyvibex.TaskScripts
 
                         if (dragItemScriptCollider.text == dragItemScpt.text)
                         {
-                            if (dragIsLetter)
+                            if (dragIsLetter && !string.IsNullOrEmpty(dragItemScriptCollider.tag1) && dragItemScriptCollider.tag1 != "_")
+                            {
+                                ReturnDragObjToStartPos();
+                            }
+                            else if (dragIsLetter)
                             {
                                 picScrt = dragItemScriptCollider;
 
@@ -604,7 +608,7 @@ namespace Cyvibex.TaskScripts
                             }
                             else
                             {
-                                if (!dragItemScriptCollider.isSelected)
+                                if (!dragItemScriptCollider.isSelected && (string.IsNullOrEmpty(dragItemScpt.tag1) || dragItemScpt.tag1 == "_"))
                                 {
                                     picScrt = dragItemScpt; // ассоц
 
