@@ -694,6 +694,14 @@ public class TaskAnimatedStoryScript : TaskScript
 
         CreateMegaFrames();
 
+        for (int idxHlst = 0; idxHlst < megaFramesData.Count; idxHlst++)
+        {
+            if (megaFramesData[idxHlst].pauseAtEnd && !pauseRegionsLst.Contains(idxHlst))
+            {
+                pauseRegionsLst.Add(idxHlst);
+            }
+        }
+
         if (isClickAnimAndFramePaused)
         {
             task.isShowNaviPanelAlways = true;
@@ -1081,18 +1089,22 @@ public class TaskAnimatedStoryScript : TaskScript
     int FindFirstPunct(string text, int midIdx)
     {
         char[] ca = TextUtils.punctuationMarks;
-        ca.Concat( new char[] { '\n' });
-        string breakAndPunctuationMarks = ca.ToString();
+        ca = ca.Concat( new char[] { '\n' }).ToArray();
+        string breakAndPunctuationMarks = new string(ca);
 
         int returnIdx = text.Length;
+        int minDist = int.MaxValue;
         for (int i = 0; i < text.Length; i++)
         {
             int ptsIdx = breakAndPunctuationMarks.IndexOf(text[i]);
             if (ptsIdx > -1)
             {
-                int idx = Mathf.Abs(ptsIdx - midIdx);
-                if (idx < returnIdx)
-                    returnIdx = idx;
+                int idx = Mathf.Abs(i - midIdx);
+                if (idx < minDist)
+                {
+                    minDist = idx;
+                    returnIdx = i;
+                }
             }
         }
         if (returnIdx != text.Length)
@@ -1133,7 +1145,9 @@ public class TaskAnimatedStoryScript : TaskScript
                     int endIdxLst = fontSize + addOnEnd;
                     int endIdx2 = (endIdxLst < totalText.Length ? endIdxLst : totalText.Length - 1) - si;
                     string maxCutText = totalText.Substring(si, endIdx2);
-                    int idxBFound = FindFirstPunct(maxCutText, si + (endIdx2 / 2));
+                    int idxBFound = FindFirstPunct(maxCutText, endIdx2 / 2);
+                    if (idxBFound > -1)
+                        idxBFound += si;
                     if (idxBFound < 0)
                     {
                         // find space without punctuaction mark
