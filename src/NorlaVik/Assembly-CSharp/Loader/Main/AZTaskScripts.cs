@@ -129,6 +129,8 @@ namespace Cyvibex.TaskScripts.Common
 
 		private int _angle;
 
+		private float _angleRemainder;
+
 		private float anglePrev = -1f;
 
 		private float canimX;
@@ -610,7 +612,10 @@ namespace Cyvibex.TaskScripts.Common
 			}
 			else if (this._animCircleMotion)
 			{
-				this._angle += (int)(this.anim_speedCircle * Time.deltaTime) * this._sign;
+				this._angleRemainder += this.anim_speedCircle * Time.deltaTime;
+				int angleStep = (int)this._angleRemainder;
+				this._angleRemainder -= (float)angleStep;
+				this._angle += angleStep * this._sign;
 				if (this._angle > 359)
 				{
 					this._angle = 0;
@@ -765,14 +770,13 @@ namespace Cyvibex.TaskScripts.Common
 		{
 			Vector3 stt = targetTransform.position;
 			stt.z += -5f;
-			targetTransform.position = stt;
 
-			float sqrRemainingDistance = (this._tr.position - targetTransform.position).sqrMagnitude;
+			float sqrRemainingDistance = (this._tr.position - stt).sqrMagnitude;
 
 			while (sqrRemainingDistance > 1f)
 			{
-				this._tr.position = Vector3.Lerp(this._tr.position, targetTransform.position, 0.01f);
-				sqrRemainingDistance = (this._tr.position - targetTransform.position).sqrMagnitude;
+				this._tr.position = Vector3.Lerp(this._tr.position, stt, 0.01f);
+				sqrRemainingDistance = (this._tr.position - stt).sqrMagnitude;
 				yield return null;
 			}
 			UnityEngine.Object.Destroy(base.gameObject);
@@ -933,7 +937,7 @@ namespace Cyvibex.TaskScripts.Common
 			this.scaleTarget = this._defaultScale * To;
 			if (this.itemsDragPos != null)
 			{
-				this.setNewPosAnimItems(this.scaleTarget);
+				this.setNewPosAnimItems(To);
 			}
 
 			float shiftScale = (iStep > 0) ? ((this._defaultScale - this.scaleTarget) / (float)iStep) : (this._defaultScale - this.scaleTarget);
