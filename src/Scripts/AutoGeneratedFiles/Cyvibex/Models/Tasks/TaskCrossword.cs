@@ -75,7 +75,12 @@ namespace Cyvibex.Models.Tasks
             JSONClass vcw = dataObj["words"]["vertical"];
             JSONClass hcw = dataObj["words"]["horizontal"];
 
-            bool[] usedNumbers = new bool[vcw.AsArray.Count + hcw.AsArray.Count + 1];
+            int vcwCount = (vcw != null && vcw.IsArray) ? vcw.AsArray.Count : 0;
+            int hcwCount = (hcw != null && hcw.IsArray) ? hcw.AsArray.Count : 0;
+            vcwData = new CwData[vcwCount];
+            hcwData = new CwData[hcwCount];
+
+            bool[] usedNumbers = new bool[vcwCount + hcwCount + 1];
 
             if (vcw != null && vcw.IsArray)
             {
@@ -104,7 +109,7 @@ namespace Cyvibex.Models.Tasks
                 }
             }
 
-            AnswerStarsCount = vcw.AsArray.Count + hcw.AsArray.Count;
+            AnswerStarsCount = vcwCount + hcwCount;
             isAnswersItemAlwaysCorrect = true;
 
             //try to fix broken number funcionality for crossword puzzles with already used numbers - first try, do not judge too strict
