@@ -115,7 +115,7 @@ namespace Cyvibex.Models.Tasks
             }
 
             if (dataObj["chat"] != null && dataObj["chat"].AsBool ||
-                obj["additional_data"]["chat"].IsBoolean)
+                obj["additional_data"]["chat"].IsBoolean && obj["additional_data"]["chat"].AsBool)
             {
                 if (CyvibexController.enableChat)
                 {
@@ -163,7 +163,7 @@ namespace Cyvibex.Models.Tasks
 	            showWords = dataObj["show_words"].AsBool;
 			}
 
-            AnswerStarsCount = words.Length;
+            if (view != View.RevealText && words != null) AnswerStarsCount = words.Length;
             isAnswersItemAlwaysCorrect = true;
             } catch ( Exception ex ) {
                 UnityEngine.Debug.LogError( ex );
