@@ -64,6 +64,9 @@ public class BackgroundImageScript : CyvibexController {
 		if (parentTrf == null) {
 			bgImageObj.transform.SetParent(_LessonScene.transform);
 		}
+		else {
+			bgImageObj.transform.SetParent(parentTrf);
+		}
 		// move it below everything
 		taskObjPos.z = -0.4f;
 		bgImageObj.transform.localPosition = taskObjPos;
