@@ -84,7 +84,9 @@ namespace Cyvibex.TaskScripts.Common
             this.envAngTrf = this.transf.Find("env_ang");
             this._size = this.envBackTrf.GetComponent<tk2dSlicedSprite>().dimensions;
 
-            this.parentSize = this.transf.parent.GetComponent<BoxCollider>().size;
+            if (this.transf.parent != null) {
+                this.parentSize = this.transf.parent.GetComponent<BoxCollider>().size;
+            }
             this.padding = CyvibexController.padding;
 
             this.Open();
@@ -116,8 +118,10 @@ namespace Cyvibex.TaskScripts.Common
 
         public static event AnimEnd _OnAnimEnd;
 
+        private AnimEnd onAnimEnd;
+
         public void OnEnd(AnimEnd callback) {
-            _OnAnimEnd += callback;
+            this.onAnimEnd += callback;
         }
 
         public Envelope FinishAnimation()
@@ -196,6 +200,13 @@ namespace Cyvibex.TaskScripts.Common
             {
                 _OnAnimEnd();
                 _OnAnimEnd = null;
+            }
+
+            if (this.onAnimEnd != null)
+            {
+                var callback = this.onAnimEnd;
+                this.onAnimEnd = null;
+                callback();
             }
         }
     }
