@@ -243,7 +243,7 @@ namespace Consolation {
 
 				GUI.contentColor = logTypeColors[log.type];
 				if (isShowWarningErrorOnly) {
-					if (log.type == LogType.Warning || log.type == LogType.Error) {
+					if (log.type == LogType.Warning || log.type == LogType.Error || log.type == LogType.Exception) {
 						GUILayout.Label(log.message, labelStyle);
 					}
 				} else {
