@@ -290,7 +290,7 @@ public class TaskClassifyChooseScript :  TaskScript
         if (lstSpines != null && lstSpines.Count > 0)
         {
             spineTask = gameObject.AddComponent<SpineTask>();
-            spineTask.LoadSpineSkeletons(lstSpines.ToArray(), task.animGroups, task.animBindings, new Vector2(textures[0].width, textures[0].height), new System.Action<GameObject[], SpineLoader.cSkeleton[]>(SetSpineGO));
+            spineTask.LoadSpineSkeletons(lstSpines.ToArray(), task.animGroups, task.animBindings, textures[0] == null ? new Vector2(1f, 1f) : new Vector2(textures[0].width, textures[0].height), new System.Action<GameObject[], SpineLoader.cSkeleton[]>(SetSpineGO));
         }
         else
         {
@@ -609,7 +609,7 @@ public class TaskClassifyChooseScript :  TaskScript
         if (task != null) {
             for (int ii = 0; ii < cAnswers.Length; ii++)
             {
-                for (int i = 0; i < cAnswers[ii].textPartAnsw.Length; i++)
+                for (int i = 0; i < Mathf.Min(1, cAnswers[ii].textPartAnsw.Length); i++)
                 {
                     if (cAnswers[ii].textPartAnsw[i] == "") {
                         ok = false;
@@ -642,7 +642,7 @@ public class TaskClassifyChooseScript :  TaskScript
         if (task != null) {
             for (int ii = 0; ii < cAnswers.Length; ii++)
             {
-                for (int i = 0; i < cAnswers[ii].textPartAnsw.Length; i++)
+                for (int i = 0; i < Mathf.Min(1, cAnswers[ii].textPartAnsw.Length); i++)
                 {
                     if(cAnswers[ii].textPartAnsw[i] == "") {
                         not_answered = ii;
