@@ -162,7 +162,7 @@ namespace Cyvibex.Common
 				}
 			}
 
-			string pattern = @"\[\w+?\]";
+			string pattern = @"\[[^\[\]]+?\]";
 			return Regex.Replace(processedText, pattern, match =>
 			{
 				var withMark = match.Captures[0].Value.Replace("[", "").Replace("]", "");
@@ -292,13 +292,13 @@ namespace Cyvibex.Common
 			float wordPY_local_top = lposY + (fSizeLocal / 2) + (ScreenHeight / 100) * 1;
 
 			//ПРОВЕРКА ПЕРЕД НАЧАЛОм И ЕСЛИ НАДО, СДВИГАЕМ ВИДИМАЯ ЧАСТЬ ВНИЗ ИЛИ ВВЕРХ
-			var newLocPosition = scroller.transform.position;
-			if (wordPY_local < windowScrollAreaYpos_bottom)
+			var newLocPosition = scroller != null ? scroller.transform.position : Vector3.zero;
+			if (scroller != null && wordPY_local < windowScrollAreaYpos_bottom)
 			{
 				float offset = windowScrollAreaYpos_bottom - wordPY_local;
 				scroller.transform.DOMove(new Vector3(newLocPosition.x, newLocPosition.y + offset, newLocPosition.z), 0.4f);
 			}
-			else if (wordPY_local_top > windowScrollAreaYpos_top)
+			else if (scroller != null && wordPY_local_top > windowScrollAreaYpos_top)
 			{
 				float offset = wordPY_local_top - windowScrollAreaYpos_top;
 				scroller.transform.DOMove(new Vector3(newLocPosition.x, newLocPosition.y - offset, newLocPosition.z), 0.4f);
@@ -394,6 +394,10 @@ namespace Cyvibex.Common
 		public void SetWordDescrPositionInVisibleArea()
 		{
 			//ПРОВЕРКА И ЕСЛИ НАДО, СДВИГАЕМ ВИДИМАЯ ЧАСТЬ ВНИЗ ИЛИ ВВЕРХ
+			if (scroller == null)
+			{
+				return;
+			}
 			tk2dBaseSprite[] dwlets;
 			float wordPY_local;
 			float wordPY_local_top;
