@@ -1342,7 +1342,7 @@ namespace Cyvibex.Controllers
               break;
             InitializeDownload(lesson, true, true, SystemLessonsDownloaderCallback,
               lesson.downloadPriority);
-            while (!cancelAll && sysLessonNumberLastDownloaded != lesson.number) {
+            while (!cancelAll && sysLessonNumberLastDownloaded != lesson.number && IsJobInRegistry(lesson)) {
               yield return new WaitForSeconds(0.2f);
             }
           }
