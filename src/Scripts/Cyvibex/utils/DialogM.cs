@@ -198,6 +198,8 @@ namespace Cyvibex.Utils
             {
                 UpdateContentConditions(type, title, description, buttonTitles, fromTop, verticalAlignment);
             }
+            else
+                return false;
             _type = Type.Default;
 
             OnShow();
@@ -224,6 +226,7 @@ namespace Cyvibex.Utils
             }
             else
             {
+                iconType = type;
                 UpdateContent(title, description, buttonTitles);
             }
         }
@@ -262,6 +265,7 @@ namespace Cyvibex.Utils
                         transform.DOLocalMoveY(ScreenHeight, 0.4f)
                             .OnComplete(() => 
                             {
+                                ClosePopupState();
                                 if (popupAction != null)
                                     popupAction.Invoke(false);
                                 if (gameObject != null)
@@ -471,7 +475,7 @@ namespace Cyvibex.Utils
             }
 
             string longestWord = "";
-            string[] words = description.Split(new char[]{' ', TextUtils.hairSpaceChar}, StringSplitOptions.RemoveEmptyEntries);
+            string[] words = (description ?? string.Empty).Split(new char[]{' ', TextUtils.hairSpaceChar}, StringSplitOptions.RemoveEmptyEntries);
             string maxWord = String.Empty;
             foreach (var word in words)
             {
@@ -822,6 +826,18 @@ namespace Cyvibex.Utils
         static SunSprite popupOverlay;
         Action<bool> popupAction;
 
+        private void ClosePopupState()
+        {
+            if (oDialog != gameObject)
+                return;
+            if (_LessonScene != null)
+                _LessonScene.SetPauseTaskAndNavi(false);
+            shown = false;
+            oDialog = null;
+            buttons = null;
+            _type = Type.Default;
+        }
+
         IEnumerator PopupIe(float delay)
         {
             yield return new WaitForSeconds(delay);
@@ -836,6 +852,7 @@ namespace Cyvibex.Utils
                 {
                     if (this != null && gameObject != null)
                     {
+                        ClosePopupState();
                         if (popupAction != null)
                             popupAction.Invoke(true);
                         if (gameObject != null)
