@@ -238,7 +238,7 @@ namespace Cyvibex.TaskScripts {
 				if(CyvibexController.backgrdMusicController.PlayListLength > 1) {
 					playModeBtn.ButtonType = CyvibexController.ButtonTypes.Loop;
 					CyvibexController.backgrdMusicController.PlayingListMode = BackgrdMusicController.PlayMode.All;
-					CyvibexController.backgroundAudio.audioSource.loop = false;
+					if(CyvibexController.backgroundAudio.audioSource != null) CyvibexController.backgroundAudio.audioSource.loop = false;
 				}
 			}
 			else if(playModeBtn.ButtonType==CyvibexController.ButtonTypes.Loop) {
@@ -246,21 +246,21 @@ namespace Cyvibex.TaskScripts {
 				if(CyvibexController.backgrdMusicController.PlayListLength > 1) {
 					playModeBtn.ButtonType = CyvibexController.ButtonTypes.Shuffle;
 					CyvibexController.backgrdMusicController.PlayingListMode = BackgrdMusicController.PlayMode.Shuffle;
-					CyvibexController.backgroundAudio.audioSource.loop = false;
+					if(CyvibexController.backgroundAudio.audioSource != null) CyvibexController.backgroundAudio.audioSource.loop = false;
 					CyvibexController.backgrdMusicController.ShufflePlayList();
 				}
 				else {
 					playModeBtn.ButtonType = CyvibexController.ButtonTypes.LoopOne;
 					CyvibexController.backgrdMusicController.PlayingListMode = BackgrdMusicController.PlayMode.One;
 					CyvibexController.backgrdMusicController.ResetPlayList();
-					CyvibexController.backgroundAudio.audioSource.loop = true;
+					if(CyvibexController.backgroundAudio.audioSource != null) CyvibexController.backgroundAudio.audioSource.loop = true;
 				}
 			}
 			else if(playModeBtn.ButtonType==CyvibexController.ButtonTypes.Shuffle) {
 				playModeBtn.ButtonType = CyvibexController.ButtonTypes.LoopOne;
 				CyvibexController.backgrdMusicController.PlayingListMode = BackgrdMusicController.PlayMode.One;
 				CyvibexController.backgrdMusicController.ResetPlayList();
-				CyvibexController.backgroundAudio.audioSource.loop = true;
+				if(CyvibexController.backgroundAudio.audioSource != null) CyvibexController.backgroundAudio.audioSource.loop = true;
 			}
 		}
 
@@ -269,6 +269,9 @@ namespace Cyvibex.TaskScripts {
 			if(IsTrackIdxValid(playedMediaIdx)) {
 				if(!isPause && CyvibexController.backgroundAudio.audioSource!=null && CyvibexController.backgroundAudio.audioSource.isPlaying) {	
 					_PauseAudio();
+				}
+				else if(isSwOn && isPause) {
+					UnPauseAudio();
 				}
 			}
 			else { // turn Music On/Off - if no music is played yet, this controls the future playback ...
