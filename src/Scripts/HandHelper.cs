@@ -458,7 +458,7 @@ namespace Cyvibex.Utils
 												}
 												if (trajectoryDigitPos < 0)
 												{
-														trajectoryDigitPos = 4;
+														trajectoryDigitPos = actionValue.Length - 1;
 												}
 
 												int.TryParse(actionValue.Substring(trajectoryDigitPos, 1), out trajectoryIndex);
