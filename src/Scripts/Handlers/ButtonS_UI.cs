@@ -161,6 +161,7 @@ namespace Cyvibex.Handlers
            
             float k = 1;
 
+            btnSize = btnSize == Vector2.zero ? buttonTypes[CyvibexController.ButtonTypes.CustomIcon].btnSize : btnSize;
             if (customIconTexture.height > btnSize.y)
                 k = btnSize.y / customIconTexture.height;
             if (customIconTexture.width * k > btnSize.y)
