@@ -196,6 +196,8 @@ namespace Cyvibex.Handlers
 			{
 				_contentWidth = value;
 				contentOverflowX = _contentWidth - viewWidth;
+				_contentAreaX_right = viewRightPosition - viewWidth + _contentWidth / 2.0f;
+				_contentAreaX_left = viewRightPosition - _contentWidth / 2.0f;
 			}
 		}
 
@@ -234,6 +236,8 @@ namespace Cyvibex.Handlers
 
 		public void AnimToPos(float pos, float duration, bool isScrollPrevent = false, Ease ease = Ease.Linear, Action callback = null)
 		{
+			if (animToPosCo != null)
+				StopCoroutine(animToPosCo);
 			animToPosCo = null;
 
 			_transform.DOKill();
@@ -267,8 +271,6 @@ namespace Cyvibex.Handlers
 			{
 				if (callback != null)
 					callback();
-
-				animToPosCo = null;
 			});
 
 			yield return new WaitForSeconds(duration);
