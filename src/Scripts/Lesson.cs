@@ -213,6 +213,8 @@ public class Lesson
 			foreach (TagProp tag_prop in Lesson.tagsProp) {
 				if (tag_prop.lessonIds == null)
 					continue;
+				if (!tag_prop.titleKey.Contains(tag) && !tag_prop.subtitleKey.Contains(tag))
+					continue;
 				foreach (int lNo in tag_prop.lessonIds) {
 					Lesson l = GetLessonByNumber(lNo);
 					if (l == null)
@@ -537,6 +539,7 @@ public class Lesson
         {
 			lesson.WasDownloaded = false;
         }
+        lesson.AreAllFilesPresentReturnedTrue = false;
 
 		RemoveLessonSizeFromDict(lesson.number);
 		SaveLessonsSizesDict();
@@ -2186,10 +2189,12 @@ public class Lesson
 	        for (int i = 0; i < (int)AssetType.allAssets; i++) {
 	        	AssetType type = (AssetType)i;
 				if (isAssetLocalized(type)) {
+					string origLang = lesson.language;
 					foreach (string lang in Cyvibex.L10n.Localization.GetAvailableLangShortCodes()) {
 						lesson.language = lang;
 	                    PlayerPrefs.DeleteKey(lesson.HashForAssetType(type));
 					}
+					lesson.language = origLang;
 				} else {
 					PlayerPrefs.DeleteKey(lesson.HashForAssetType(type));
 				}
@@ -2389,6 +2394,7 @@ public class Lesson
 	        TagProp tagProp = new TagProp();
 	        for (int i = 0; i < tagsObj.AsArray.Count; i++) {
 	        	JSONNode tgl = tagsObj.AsArray[i];
+				tagProp = new TagProp();
 				tagProp.name = tgl["name"];
 				tagProp.titleKey = tgl["title_key"];
 				tagProp.subtitleKey = tgl["subtitle_key"];
