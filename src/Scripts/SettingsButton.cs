@@ -12,7 +12,7 @@ namespace Cyvibex.Handlers
 
 		private void Update()
 		{
-			if (Input.GetMouseButtonDown(0))
+			if (Input.GetMouseButtonDown(0) && IsPointerOverButton())
 			{
 				timestamp = Time.time; // Started clicking
 				clicked = true;
@@ -26,6 +26,13 @@ namespace Cyvibex.Handlers
 
 			if (Input.GetMouseButtonUp(0))
 				clicked = false;
+		}
+
+		private bool IsPointerOverButton()
+		{
+			var canvas = GetComponentInParent<Canvas>();
+			var cam = canvas != null && canvas.renderMode != RenderMode.ScreenSpaceOverlay ? canvas.worldCamera : null;
+			return RectTransformUtility.RectangleContainsScreenPoint(transform as RectTransform, Input.mousePosition, cam);
 		}
 
 		private void LongClick()

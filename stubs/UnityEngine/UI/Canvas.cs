@@ -21,6 +21,7 @@ namespace UnityEngine
 	public partial class Canvas : Behaviour
 	{
 		public RenderMode renderMode { get; set; } = RenderMode.ScreenSpaceOverlay;
+		public Camera worldCamera { get; set; }
 		public bool overrideSorting { get; set; }
 		public bool pixelPerfect { get; set; }
 		public AdditionalCanvasShaderChannels additionalShaderChannels { get; set; }

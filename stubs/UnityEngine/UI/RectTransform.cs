@@ -1,4 +1,5 @@
-// Stands in for Unity (UnityEngine): RectTransform, a Transform with a rectangle (anchors, pivot, size) laid out against its parent's rectangle.
+// Stands in for Unity (UnityEngine): RectTransform, a Transform with a rectangle (anchors, pivot, size) laid out against its parent's rectangle;
+// RectTransformUtility's test of a screen point against that rectangle.
 namespace UnityEngine
 {
 	public partial class RectTransform : Transform
@@ -56,6 +57,24 @@ namespace UnityEngine
 			float ax = m_AnchorMin.x + (m_AnchorMax.x - m_AnchorMin.x) * m_Pivot.x;
 			float ay = m_AnchorMin.y + (m_AnchorMax.y - m_AnchorMin.y) * m_Pivot.y;
 			return new Vector2(pr.x + pr.width * ax, pr.y + pr.height * ay);
+		}
+	}
+
+	public static class RectTransformUtility
+	{
+		/// <summary>Whether the screen point, seen through cam (an overlay canvas's screen itself when null), falls in the rectangle.</summary>
+		public static bool RectangleContainsScreenPoint(RectTransform rect, Vector2 screenPoint, Camera cam)
+		{
+			if (rect == null)
+				return false;
+			Ray ray = cam != null ? cam.ScreenPointToRay(screenPoint) : new Ray(new Vector3(screenPoint.x, screenPoint.y, -100f), Vector3.forward);
+			Vector3 normal = rect.rotation * Vector3.back;
+			float along = Vector3.Dot(ray.direction, normal);
+			if (Mathf.Abs(along) < 1e-6f)
+				return false;
+			float distance = Vector3.Dot(rect.position - ray.origin, normal) / along;
+			Vector3 local = rect.InverseTransformPoint(ray.origin + ray.direction * distance);
+			return rect.rect.Contains(new Vector2(local.x, local.y));
 		}
 	}
 }
