@@ -70,6 +70,7 @@ namespace Cyvibex.TaskScripts.Common
                 atlasAssets[i] = SpineAtlasAsset.CreateRuntimeInstance(skeletons[i].AtlasMap, new Material[skeletons[i].atlasTextures.Length]);
 
                 goSkeletons[i] = LoadAnimatedSkeleton(skeletons[i], atlasAssets[i], skeletonDataAssets[i], goSkeletons[i]);
+                if (goSkeletons[i] == null) continue;
                 SpineAnimControl animCtrl = goSkeletons[i].AddComponent<SpineAnimControl>();
 
                 string[] audios = GetAudioPathsFromEvents(i);
@@ -222,6 +223,7 @@ namespace Cyvibex.TaskScripts.Common
             int j = 0;
             for(int i=0; i<goSkeletons.Length; i++)
             {
+                if (goSkeletons[i] == null) continue;
                 if (spineObjects != null && spineObjects.Length > i && !string.IsNullOrEmpty(spineObjects[i].key))
                 {
                     goSkeletons[i].name = spineObjects[i].key;
@@ -429,6 +431,7 @@ namespace Cyvibex.TaskScripts.Common
             }            
             for(int i=0; i<goSkeletons.Length; i++)
             {
+                if (goSkeletons[i] == null) continue;
                 goSkeletons[i].GetComponent<SpineAnimControl>().canvasCentre = skeletons[i].canvasCentre;
                 goSkeletons[i].GetComponent<SpineAnimControl>().InitAnimations(skeletons[i].animBindings, transform);
             }
