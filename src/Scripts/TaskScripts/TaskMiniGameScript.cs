@@ -173,6 +173,10 @@ namespace Cyvibex.TaskScripts
 
         void ShiftWorkArea(bool value)
         {
+            if (workArea2.oArea == null)
+            {
+                return;
+            }
             var wa2Lpos = workArea2.oArea.transform.localPosition;
             wa2Lpos.y = value ? wa2Lpos.y + padding * 2 : defYpos;
             workArea2.oArea.transform.localPosition = wa2Lpos;
