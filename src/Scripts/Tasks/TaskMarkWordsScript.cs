@@ -102,7 +102,7 @@ namespace Cyvibex.TaskScripts
                 this.countMode = CountMode.no;
             }
 
-            if(task.mode == "no_count")
+            else if(task.mode == "no_count")
             {
                 this.countMode = CountMode.no;
             }
@@ -204,7 +204,7 @@ namespace Cyvibex.TaskScripts
                 System.Random sysRnd = new System.Random((int)DateTime.Now.Ticks);
                 int startPoint = (iCountCorrect + 1) - countPoints;
                 int biasToLower0 = (startPoint < 0) ? startPoint * -1 : 0;
-                int startValue = sysRnd.Next(startPoint + biasToLower0, iCountCorrect + biasToLower0);
+                int startValue = sysRnd.Next(startPoint + biasToLower0, iCountCorrect);
                 int endValue = startValue + countPoints;
 
                 string[] numbersArray = new string[countPoints];
@@ -1008,7 +1008,7 @@ namespace Cyvibex.TaskScripts
             {
                 if (areAllCorrect && !this.isLoadRes)
                 {
-                    if (this.strPointSelV != this.iCountCorrect.ToString())
+                    if (this.countMode == CountMode.ask && this.strPointSelV != this.iCountCorrect.ToString())
                     {
                         areAllCorrect = false;
                     }
