@@ -60,7 +60,7 @@ public class DogCharacterController : CyvibexController {
             controller.SimpleMove(forward * curSpeed);
             DogAction(dogActions.walk);
         } else if (Input.GetKey(KeyCode.S)) {
-            Vector3 forward = transform.TransformDirection(Vector3.back);
+            Vector3 forward = transform.TransformDirection(Vector3.forward);
             float curSpeed = speed * Input.GetAxis("Vertical");
             controller.SimpleMove(forward * curSpeed);
             DogAction(dogActions.walk);
