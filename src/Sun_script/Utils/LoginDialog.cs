@@ -359,7 +359,7 @@ namespace Cyvibex.Utils
 						break;
 #pragma warning restore RCS1046, RCS1163, RCS1036, RCS1037
 				}
-				CreateObj(panel.transform, _shownPos, mode);
+				CreateObj(transform.parent, _shownPos, mode);
 			}
 		}
 		private void OnKeybStatus(float posY, bool isClose)
