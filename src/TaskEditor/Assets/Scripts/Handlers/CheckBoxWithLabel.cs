@@ -34,7 +34,7 @@ namespace Cyvibex.Handlers
             scb.SubscribeToToggleCheck(OnToggleSomeCheckBox, flag);
             if (action != null)
             {
-                scb.SubscribeToToggleCheck(action);
+                scb.SubscribeToToggleCheck((bool isCheck, string f) => { OnToggleSomeCheckBox(isCheck, f); action(isCheck); }, flag);
             }
             if (Settings.HasFlag(flag))
             {
