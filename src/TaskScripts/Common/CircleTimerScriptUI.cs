@@ -144,6 +144,7 @@ namespace Cyvibex.TaskScripts.Common
                 {
                     currentProgress = progress;
                     Array.Clear(drawBuffer, 0, drawBuffer.Length);
+                    angleStart_last = 0;
                     if (DrawCircle(drawBuffer,
                               currentProgress, 3.6f, RadiusMaxTimer - 35, RadiusMaxTimer - radiusMaxShift, ColorUtils.HexToColor32("9a2b22", ""))
                     )
@@ -215,7 +216,8 @@ namespace Cyvibex.TaskScripts.Common
                 isTimerRun = true;
                 isTimerPaused = false;
 
-                ClearBuffers();
+                if (!isShowAsPeriscop)
+                    ClearBuffers();
             }
 
             return this;
