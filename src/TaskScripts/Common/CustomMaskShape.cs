@@ -15,9 +15,11 @@ namespace Cyvibex.TaskScripts.Common
         {
             this.size = size;
             this.roundness = roundness;
-            var mf = GetComponent<MeshFilter>() ?? gameObject.AddComponent<MeshFilter>();
+            var mf = GetComponent<MeshFilter>();
+            if (mf == null) mf = gameObject.AddComponent<MeshFilter>();
             mf.mesh = TaskUtils.BuildRoundedQuad(size.x, size.y, roundness);
-            var mr = GetComponent<MeshRenderer>() ?? gameObject.AddComponent<MeshRenderer>();
+            var mr = GetComponent<MeshRenderer>();
+            if (mr == null) mr = gameObject.AddComponent<MeshRenderer>();
             Shader shader = Shader.Find("Masked/Mask");
             mr.material = new Material(shader != null ? shader : Shader.Find("Unlit/Transparent"));
         }

@@ -363,9 +363,13 @@ namespace Cyvibex.TaskScripts.Common
             else if (texture != null && texture.width > 0 && size.y == 0)
                 size.y = size.x * texture.height / texture.width;
 
-            var mf = obj.GetComponent<MeshFilter>() ?? obj.AddComponent<MeshFilter>();
+            var mf = obj.GetComponent<MeshFilter>();
+            if (mf == null)
+                mf = obj.AddComponent<MeshFilter>();
             mf.mesh = BuildRoundedQuad(size.x, size.y, roundEdges);
-            var mr = obj.GetComponent<MeshRenderer>() ?? obj.AddComponent<MeshRenderer>();
+            var mr = obj.GetComponent<MeshRenderer>();
+            if (mr == null)
+                mr = obj.AddComponent<MeshRenderer>();
             mr.material = CreateMaterial(texture, shaderName);
             return obj;
         }
@@ -696,7 +700,9 @@ namespace Cyvibex.TaskScripts.Common
                 sl.anchor = tk2dBaseSprite.Anchor.MiddleCenter;
                 sl.dimensions = new Vector2(size.x / (texel.x * Mathf.Abs(sl.scale.x)), size.y / (texel.y * Mathf.Abs(sl.scale.y)));
             }
-            var bc = go.GetComponent<BoxCollider>() ?? go.AddComponent<BoxCollider>();
+            var bc = go.GetComponent<BoxCollider>();
+            if (bc == null)
+                bc = go.AddComponent<BoxCollider>();
             bc.center = Vector3.zero;
             bc.size = new Vector3(size.x, size.y, bc.size.z > 0 ? bc.size.z : 1);
         }
@@ -1805,7 +1811,9 @@ namespace Cyvibex.TaskScripts.Common
                 sprite.AddComponent<UnityEngine.UI.Image>();
                 go.AddComponent<BubbleUI_Script>();
             }
-            var bubble = go.GetComponent<BubbleUI_Script>() ?? go.AddComponent<BubbleUI_Script>();
+            var bubble = go.GetComponent<BubbleUI_Script>();
+            if (bubble == null)
+                bubble = go.AddComponent<BubbleUI_Script>();
             bubble.BubbleInit(text, size, title, parent, posZ, followAspect, lSpacing, per, padding, spritePath ?? "", colorBg, textColor,
                               textEffectColor, isSetSpriteCanvasSorting, alignment, highlightColor);
             go.transform.localPosition = new Vector3(0, 0, posZ);
@@ -1858,7 +1866,8 @@ namespace Cyvibex.TaskScripts.Common
             go.transform.localScale = Vector3.one;
             if (withCollider && go.GetComponent<BoxCollider>() == null)
                 go.AddComponent<BoxCollider>().size = new Vector3(60, 60, 1);
-            return go.GetComponent<CrystalScrt>() ?? go.AddComponent<CrystalScrt>();
+            var crystal = go.GetComponent<CrystalScrt>();
+            return crystal != null ? crystal : go.AddComponent<CrystalScrt>();
         }
 
         #endregion
