@@ -452,6 +452,7 @@ namespace Cyvibex.TaskScripts
             #region mouse up
             if (InputS.GetMouseButtonUp(0))
             {
+                var wasDragging = dragBegan;
                 dragBegan = false;
                 if (selColorItemScrt != null)
                 {
@@ -460,7 +461,7 @@ namespace Cyvibex.TaskScripts
                 selColorItemScrt = null;
                 LetterZoom.Deactivate();
                 magnifierObj.GetComponent<Renderer>().enabled = false;
-                if (startIdMark >= 0)
+                if (wasDragging && startIdMark >= 0)
                 {
                     if (itemGCells.tmpCells != null && itemGCells.tmpCells.Count > 0)
                     {
@@ -717,13 +718,15 @@ namespace Cyvibex.TaskScripts
             {
                 int cointainerSave = 0;
                 int groupSize = groupCells.Count;
+                int startCellIdx = cellIdxLast + 1;
                 while (groupCells.Count > 0 && cointainerSave++ < groupSize)
                 {
                     var cellsIdxs = groupCells[0].tmpCells.ToArray();
-                    for (int i = cellIdxLast + 1; i < cellsIdxs.Length; i++)
+                    for (int i = startCellIdx; i < cellsIdxs.Length; i++)
                     {
                         SetLetterAndScore(cellsIdxs, i, false);
                     }
+                    startCellIdx = 0;
                     if (groupCells.Count > 0)
                     {
                         groupCells.RemoveAt(0);

@@ -519,6 +519,7 @@ namespace Cyvibex.TaskScripts
             }
             if (InputS.GetMouseButtonUp(0))
             {
+                bool wasDragging = this.dragBegan;
                 this.dragBegan = false;
                 if (this.selColorItemScrt != null)
                 {
@@ -526,7 +527,7 @@ namespace Cyvibex.TaskScripts
                 }
                 this.selColorItemScrt = null;
                 LetterZoom.Deactivate();
-                if ((this.itemGCells.tmpCells != null) && (this.itemGCells.tmpCells.Count > 0))
+                if (wasDragging && (this.itemGCells.tmpCells != null) && (this.itemGCells.tmpCells.Count > 0))
                 {
                     this.CheckWord();
                 }
