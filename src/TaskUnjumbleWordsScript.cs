@@ -355,7 +355,7 @@ namespace Cyvibex.TaskScripts
                 {
                     m_wordScript = hit.collider.transform.parent != null ? (hit.collider.transform.parent.GetComponent<WordScript>() as WordScript) : null;
 
-                    if (m_wordScript != null)
+                    if (m_wordScript != null && (!m_wordScript.isMarkDef || improvingUX_moveYellow))
                     {
                         dragObj = m_wordScript.gameObject;
                         
@@ -786,13 +786,13 @@ namespace Cyvibex.TaskScripts
             int inxLeft=0, inxPos=0;
             while (inxLeft > -1)
             {
-                inxLeft = sText.IndexOf('{', inxPos);
+                inxLeft = resultPreProcessVerse.IndexOf('{', inxPos);
                 if (inxLeft < 0) break;//закончили вычленять
 
                 inxPos = inxLeft + 1; //проверяем после скобки слово
-                if ((inxLeft > 0) && (sText.Substring(inxLeft-1,1) != " "))//если перед скобкой нет пробела пробелим
+                if ((inxLeft > 0) && (resultPreProcessVerse.Substring(inxLeft-1,1) != " "))//если перед скобкой нет пробела пробелим
                 {
-                    resultPreProcessVerse = sText.Substring(0,inxLeft) + " " + sText.Substring(inxLeft+1);
+                    resultPreProcessVerse = resultPreProcessVerse.Substring(0,inxLeft) + " " + resultPreProcessVerse.Substring(inxLeft+1);
                 }
             }
             
