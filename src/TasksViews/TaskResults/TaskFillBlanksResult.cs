@@ -26,6 +26,7 @@ namespace Cyvibex.Models.Results
             base.UpdateFromJson(json);
 	        JSONNode dataJson = JSONNode.Parse(json);
 	        fills.Clear();
+	        rewards.Clear();
 	        var resultJson = dataJson["result"];
 	        if (resultJson != null)
 	        {
