@@ -26,7 +26,7 @@ namespace Cyvibex.Models.Results
 
         public void AddMatch(int part1Id, string part1Name, int part2Id, string part2Name)
         {
-            for (int i = 0; i < matches.Count; i++)
+            for (int i = matches.Count - 1; i >= 0; i--)
             {
                 MatchResultPart pair = matches[i];
                 if (part1Id == pair.part1Id || part2Id == pair.part2Id)
