@@ -35,8 +35,8 @@ namespace Cyvibex.Models.Results
 				resultAngelStr = resultJson["res_angel"].Value;
                 resultHealthPoints = resultJson["res_health"].AsInt;
                 resultScores = resultJson["res_scores"].AsInt;
-                resultPlayerXpos = resultJson["res_player_xpos"].AsInt;
-				resultPlayerYpos = resultJson["res_player_ypos"].AsInt;
+                resultPlayerXpos = resultJson["res_player_xpos"].AsFloat;
+				resultPlayerYpos = resultJson["res_player_ypos"].AsFloat;
                 resultMusicStr = resultJson["res_music"].Value;
             }
         }
