@@ -807,10 +807,16 @@ using DG.Tweening;
                             {
                                 curIndex = newIdx - 1;
                             }
-                            startIdx = newIdx;
+                            else
+                            {
+                                curIndex = -1;
+                            }
+                            if (newIdx >= 0)
+                                startIdx = newIdx;
                         }
                         textStr = textStr.Insert(startIdx, "\n");
-                        textStr = textStr.Remove(curIndex, 1);
+                        if (curIndex >= 0)
+                            textStr = textStr.Remove(curIndex, 1);
                     }
                 }
             }
@@ -935,9 +941,9 @@ using DG.Tweening;
                                   // Let's get the first character's vertex position.
             int numberOfLines = textCopy.Substring(0, firstCharacterIndex > 0 ? firstCharacterIndex : 1).Split('\n').Length - 1;
             int lnOffset = (firstCharacterIndex * letterOffset) + (numberOfLines * letterOffset) - numberOfLines;
-            int index = lnOffset > 0 ? letterOffset : 0;
+            int index = lnOffset > 0 ? lnOffset : 0;
 
-            if (index < textGen.vertexCount)
+            if (index + 3 < textGen.vertexCount)
             {
                 var center = (textGen.verts[index + 0].position +
                 textGen.verts[index + 1].position +
@@ -951,8 +957,8 @@ using DG.Tweening;
             numberOfLines = textCopy.Substring(0, lastCharacterIndex > 0 ? lastCharacterIndex : 1).Split('\n').Length - 1;
             lnOffset = lastCharacterIndex * letterOffset + numberOfLines * letterOffset - numberOfLines;
 
-            index = lnOffset > 0 ? letterOffset : 0;
-            if (index < textGen.vertexCount)
+            index = lnOffset > 0 ? lnOffset : 0;
+            if (index + 3 < textGen.vertexCount)
             {
 
                 // Get the last character's vertex position.
