@@ -118,7 +118,7 @@ public class SpineAnimControl : MonoBehaviour
                     audio_path = CyvibexController._LessonScene != null ? CyvibexController._LessonScene.lesson.audiosPath + audio_path : audio_path;
                     Storage.GetAudioSource(audio_path, (audioSource) =>
                     {
-                        if (audioSource != null && anim_name != null)
+                        if (audioSource != null && anim_name != null && !MuteSpineAudio)
                         {
                             PlayAudioSource(audioSource, anim_name, volume);
                         }
@@ -509,7 +509,8 @@ public class SpineAnimControl : MonoBehaviour
                 if (CheckAnimExist(anim_names[ii]))
                 {
                     StopAllAnim();
-                    SetAnimation(ref trackIndex, anim_names[ii]);
+                    TrackEntry te = SetAnimation(ref trackIndex, anim_names[ii]);
+                    endTime = te.AnimationEnd;
                 }
                 else
                 {
@@ -1149,7 +1150,7 @@ public class SpineAnimControl : MonoBehaviour
             TrackEntry te = SetAnimation(ref trackIndex, anim_names[i]);
             float time = te.AnimationEnd;
             te.TrackTime = time;
-            skeletonAnimation.state.TimeScale = currentTimeScale = -1;
+            skeletonAnimation.timeScale = currentTimeScale = -1;
 
             yield return new WaitForSeconds(time);
         }
