@@ -42,7 +42,7 @@ namespace Cyvibex.TaskScripts {
         toggleTextOff = Localization.Translate("NO");
 
         var txtOn = task.toggleControlData.texts[0];
-        var txtUs = task.toggleControlData.texts[task.toggleControlData.texts.Length - 1];
+        var txtUs = task.toggleControlData.texts.Length > 2 ? task.toggleControlData.texts[task.toggleControlData.texts.Length - 1] : null;
         var txtOf = task.toggleControlData.texts[1];
 
         if (!string.IsNullOrEmpty(txtOn)) toggleTextOn = txtOn;
