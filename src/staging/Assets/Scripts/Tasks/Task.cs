@@ -493,7 +493,7 @@ namespace Cyvibex.Models.Tasks
                             {
                                 for (int j = 0; j < taskObjects.Length; j++)
                                 {
-                                    if (objId == taskObjects[j].id)
+                                    if (taskObjects[j] != null && objId == taskObjects[j].id)
                                     {
                                         currTObject = taskObjects[j];
                                     }
@@ -679,6 +679,8 @@ namespace Cyvibex.Models.Tasks
                 bool isForceShowHintOnStartForSetSimpleTextHint = false;
                 if (hintsPropNode != null && !hintsPropNode.IsNull && hintsPropNode.IsArray)
                 {
+                    if (textHints == null || textHints.Length < hintsPropNode.AsArray.Count)
+                        Array.Resize(ref textHints, hintsPropNode.AsArray.Count);
                     for (int i = 0; i < hintsPropNode.AsArray.Count; i++)
                     {
                         JSONNode curHintPropNode = hintsPropNode.AsArray[i];
