@@ -167,7 +167,7 @@ namespace Cyvibex.Scenes
                 if (Settings.Language.Equals("en") || Settings.Language.Equals("gb")) // quick-n-dirty: cuz we don't have "tt" in ja lang
                 {
                     var ci = new CultureInfo("en-US");
-                    formated = Convert.ToString(dateTimeHourMins.ToString(pattern), ci);
+                    formated = dateTimeHourMins.ToString(pattern, ci);
                 }
 
                 times[g] = formated;
