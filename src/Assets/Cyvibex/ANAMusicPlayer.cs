@@ -88,10 +88,10 @@ public class ANAMusicPlayer : MonoBehaviour
             // Условие, проверяющее, что фоновая музыка на данный момент воспроизводится. Если так, сохраняет время остановки фоновой музыки и останавливает ее.
             if (ANAMusic.isPlaying(musicID))
             {
-                int ppp = ANAMusic.getCurrentPosition(musicID);
+                int positionMs = ANAMusic.getCurrentPosition(musicID);
 
-                if (callback != null && ppp > 0)
-                    callback(ppp / 1000f);
+                if (callback != null && positionMs > 0)
+                    callback(positionMs / 1000f);
 
                 yield return new WaitForSeconds(0.1f);
                 ANAMusic.pause(musicID);
@@ -121,15 +121,15 @@ public class ANAMusicPlayer : MonoBehaviour
     /// </summary>
     public float GetCurrentTimePosAndRelease()
     {
-        int ppp = 0;
+        int positionMs = 0;
 
         if (musicID > -1)
         {
-            ppp = ANAMusic.getCurrentPosition(musicID);
+            positionMs = ANAMusic.getCurrentPosition(musicID);
 
             Release();
         }
-        return ppp / 1000f;
+        return positionMs / 1000f;
     }
 
 
