@@ -351,7 +351,7 @@ namespace Cyvibex.Handlers
         messagesList.RemoveAt(index);
         contentHeight -= t;
 
-        int n = (int)messagesList.Count;
+        int n = messagesList.Count;
         for (int i = index; i < n; i++)
         {
           var pos = messagesList[i].transform.localPosition;
@@ -433,7 +433,7 @@ namespace Cyvibex.Handlers
 
         m.transform.localPosition = new Vector3(m.transform.localPosition.x, m.transform.localPosition.y + t / 2f, mz);
 
-        int n = (int)messagesList.Count;
+        int n = messagesList.Count;
         for (int i = index + 1; i < n; i++)
         {
           var pos = messagesList[i].transform.localPosition;
