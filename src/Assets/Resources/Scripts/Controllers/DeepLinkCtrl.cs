@@ -822,11 +822,11 @@ namespace Cyvibex.Controllers
             int vertScaleBorderHgt = 0;
             DisplayInfo di = Screen.mainWindowDisplayInfo;
             horzScaleBorderHgt = di.workArea.height;
-            horzScaleBorderHgt = (int)((float)horzScaleBorderHgt * 0.96f); //4% for border
+            horzScaleBorderHgt = (int)(horzScaleBorderHgt * 0.96f); //4% for border
             vertScaleBorderHgt = 0;
 
-            int height = horzScaleBorderHgt > 0 ? horzScaleBorderHgt - vertScaleBorderHgt : (int)((float)r.height * anchor);
-            Screen.SetResolution((int)((float)height / aspect), height, false);
+            int height = horzScaleBorderHgt > 0 ? horzScaleBorderHgt - vertScaleBorderHgt : (int)(r.height * anchor);
+            Screen.SetResolution((int)(height / aspect), height, false);
 
             //Calc window pos
             var pos = new Vector2Int(Screen.mainWindowPosition.x, 0);
