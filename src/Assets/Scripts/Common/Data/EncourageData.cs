@@ -145,10 +145,10 @@ public class EncourageData : CyvibexController
                     keyToSpeech = curKey.Substring(lastIndexOf + 1);
             }
 
-            string siexgKey = (isGirl && AppConfig.flavor == AppConfig.Flavor.IxvoDor ? "{g}" : string.Empty) + curKey;
+            string voiceAudioKey = (isGirl && AppConfig.flavor == AppConfig.Flavor.IxvoDor ? "{g}" : string.Empty) + curKey;
             if (!string.IsNullOrEmpty(keyToSpeech)) {
 
-                audioKey = siexgKey;
+                audioKey = voiceAudioKey;
 
                 // If this key isn't found then change g key
                 if (!taskD.dummyAudios.Keys.Contains(audioKey) && AppConfig.flavor == AppConfig.Flavor.IxvoDor) {
