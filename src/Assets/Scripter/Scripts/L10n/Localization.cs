@@ -163,8 +163,7 @@ namespace Cyvibex.L10n {
 
         public static string Translate(string key)
 		{
-            string language = Settings.Language;
-            return Translate(key, language);
+            return Translate(key, Settings.Language);
         }
 
 		public static string Translate(string key, string language)
@@ -512,11 +511,11 @@ namespace Cyvibex.L10n {
 
         private static bool VerifyTsvFile(string tsvStr, bool isLang)
         {
-            bool flag1 = Settings.ProductionServer ? tsvStr.Length > AppConfig.tsvLengthThreshold : 
+            bool isLongEnough = Settings.ProductionServer ? tsvStr.Length > AppConfig.tsvLengthThreshold : 
                 tsvStr.Length > AppConfig.tsvLengthThreshold / 2f;
-            bool flag2 = !String.IsNullOrEmpty (tsvStr) & flag1;
-            bool flag3 = tsvStr.Contains ("language_short_id");
-            if (flag2 && flag3) {
+            bool hasEnoughText = !String.IsNullOrEmpty (tsvStr) & isLongEnough;
+            bool hasHeader = tsvStr.Contains ("language_short_id");
+            if (hasEnoughText && hasHeader) {
                 if (!isLang)
                     return true;
                 else if (tsvStr.Contains ("InputFeedBack") && tsvStr.Contains ("TaskHasChanged")) {
