@@ -379,7 +379,7 @@ namespace Cyvibex.Scenes
             phoneTrf.localPosition = new Vector3(0, (-0.84f) * CyvibexController.ScreenHeight*aspectScale, -10f);
             if (isVoiceSystemScenes)
             {
-                TaskAnimatedStory task = (TaskAnimatedStory)CurrentTask as TaskAnimatedStory;
+                TaskAnimatedStory task = (TaskAnimatedStory)CurrentTask;
                 if (task != null)
                 {
                     movCamFrames = new storyFrame[task.FramesData.Length];
