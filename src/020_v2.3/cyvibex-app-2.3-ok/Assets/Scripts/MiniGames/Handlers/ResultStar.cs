@@ -19,12 +19,12 @@ namespace Cyvibex.Handlers
 
 		public static ResultStar Create(Transform pTrfm, float fillValue = 0.5f, int score = 0)
 		{
-			ResultStar smn = (new GameObject("ResultStar")).AddComponent<ResultStar>();
-			smn.transform.SetParent(pTrfm);
-			smn._Create(smn.transform);
-			smn._Fill = fillValue;	
-			smn.Score = score;
-			return smn;
+			ResultStar star = (new GameObject("ResultStar")).AddComponent<ResultStar>();
+			star.transform.SetParent(pTrfm);
+			star._Create(star.transform);
+			star._Fill = fillValue;	
+			star.Score = score;
+			return star;
 		}
 
 		private SunSprite _Create(Transform pTrfm)
