@@ -79,7 +79,7 @@ namespace Cyvibex.Handlers
             var pref = Resources.Load("Prefabs/Tasks/Common/" + prefName) as GameObject;
             if (pref != null)
             {
-                icon = (GameObject)Instantiate(pref);
+                icon = Instantiate(pref);
                 icon.name = name + "Icon";
                 icon.transform.SetParent(panelSpr.transform);
                 icon.transform.localPosition = new Vector3(lpos.x - padding * 2f, lpos.y, lpos.z);
