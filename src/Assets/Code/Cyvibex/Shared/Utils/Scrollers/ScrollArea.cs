@@ -168,7 +168,7 @@ namespace Cyvibex.Utils
         {
             scrollingHelper = scrollObj.AddComponent<ScrollingHelper>();
 
-            var parent = scrollObj.transform.parent != null ? (Transform)scrollObj.transform.parent.parent : null;
+            var parent = scrollObj.transform.parent != null ? scrollObj.transform.parent.parent : null;
 
             scroller
                 = scrollingHelper
@@ -299,8 +299,8 @@ namespace Cyvibex.Utils
             annotationBtn.SubscribeOnButtonClick(OnClick);
             buttonTexts.Add(textScpt);
 
-            int girccFont = (int) textScpt.fontSize;
-            minFontSize = girccFont < minFontSize ? girccFont : minFontSize;
+            int textFontSize = (int) textScpt.fontSize;
+            minFontSize = textFontSize < minFontSize ? textFontSize : minFontSize;
 
             textIdx++;
 
