@@ -688,7 +688,7 @@ namespace Cyvibex.Common {
 			texture.filterMode = FilterMode.Point;
 			Color32[] texBuffer = new Color32[Res * Res];
 			for (int i = 0; i < texBuffer.Length; i++) {
-				texBuffer[i] = new Color32((byte)1, (byte)2, (byte)3, (byte)255);
+				texBuffer[i] = new Color32(1, 2, 3, 255);
 			}
 			float minSetPixDel = minGpuSetPixelsDelay;
 			float minSetPixDelEstimated = minSetPixDel > 0.0f ? minSetPixDel : 777.0f;
