@@ -160,8 +160,7 @@ namespace Cyvibex.Scenes
             {
                 skeletonObjs[0].name = "SpineGO";
                 skeletonObjs[0].transform.SetParent(base.transform);
-                GameObject gameObject = skeletonObjs[0];
-                gameObject.transform.localScale *= spineScale;
+                skeletonObjs[0].transform.localScale *= spineScale;
                 skeletonObjs[0].transform.localPosition = new Vector3(139f * aspectScale, -58f * aspectScale, -1f);
                 skeletonAnimation = skeletonObjs[0].GetComponent<SkeletonAnimation>();
                 skeletonAnimation.timeScale = 0.8f;
