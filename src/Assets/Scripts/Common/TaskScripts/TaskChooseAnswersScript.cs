@@ -115,8 +115,7 @@ namespace Cyvibex.TaskScripts
 
 			if (task.view == TaskChooseAnswers.View.ImagePairs) {
 				var rnd = new System.Random();
-				var oSort = answers.OrderBy(item => rnd.Next());
-				answers = oSort.ToList();
+				answers = answers.OrderBy(item => rnd.Next()).ToList();
 			}
 
 			result = (TaskChooseAnswersResult)LessonResult.GetTaskResult(task);
