@@ -327,8 +327,7 @@ namespace Cyvibex.TaskScripts {
 			foreach (TextViewer.Paragraph paragraph in textViewer.ParagraphsList) {
 				if (paragraph.markSelections.Count > 0) {
 					string str = idx.ToString() + ":";
-					foreach (TextViewer.Mark s in paragraph.markSelections) {
-						TextViewer.Mark m = s;
+					foreach (TextViewer.Mark m in paragraph.markSelections) {
 						str += "(" + m.startIdx + "-" + m.endIdx + ")";
 					}
 					result.fills.Add(str);
