@@ -13,7 +13,7 @@ namespace Cyvibex.TaskScripts.Common
 
         void Awake()
         {
-            cusMaterial = (Material)Object.Instantiate(customMaterial);
+            cusMaterial = Object.Instantiate(customMaterial);
             gameObject.GetComponent<MeshRenderer>().material = cusMaterial;
         }
         public void setTexture(Vector2 Size, Texture2D texIn)
