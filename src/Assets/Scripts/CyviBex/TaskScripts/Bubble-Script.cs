@@ -191,8 +191,7 @@ namespace Cyvibex.TaskScripts
                 objAnswerTextMesh.rectTransform.localScale = defScaleA;
             objAnswerTextMesh.ForceMeshUpdate();
 
-            float fList = objAnswerTextMesh.renderedHeight * 1f + objAnswerTextMesh.lineSpacing;
-            return fList;
+            return objAnswerTextMesh.renderedHeight * 1f + objAnswerTextMesh.lineSpacing;
         }
 
     }
