@@ -61,7 +61,7 @@ namespace Cyvibex.TaskScripts
 
             for (int i = 0; i < cloudsCount; i++)
             {
-                cloudsObjs[i] = (GameObject)UnityEngine.Object.Instantiate(prefCloud, Vector3.zero, Quaternion.identity);
+                cloudsObjs[i] = UnityEngine.Object.Instantiate(prefCloud, Vector3.zero, Quaternion.identity);
                 cloudsObjs[i].transform.parent = parent.transform;
                 cloudsObjs[i].transform.localPosition = new Vector3(cloudsObjs[i].transform.localPosition.x, cloudsObjs[i].transform.localPosition.y, PosZ);
                 cloudsObjs[i].name = sName + i;
