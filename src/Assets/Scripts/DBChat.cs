@@ -768,7 +768,7 @@ public class DBChat
 		{
 			long date = FirebaseAuthUtils.ServerTime;
 			currentUser.groups[room.Id] = date;
-			baseRoot.Child(usersRoot + currentUser.Id + "/groups/" + room.Id).SetValueAsync((long)date);
+			baseRoot.Child(usersRoot + currentUser.Id + "/groups/" + room.Id).SetValueAsync(date);
 		}
 	}
 	private static string PathToMessages(DBChatRoom room)
