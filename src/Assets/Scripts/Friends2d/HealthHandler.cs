@@ -38,7 +38,7 @@ namespace Friends2d
      {
         if (count < 0)
             MCtrl.PlayOneShot(audioClips.clip_Ouch);
-        var countForSave = count > 0 ? count / (float)dificultyCoef : count;
+        var countForSave = count > 0 ? count / dificultyCoef : count;
 
         points += (int)countForSave;
         resultHealthPoints += (int)countForSave;
