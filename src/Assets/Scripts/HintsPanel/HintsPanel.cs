@@ -75,14 +75,14 @@ public class HintsPanel : DraggablePanel {
         prefDiomond.SetActive(false);
 
         float panelWidth = CyvibexController.ScreenWidth * 0.8f;
-        List<HintProp> erProdList = new List<HintProp>();
+        List<HintProp> enabledHintProps = new List<HintProp>();
 
         for(int i = 0; i < hintPr.Length; i++) {
             if (hintPr[i].isDisable == false) {
-                erProdList.Add(hintPr[i]);
+                enabledHintProps.Add(hintPr[i]);
             }
         }
-        _hintsProp = erProdList.ToArray();
+        _hintsProp = enabledHintProps.ToArray();
 
         hintIconsNames = new string[_hintsProp.Length];
         string[] descriptions = new string[_hintsProp.Length];
@@ -134,7 +134,7 @@ public class HintsPanel : DraggablePanel {
         prefHint.GetComponent<tk2dSlicedSprite>().color = ColorUtils.cyvibexColors[CyvibexController.CyvibexColors.ShadeWhite];
 
         for (int i = 0; i < hints.Length; i++) {
-            hints[i] = (GameObject)Instantiate(prefHint);
+            hints[i] = Instantiate(prefHint);
             tk2dSlicedSprite iconSrt = hints[i].transform.Find("buttonIcon").GetComponent<tk2dSlicedSprite>();
             iconSrt.SetSprite(hintIconsNames[i]);
             iconSrt.dimensions = mainIconSize;
