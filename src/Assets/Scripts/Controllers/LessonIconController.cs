@@ -132,7 +132,7 @@ public class LessonIconController : CyvibexController
 				iconPrefab = (GameObject)Resources.Load("Prefabs/Common/" + (lessonIconTitle ? "LessonIconWithTitle" : "LessonIcon"));
 			}
 			if (iconPrefab != null) {
-				prefInsTrf = ((GameObject)Instantiate(iconPrefab, transform)).transform;
+				prefInsTrf = Instantiate(iconPrefab, transform).transform;
 				prefInsTrf.localPosition = Vector3.zero;
 				prefInsTrf.name = "prefIns";
 			}
@@ -155,15 +155,15 @@ public class LessonIconController : CyvibexController
 				statusCollider = statusTrf.GetComponent<BoxCollider>();
 			}
 			
-			Transform tr13 = prefInsTrf.Find("fon");
-			if (tr13 != null) {
-				tk2dSlicedSprite tk2dSSfon = tr13.GetComponent<tk2dSlicedSprite>();
+			Transform fonTr = prefInsTrf.Find("fon");
+			if (fonTr != null) {
+				tk2dSlicedSprite tk2dSSfon = fonTr.GetComponent<tk2dSlicedSprite>();
 				if (tk2dSSfon != null) {
 					spriteSize = tk2dSSfon.dimensions;
 				}
 			}
-			if (downloadObj == null && tr13 != null) {
-				downloadObj = tr13.Find("Download").gameObject;
+			if (downloadObj == null && fonTr != null) {
+				downloadObj = fonTr.Find("Download").gameObject;
 			}
 			if (downloadObj != null) {
 				radialProgress = downloadObj.GetComponent<RadialProgress>();
@@ -628,8 +628,7 @@ public class LessonIconController : CyvibexController
 			if (!AppConfig.isAdvetureMode) {
 				return ScreenHeight / 2f * 0.035f;
 			}
-			float margin = padding * 4;
-			return margin;
+			return padding * 4;
 		}
 	}
 
