@@ -233,7 +233,7 @@ namespace Cyvibex.Handlers
 				float doneDelay = 0f;
 
 				if (ShowRewardAndDonePanelCo == null) {
-					ShowRewardAndDonePanelCo = StartCoroutine (TransitionScreen.Instance.ShowRewardAndDonePanel ((CyvibexController.ShowDoneMode)(isResultLoading ? 3 : 2), taskScript,-100, doneDelay));
+					ShowRewardAndDonePanelCo = StartCoroutine (TransitionScreen.Instance.ShowRewardAndDonePanel (isResultLoading ? CyvibexController.ShowDoneMode.UpButtonClick : CyvibexController.ShowDoneMode.DoneButtonClick, taskScript,-100, doneDelay));
 				}
 			}
 
