@@ -520,7 +520,7 @@ namespace Cyvibex.Handlers{
             
             for (int i = 0; i < scoreStars.Length; i++) {
                 if (scoreStars[i] != null) {
-                    scoreStars[i].GetComponent<tk2dBaseSprite>().color = (Color)scoreStars[i].GetComponent<ItemAnim>().itemColor;
+                    scoreStars[i].GetComponent<tk2dBaseSprite>().color = scoreStars[i].GetComponent<ItemAnim>().itemColor;
                 }
             }
         }
@@ -540,7 +540,7 @@ namespace Cyvibex.Handlers{
                 for (int i = 0; i < scoreStars.Length; i++) {
                     if (scoreStars[i] != null) {
                         if (i != selectIdx) {
-                            scoreStars[i].GetComponent<tk2dBaseSprite>().color = (Color)scoreStars[i].GetComponent<ItemAnim>().itemColor;
+                            scoreStars[i].GetComponent<tk2dBaseSprite>().color = scoreStars[i].GetComponent<ItemAnim>().itemColor;
                         }
                     }
                 }
@@ -596,7 +596,7 @@ namespace Cyvibex.Handlers{
         
 		private IEnumerator _SetIncreaseScore(int starIdx, int score, float duration, bool isScoreAnim, bool isScaleOnSelect) {
 			const int step = 5;
-            float stepDur = (float)duration / step;
+            float stepDur = duration / step;
 			float stepValue = (float)score / step;
 			for (int i = 0; i < step; ++i) {
 				if (isScoreAnim) {
