@@ -103,7 +103,7 @@ namespace Friends2d {
 				assetBundle.Unload (true);
 				yield break;
 			}
-			gameLevelObj = Instantiate (gameObjectAsset) as GameObject; 
+			gameLevelObj = Instantiate (gameObjectAsset); 
 			gameLevelObj.name = gameObjectAsset.name;
 		   
 
@@ -135,10 +135,10 @@ namespace Friends2d {
 				assetBundle.Unload (true);
 				return false;
 			}
-			gameLevelObj = gameObjectAsset as GameObject;
-			gameLevelObj = Instantiate (gameLevelObj) as GameObject; 
-			gameLevelObj.name = (gameObjectAsset as GameObject).name;
-			LoadGame (miniGameName, useMainMenu, translatesAsset as TextAsset);			
+			gameLevelObj = gameObjectAsset;
+			gameLevelObj = Instantiate (gameLevelObj); 
+			gameLevelObj.name = gameObjectAsset.name;
+			LoadGame (miniGameName, useMainMenu, translatesAsset);			
 			assetBundle.Unload (false);
 			return true;
 		}
@@ -149,14 +149,14 @@ namespace Friends2d {
 				Debug.LogWarning ("Theris no prefab in Resources :" + miniGameName);
 				return;
 			}
-			gameLevelObj = Instantiate (prefabGo) as GameObject; 
+			gameLevelObj = Instantiate (prefabGo); 
 			gameLevelObj.name = prefabGo.name;
 
 			LoadGame (miniGameName, useMainMenu);
 		}
 
 		public void LoadGameFromHierarchy(string miniGameName, bool useMainMenu) {
-			gameLevelObj = GameObject.Find (miniGameName) as GameObject;
+			gameLevelObj = GameObject.Find (miniGameName);
 			if (gameLevelObj == null) {
 				Debug.LogWarning ("Theris no  LevelObjExistInHierarchy!");
 				return;
