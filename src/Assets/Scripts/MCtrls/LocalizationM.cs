@@ -37,9 +37,7 @@ namespace Friends2d {
 		}
 
 		public static string Translate (string key) {
-            var values = GetSuitableLanguage(Cyvibex.Common.Settings.Language);
-			var l = values;
-			return Translate(key, l).Replace('/', '\n');
+			return Translate(key, GetSuitableLanguage(Cyvibex.Common.Settings.Language)).Replace('/', '\n');
 		}
 
 		public static string Translate (string key, string language) {
