@@ -726,7 +726,7 @@ public class Main : AppStateController
 		LoadingProgress.Instance.SetProgress(0);
 		targetLoadingProgress = 0;
 		LoadingProgress.Instance.LogarithmProgress = true;
-		if(AppConfig.flavor != 0) {
+		if(AppConfig.flavor != AppConfig.Flavor.Default) {
 			Settings.DeveloperMode = true;
 		}
 
@@ -873,7 +873,7 @@ public class Main : AppStateController
 		}
 
 		// migration code block
-		if(!isFreshAppInstall && AppConfig.flavor == 0) {
+		if(!isFreshAppInstall && AppConfig.flavor == AppConfig.Flavor.Default) {
 			if(!Settings.IsScoresMigrated) {
 				yield return StartCoroutine(setTargetProgressAndWait(30));
 				yield return CoroutineUtils.StartThrowingCoroutine(this, Scores.MigrateAllFromLessons(true),
@@ -2071,7 +2071,7 @@ public class Main : AppStateController
 			DBChat.ShowWaitingSprite();
 			DBChat.GetChatRoom(roomModel, new System.Action<DBChatRoom>(r => {
 				DBChat.currentRoom = r;
-				chat.chatRoomType = (ChatRoom.ChatRoomType)(((r.type == DBChatRoom.ChatRoomType.Public) ? (int) ChatRoom.ChatRoomType.Public : (int) ChatRoom.ChatRoomType.Private));
+				chat.chatRoomType = (r.type == DBChatRoom.ChatRoomType.Public) ? ChatRoom.ChatRoomType.Public : ChatRoom.ChatRoomType.Private;
 				DBChat.GetUsersForRoom (r, new System.Action<DBUser[]> (users => {
 					foreach (var user in users) {
 						if (user != null && !chat.members.ContainsKey (user.Id))
@@ -2396,14 +2396,14 @@ public class Main : AppStateController
 
 	private bool TestIfShouldShowWelcome(bool afterTap = false)
 	{
-		bool bbb = Settings.AutoTestSysScenes && Settings.DeveloperMode;
+		bool isAutoTestSysScenes = Settings.AutoTestSysScenes && Settings.DeveloperMode;
 		bool isShow = false;
 		long now = TimeUtils.EpochSeconds;
 		long timeComeToFg = Settings.LastTimeRunningInForeground;
 		long howLongInBg = timeComeToFg > 0 ? now - timeComeToFg : 0;
 		long welcomeMinBg = Features.GetInt("welcomeMinBg", 60);
-		long welcomeTimePassed = bbb ? 120 : Features.GetInt("welcomeTimeSinceLast", 3600);
-		long rewardTimePassed = bbb ? 420 : Features.GetInt("rewardTimeSinceLast", 7 * 3600);
+		long welcomeTimePassed = isAutoTestSysScenes ? 120 : Features.GetInt("welcomeTimeSinceLast", 3600);
+		long rewardTimePassed = isAutoTestSysScenes ? 420 : Features.GetInt("rewardTimeSinceLast", 7 * 3600);
 		long t = Settings.UserNotifyTimeActuallySetSecUtc;
 		if(Settings.WelcomeShownTimeSecUtc <= 0) Settings.WelcomeShownTimeSecUtc = TimeUtils.EpochSeconds;
 		long now_lastFriendsInviteSent = TimeUtils.EpochSeconds - Settings.WelcomeShownTimeSecUtc;
