@@ -31,9 +31,9 @@ namespace Friends2d {
 
 			miniGameObj = new GameObject ("MiniGameObj");
             GameObject mainObjPrefab =  Resources.Load<GameObject> ("Prefabs/MainController");
-			var trf = Object.Instantiate (mainObjPrefab, miniGameObj.transform).GetComponent<MainController> ();
+			var controller = Object.Instantiate (mainObjPrefab, miniGameObj.transform).GetComponent<MainController> ();
 			    
-			trf.Init (LoadFromAssetBundle, useMainMenu, miniGameName, isDebugMode, difficultyLevel, url, callback);
+			controller.Init (LoadFromAssetBundle, useMainMenu, miniGameName, isDebugMode, difficultyLevel, url, callback);
 		}
 
 		void Awake() {
@@ -80,7 +80,7 @@ namespace Friends2d {
 				Transform mmTrfContainer = miniGameObj != null ? miniGameObj.transform.Find("MainMenu") : null;
 				GameObject mainMenuGO = mmTrfContainer != null ? mmTrfContainer.gameObject : GameObject.Find("MainMenu");
 				if (mainMenuGO == null) {
-					mainMenuGO = Object.Instantiate (Resources.Load<GameObject> ("Prefabs/MainMenu")) as GameObject;
+					mainMenuGO = Object.Instantiate (Resources.Load<GameObject> ("Prefabs/MainMenu"));
 				}
 				if (mmTrfContainer != null) {
 					mainMenuGO.transform.SetParent(mmTrfContainer);
@@ -89,7 +89,7 @@ namespace Friends2d {
                 mainMenu = mainMenuGO.GetComponent<MainMenu>();
                 mainMenu.gameObject.AddComponent<MainMenuCamera>().Init();
 			}
-			var isLevelObjInHierarchy = GameObject.Find(miniGameName) as GameObject != null;
+			var isLevelObjInHierarchy = GameObject.Find(miniGameName) != null;
 
 			loadGameController = gameObject.AddComponent<LoadGameController> ();
 			if (LoadFromAssetBundle) {
