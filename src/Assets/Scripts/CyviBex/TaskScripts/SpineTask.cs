@@ -78,7 +78,7 @@ namespace Cyvibex.TaskScripts
 
             _skel.anims_name = new string[] { "animation" };
 
-            _skel.scale = _skel.scale = 1f * ((scale > 0 && size == new Vector2()) ? scale : 1);
+            _skel.scale = 1f * ((scale > 0 && size == new Vector2()) ? scale : 1);
             SpineLoader sl;
             try
             {
@@ -181,11 +181,9 @@ namespace Cyvibex.TaskScripts
                 _skeletons[i].AllInOne = false;
                 _skeletons[i].animBindings = null;
 
-                string atlasTexts = "";
-                _skeletons[i].AtlasMap = atlasTexts;
+                _skeletons[i].AtlasMap = "";
 
-                string jsonSpine = "";
-                _skeletons[i].jsonSpine = jsonSpine;
+                _skeletons[i].jsonSpine = "";
             }
 
             oSkeletons = new GameObject[_skeletons.Length];
