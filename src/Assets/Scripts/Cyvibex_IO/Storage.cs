@@ -108,8 +108,7 @@ namespace Cyvibex.IO {
 		}
         public static string GetAlphabetJsonPath(string language) {
             language = Localization.GetBackendLanguageName(language);
-            string path = "/api/" + ApiVersionUrlString + "/alphabets/alphabet-" + language + ".json";
-            return path;
+            return "/api/" + ApiVersionUrlString + "/alphabets/alphabet-" + language + ".json";
         }
 
         public static string GetLessonsJsonPath(string language, int level) => GetLessonsJsonPath(language, Convert.ToString(level));
@@ -1024,8 +1023,7 @@ namespace Cyvibex.IO {
 		public static Texture2D GetTextureFromPath (string path) => (Texture2D) Resources.Load(GetResourceFromPath(path));
 		public static string GetThumbnailResourcePath (string thumbnailAlias, bool isResult = false, bool isFirstScreen = false) {
 			string aThumb = isResult ? "tn_result" : isFirstScreen ? "tn_first_screen" : thumbnailAlias;
-			string resPath = "Thumbnails/" + aThumb + ".asset";
-			return resPath;
+			return "Thumbnails/" + aThumb + ".asset";
 		}
 	}
 }
