@@ -297,7 +297,7 @@ public class TaskAnimatedStory : TaskWithResult {
                 isProgressArea = false;
                 isShowNaviPanelAlways = true;
 
-                var ansSbXCount = 0;
+                var answCount = 0;
                 int childCount = 0;
                 for (var i = 0; storyImages != null && i < storyImages.Length; i++)
                 {
@@ -312,14 +312,14 @@ public class TaskAnimatedStory : TaskWithResult {
                             }
                             else if (s.IndexOf("answ") > -1)
                             {
-                                ++ansSbXCount;
+                                ++answCount;
                                 isAnswExists = true;
                             }
                         }
                     }
                 }
                 
-                isSingleAnswer = ansSbXCount <= 1;
+                isSingleAnswer = answCount <= 1;
 
                 if (isAnswExists)
                 {
