@@ -425,20 +425,20 @@ namespace Cyvibex.TaskScripts
                     }
                     #endregion
 
-                    GameObject οQuad = TaskUtils.CreateSpriteQuad(txt, new Vector2(biggestSide, maxPzHeight), null, "");
-                    οQuad.AddComponent<BoxCollider>().size = new Vector3(biggestSide, maxPzHeight, 0.1f);
-                    οQuad.transform.SetParent(oPlaceholdersAreas[txtCunt].transform);
-                    οQuad.name = "Placeholder";
+                    GameObject oQuad = TaskUtils.CreateSpriteQuad(txt, new Vector2(biggestSide, maxPzHeight), null, "");
+                    oQuad.AddComponent<BoxCollider>().size = new Vector3(biggestSide, maxPzHeight, 0.1f);
+                    oQuad.transform.SetParent(oPlaceholdersAreas[txtCunt].transform);
+                    oQuad.name = "Placeholder";
 
                     Vector3 pos = new Vector3(0, 0, -2.0f);
                     pos.x = isImagesView ? 0 : (-oPlaceholdersAreas[txtCunt].GetComponent<BoxCollider>().size.x * 0.5f) +
                                                 (biggestSide * 0.5f) + CyvibexController.GetPadding() * 0.5f;
                     
-                    οQuad.transform.localPosition = pos;
+                    oQuad.transform.localPosition = pos;
 
                     placeholderHeight = maxPzHeight;
 
-                    StickerPhScript stickerPhScrt = οQuad.AddComponent<StickerPhScript>();
+                    StickerPhScript stickerPhScrt = oQuad.AddComponent<StickerPhScript>();
                     stickerPhScrt.stickerId = task.matchItems[i].id;
                     stickerPhScrt.stickerName = task.matchItems[i].part2Text;
 
@@ -456,7 +456,7 @@ namespace Cyvibex.TaskScripts
                         oB[txtCunt].transform.Find("bubbleSprite").gameObject.AddComponent<Canvas>().overrideSorting = true;
 
                         Vector3 shift = oB[txtCunt].transform.localPosition;
-                        shift.x = -oPlaceholdersAreas[txtCunt].GetComponent<BoxCollider>().size.x * 0.5f + οQuad.GetComponent<BoxCollider>().size.x +
+                        shift.x = -oPlaceholdersAreas[txtCunt].GetComponent<BoxCollider>().size.x * 0.5f + oQuad.GetComponent<BoxCollider>().size.x +
                             oB[txtCunt].GetComponent<BoxCollider>().size.x * 0.5f + CyvibexController.padding*0.5f;
                         shift.y = 0;
                         shift.z = 0;
@@ -977,7 +977,7 @@ namespace Cyvibex.TaskScripts
                 if (phScripts[i].stickerSticked.stickerName == null ||
                     phScripts[i].stickerName != phScripts[i].stickerSticked.stickerName)
                 {
-                    correct = false ? false : false;
+                    correct = false;
                 }
                 if (!string.IsNullOrEmpty(phScripts[i].stickerSticked.stickerName)) _SelectedAnswCount++;
             }
@@ -1065,8 +1065,7 @@ namespace Cyvibex.TaskScripts
             {
                 float biggestSide = stickerPhScrt.GetComponent<BoxCollider>().size.x;
                 float widthAnim = stickerAnimScrt.GetComponent<BoxCollider>().size.x;
-                float wd = biggestSide + widthAnim + CyvibexController.padding;
-                float maxWd = wd;
+                float maxWd = biggestSide + widthAnim + CyvibexController.padding;
                 // Move back stiched item to the left
                 Vector3 destPhScrt = stickerPhScrt.transform.localPosition;
                 destPhScrt.x = -maxWd * 0.5f + biggestSide * 0.5f;
