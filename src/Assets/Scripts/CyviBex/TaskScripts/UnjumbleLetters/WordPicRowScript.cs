@@ -16,11 +16,11 @@ namespace Cyvibex.TaskScripts.UnjumbleLetters
 
             m_rowPosZ = rowPosZ;
 
-            float firstLetterPosY = 0f;
+            float letterPosX = 0f;
             float letterDist = 0f;
             
             int m_textLength = m_wordText.Length;
-            char[] M_CharText = new char[new int[m_textLength].Length];
+            char[] M_CharText = new char[m_textLength];
 
             if (wordRes == null)
             {
@@ -51,9 +51,9 @@ namespace Cyvibex.TaskScripts.UnjumbleLetters
                 script.text = m_wordText.Substring(i, 1);
 
                 letterDist = letterHeight+ paddingForIcon.x;
-                firstLetterPosY = firstLetterPosX + i *letterDist ;
+                letterPosX = firstLetterPosX + i *letterDist ;
 
-                letterObjects[i].transform.localPosition = new Vector3(firstLetterPosY, wordPosY, m_rowPosZ);
+                letterObjects[i].transform.localPosition = new Vector3(letterPosX, wordPosY, m_rowPosZ);
                 
                 //  call of specific script for some effects
                 script.startPosition = letterObjects[i].transform.localPosition;
