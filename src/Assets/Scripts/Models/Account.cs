@@ -111,9 +111,9 @@ namespace Cyvibex.Models
 			DoSynchronize(successCallback, delegate(int errorCode, string errorMessage){//failed
 
 				//session key may be invalid, start new session and try again
-				if( errorCode == 10 || 
-					errorCode == 11 || 
-					errorCode == 38)
+				if( errorCode == Backend.API_ERROR_SESSION_EXPIRED || 
+					errorCode == Backend.API_ERROR_SESSION_NOT_FOUND || 
+					errorCode == Backend.API_ERROR_SESSION_INVALID)
 				{
 					SessionKey = null;
 					Settings.SessionKey = null;
@@ -172,7 +172,7 @@ namespace Cyvibex.Models
 					string errorMessage = null;
 
 					if (string.IsNullOrEmpty(json)) {
-						errorCode = 90;
+						errorCode = Backend.API_ERROR_EMPTY_JSON;
 						errorMessage = "Error while starting session: JSON empty.";
 					} else {
 						Debug.Log ("Session start response: <<" + TextUtils.Truncate4Log (json, 700) + ">>");
@@ -181,7 +181,7 @@ namespace Cyvibex.Models
 						try {
 							obj = SimpleJSON.JSONNode.Parse(json);
 						} catch (System.Exception e) {
-							errorCode = 91;
+							errorCode = Backend.API_ERROR_INVALID_JSON;
 							errorMessage = "Error while parsing response JSON: “" + e.Message + "”.";
 						}
 						if (obj != null) {
@@ -266,9 +266,7 @@ namespace Cyvibex.Models
 
 			Consolation.Console.getInstance().GetSystemInfoStr();
 			string testKey = timestamp + "_" + testNum;
-			string _mySessionKey = SessionKey;
-
-			string sendUrl = "/api/sessions/"+_mySessionKey+"/autotest/"+testKey;
+			string sendUrl = "/api/sessions/"+SessionKey+"/autotest/"+testKey;
 			WWWForm form = new WWWForm();
 
 			foreach (String key in data.Keys) {
@@ -364,7 +362,7 @@ namespace Cyvibex.Models
 				} catch (System.Exception e) {
 					// couldn't parse
 					errorMessage = "Cannot parse JSON: “" + e.Message + "”.";
-					errorCode = 91;
+					errorCode = Backend.API_ERROR_INVALID_JSON;
 				}
 				if (obj != null) {
 					// parsed successfully
@@ -374,11 +372,11 @@ namespace Cyvibex.Models
 				}
 			} else {
 				// no json, something wrong probably a network error
-				errorCode = 90;
+				errorCode = Backend.API_ERROR_EMPTY_JSON;
 				errorMessage = "No JSON received.";
 			}
 			if (!string.IsNullOrEmpty(errorMessage) && errorCode == 0) {
-				errorCode = 99; // we should always have an error code if we get an error message, otherwise we get confused about where there is an error
+				errorCode = Backend.API_ERROR_UNKNOWN; // we should always have an error code if we get an error message, otherwise we get confused about where there is an error
 			}
 			return (errorCode);
 		}
@@ -425,7 +423,7 @@ namespace Cyvibex.Models
 							if(!obj["account"].IsObject || !obj["account"]["id"].IsNumber)
 							{
 								errorMessage = "JSON doesn't have appropriate fields";
-								errorCode = 91;
+								errorCode = Backend.API_ERROR_INVALID_JSON;
 							} else {
 								Settings.BackendAccountId = obj["account"]["id"].AsInt;
 							}
@@ -481,9 +479,9 @@ namespace Cyvibex.Models
 					Debug.Log("Failed to email get token");
 					// didn't work, if it is because of the session ID we need to get a new one and try again.
 
-					if (errorCode == 10 || 
-						errorCode == 11 || 
-						errorCode == 38 ||
+					if (errorCode == Backend.API_ERROR_SESSION_EXPIRED || 
+						errorCode == Backend.API_ERROR_SESSION_NOT_FOUND || 
+						errorCode == Backend.API_ERROR_SESSION_INVALID ||
 				            errorMessage == "Session invalid"            
 				    )
 				    {
@@ -514,7 +512,7 @@ namespace Cyvibex.Models
 			var data = new Dictionary<string, string>();
 			//session key must not be null here
 			if (String.IsNullOrEmpty(SessionKey)) {
-				errorCallback(38, null);
+				errorCallback(Backend.API_ERROR_SESSION_INVALID, null);
 				return;
 			}
 			data["session_key"] = SessionKey;
@@ -537,7 +535,7 @@ namespace Cyvibex.Models
 							else{
 								//could not parse fields
 								errorMessage = "JSON doesn't have appropriate fields";
-								errorCode = 91;
+								errorCode = Backend.API_ERROR_INVALID_JSON;
 							}
 						}// else we did have an error code, the code above sets it
 					}
@@ -615,7 +613,7 @@ namespace Cyvibex.Models
 							else{
 								//could not parse fields
 								errorMessage = "JSON doesn't have appropriate fields";
-								errorCode = 91;
+								errorCode = Backend.API_ERROR_INVALID_JSON;
 							}
 						} //else we did have an error
 					}
