@@ -265,8 +265,7 @@ namespace Cyvibex.TaskScripts.Common
             float angle = ((iAngle - shift) * Mathf.PI / 180);
             float xf = _x_radius * Mathf.Cos(angle);
             float yf = _y_radius * Mathf.Sin(angle);
-            Vector2 stepF = new Vector2(xf - canimXp, yf - canimYp);
-            return stepF;
+            return new Vector2(xf - canimXp, yf - canimYp);
         }
 
         private Vector2 getPosByAngle(float iAngle)
@@ -274,8 +273,7 @@ namespace Cyvibex.TaskScripts.Common
             float angle = ((iAngle - shift) * Mathf.PI / 180);
             float xf = _x_radius * Mathf.Cos(angle);
             float yf = _y_radius * Mathf.Sin(angle);
-            Vector2 stepF = new Vector2(xf, yf);
-            return stepF;
+            return new Vector2(xf, yf);
         }
 
 
