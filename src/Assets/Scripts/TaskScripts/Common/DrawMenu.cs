@@ -122,7 +122,7 @@ namespace Cyvibex.TaskScripts.Common
             trPalleteMenu.GetComponent<ItemAnim>().animToTargetLine = true;
             trPalleteMenu.GetComponent<AreaDrag>().freeze = true;
 
-            GameObject sprInstrum = Instantiate(this.trInsrum.gameObject, Vector3.zero, Quaternion.identity) as GameObject;
+            GameObject sprInstrum = Instantiate(this.trInsrum.gameObject, Vector3.zero, Quaternion.identity);
             sprInstrum.name = "sprInstr";
             sprInstrum.transform.parent = tInsrumSel;
             sprInstrum.transform.localPosition = new Vector3(-5, 0, -2);
