@@ -88,8 +88,7 @@ namespace Cyvibex.Scenes {
 			for (int i = 0; i < endProfile.Count; ++i){
 				log += profileNames [i] + ":" + (endProfile [i] - startProfile [i]).ToString ("f3") + "; ";
 			}
-			float dt = Time.realtimeSinceStartup;
-			Dbg.Log (sceneName + " loaded in = " + (dt - loadingSceneStartTime).ToString ("f3") + "s (" + log + ") lessCount=" + Lesson.Count.ToString (), Color.white, false);
+			Dbg.Log (sceneName + " loaded in = " + (Time.realtimeSinceStartup - loadingSceneStartTime).ToString ("f3") + "s (" + log + ") lessCount=" + Lesson.Count.ToString (), Color.white, false);
 		}
 
 		// Защита от повторного вызова CancelDownloadDialogue.
