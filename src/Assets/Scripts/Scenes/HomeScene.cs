@@ -1239,22 +1239,22 @@ namespace Cyvibex.Scenes {
       var gr = new GameObject ("GroupName");
       gr.transform.SetParent (pTrfm);
       ISunText textMid = UTextCreate.CreateUiTextGO(gr, "title", true);
-      ISunText itsDot  = UTextCreate.CreateUiTextGO(gr, "subTitle", true);
+      ISunText subTitleText = UTextCreate.CreateUiTextGO(gr, "subTitle", true);
       textMid.TextContainerSize = new Vector2 (CyvibexController.ScreenWidth * 0.9f, 60f);
       textMid.transf.localPosition = new Vector3(0, textMid.TextContainerSize.y * 0.3f, -1);
-      textMid.verticalOverflow = itsDot.verticalOverflow = VerticalWrapMode.Overflow;
-      textMid.horizontalOverflow = itsDot.horizontalOverflow = HorizontalWrapMode.Wrap;
+      textMid.verticalOverflow = subTitleText.verticalOverflow = VerticalWrapMode.Overflow;
+      textMid.horizontalOverflow = subTitleText.horizontalOverflow = HorizontalWrapMode.Wrap;
       textMid.alignment = TextAnchor.LowerCenter;
       textMid.FontSize (fontSize, 10f);
       fontSize = (int) textMid.fontSize;
-      textMid.color = itsDot.color = ColorUtils.cyvibexColors [CyvibexController.CyvibexColors.White];
+      textMid.color = subTitleText.color = ColorUtils.cyvibexColors [CyvibexController.CyvibexColors.White];
       textMid.text = title;
-      itsDot.TextContainerSize = new Vector2 (CyvibexController.ScreenWidth * 0.9f, 40f);
-      itsDot.Pivot = new Vector2(0.5f, 1);
-      itsDot.alignment =TextAnchor.UpperCenter;
-      itsDot.FontSize ((int)(0.55f*fontSize), 10f);
-      itsDot.text = subTitle;
-      itsDot.transf.localPosition = new Vector3(0, textMid.transf.localPosition.y - (textMid.TextContainerSize.y / 2) * 0.9f + (itsDot.TextContainerSize.y * 0.1f), -1);
+      subTitleText.TextContainerSize = new Vector2 (CyvibexController.ScreenWidth * 0.9f, 40f);
+      subTitleText.Pivot = new Vector2(0.5f, 1);
+      subTitleText.alignment =TextAnchor.UpperCenter;
+      subTitleText.FontSize ((int)(0.55f*fontSize), 10f);
+      subTitleText.text = subTitle;
+      subTitleText.transf.localPosition = new Vector3(0, textMid.transf.localPosition.y - (textMid.TextContainerSize.y / 2) * 0.9f + (subTitleText.TextContainerSize.y * 0.1f), -1);
       return gr;
     }
 
