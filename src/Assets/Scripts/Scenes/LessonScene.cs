@@ -258,8 +258,7 @@ namespace Cyvibex.Scenes
             if (CyvibexController.mainScript.jumpToLessonNo != 0 && CyvibexController.mainScript.jumpToTaskId >= 0) {	// special case - jumping to a specific lesson and maybe to a task from a push notification
 				CyvibexController.mainScript.jumpToLessonNo = 0;	// reset the external jump flag so we don't do this again next time we open the app
 				if (Lesson.Count <= 0 || lesson == null) {
-					var english = Storage.GetLessonsJsonPath (Settings.Language, Settings.Level);
-					GetLessonsJson (english, Lesson.currentNumber);
+					GetLessonsJson (Storage.GetLessonsJsonPath (Settings.Language, Settings.Level), Lesson.currentNumber);
 				} else {
 					if (CyvibexController.mainScript.jumpTimestamp > 0) {
 						Storage.GetStringWithTs(lesson.jsonPath, CyvibexController.mainScript.jumpTimestamp, JumpToTask);
