@@ -608,7 +608,7 @@ namespace Cyvibex.Scenes
             {
                 param = "paperscene_slide4";
                 idleTime = 0;
-                float lineCount = string.IsNullOrEmpty(head3Txt) ? 0.208f * CyvibexController.ScreenHeight : 0.104f * CyvibexController.ScreenHeight;
+                float noteHeight = string.IsNullOrEmpty(head3Txt) ? 0.208f * CyvibexController.ScreenHeight : 0.104f * CyvibexController.ScreenHeight;
                 Vector3 moveOnY = string.IsNullOrEmpty(head3Txt) ? 
                     new Vector3(0f, 0.365f * CyvibexController.ScreenHeight, -1) : 
                     new Vector3(0f, 0.313f * CyvibexController.ScreenHeight, -1);
@@ -622,7 +622,7 @@ namespace Cyvibex.Scenes
 
                 if (note3 == null)
                 {
-                    note3 = CreateNote(slide[3], moveOnY, new Vector2(CyvibexController.ScreenWidth * 0.9f, lineCount), note4Txt, color);
+                    note3 = CreateNote(slide[3], moveOnY, new Vector2(CyvibexController.ScreenWidth * 0.9f, noteHeight), note4Txt, color);
                 }
                 if (delayPlayCo != null)
                     StopCoroutine(delayPlayCo);
@@ -953,7 +953,7 @@ namespace Cyvibex.Scenes
                 spineText.color = Color.white;
                 spineText.text = congratsTxt;
                 spineText.gameObj.transform.SetParent(kidsSpine.transform);
-                kidsSpine2 = (GameObject)Instantiate(kidsSpine);
+                kidsSpine2 = Instantiate(kidsSpine);
                 kidsSpine.transform.SetParent(slide[0].transform);
                 kidsSpine2.transform.SetParent(slide[1].transform);
                 kidsSpine.transform.localPosition = new Vector3(-CyvibexController.padding, CyvibexController.padding, -1f);
@@ -1068,7 +1068,7 @@ namespace Cyvibex.Scenes
                 scroller.ScrollController();
                 if (Math.Abs(scroller.Position.x) > CyvibexController.ScreenWidth / 4f && idleTime > (slideChangeTime + 0.5f))
                 {
-                    int slideTo = slideNum - (int)Math.Sign(scroller.Position.x);
+                    int slideTo = slideNum - Math.Sign(scroller.Position.x);
                     if (slideTo >= slideMinNum && slideTo < 5)
                     {
                         scroller = null;
