@@ -50,7 +50,7 @@ public class SunInputText : CyvibexController
     Color _bgColor = ColorUtils.cyvibexColors[CyvibexColors.InputTextDefaultBack];
     Color _bgSelectedColor = ColorUtils.HexToColor("D6D6D6");
 
-    string allText1 = "";
+    string allText = "";
     int charCountMax = 5000;
 
     private string cursorObjName = "cursor";
@@ -184,7 +184,7 @@ public class SunInputText : CyvibexController
         //ВВОД ТЕКСТА 
         inputStr += Input.inputString.Replace("\r", "\n");
         if (inputStr.Length > 0) {
-            newTextStr = allText1;
+            newTextStr = allText;
             for (int i = 0; i < inputStr.Length; i++) {
                 if (inputStr[i] != '\b') {
                     if (newTextStr == "\0")
@@ -253,8 +253,8 @@ public class SunInputText : CyvibexController
                 if (!_flags.HasFlag(SunInputText.Flag.Multiline)) {
                     newTextStr = newTextStr.Replace("\r", "").Replace("\n", "");
                 }
-                if (newTextStr.Length > 0 && allText1 != null && allText1 != newTextStr && isKeyboardClosed == false) {
-                    if (newTextStr.Length > allText1.Length) {
+                if (newTextStr.Length > 0 && allText != null && allText != newTextStr && isKeyboardClosed == false) {
+                    if (newTextStr.Length > allText.Length) {
                         if (newTextStr != "\0") {
                             backspace = false;
                             if (Mathf.Repeat(newTextStr.Length, 30) == 0) {
@@ -268,17 +268,17 @@ public class SunInputText : CyvibexController
                             newTextStr = string.Empty;
                         }
                     }
-                    else if (newTextStr.Length <= allText1.Length || newTextStr == "\0") {
+                    else if (newTextStr.Length <= allText.Length || newTextStr == "\0") {
                         backspace = true;
                         if (newTextStr == "\0")
                             newTextStr = string.Empty;
                     }
-                    if (allText1.Length >= CharCountMax && !backspace) {
+                    if (allText.Length >= CharCountMax && !backspace) {
                         newTextStr = string.Empty;
                         return;
                     }
-                    allText1 = newTextStr;
-                    if (allText1.Length <= 1 && OnAnimStart != null) {
+                    allText = newTextStr;
+                    if (allText.Length <= 1 && OnAnimStart != null) {
                         OnAnimStart();
                     }
                     SetCursorStatus(false, 0, cursorPosIdx);
@@ -362,9 +362,9 @@ public class SunInputText : CyvibexController
 
     public Vector2 SetSize { set { Size = _defaultSize = value; } }
     public string Text {
-        get { return allText1; }
+        get { return allText; }
         set {
-            allText1 = value;
+            allText = value;
             Color col = _textColor;
             if (string.IsNullOrEmpty(value)) {
                 allTextMesh.text = _dummyText;
@@ -405,7 +405,7 @@ public class SunInputText : CyvibexController
             gameObject.GetComponent<tk2dSlicedSprite>().color = _bgSelectedColor;
         }
         _isSelected = true;
-        if (allText1.Length == 0)
+        if (allText.Length == 0)
             SetCursorStatus(false, 0, -1);
 
         if (!_isPen) {
@@ -420,7 +420,7 @@ public class SunInputText : CyvibexController
     }
 
     public void InitCursor() {
-        cursorPosIdx = allText1.Length - 1;
+        cursorPosIdx = allText.Length - 1;
         SetCursorStatus(false, 0, cursorPosIdx);
     }
 
@@ -486,15 +486,15 @@ public class SunInputText : CyvibexController
         if (cursorMoveTw != null) {
             cursorMoveTw.Kill(false);
         }
-        Text = allText1;
-        if (allText1.Length > 0) {
+        Text = allText;
+        if (allText.Length > 0) {
             allTextMesh.ForceMeshUpdate();
         }
 
         bool isHeightChanged = false;
-        if (allText1.Length > 0) {
-            if(toCharNumIdx == - 1 || toCharNumIdx > allText1.Length - 1) {
-                toCharNumIdx = allText1.Length - 1;
+        if (allText.Length > 0) {
+            if(toCharNumIdx == - 1 || toCharNumIdx > allText.Length - 1) {
+                toCharNumIdx = allText.Length - 1;
             }
         }
         float heightOfAllText = (allTextMesh.text.Length > 0) ? allTextMesh.preferredHeight : 0;
@@ -554,7 +554,7 @@ public class SunInputText : CyvibexController
         }
         newCursorPos.z = cursorObj.transform.position.z;
         if (toIdlePos == false) {
-            if (isHeightChanged || allText1.Length > 0) {
+            if (isHeightChanged || allText.Length > 0) {
                 cursorObj.transform.position = newCursorPos;
                 if (isHeightChanged) {
                     isHeightChanged = false;
