@@ -25,7 +25,7 @@ namespace Cyvibex.TaskScripts
 		private Color selColor = Color.white;
 		private GameObject DrawMenuPref;
 		private GameObject descrTextMeshObj;
-		private GameObject descr1teTextObj;
+		private GameObject descr2TextObj;
 
 		private GameObject[] goPics;
 
@@ -243,8 +243,8 @@ namespace Cyvibex.TaskScripts
 				U3DText.rectTransform.SetParent(oFooterArea.transform);
 				U3DText.TextContainerSize = new Vector2 (rectFooterArea.width * 0.9f, rectFooterArea.height * 0.5f);
 				U3DText.FontSize(40, 15);
-				descr1teTextObj = (GameObject)Instantiate (descrTextMeshObj, Vector3.zero, Quaternion.identity);
-				ISunText text1U3D = descr1teTextObj.GetComponent<ISunText>();
+				descr2TextObj = Instantiate (descrTextMeshObj, Vector3.zero, Quaternion.identity);
+				ISunText text1U3D = descr2TextObj.GetComponent<ISunText>();
 				text1U3D.rectTransform.SetParent(oFooterArea.transform);
 				text1U3D.rectTransform.localPosition = new Vector3 (0, -rectFooterArea.height * .5f, -1);
 				text1U3D.TextContainerSize = new Vector2 (rectFooterArea.width * 0.9f, rectFooterArea.height * 0.5f);
@@ -297,7 +297,7 @@ namespace Cyvibex.TaskScripts
 				if (lp == 0) {
 					this.bgWorkAreas [lp] = this.oWorkArea;
 				} else {
-					this.bgWorkAreas [lp] = (GameObject)Instantiate (this.oWorkArea);
+					this.bgWorkAreas [lp] = Instantiate (this.oWorkArea);
 				}
 				this.bgWorkAreas [lp].name = "workArea_" + lp;
 				this.bgWorkAreas [lp].transform.localPosition = new Vector3 (lp * (worAreaWidth + offsetWorkArea), worHeaderArea, -2f);
@@ -334,7 +334,7 @@ namespace Cyvibex.TaskScripts
 				Debug.LogWarning("No DrawPanel prefab!");
 				return;
 			}
-			tDrawMenu = ((GameObject)Instantiate(DrawMenuPref, Vector3.zero, Quaternion.identity)).transform;
+			tDrawMenu = Instantiate(DrawMenuPref, Vector3.zero, Quaternion.identity).transform;
 			tDrawMenu.name = "DrawMenu";
 			tDrawMenu.transform.parent = transform;
 
@@ -1096,7 +1096,7 @@ namespace Cyvibex.TaskScripts
 				} 
 				else if (currStatus == TaskResult.Status.New)
 				{
-                    frwButtonTScript.SetCircleTimer(15, false, CyvibexController.ButtonTypes.NoIcon).OnEndTimer(()=>{
+                    frwButtonTScript.SetCircleTimer(DELAY_TILL_FWD_SHORT, false, CyvibexController.ButtonTypes.NoIcon).OnEndTimer(()=>{
 						SetViewed();
 					});
 				}
