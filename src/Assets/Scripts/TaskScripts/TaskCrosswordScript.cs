@@ -304,7 +304,7 @@ namespace Cyvibex.TaskScripts
       descriptTexts = new string[m_hWordsData.Length + m_vWordsData.Length];
 
       List<int> iWordGrids = new List<int>();
-      List<int> iWordGrids4 = new List<int>();
+      List<int> iHWordGrids = new List<int>();
       for (int i = 0; i < m_hWordsData.Length; i++)
       {
         int iRow = m_hWordsData[i].iRow - 1;
@@ -313,7 +313,7 @@ namespace Cyvibex.TaskScripts
         {
           int iCell = gridKolCell * iRow - 1 + m_hWordsData[i].iCol + j;
           iWordGrids.Add(iCell);
-          iWordGrids4.Add(iCell);
+          iHWordGrids.Add(iCell);
           int number = m_hWordsData[i].number > 0 ? m_hWordsData[i].number : i;
           CreateLetterObj(iCell, i, j, m_hWordsData[i].word[j].ToString(), number);
         }
@@ -331,7 +331,7 @@ namespace Cyvibex.TaskScripts
         {
           int iCell = gridKolCell * (iRow + j) + m_vWordsData[i].iCol - 1;
           iWordGrids.Add(iCell);
-          if (iWordGrids4.Contains(iCell))
+          if (iHWordGrids.Contains(iCell))
           {
             LetterScript letterScript = lettersGrid[iCell].GetComponentInChildren<LetterScript>();
             letterScript.inxLetter2 = j;
@@ -376,11 +376,11 @@ namespace Cyvibex.TaskScripts
       Transform trChek = letter.transform.Find("check");
       if (trChek != null) {
         trChek.gameObject.SetActive(false);
-        Transform trChek1b = letter.transform.Find("letterSprW");
-        trChek1b.gameObject.AddComponent<TweenHelper>();
-        ISunText isnTextMesh = trChek1b.Find("letterMesh").GetComponent<ISunText>();
+        Transform trLetterSprW = letter.transform.Find("letterSprW");
+        trLetterSprW.gameObject.AddComponent<TweenHelper>();
+        ISunText isnTextMesh = trLetterSprW.Find("letterMesh").GetComponent<ISunText>();
         isnTextMesh.canvasOverrideSorting = true;
-        trChek1b.Find("letterSprC/letterMeshC").GetComponent<ISunText>().canvasOverrideSorting = true;
+        trLetterSprW.Find("letterSprC/letterMeshC").GetComponent<ISunText>().canvasOverrideSorting = true;
         isnTextMesh.text = " ";
       } else {
         letter.AddComponent<TweenHelper>();
@@ -1020,7 +1020,7 @@ namespace Cyvibex.TaskScripts
 
     private IEnumerator<WaitForSeconds> ShowWordsFirstLetters() {
       float showTime = 0.5f;
-      float hideTime2 = 5f;
+      float hideTime = 5f;
       var showColor = letterColorDef;
       var hideColor = letterColorDef;
       hideColor.a = 0;
@@ -1054,7 +1054,7 @@ namespace Cyvibex.TaskScripts
           }
         }
       }
-      yield return new WaitForSeconds(hideTime2);
+      yield return new WaitForSeconds(hideTime);
       showWordsCoroutine = null;
     }
 
@@ -1232,7 +1232,7 @@ namespace Cyvibex.TaskScripts
 
     public void OnVoiceoverFinished()
     {
-      frwButtonTScript.SetCircleTimer(120, false, CyvibexController.ButtonTypes.NoIcon);
+      frwButtonTScript.SetCircleTimer(DELAY_TILL_FWD_XL, false, CyvibexController.ButtonTypes.NoIcon);
     }
 
     private bool CheckWordCorrect(int idxW)
@@ -1317,8 +1317,7 @@ namespace Cyvibex.TaskScripts
     }
 
     private LetterScript GetSelectedLetterScrt() {
-      LetterScript letterScrt = selectedLetter.transform.Find("letterMesh") != null ? selectedLetter.transform.parent.GetComponent<LetterScript>() : selectedLetter.GetComponent<LetterScript>();
-      return letterScrt;
+      return selectedLetter.transform.Find("letterMesh") != null ? selectedLetter.transform.parent.GetComponent<LetterScript>() : selectedLetter.GetComponent<LetterScript>();
     }
 
     private tk2dBaseSprite GetNextLetterSprByIdx(int inxLetter) {
