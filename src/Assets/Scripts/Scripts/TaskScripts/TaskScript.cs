@@ -289,8 +289,8 @@ namespace Cyvibex.TaskScripts
 
         protected void SetScorePanels(bool isForceHide = false)
         {
-            DiamondScorePanel.Instance.SetVisibilityMode(CyvibexController.IsMovieMode ? 1 : 2);
-            StarScorePanel.Instance.SetVisibilityMode(CyvibexController.IsMovieMode ? 1 : 2);
+            DiamondScorePanel.Instance.SetVisibilityMode(CyvibexController.IsMovieMode ? ScorePanel.NEVER_VISIBLE : ScorePanel.VISIBLE_ON_NEW_SCORE);
+            StarScorePanel.Instance.SetVisibilityMode(CyvibexController.IsMovieMode ? ScorePanel.NEVER_VISIBLE : ScorePanel.VISIBLE_ON_NEW_SCORE);
 
             if (!CyvibexController.IsMovieMode)
             {
