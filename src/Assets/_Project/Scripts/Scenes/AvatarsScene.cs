@@ -101,8 +101,8 @@ namespace Cyvibex.Scenes
 			/* Workaream */
 			oWorkArea = new GameObject("Work");
 			oWorkArea.transform.SetParent(transform);
-			BoxCollider wegArea = oWorkArea.AddComponent<BoxCollider>();
-			wegArea.size = workAreaSize = new Vector3(CyvibexController.ScreenWidth, CyvibexController.ScreenHeight * 0.8f, 1f);
+			BoxCollider workAreaCollider = oWorkArea.AddComponent<BoxCollider>();
+			workAreaCollider.size = workAreaSize = new Vector3(CyvibexController.ScreenWidth, CyvibexController.ScreenHeight * 0.8f, 1f);
 
 			answerBubbleAreaSize = new Vector2(CyvibexController.ScreenWidth * 0.85f, CyvibexController.ScreenHeight * 0.1f);
 			Color bubbleBgColor		= Color.white;
