@@ -124,7 +124,7 @@ public class DonePanel : DraggablePanel
         {
             return;
         }
-        rewardObj = (GameObject)Instantiate(pref);
+        rewardObj = Instantiate(pref);
         rewardObj.name = "RewardStar";
         rewardObj.transform.SetParent(bkgrdSpr.transform);
         rewardObj.transform.localPosition = new Vector3(0f, -_size.y * 0.15f, -2f);
