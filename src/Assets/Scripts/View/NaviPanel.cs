@@ -249,7 +249,7 @@ public class NaviPanel : DraggablePanel
         bool isThumbDone = selectedThb.currentStatus != default(TaskThumbnailControllerBase.DoneStatus);
 		bool willBackAnim = true;
 
-		int currTaskIdx = (int)lesson.GetCurrentTaskIndex();
+		int currTaskIdx = lesson.GetCurrentTaskIndex();
 
         if (isThumbDone || taskIdx > -1 || Settings.DeveloperMode)
         {
@@ -258,7 +258,7 @@ public class NaviPanel : DraggablePanel
             // We are going to move to the next task
             if (gotoTaskFromThumb && taskIdx != currTaskIdx)
             {
-                CyvibexController._LessonNavigation.GoToTask((int)taskIdx, true, false, CyvibexController.TransitionMode.Norm, true);                
+                CyvibexController._LessonNavigation.GoToTask(taskIdx, true, false, CyvibexController.TransitionMode.Norm, true);                
                 willBackAnim = false;
             }
         }
@@ -619,7 +619,7 @@ public class NaviPanel : DraggablePanel
 
         string taskId = "0";
         string taskType = "";
-        int currentTaskIndex = (int)lesson.GetCurrentTaskIndex();
+        int currentTaskIndex = lesson.GetCurrentTaskIndex();
         if (currentTaskIndex > -1)
         {
             Task task = lesson.GetTaskByIndex(currentTaskIndex);
@@ -770,7 +770,7 @@ public class NaviPanel : DraggablePanel
     {
         if (lesson != null)
         {
-            ThumbnailSetByTaskIdx((int)lesson.GetCurrentTaskIndex(), true);
+            ThumbnailSetByTaskIdx(lesson.GetCurrentTaskIndex(), true);
         }
 
         base.ShowPanel(duration);
