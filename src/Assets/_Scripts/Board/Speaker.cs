@@ -12,9 +12,9 @@ public class ButtonAudioVisual : CyvibexController {
     private tk2dSlicedSprite wave2;
     private Transform tSpeaker;
 
-    private Color tmp0;
-    private Color tmp1;
-    private Color tmp2;
+    private Color wave0Color;
+    private Color wave1Color;
+    private Color wave2Color;
 
     private tk2dBaseSprite sprSpeaker;
     private bool bDoSound;
@@ -35,9 +35,9 @@ public class ButtonAudioVisual : CyvibexController {
             wave2 = tSpeaker.Find("wave_3").GetComponent<tk2dSlicedSprite>();
         }
         
-        tmp0 = new Color(1f,1f,1f,1f);
-        tmp1 = new Color(1f,1f,1f,1f);
-        tmp2 = new Color(1f,1f,1f,1f);
+        wave0Color = new Color(1f,1f,1f,1f);
+        wave1Color = new Color(1f,1f,1f,1f);
+        wave2Color = new Color(1f,1f,1f,1f);
 
         sprSpeaker = tSpeaker.GetComponent<tk2dBaseSprite>();
     }
@@ -52,13 +52,13 @@ public class ButtonAudioVisual : CyvibexController {
             col.a = 0f;
             a_wave = 0f;
         }
-        tmp2.a = a_wave;
-        tmp1.a = a_wave;
-        tmp0.a = a_wave;
+        wave2Color.a = a_wave;
+        wave1Color.a = a_wave;
+        wave0Color.a = a_wave;
         if(wave0 != null){
-            wave0.color = tmp0;
-            wave1.color = tmp1;
-            wave2.color = tmp2;
+            wave0.color = wave0Color;
+            wave1.color = wave1Color;
+            wave2.color = wave2Color;
         }
         tSpeaker.GetComponent<tk2dSlicedSprite>().color = col;
         enabled = active;
@@ -99,13 +99,13 @@ public class ButtonAudioVisual : CyvibexController {
             }
         }
 
-        tmp2.a = Mathf.Clamp( MicLoudness*1f, 0.3f, 1.0f);
-        tmp1.a = Mathf.Clamp( MicLoudness*1.5f, 0.3f, 1.0f);
-        tmp0.a = Mathf.Clamp( MicLoudness*2f, 0.3f, 1.0f);
+        wave2Color.a = Mathf.Clamp( MicLoudness*1f, 0.3f, 1.0f);
+        wave1Color.a = Mathf.Clamp( MicLoudness*1.5f, 0.3f, 1.0f);
+        wave0Color.a = Mathf.Clamp( MicLoudness*2f, 0.3f, 1.0f);
         if(!isPause && wave0 != null){
-            wave0.color = tmp0;
-            wave1.color = tmp1;
-            wave2.color = tmp2;
+            wave0.color = wave0Color;
+            wave1.color = wave1Color;
+            wave2.color = wave2Color;
         }
     }
 
@@ -126,12 +126,12 @@ public class ButtonAudioVisual : CyvibexController {
 
     public void SetWaveDisable(bool value){
         isPause = value; 
-        tmp2.a = 0.3f;
-        tmp1.a = 0.3f;
-        tmp0.a = 0.3f;
-        if(wave0 != null) wave0.color = tmp0;
-        if(wave1 != null) wave1.color = tmp1;
-        if(wave2 != null) wave2.color = tmp2;
+        wave2Color.a = 0.3f;
+        wave1Color.a = 0.3f;
+        wave0Color.a = 0.3f;
+        if(wave0 != null) wave0.color = wave0Color;
+        if(wave1 != null) wave1.color = wave1Color;
+        if(wave2 != null) wave2.color = wave2Color;
     }
 
     void OnGUI(){
