@@ -190,9 +190,9 @@ namespace Cyvibex.TaskScripts
         bool AnimHelperNew(int answIdx)
         {
             var startPos = answerObjects[answIdx].transform.position;
-            var A = answerObjects[0].GetComponent<BoxCollider>().size.y / 2f;
+            var dy = answerObjects[0].GetComponent<BoxCollider>().size.y / 2f;
             var endPos = startPos;
-            endPos.y -= A;
+            endPos.y -= dy;
             HandHelper.Instance.AnimHelper(startPos, endPos, Vector3.zero, "pause(0.2);move1(1.0);clreal(0.9);move2(0.5)");
             return true;
         }
