@@ -402,7 +402,7 @@ namespace Cyvibex.TaskScripts
                 if (oTexturesTemp[i1].name != "_text")
                 {
                     iconSilhouettes[i1] =
-                    ((GameObject)Instantiate(oIcons[i1])).AddComponent<AnswerItem>();
+                    Instantiate(oIcons[i1]).AddComponent<AnswerItem>();
                     iconSilhouettes[i1].transform.SetParent(oIcons[i1].transform.parent);
                     iconSilhouettes[i1].transform.localPosition = new Vector3(0, 0, -0.1f);
                     iconSilhouettes[i1].transform.localScale = oIcons[i1].transform.localScale;
@@ -415,7 +415,7 @@ namespace Cyvibex.TaskScripts
                 else
                 {
                     iconSilhouettes[i1] =
-                    ((GameObject)Instantiate(oIcons[i1])).AddComponent<AnswerItem>();
+                    Instantiate(oIcons[i1]).AddComponent<AnswerItem>();
                     iconSilhouettes[i1].transform.SetParent(oIcons[i1].transform.parent);
                     iconSilhouettes[i1].GetComponent<tk2dBaseSprite>().color =
                         new Color(0.5f, 0.5f, 0.5f, 0.25f);
@@ -456,8 +456,7 @@ namespace Cyvibex.TaskScripts
                 {
                     hideBoxes[i] = i == hideBoxCount - 1
                         ? hideBoxObj.gameObject.AddComponent<HideTextScript>()
-                        : ((GameObject)
-                        Instantiate(hideBoxObj.gameObject, new Vector3(1, 0, 0), Quaternion.identity))
+                        : Instantiate(hideBoxObj.gameObject, new Vector3(1, 0, 0), Quaternion.identity)
                         .AddComponent<HideTextScript>();
                     hideBoxes[i].transform.SetParent(oWorkArea2.transform);
                     hideBoxes[i].name = "HideBox";
