@@ -54,7 +54,7 @@ namespace Cyvibex.TaskScripts {
             frameHeight += additionalH;
             float fHeight = frameHeight - (CyvibexController.padding * 2f);
 
-            GameObject horizontalFrame = Instantiate(whiteFramePrefab) as GameObject;
+            GameObject horizontalFrame = Instantiate(whiteFramePrefab);
             horizontalFrame.name = "Frame";
             horizontalFrame.transform.parent = this.transform;
             horizontalFrame.transform.localPosition = new Vector3(0f, frameTop - frameHeight / 2f, -1f);
@@ -102,7 +102,7 @@ namespace Cyvibex.TaskScripts {
                 textParts1[i] = textUI;
 
                 if (i > 0) {
-                    GameObject newHLine = Instantiate(itemHorLine) as GameObject;
+                    GameObject newHLine = Instantiate(itemHorLine);
                     newHLine.transform.parent = this.transform;
 
                     tk2dSlicedSprite sptHorLine = newHLine.GetComponent<tk2dSlicedSprite>();
