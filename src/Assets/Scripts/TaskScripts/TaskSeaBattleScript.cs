@@ -220,7 +220,7 @@ namespace Cyvibex.TaskScripts
             beepSound = Resources.Load<AudioClip>("Sounds/beep8c");
 
             GameObject prefFire = Resources.Load("Prefabs/Tasks/Common/fire") as GameObject;
-            GameObject oFire = (GameObject)Instantiate(prefFire, new Vector3(0, -335, -90), Quaternion.identity);
+            GameObject oFire = Instantiate(prefFire, new Vector3(0, -335, -90), Quaternion.identity);
             oFire.transform.SetParent(transform);
 			fireAnimScrt = oFire.GetComponent<ItemAnim>();
 
