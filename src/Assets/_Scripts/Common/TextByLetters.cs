@@ -466,9 +466,7 @@ namespace Cyvibex.Common
             letterHeight = verseLetObjs[0].GetComponentInChildren<BoxCollider>().size.y * verseLetObjs[0].transform.localScale.y;
 
             // find area height
-            var letterAreaHeight = verseLetObjs[0].transform.localPosition.y - verseLetObjs[verseLetObjs.Length - 1].transform.localPosition.y + letterHeight + padding;
-
-            return letterAreaHeight;
+            return verseLetObjs[0].transform.localPosition.y - verseLetObjs[verseLetObjs.Length - 1].transform.localPosition.y + letterHeight + padding;
         }
 
         /// <summary>
@@ -1126,7 +1124,7 @@ namespace Cyvibex.Common
                     string outString = "";
                     foreach (char c in missingLetters)
                     {
-                        // remove apostrophe from missingLetters list on Coloring pictures game BUG #ANDROID-14731
+                        // remove apostrophe from missingLetters list on Coloring pictures game
                         if (!TextUtils.IsApostropheMark(c))
                         {
                             outString += c.ToString();
