@@ -69,11 +69,11 @@ namespace Cyvibex.Handlers {
             Vector3 lPos = sliderState.transform.localPosition;
             lPos = Vector3.zero;
             sliderState.transform.localPosition = lPos;
-            var ssss = sliderState.GetComponent<tk2dSlicedSprite>();
-            ssss.scale *= scaleFactor;
+            var sliderStateSprite = sliderState.GetComponent<tk2dSlicedSprite>();
+            sliderStateSprite.scale *= scaleFactor;
             
-            ssss.FlipY = true;
-            ssss.color = StateColor;
+            sliderStateSprite.FlipY = true;
+            sliderStateSprite.color = StateColor;
             sliderState.AddComponent<BoxCollider2D>().size = areaSize * scaleFactor;
 
             //Создаем ползунок переключателя
@@ -83,10 +83,10 @@ namespace Cyvibex.Handlers {
             lPos = _knobTr.localPosition;
             lPos = new Vector3(0, 0, -1);
             _knobTr.localPosition = lPos;
-            var ssss3 = sliderKnob.GetComponent<tk2dSlicedSprite>();
-            ssss3.scale *= scaleFactor;
-            ssss3.scale *= 0.86f;
-            ssss3.color = _knobColor;
+            var knobSprite = sliderKnob.GetComponent<tk2dSlicedSprite>();
+            knobSprite.scale *= scaleFactor;
+            knobSprite.scale *= 0.86f;
+            knobSprite.color = _knobColor;
             sliderKnob.AddComponent<BoxCollider>().size = areaSize * scaleFactor * new Vector3(1.5f, 1, 1);
 
             //Считаем полный ход ползунка
