@@ -77,7 +77,7 @@ namespace Cyvibex.TaskScripts.UnjumbleLetters
 
             for (int i = 0; i < minWordLength; i++)
             {
-                letterObjects[i] = Instantiate(letterObj, Vector3.zero, Quaternion.identity) as GameObject;
+                letterObjects[i] = Instantiate(letterObj, Vector3.zero, Quaternion.identity);
                 letterObjects[i].transform.localScale = new Vector3(m_scale, m_scale, m_scale);
                 letterObjects[i].transform.SetParent(gameObject.transform);
                 letterObjects[i].AddComponent<ItemAnim>();
