@@ -50,8 +50,7 @@ namespace Cyvibex.TaskScripts
         public void SetTaskScript(TaskChooseAnswersPositionedButtonsScript taskScript)
         {
             _taskScript = taskScript;
-            Task t = _taskScript.CurrentTask;
-            task = (TaskChooseAnswers)t;
+            task = (TaskChooseAnswers)_taskScript.CurrentTask;
         }
 
         public bool UpdateAnswers(Vector3 posMouse, Vector3 posDrag)
@@ -430,7 +429,7 @@ namespace Cyvibex.TaskScripts
 
             var txt = animScpt.GetComponentInChildren<ISunText>();
 
-            var txtSz = txt.TextContainerSize.x + (float) radioCldr.size.x / 2;
+            var txtSz = txt.TextContainerSize.x + radioCldr.size.x / 2;
 
             endPos = startPos;
             endPos.x += animScpt.text == "right" ? -txtSz : txtSz;
