@@ -200,7 +200,7 @@ namespace Cyvibex.Handlers
                         {
                             OnStickerSelect(s);
 
-                            List<string> favEmojis = new List<string>(5);
+                            List<string> favEmojis = new List<string>(maxFavEmojiCount);
                             var lastFavEmoji = PlayerPrefs.GetString("fav_emoji", "").Split(new char[] { ';' }, System.StringSplitOptions.RemoveEmptyEntries);
 
                             bool alreadyIn = false;
