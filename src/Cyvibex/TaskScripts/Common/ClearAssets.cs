@@ -222,10 +222,10 @@ public class ClearAssets : CyvibexController {
     public static void CheckIfNeedAskClearAssets() {
         if (Storage.FreeSpace != Storage.NO_INFORMATION_AVAILABLE && PlayerPrefs.GetInt("ask_about_clear_assets", 0) == 0) {
             var downloadedCount = Lesson.DownloadedCount;
-            var freeInMB = Storage.FreeSpace / (1024.0f * 1024.0f * 1024.0f);
-            if (freeInMB < 1.0f && downloadedCount > 20 ||
-                    freeInMB < 0.5f && downloadedCount > 10 ||
-                    freeInMB < 0.12f && downloadedCount > 5 ||
+            var freeInGB = Storage.FreeSpace / (1024.0f * 1024.0f * 1024.0f);
+            if (freeInGB < 1.0f && downloadedCount > 20 ||
+                    freeInGB < 0.5f && downloadedCount > 10 ||
+                    freeInGB < 0.12f && downloadedCount > 5 ||
                     downloadedCount > Cyvibex.Common.Features.GetInt("dwnldedLsnCntForAskClrAssets", 50) ||
                     Main.DaysSinceInstall() > 14 && downloadedCount > 5) {
 
