@@ -131,8 +131,8 @@ public class ColorPicker : CyvibexController {
 		colorWheelRadius = colorWheel.GetComponent<SphereCollider>().radius;
 
 		gradientLinePicker.localPosition = new Vector3(-gradientLineWidth/ 2 + gradientLineWidth * (1 - value), 0, -1);
-		colorWheelPicker.localPosition = new Vector3(colorWheelRadius * sature * Mathf.Sin(0.017453292f * hue * 360),
-														colorWheelRadius * sature * Mathf.Cos(0.017453292f * hue * 360), -1);
+		colorWheelPicker.localPosition = new Vector3(colorWheelRadius * sature * Mathf.Sin(Mathf.Deg2Rad * hue * 360),
+														colorWheelRadius * sature * Mathf.Cos(Mathf.Deg2Rad * hue * 360), -1);
         Colorize();
         transform.DOMove(new Vector3(0, 0, zPos), .5f).SetEase(Ease.OutSine);
 		transform.DOScale(Vector3.one, .5f).SetEase(Ease.OutSine).OnComplete(
@@ -196,13 +196,13 @@ public class ColorPicker : CyvibexController {
 			// color wheele picker
 			if (hitToColorWheel && colorWheelPicker != null) {
 				var dirCam = mainCamera.ScreenToWorldPoint(InputS.mousePosition);
-				var angle = 57.2957795f * (float)Math.Atan2(colorWheel.position.x - dirCam.x,
+				var angle = Mathf.Rad2Deg * (float)Math.Atan2(colorWheel.position.x - dirCam.x,
 						colorWheel.position.y - dirCam.y) + 180;
 				var origPos = colorWheelPicker.position;
 
 				if (Vector2.Distance(colorWheel.position, dirCam) >= colorWheelRadius) {
-					colorWheelPicker.position = new Vector3(colorWheel.position.x + Mathf.Sin(0.017453292f * angle) * colorWheelRadius,
-						colorWheel.position.y + Mathf.Cos(0.017453292f * angle) * colorWheelRadius,
+					colorWheelPicker.position = new Vector3(colorWheel.position.x + Mathf.Sin(Mathf.Deg2Rad * angle) * colorWheelRadius,
+						colorWheel.position.y + Mathf.Cos(Mathf.Deg2Rad * angle) * colorWheelRadius,
 						origPos.z);
 				} else {
 					colorWheelPicker.position = new Vector3(dirCam.x, dirCam.y, origPos.z);
@@ -238,8 +238,8 @@ public class ColorPicker : CyvibexController {
 			if (samples[i] != null && samples[i].GetComponent<ButtonS>().IsUpCheckOnce) {
 				Color.RGBToHSV(samples[i].color, out hue, out sature, out value);
 				gradientLinePicker.localPosition = new Vector3(-gradientLineWidth/ 2 + gradientLineWidth * (1 - value), 0, -1);
-				colorWheelPicker.localPosition = new Vector3(colorWheelRadius * sature * Mathf.Sin(0.017453292f * hue * 360),
-					colorWheelRadius * sature * Mathf.Cos(0.017453292f * hue * 360), -1);
+				colorWheelPicker.localPosition = new Vector3(colorWheelRadius * sature * Mathf.Sin(Mathf.Deg2Rad * hue * 360),
+					colorWheelRadius * sature * Mathf.Cos(Mathf.Deg2Rad * hue * 360), -1);
 				Colorize();
 
 				return;
