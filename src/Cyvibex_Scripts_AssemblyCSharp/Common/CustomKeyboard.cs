@@ -481,8 +481,7 @@ namespace Cyvibex.Common
             {
                 if (coloredLettersObjs[i].GetComponentInChildren<ISunText>().text[0] == cLetter)
                 {
-                    GameObject cObj = coloredLettersObjs[i];
-                    SetNewColorLetter(cObj, i);
+                    SetNewColorLetter(coloredLettersObjs[i], i);
                     return;
                 }
             }
@@ -608,8 +607,7 @@ namespace Cyvibex.Common
 
                         selColorObj = hit.collider.gameObject;
                         selColorObj.transform.DOScale((scaleColoredButton) * scaleOnPress, 0.2f);
-                        var b = selColorObj.GetComponentInChildren<ISunText>();
-                        ColorLetterPressEffect(b);
+                        ColorLetterPressEffect(selColorObj.GetComponentInChildren<ISunText>());
                     }
                 }
             }
