@@ -34,10 +34,10 @@ namespace Cyvibex.Models.TaskParts
                 key = key.Trim().ToUpperInvariant();
             }
 
-            JSONNode worldNode = obj["word"];
-            if (worldNode != null)
+            JSONNode wordNode = obj["word"];
+            if (wordNode != null)
             {
-                word = TextUtils.PreprocessText(worldNode.Value);
+                word = TextUtils.PreprocessText(wordNode.Value);
 
                 word = word.TrimStart(' ').TrimEnd(' ');
             }
