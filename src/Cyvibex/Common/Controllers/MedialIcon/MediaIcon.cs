@@ -143,25 +143,25 @@ namespace Cyvibex.Controllers
         {
             var offset = 0L;
             var count = 0L;
-            foreach (var size in playsCountDic)
+            foreach (var entry in playsCountDic)
             {
-                count += 2 + size.Key.Length + 4;
+                count += 2 + entry.Key.Length + 4;
             }
             Byte[] bytes = new Byte[count];
 
-            foreach (var size in playsCountDic)
+            foreach (var entry in playsCountDic)
             {
                 try
                 {
-                    if (String.IsNullOrEmpty(size.Key))
+                    if (String.IsNullOrEmpty(entry.Key))
                     {
                         continue;
                     }
-                    BitConverter.GetBytes((UInt16)size.Key.Length).CopyTo(bytes, offset);
+                    BitConverter.GetBytes((UInt16)entry.Key.Length).CopyTo(bytes, offset);
                     offset += 2;
-                    System.Text.Encoding.ASCII.GetBytes(size.Key).CopyTo(bytes, offset);
-                    offset += size.Key.Length;
-                    BitConverter.GetBytes(size.Value).CopyTo(bytes, offset);
+                    System.Text.Encoding.ASCII.GetBytes(entry.Key).CopyTo(bytes, offset);
+                    offset += entry.Key.Length;
+                    BitConverter.GetBytes(entry.Value).CopyTo(bytes, offset);
                     offset += 4;
                 }
                 catch (IndexOutOfRangeException e)
@@ -714,9 +714,8 @@ namespace Cyvibex.Controllers
 
 		public static string GetIconPathForLesson(Lesson lesson_, int resolution) {
 			//hard code here
-			var path = "/" + "lessons/icons" + "/" + "level" + lesson_.level.ToString() + "/" + "raster" + "/" + resolution.ToString() + 
+			return "/" + "lessons/icons" + "/" + "level" + lesson_.level.ToString() + "/" + "raster" + "/" + resolution.ToString() + 
 				"/" + lesson_.number.ToString() + ".png";
-			return path;
 		}
 	}
 }
