@@ -18,8 +18,7 @@ namespace Cyvibex.Particles
 	
 		// Update is called once per frame
 		void Update () {
-			float deltaX = Time.deltaTime * 400;
-			pos.x += deltaX;
+			pos.x += Time.deltaTime * 400;
 
 			if (pos.x > halfScreenWidth)
 			{
