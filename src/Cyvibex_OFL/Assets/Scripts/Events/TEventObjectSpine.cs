@@ -19,26 +19,26 @@ namespace Cyvibex.Events
 			type = "spine";
 			task = t;
 			id = obj["id"].Value;
-			JSONNode sopiinne = obj["spine"];
-			if (sopiinne != null) {
-				JSONNode texturs = sopiinne["textures"];
-				if (texturs.IsArray) {
-					texturePaths = new string[texturs.AsArray.Count];
-					for (int i = 0; i < texturs.AsArray.Count; i++) {
-						texturePaths[i] = task.lesson.rasterImagesPath + texturs.AsArray[i].Value;
+			JSONNode spine = obj["spine"];
+			if (spine != null) {
+				JSONNode textures = spine["textures"];
+				if (textures.IsArray) {
+					texturePaths = new string[textures.AsArray.Count];
+					for (int i = 0; i < textures.AsArray.Count; i++) {
+						texturePaths[i] = task.lesson.rasterImagesPath + textures.AsArray[i].Value;
 					}
 				}
-				JSONNode anims = sopiinne["animation_names"];
+				JSONNode anims = spine["animation_names"];
 				if (anims != null && anims.IsArray) {
 					animationNames = new string[anims.AsArray.Count];
 					for (int i = 0; i < anims.AsArray.Count; i++) {
 						animationNames[i] = anims.AsArray [i].Value;
 					}
 				}
-				dataPath = task.lesson.rasterImagesPath + sopiinne["data"].Value;
-				jsonPath = task.lesson.rasterImagesPath + sopiinne["json"].Value;
-				if (sopiinne["reference_height"] != null) {
-					referenceHeight = sopiinne["reference_height"].AsInt;
+				dataPath = task.lesson.rasterImagesPath + spine["data"].Value;
+				jsonPath = task.lesson.rasterImagesPath + spine["json"].Value;
+				if (spine["reference_height"] != null) {
+					referenceHeight = spine["reference_height"].AsInt;
 				} else {
 					referenceHeight = 0;
 				}
