@@ -179,8 +179,7 @@ namespace Cyvibex.Models.Tasks
                 if (value != null && value.Length > 0)
                 {
                     int origAnswCount = answers?.Length ?? 0;
-                    int originalLength = origAnswCount;
-                    Answer[] tempAnswers = new Answer[originalLength+value.Length];   
+                    Answer[] tempAnswers = new Answer[origAnswCount+value.Length];   
                     int tempAnswersCounter = 0;
                     for (int i = 0; i < tempAnswers.Length; i++)
                     {
