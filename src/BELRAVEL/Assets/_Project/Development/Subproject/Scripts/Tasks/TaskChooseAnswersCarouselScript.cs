@@ -49,8 +49,8 @@ namespace Cyvibex.TaskScripts
                     areasData[i].oArea.transform.localPosition = pos;
                     bubbleAreaSize = new Vector2(areasData[i].rect.width, areasData[i].rect.height);
                     oBubbleUI = areasData[i].oArea;
-                    float pt10xw = 95f;
-                    float tailLeft = task.tailLeft > 0 ? (task.tailLeft - 50) * (pt10xw * CyvibexController.ScreenWidth / 100f) / 100f : 0;
+                    float bubbleWidth = 95f;
+                    float tailLeft = task.tailLeft > 0 ? (task.tailLeft - 50) * (bubbleWidth * CyvibexController.ScreenWidth / 100f) / 100f : 0;
                     oBubbleUI.GetComponentInChildren<BubbleUI_Script>().SetTail(tailRightOrient, task.tailTop, tailLeft, areasData[i].bgColor);
                 }
 
