@@ -208,8 +208,7 @@ namespace Cyvibex.TaskScripts
 
         private string GetImageText(int idx)
         {
-            string sText = svgImages[idx].title;
-            return sText + TextUtils.spaceNoBreake.ToString() + TextUtils.spaceNoBreake.ToString(); ;
+            return svgImages[idx].title + TextUtils.spaceNoBreake.ToString() + TextUtils.spaceNoBreake.ToString(); ;
         }
 
         private void LoadSvgToArea(GameObject[] parentAreas)
@@ -257,9 +256,9 @@ namespace Cyvibex.TaskScripts
                         SpriteRenderer sr = svgImages[i].sprite.AddComponent<SpriteRenderer>();
                         sr.sprite = VectorUtils.BuildSprite(geoms, 10, VectorUtils.Alignment.Center, Vector2.zero, 128, true);
 
-                        SceneNode sceneNode2 = null;
+                        SceneNode sceneNode = null;
                         if (sceneInfo.NodeIDs.Count > 0)
-                            sceneNode2 = sceneInfo.NodeIDs.ElementAt(0).Value;
+                            sceneNode = sceneInfo.NodeIDs.ElementAt(0).Value;
                         else
                         {
                             Debug.LogWarning("Create SVG object ERROR [sceneInfo.NodeIDs.Count = 0]" + "\nsomething wrong with SVG file #" + (i + 1));
@@ -272,9 +271,9 @@ namespace Cyvibex.TaskScripts
 
                         Rect bbox = new Rect();
                         short pointIdx = 0;
-                        if (sceneNode2 != null && sceneNode2.Children != null)
+                        if (sceneNode != null && sceneNode.Children != null)
                         {
-                            foreach (SceneNode cNode in sceneNode2.Children)
+                            foreach (SceneNode cNode in sceneNode.Children)
                             {
                                 if (cNode.Shapes != null && cNode.Shapes[0] != null)
                                 {
@@ -727,7 +726,7 @@ namespace Cyvibex.TaskScripts
 
             if (task.images[selectedSlide].voiceoverAudioPath != null)
             {
-                PlayNewVoiceOver((int)currStatus < 2);
+                PlayNewVoiceOver(currStatus < TaskResult.Status.Done);
             }
             else
             {
