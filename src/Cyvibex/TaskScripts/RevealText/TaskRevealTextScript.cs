@@ -581,9 +581,9 @@ namespace Cyvibex.TaskScripts.RevealText
                 }
 
                 var scale = Math.Min(CyvibexController.ScreenWidth / (cellSize.x * (task.fieldColNum + 4)), CyvibexController.ScreenHeight / (cellSize.y * (task.fieldRowNum + 16)));
-                Vector3 endScale = new Vector3(-gridSize.x * scale * 0.5F, 0, -100);
+                Vector3 endPos = new Vector3(-gridSize.x * scale * 0.5F, 0, -100);
                 gridTransformHelper.transform.DOScale(new Vector3(scale, scale, scale),1F);
-                gridTransformHelper.transform.DOLocalMove(endScale, 1F).OnComplete(() => gridTransformHelper.transform.DOLocalMove(endScale, 0.5F).OnComplete(callback));
+                gridTransformHelper.transform.DOLocalMove(endPos, 1F).OnComplete(() => gridTransformHelper.transform.DOLocalMove(endPos, 0.5F).OnComplete(callback));
             }
             else
             {
