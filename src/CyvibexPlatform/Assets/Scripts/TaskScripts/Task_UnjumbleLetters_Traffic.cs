@@ -250,9 +250,8 @@ namespace Cyvibex.TaskScripts {
             Vector2[] posObj = new Vector2[words.Length];
 
             // Calc max scale and array with pos for all words in Group
-            float scale = CalcScaleIcon.GetObjsScaleToFitArea(wordsSize, wordSpacing, parentAreaRect, 
+            return CalcScaleIcon.GetObjsScaleToFitArea(wordsSize, wordSpacing, parentAreaRect, 
                 ref posObj, paddingInArea, 2, TaskUtils.Anchor.MiddleCenter);
-            return scale;
         }
 
         // create Unjamble Words from letters
@@ -343,7 +342,7 @@ namespace Cyvibex.TaskScripts {
             LetterScript[] lsComponents = task.wordGroups [inxWG].wordObjs [inxW].GetComponentsInChildren<LetterScript> ();
 
             int collIdx = -1;
-            float tmp = -1;
+            float prevDragStartXpos = -1;
             bool collisionDetected = false;
             
             for (int i = 0; i < lsComponents.Length; i++) {
@@ -351,7 +350,7 @@ namespace Cyvibex.TaskScripts {
                     if (!(lsComponents[i].Dragged) && collIdx != i) {
                         collIdx = i;
                         
-                        tmp = dragObj.GetComponent<LetterScript>().StartXpos;
+                        prevDragStartXpos = dragObj.GetComponent<LetterScript>().StartXpos;
                         dragObj.GetComponent<LetterScript>().StartXpos = lsComponents[i].StartXpos;
                         
                         lsComponents[i].bCollision = false;
@@ -364,9 +363,9 @@ namespace Cyvibex.TaskScripts {
             if (collisionDetected == true) {
                 for (int i = 0; i < lsComponents.Length; i++) {
                     if (!(lsComponents[i].Dragged)) {
-                        if (dragObj.GetComponent<LetterScript>().StartXpos <= lsComponents[i].StartXpos && lsComponents[i].StartXpos < tmp) {
+                        if (dragObj.GetComponent<LetterScript>().StartXpos <= lsComponents[i].StartXpos && lsComponents[i].StartXpos < prevDragStartXpos) {
                             lsComponents[i].StartXpos += lsComponents[i].stepLetter;
-                        } else if (dragObj.GetComponent<LetterScript>().StartXpos >= lsComponents[i].StartXpos && lsComponents[i].StartXpos > tmp) {
+                        } else if (dragObj.GetComponent<LetterScript>().StartXpos >= lsComponents[i].StartXpos && lsComponents[i].StartXpos > prevDragStartXpos) {
                             lsComponents[i].StartXpos -= lsComponents[i].stepLetter;
                         }
                         
