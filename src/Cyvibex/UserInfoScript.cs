@@ -444,10 +444,9 @@ namespace Cyvibex.Scenes
         Main.UpdateUserProps(true);
         Dictionary<string, object> properties = new Dictionary<string, object>();
         properties.Add("age", (object) this.sAge);
-        Dictionary<string, object> prop = properties;
         if (flag)
-          prop.Add("cantRead", (object) flag);
-        Main.SendEvent("WizardAge", prop);
+          properties.Add("cantRead", (object) flag);
+        Main.SendEvent("WizardAge", properties);
         CyvibexController.mainScript.OnAccountSceneDone();
         CyvibexController.LoadHome(false);
         UnityEngine.Object.Destroy((UnityEngine.Object) this.gameObject);
