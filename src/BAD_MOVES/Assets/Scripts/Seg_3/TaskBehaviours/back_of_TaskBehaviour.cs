@@ -151,8 +151,7 @@ namespace Cyvibex.TaskBehaviours
 				eventParams.Add("ccClicks", ta.ccBtnPushCount);
 				eventParams.Add("ccShown", !Settings.HasFlag("hideHeaderText"));
 				if (ta.clickablePoints > 0) {
-					float v = (float) Math.Round(ta.clickAnimTime, 1);
-					eventParams.Add("cl_anim_time", v);
+					eventParams.Add("cl_anim_time", (float) Math.Round(ta.clickAnimTime, 1));
 					eventParams.Add("cl_points", ta.clickablePoints);
 					eventParams.Add("cl_clicked_points", ta.clickedPointsCount);
 					eventParams.Add("cl_total_count", ta.clicksTotalCount);
