@@ -16,7 +16,7 @@ namespace Cyvibex.TaskBehaviours
 			if (tab.view == TaskChooseAnswers.View.PositionedButtons)
 			{
 				GameObject prefab = (GameObject) Resources.Load("Prefabs/Tasks/ChooseAnswers/TaskChooseAnswersPositionedButtons");
-				taskObj = (GameObject) Instantiate(prefab, new Vector3(0f, 0f, 0f), Quaternion.identity);
+				taskObj = Instantiate(prefab, new Vector3(0f, 0f, 0f), Quaternion.identity);
 			}
 			else if (tab.view == TaskChooseAnswers.View.Images)
 			{
@@ -31,7 +31,7 @@ namespace Cyvibex.TaskBehaviours
 			else if (tab.view == TaskChooseAnswers.View.Opposites)
 			{
 				GameObject prefab = (GameObject) Resources.Load("Prefabs/Tasks/ChooseAnswers/TaskChooseAnswersOpposites");
-				taskObj = (GameObject) Instantiate(prefab, new Vector3(0f, 0f, 0f), Quaternion.identity);
+				taskObj = Instantiate(prefab, new Vector3(0f, 0f, 0f), Quaternion.identity);
 			}
 			else if (tab.view == TaskChooseAnswers.View.Sort)
 			{
