@@ -158,11 +158,11 @@ namespace Cyvibex.TaskScripts
             RotatedDisc
         }
 
-        void Brush(Vector2 p1, Vector2 col, Color color, int paintAlfa)
+        void Brush(Vector2 p1, Vector2 p2, Color color, int paintAlfa)
         {
-            if (col == Vector2.zero)//если  только началось рисование, то линию от начала у конца не рисуем, а рисуем точку
-                col = p1;
-            PaintLine(p1, col, 60, color, 2, paintAlfa);
+            if (p2 == Vector2.zero)//если  только началось рисование, то линию от начала у конца не рисуем, а рисуем точку
+                p2 = p1;
+            PaintLine(p1, p2, 60, color, 2, paintAlfa);
 
             text2d.Apply(false);//записать биты на отображаемую 
 
@@ -236,10 +236,9 @@ namespace Cyvibex.TaskScripts
 
                     if (dist <= sqrRad2)///, центр которой и так равен сегменту from-to, находится близко к вам
                     {
-                        Color Value = col;
                         if (((Color32)pixels[y * w + x]).a == paintAlfa)//если альфа бита равна альфе выбранной области, то устанавливаем точку с цветом, иначе нет
                         {
-                            pixels[y * w + x] = Value;//проставляим круглые точки-закраску 
+                            pixels[y * w + x] = col;//проставляим круглые точки-закраску 
                         }
                     }
                 }
