@@ -824,8 +824,7 @@ namespace Cyvibex.TaskScripts.Common
 
 		public void MathMoveToTransform(Transform targetTransform, float lerpTime)
 		{
-			Vector3 targetPos = targetTransform.position;
-			base.StartCoroutine(this.MathMovement(targetPos, lerpTime));
+			base.StartCoroutine(this.MathMovement(targetTransform.position, lerpTime));
 		}
 
 		private IEnumerator MathMovement(Vector3 targetPos, float lerpTime = 1f)
@@ -1303,7 +1302,7 @@ namespace Cyvibex.TaskScripts.Common
 
 		private Vector2 fCircleMotion(float iAngle)
 		{
-			float rad = ((float)iAngle - (float)this.shift) * 0.017453292f;
+			float rad = (iAngle - (float)this.shift) * Mathf.Deg2Rad;
 			float x = this._x_radius * Mathf.Cos(rad);
 			float y = this._y_radius * Mathf.Sin(rad);
 			Vector2 result = new Vector2(x - this.canimX, y - this.canimY);
@@ -1328,7 +1327,7 @@ namespace Cyvibex.TaskScripts.Common
 
 		private Vector2 getDistPosCircle(float iAngle)
 		{
-			float rad = ((float)iAngle - (float)this.shift) * 0.017453292f;
+			float rad = (iAngle - (float)this.shift) * Mathf.Deg2Rad;
 			float x = this._x_radius * Mathf.Cos(rad);
 			float y = this._y_radius * Mathf.Sin(rad);
 			return new Vector2(x - this.canimXp, y - this.canimYp);
@@ -1336,7 +1335,7 @@ namespace Cyvibex.TaskScripts.Common
 
 		private Vector2 getPosByAngle(float iAngle)
 		{
-			float rad = ((float)iAngle - (float)this.shift) * 0.017453292f;
+			float rad = (iAngle - (float)this.shift) * Mathf.Deg2Rad;
 			float x = this._x_radius * Mathf.Cos(rad);
 			float y = this._y_radius * Mathf.Sin(rad);
 			return new Vector2(x, y);
