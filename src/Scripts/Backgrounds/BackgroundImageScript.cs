@@ -81,12 +81,12 @@ public class BackgroundImageScript : CyvibexController {
 
 		bool isSameImage = bgImage.Equals(bgImageScrt);
 
-		Lesson temp = _LessonScene.lesson;
+		Lesson lesson = _LessonScene.lesson;
 		
 		if (!string.IsNullOrEmpty(bgImage.bgPath) ||
-			((!string.IsNullOrEmpty(temp.sharedBgImagePath) || !string.IsNullOrEmpty(temp.imagePath)) && !isNoBgImage))
+			((!string.IsNullOrEmpty(lesson.sharedBgImagePath) || !string.IsNullOrEmpty(lesson.imagePath)) && !isNoBgImage))
 		{
-			string loadBgPath = !string.IsNullOrEmpty(bgImage.bgPath) ? bgImage.bgPath : (!string.IsNullOrEmpty(temp.sharedBgImagePath) ? temp.sharedBgImagePath : temp.imagePath);
+			string loadBgPath = !string.IsNullOrEmpty(bgImage.bgPath) ? bgImage.bgPath : (!string.IsNullOrEmpty(lesson.sharedBgImagePath) ? lesson.sharedBgImagePath : lesson.imagePath);
 			if (bgImageScrt == null ||
 				(loadBgPath != bgImageScrt.bgPath ||
 				isSameImage == false)
