@@ -113,10 +113,9 @@ namespace Cyvibex.TaskScripts.Common
 
 		public void SetStartTime(int timeStartSec, int RedThreshold, string timerColor = "")
 		{
-			minutes = (int)(timeStartSec / 60);
-			seconds = (int)(timeStartSec % 60);
-			 string _timeStartSec = string.Format("{0:00}:{1:00}", minutes, seconds);
-			SetStartTime(_timeStartSec, RedThreshold, timerColor);
+			minutes = timeStartSec / 60;
+			seconds = timeStartSec % 60;
+			SetStartTime(string.Format("{0:00}:{1:00}", minutes, seconds), RedThreshold, timerColor);
 		}
 		public void SetStartTime(string timeStart,int RedThreshold,string timerColor="")
 		{
@@ -128,8 +127,7 @@ namespace Cyvibex.TaskScripts.Common
 				if (textMesh != null)
 				{
 					textMesh.text = sTime;
-					Color showC = timerColor == "" ? Color.green : ColorUtils.HexToColor(timerColor);
-					textMesh.color = showC;
+					textMesh.color = timerColor == "" ? Color.green : ColorUtils.HexToColor(timerColor);
 				}
 				else Debug.LogWarning("textMesh = null");
 			}
@@ -591,8 +589,7 @@ namespace Cyvibex.TaskScripts.Common
 				float curStart = -angleStart_last + max;
 				for (float i = curStart ; i > start; i -= 0.2f)
 				{
-					float ii= i;
-					float angleCurrent = ii * Mathf.Deg2Rad;
+					float angleCurrent = i * Mathf.Deg2Rad;
 					float cos = Mathf.Cos(angleCurrent);
 					float sin = Mathf.Sin(angleCurrent);
 					color.a = 102;
@@ -646,8 +643,7 @@ namespace Cyvibex.TaskScripts.Common
 			
 			for (float i = angleIN -shiftSec  ; i > angleIN ; i -= 0.2f)
 			{
-				float ii= i;
-				float angleCurrent = ii * Mathf.Deg2Rad;
+				float angleCurrent = i * Mathf.Deg2Rad;
 				float cos = Mathf.Cos(angleCurrent);
 				float sin = Mathf.Sin(angleCurrent);
 				color.a = 102;
