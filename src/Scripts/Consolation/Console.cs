@@ -335,8 +335,7 @@ namespace Consolation {
 
 			string messageWithTs = "-000:";
 			try {
-				var rt = Time.realtimeSinceStartup;
-				messageWithTs = rt.ToString("f3") + ": " + message;
+				messageWithTs = Time.realtimeSinceStartup.ToString("f3") + ": " + message;
 			}
 			catch (Exception e) {
 			}
@@ -360,8 +359,7 @@ namespace Consolation {
 
 				if (!bDisableShowLog) {
 					try {
-						var rt = Time.realtimeSinceStartup;
-						string rts = rt.ToString("f3");
+						string rts = Time.realtimeSinceStartup.ToString("f3");
 						Dictionary<string, object> eventJson = new Dictionary<string, object> {
 								{ "text", TextUtils.Truncate4Log(message, 100) },
 								{ "errMin", TextUtils.MinifyText(message) },
@@ -581,8 +579,7 @@ namespace Consolation {
 			form.AddField("flavor", AppConfig.flavor.ToString().ToLower());
 
 			if (isException) {
-				string stackTrace = log.stackTraceWithDiagnotics;
-				form.AddField("stack_trace", stackTrace);
+				form.AddField("stack_trace", log.stackTraceWithDiagnotics);
 			}
 
 			form.AddField("log", fullLog != null ? fullLog : GetLastLogLines(log.type));
@@ -590,8 +587,7 @@ namespace Consolation {
 				form.AddField("email", logEmailAddress);
 			}
 
-			string debugMode = (Cyvibex.Common.Settings.DeveloperMode) ? "true" : "false";
-			form.AddField("developer_mode", debugMode);
+			form.AddField("developer_mode", (Cyvibex.Common.Settings.DeveloperMode) ? "true" : "false");
 
             Cyvibex.Net.Backend.SendPostRequest(exceptionUrl, form, (json) => {});
         }
