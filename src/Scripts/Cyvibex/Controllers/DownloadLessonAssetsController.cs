@@ -646,7 +646,7 @@ namespace Cyvibex.Controllers
       totalDownloadedAudioLocBytes = 0;
       totalDownloadedFilesBytes = 0;
       downloadedSize4Progress = 1600;
-      totalSize = (long)largestTotalSize;
+      totalSize = largestTotalSize;
       alphabet = null;
       UpdateProgress(0);
       UpdateTimeout(-1);
@@ -807,7 +807,7 @@ namespace Cyvibex.Controllers
                 allZipsSize += alphabet.imagesZipSize;
             }
 
-            totalSize = (long)downloadedSize4Progress + allZipsSize;
+            totalSize = downloadedSize4Progress + allZipsSize;
           } else {
             failureReason = "Failed to download Json";
             if (tryZip)
@@ -1169,8 +1169,7 @@ namespace Cyvibex.Controllers
 
     static bool IsJobInRegistry(Lesson lesson) {
       string key = GetHashForAsset(lesson, Lesson.AssetType.jsonFile);
-      bool res = jobsRegistry.ContainsKey(key);
-      return res;
+      return jobsRegistry.ContainsKey(key);
     }
 
     static void RemoveJobFromRegistry(Lesson lesson, Lesson.AssetType type) {
@@ -1224,8 +1223,7 @@ namespace Cyvibex.Controllers
     }
 
     public static bool IsDownloading(Lesson lesson) {
-      bool has = IsJobInRegistry(lesson);
-      return has;
+      return IsJobInRegistry(lesson);
     }
 
     public static void InitializeDownload(Lesson lesson, bool isBackground_ = false,
