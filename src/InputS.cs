@@ -165,8 +165,8 @@ public class InputS:MonoBehaviour
 
     public static bool IsMouseInsideOfView()
     {
-        Vector3 pospos = CyvibexController.mainCamera.ScreenToViewportPoint(Input.mousePosition);
-        return pospos.x < 0 || pospos.x > 1 || pospos.y < 0 || pospos.y > 1 ? false : true;
+        Vector3 viewportPos = CyvibexController.mainCamera.ScreenToViewportPoint(Input.mousePosition);
+        return viewportPos.x < 0 || viewportPos.x > 1 || viewportPos.y < 0 || viewportPos.y > 1 ? false : true;
     }
     
   #endregion
