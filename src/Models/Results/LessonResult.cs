@@ -44,10 +44,8 @@ namespace Cyvibex.Models.Results
 
         public int GetTaskBestResult(int taskId)
 		{
-			int result = 0;
 			BestResult bestResult = bestResults.Find((BestResult r) => r.taskId == taskId);
-			result = bestResult.value;
-			return result;
+			return bestResult.value;
 		}
 
 		public static LessonRating GetRating(Ratings r)
@@ -597,10 +595,9 @@ namespace Cyvibex.Models.Results
 							lesson.language
 						}
 					};
-					var dictionary2 = dictionary;
 					if (!string.IsNullOrEmpty(lesson.GetBTIdString))
 					{
-						dictionary2.Add("btLessonID", lesson.GetBTIdString);
+						dictionary.Add("btLessonID", lesson.GetBTIdString);
 					}
 					if (taskResult.taskType != null && taskResult.taskType == "classify")
 					{
@@ -610,14 +607,14 @@ namespace Cyvibex.Models.Results
 							text = "classifyResults";
 							for (int j = 0; j < taskClassifyResult.answers.Length; j++)
 							{
-								dictionary2.Add("answer" + j, taskClassifyResult.answers[j]);
+								dictionary.Add("answer" + j, taskClassifyResult.answers[j]);
 							}
 						}
 					}
 					if (taskResult.taskType != null && taskResult.taskViewType != null && taskResult.taskType == "input_text" && !taskResult.taskViewType.Contains("chat"))
 					{
 						TaskInputTextResult taskInputTextResult = (TaskInputTextResult)taskResult;
-						dictionary2.Add("answer", taskInputTextResult.text);
+						dictionary.Add("answer", taskInputTextResult.text);
 						text = "inputTextResults";
 					}
 					if (taskResult.taskType != null && taskResult.taskViewType != null && taskResult.taskType == "choose_answers" && !taskResult.taskViewType.Contains("chat"))
@@ -649,14 +646,14 @@ namespace Cyvibex.Models.Results
 								}
 							}
 						}
-						dictionary2.Add("answerId", num.ToString());
-						dictionary2.Add("answerInx", num2.ToString());
-						dictionary2.Add("answer", text2);
+						dictionary.Add("answerId", num.ToString());
+						dictionary.Add("answerInx", num2.ToString());
+						dictionary.Add("answer", text2);
 						text = "chooseAnyAnswerResults";
 					}
 					if (!string.IsNullOrEmpty(text))
 					{
-						Main.SendEvent(text, dictionary2);
+						Main.SendEvent(text, dictionary);
 					}
 				}
 			}
