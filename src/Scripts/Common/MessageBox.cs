@@ -224,17 +224,17 @@ namespace Cyvibex.Handlers
                 iS.transform.SetParent(this.transform);
                 
                 Vector2 size = iS.GetComponent<tk2dSlicedSprite>().dimensions;
-                ISunText textножки = UTextCreate.CreateUiTextGO(iS, "Text");
-                textножки.transf.localPosition = new Vector3(10.4f, .9f, -0.1f);
-                textножки.TextContainerSize = new Vector2(34, 25);
-                textножки.FontSize(20,10);
-                textножки.text = diamonds.ToString();
-                textножки.ForceMeshUpdate();
+                ISunText diamondsText = UTextCreate.CreateUiTextGO(iS, "Text");
+                diamondsText.transf.localPosition = new Vector3(10.4f, .9f, -0.1f);
+                diamondsText.TextContainerSize = new Vector2(34, 25);
+                diamondsText.FontSize(20,10);
+                diamondsText.text = diamonds.ToString();
+                diamondsText.ForceMeshUpdate();
 
                 int iLen = hintTextInp.GetHyphenedText().Length;
                 Bounds bounds = hintTextInp.GetPhraseBounds(iLen-1, iLen-1);
                 
-                Vector3 pos = new Vector3(bounds.center.x, bounds.center.y - textножки.fontSize * 0.7f, 1);
+                Vector3 pos = new Vector3(bounds.center.x, bounds.center.y - diamondsText.fontSize * 0.7f, 1);
                 iS.transform.localPosition = new Vector3(pos.x, pos.y, pos.z - 2.0f);
 
                 float iScale = hintTextInp.fontSize / size.y * 1.2f;
@@ -255,7 +255,7 @@ namespace Cyvibex.Handlers
                 titleTextInp.FontSize(40,8);
 
                 float w = titleTextInp.GetPreferredValues("_").x;
-                int charCount = (int)((float)(titleTextInp.TextContainerSize.x)/ w);
+                int charCount = (int)(titleTextInp.TextContainerSize.x/ w);
                 
                 titleTextInp.text = title + "\n" + new string('_', charCount/2);
                 yN = titleTextInp.preferredHeight;
@@ -274,20 +274,20 @@ namespace Cyvibex.Handlers
             {
                 subhint = "(" + subhint + ")";
 
-                GameObject go22 = Instantiate(goMessPref);
-                go22.name = "subhint";
-                go22.transform.SetParent(this.transform);
-                ISunText titleTextInp = go22.GetComponent<ISunText>();
-                titleTextInp.FontSize(this.isPanelView ? 15 : 15);
-                titleTextInp.color = new Color(.2f, .2f, .2f);
-                titleTextInp.TextContainerSize = hintTextInp.TextContainerSize;
-                titleTextInp.FontSize(15, 7);
-                titleTextInp.text = subhint;
+                GameObject subhintObj = Instantiate(goMessPref);
+                subhintObj.name = "subhint";
+                subhintObj.transform.SetParent(this.transform);
+                ISunText subhintTextInp = subhintObj.GetComponent<ISunText>();
+                subhintTextInp.FontSize(this.isPanelView ? 15 : 15);
+                subhintTextInp.color = new Color(.2f, .2f, .2f);
+                subhintTextInp.TextContainerSize = hintTextInp.TextContainerSize;
+                subhintTextInp.FontSize(15, 7);
+                subhintTextInp.text = subhint;
 
-                float yN22   = titleTextInp.preferredHeight;
-                float yNoob = y0 - ysize - CyvibexController.padding * 0.3f;
+                float subhintHeight   = subhintTextInp.preferredHeight;
+                float subhintPosY = y0 - ysize - CyvibexController.padding * 0.3f;
                 
-                titleTextInp.rectTransform.localPosition = new Vector3(hintTextInp.rectTransform.localPosition.x, yNoob, hintTextInp.rectTransform.localPosition.z);
+                subhintTextInp.rectTransform.localPosition = new Vector3(hintTextInp.rectTransform.localPosition.x, subhintPosY, hintTextInp.rectTransform.localPosition.z);
             }            
 
             hintTextInp.rectTransform.localPosition = new Vector3(hintTextInp.rectTransform.localPosition.x, y0 , hintTextInp.rectTransform.localPosition.z);
