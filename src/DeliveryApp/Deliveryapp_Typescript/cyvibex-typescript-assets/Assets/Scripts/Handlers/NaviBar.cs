@@ -370,7 +370,7 @@ namespace Cyvibex.Handlers
                     buttonScripts[i].transform.localPosition = lPos[i];
                 }
 
-                var isDoneModeN = false;
+                var isDoneQMode = false;
                 switch (newMode)
                 {
                     case CyvibexController.NaviMode.None:
@@ -441,7 +441,7 @@ namespace Cyvibex.Handlers
                         lPos[1] = new Vector3(-Size.x / 2 + paddingB + buttonSize.x / 2, 0, -1);
                         lPos[2] = new Vector3((-Size.x / 2 + paddingB + buttonSize.x / 2) / 2, 0, -1);
                         lPos[3] = new Vector3((-Size.x / 2 + paddingB + buttonSize.x / 2) / 2, 0, 4);
-                        isDoneModeN = true;
+                        isDoneQMode = true;
 
                         if (CyvibexController._DoneButton != null)
                         {
@@ -546,7 +546,7 @@ namespace Cyvibex.Handlers
                 currentMode = newMode;
                 if (CyvibexController._DoneButton != null)
                 {
-                    if (isDoneModeN)
+                    if (isDoneQMode)
                     {
                         if (CyvibexController._DoneButton.State != DraggingHandler.StateOfShow.Hiding)
                         {
