@@ -375,7 +375,7 @@ public class TaskAnimatedStoryScript : TaskScript
 
             if (atlasMode)
             {
-                images[i] = UnityEngine.Object.Instantiate(atlas_prefab) as GameObject;
+                images[i] = UnityEngine.Object.Instantiate(atlas_prefab);
                 images[i].GetComponent<tk2dSprite>().SetSprite(i);
                 Vector3 spr_size = images[i].GetComponent<BoxCollider>().size;
                 float scale = size.x / spr_size.x;
@@ -2412,8 +2412,7 @@ public class TaskAnimatedStoryScript : TaskScript
 
         if (!CyvibexController.isWebGl)
         {
-            int nextIdx = curMegaFrameIdx + 1;
-            RestartCamera(nextIdx);
+            RestartCamera(curMegaFrameIdx + 1);
         }
         return true;
     }
@@ -2428,8 +2427,7 @@ public class TaskAnimatedStoryScript : TaskScript
 
         if (!CyvibexController.isWebGl)
         {
-            int prevIdx = curMegaFrameIdx - 1;
-            RestartCamera(prevIdx);
+            RestartCamera(curMegaFrameIdx - 1);
         }
 
         return true;
