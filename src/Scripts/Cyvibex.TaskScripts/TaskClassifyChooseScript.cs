@@ -30,13 +30,13 @@ public class TaskClassifyChooseScript :  TaskScript
 
     private List<prSpine> lstSpines = new List<prSpine>();
 
-    struct СAnswer
+    struct CAnswer
     {
         public string[] textPartQuest;
         public string[] textPartAnsw;
     }
     
-    СAnswer[] cAnswers;
+    CAnswer[] cAnswers;
 
     GameObject[] images;
 
@@ -93,7 +93,7 @@ public class TaskClassifyChooseScript :  TaskScript
             return;
         }
 
-        cAnswers = new СAnswer[task.itemGroups.Length];
+        cAnswers = new CAnswer[task.itemGroups.Length];
 
         idle_flags = new bool[task.itemGroups.Length];
         selected_flags = new bool[task.itemGroups.Length];
@@ -139,7 +139,7 @@ public class TaskClassifyChooseScript :  TaskScript
                 lP.z = -0.1f;
                 areasData[i].oArea.transform.localPosition = lP;
 
-                workAreaObj = (GameObject)areasData[i].oArea;
+                workAreaObj = areasData[i].oArea;
                 workAreaData = areasData[i];
             }
         }
@@ -321,7 +321,7 @@ public class TaskClassifyChooseScript :  TaskScript
                         skeletonObjs[i] = oSkeletons[0];
                     } else
                     {
-                        skeletonObjs[i] = GameObject.Instantiate(oSkeletons[0]) as GameObject;
+                        skeletonObjs[i] = GameObject.Instantiate(oSkeletons[0]);
                     } 
 
                     float scale = 0.9f + Mathf.Abs(CyvibexController.safeAspect - 0.46f) * 0.67f;
@@ -755,9 +755,9 @@ public class TaskClassifyChooseScript :  TaskScript
             if (cAnswers[ii].textPartAnsw == null || cAnswers[ii].textPartAnsw.Length == 0)
                 continue;
             
-            string target_go = cAnswers[ii].textPartAnsw[0];
-            if(target_go.Length > 0){
-                skeletonObjs[ii].GetComponent<SpineAnimControl>().SetAnimationToEnd(target_go);
+            string answerAnim = cAnswers[ii].textPartAnsw[0];
+            if(answerAnim.Length > 0){
+                skeletonObjs[ii].GetComponent<SpineAnimControl>().SetAnimationToEnd(answerAnim);
             }
         }
 
