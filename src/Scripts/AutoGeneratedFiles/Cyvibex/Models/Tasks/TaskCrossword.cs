@@ -113,7 +113,7 @@ namespace Cyvibex.Models.Tasks
             isAnswersItemAlwaysCorrect = true;
 
             //try to fix broken number funcionality for crossword puzzles with already used numbers - first try, do not judge too strict
-            FinderDelegate findNextUsedNumber = new FinderDelegate(delegate ()
+            FinderDelegate findNextUnusedNumber = new FinderDelegate(delegate ()
             {
                 int res = 0;
                 for (int i = 1; i < usedNumbers.Length; i++)
@@ -133,7 +133,7 @@ namespace Cyvibex.Models.Tasks
                 var cwData = vcwData[i];
                 if (cwData.number == 0)
                 {
-                    cwData.number = findNextUsedNumber();
+                    cwData.number = findNextUnusedNumber();
                 }
             }
 
@@ -142,7 +142,7 @@ namespace Cyvibex.Models.Tasks
                 var cwData = hcwData[i];
                 if (cwData.number == 0)
                 {
-                    cwData.number = findNextUsedNumber();
+                    cwData.number = findNextUnusedNumber();
                 }
             }
         }
