@@ -501,19 +501,19 @@ namespace Cyvibex.TaskScripts
                             StopHintHelper();
                             for (int i = 0; i < wordObjs.Length; i++)
                             {
-                                var sLetters = wordObjs[i].GetComponentsInChildren<tk2dSlicedSprite>();
+                                var wordPics = wordObjs[i].GetComponentsInChildren<tk2dSlicedSprite>();
 
-                                for (int k = 0; k < sLetters.Length; k++)
+                                for (int k = 0; k < wordPics.Length; k++)
                                 {
-                                    var pos2 = sLetters[k];
-                                    var pos2Item = pos2.GetComponent<ItemAnim>();
+                                    var wordPic = wordPics[k];
+                                    var wordPicItem = wordPic.GetComponent<ItemAnim>();
 
-                                    if (pos2Item.text == dragItemScpt.text && pos2Item.tag1 == "_")
+                                    if (wordPicItem.text == dragItemScpt.text && wordPicItem.tag1 == "_")
                                     {
-                                        Vector3 dragTargetPos = pos2Item.transform.position;
+                                        Vector3 dragTargetPos = wordPicItem.transform.position;
                                         dragTargetPos.z += -6;
 
-                                        dragTargetPos.y -= sLetters[k].dimensions.y * pos2.transform.localScale.y + CyvibexController.padding / 2f;
+                                        dragTargetPos.y -= wordPics[k].dimensions.y * wordPic.transform.localScale.y + CyvibexController.padding / 2f;
                                         dragObj = null;
 
                                         var localDragScpt = lettersDrag[dragItemScpt.itemId].GetComponent<ItemAnim>();
