@@ -489,8 +489,7 @@ namespace Cyvibex.TaskScripts
                         base.StartCoroutine(this.ColorLetterPressEffect(this.selColorItemScrt));
                         this.dragBegan = true;
                         this.posMouseWorldLast = this.posMouseWorld;
-                        Vector3 localPosition = hit.collider.transform.localPosition;
-                        this.posLetterLast = localPosition;
+                        this.posLetterLast = hit.collider.transform.localPosition;
                     }
                 }
             }
@@ -786,8 +785,7 @@ namespace Cyvibex.TaskScripts
                         }
                         anim.SetColorScore_8(UnityEngine.Random.Range(0, 7), ItemAnim.ScoreObjType.Gem, true, null);
                         this.SetHighlight(anim.transform, false);
-                        int count = 1;
-                        base.AddScore(count, true, anim.transform.position);
+                        base.AddScore(1, true, anim.transform.position);
                     }
                 }
                 float elapsedTime = 0f;
@@ -809,8 +807,7 @@ namespace Cyvibex.TaskScripts
                     }
                 }
                 NewCloneColoredObjs = null;
-                int index = addNewWords;
-                addNewWords = index + 1;
+                addNewWords++;
             }
             if ((this.currentLetterIndex > -1) && (this.currentLetterIndex < this.verseLettersObjs.Length))
             {
