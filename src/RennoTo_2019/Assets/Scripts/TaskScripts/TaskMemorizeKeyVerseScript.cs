@@ -168,8 +168,7 @@ namespace Cyvibex.TaskScripts
 
                 ItemAnim item = rObj.GetComponent<ItemAnim>();
                 item.SetColorScore_8(i, ItemAnim.ScoreObjType.Bubble);
-                int t = item.itemScore + 1;
-                item.SetTextScore_8(t.ToString(), Color.white);
+                item.SetTextScore_8((item.itemScore + 1).ToString(), Color.white);
             }
 
             return coloredLettersObjs;
