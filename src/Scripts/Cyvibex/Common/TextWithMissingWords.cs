@@ -110,8 +110,7 @@ namespace Cyvibex.Common
 
 			if (isScrollable)
 			{
-				ScrollingHelper sh = gameObject.AddComponent<ScrollingHelper>();
-				scroller = sh.SetScrollController(DirectionMode.Vertical, dimensions, true, true, padding); 
+				scroller = gameObject.AddComponent<ScrollingHelper>().SetScrollController(DirectionMode.Vertical, dimensions, true, true, padding); 
 			}
 		}
 
