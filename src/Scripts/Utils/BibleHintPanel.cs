@@ -360,19 +360,17 @@ namespace Cyvibex.Utils
 
             fontOutBtn.transform.localScale = CyvibexController.nearZeroVector;
 
-            var resBtnPref = (GameObject)Instantiate((playBtn.IconSprite as tk2dSprite).gameObject);
+            var resBtnPref = (GameObject)Instantiate(playBtn.IconSprite.gameObject);
             resBtnPref.name = "ResizeButton";
             var resBtnSpr = resBtnPref.GetComponent<tk2dSprite>();
             resBtnSpr.SetSprite("angleBracketIcon");
-            var color = ColorUtils.cyvibexColors[CyvibexController.CyvibexColors.DragHandle];
-            resBtnSpr.color = color;
+            resBtnSpr.color = ColorUtils.cyvibexColors[CyvibexController.CyvibexColors.DragHandle];
             resBtnSpr.scale = new Vector3(0.6f, 0.6f, 1f);
             resBtnPref.transform.SetParent(bottomBar.transform);
             resBtnPref.transform.localPosition = new Vector3(0, 0f, -padding);
             resBtnPref.transform.eulerAngles = new Vector3(0, 0, -90);
             var resBBox = resBtnPref.AddComponent<BoxCollider>();
-            var resBtnSize = new Vector3(resizeBtnHeight, _size.x - 4f * padding, 1f);
-            resBBox.size = resBtnSize;
+            resBBox.size = new Vector3(resizeBtnHeight, _size.x - 4f * padding, 1f);
 
             resizeBtn = resBtnPref.AddComponent<ButtonS>();
             resizeBtn.SubscribeOnButtonClick((int idx) =>
