@@ -240,7 +240,7 @@ namespace Cyvibex.Handlers
                 float side = btnSize.y / 2;
                 for (int i = 0; i < pointsCount; i++)
                 {
-                    angle = 0.017453292f * (i * 180f / pointsCount);
+                    angle = Mathf.Deg2Rad * (i * 180f / pointsCount);
                     points.Add(new Vector3(btnSize.x / 2 - btnSize.y / 2 + Mathf.Sin(angle) * side, Mathf.Cos(angle) * side, 0.2f));
                 }
 
@@ -248,7 +248,7 @@ namespace Cyvibex.Handlers
 
                 for (int i = 0; i < pointsCount; i++)
                 {
-                    angle = 0.017453292f * (i * 180f / pointsCount + 180f);
+                    angle = Mathf.Deg2Rad * (i * 180f / pointsCount + 180f);
                     points.Add(new Vector3(-(btnSize.x / 2) + btnSize.y / 2 + Mathf.Sin(angle) * side, Mathf.Cos(angle) * side, 0.2f));
                 }
 
