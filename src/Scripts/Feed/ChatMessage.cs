@@ -412,7 +412,7 @@ namespace Cyvibex.Handlers
       else if (objType == typeof(Texture2D))
       {
         Texture2D ph = (Texture2D)obj;
-        float k = ph.width > messageMaxWidth ? messageMaxWidth / (float)ph.width : 1.0f;
+        float k = ph.width > messageMaxWidth ? messageMaxWidth / ph.width : 1.0f;
         Vector2 s = new Vector2(ph.width, ph.height) * k;
 
         if (bubble == null)
