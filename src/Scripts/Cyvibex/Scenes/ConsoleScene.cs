@@ -221,8 +221,7 @@ namespace Cyvibex.Scenes
 					for (int i = 0; i < ABTesting.expirements.Length; i++) {
 						string bucCountsTxt = "";
 						foreach (var b in ABTesting.expirements[i].groups) {
-							var g = b;
-							bucCountsTxt += g.bucketsCount.ToString() + ",";
+							bucCountsTxt += b.bucketsCount.ToString() + ",";
 						}
 						bucCountsTxt = bucCountsTxt.Remove(bucCountsTxt.Length-1);
 						experimentsText += "exp: " + ABTesting.expirements[i].name + " (" + bucCountsTxt + ")  bucket: " +
@@ -988,7 +987,7 @@ namespace Cyvibex.Scenes
 			RefreshSwServBtns();
 			DialogM.UnSubscribeToButtonClick();
 			CyvibexController.mainScript.TryToUpdateLessonsJson(true, true, 0, ss => {
-				if ((int)AppConfig.flavor == (int)AppConfig.Flavor.Us) {
+				if (AppConfig.flavor == AppConfig.Flavor.Us) {
 					StartCoroutine(CyvibexController.mainScript.GetLanguagesJsonIe());
 				}
 			});
