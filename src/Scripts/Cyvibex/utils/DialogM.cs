@@ -795,8 +795,7 @@ namespace Cyvibex.Utils
 
         private void PopupWindow(Vector2 size, string msg, float duration, Action<bool> callback)
         {
-            var captionGO = UTextCreate.CreateUiTextGO(transform.gameObject, "Caption", false);
-            var cap = captionGO;
+            var cap = UTextCreate.CreateUiTextGO(transform.gameObject, "Caption", false);
             cap.TextContainerSize = new Vector2(0.75f * size.x, 0.75f * size.y);
             cap.EnableCanvas = true;
             cap.canvasOverrideSorting = true;
