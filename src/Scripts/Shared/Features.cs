@@ -126,33 +126,33 @@ namespace Cyvibex.Common {
                 if (jsonScoreForShare.IsNumber)
                     scoreToShareColoring = jsonScoreForShare.AsInt;
                 
-				var  jsonMinAndromSPEED = data["must_update_app_ver"];
-				if (jsonMinAndromSPEED.IsString)
-					mustUpdateVersionString = jsonMinAndromSPEED.Value;
-				jsonMinAndromSPEED      = data["must_update_app_ver." + platformName];
-                if (jsonMinAndromSPEED.IsString)
-                    mustUpdateVersionString = jsonMinAndromSPEED.Value;
+				var  jsonMustUpdateVer = data["must_update_app_ver"];
+				if (jsonMustUpdateVer.IsString)
+					mustUpdateVersionString = jsonMustUpdateVer.Value;
+				jsonMustUpdateVer      = data["must_update_app_ver." + platformName];
+                if (jsonMustUpdateVer.IsString)
+                    mustUpdateVersionString = jsonMustUpdateVer.Value;
                 
-                var  jsonMustAndromSPEED = data["must_update_app_ver_exactly"];
-                if (jsonMustAndromSPEED.IsString)
-                    mustUpdateVersExactlyString = jsonMustAndromSPEED.Value;
-                jsonMustAndromSPEED      = data["must_update_app_ver_exactly." + platformName];
-                if (jsonMustAndromSPEED.IsString)
-                    mustUpdateVersExactlyString = jsonMustAndromSPEED.Value;
+                var  jsonMustUpdateVerExactly = data["must_update_app_ver_exactly"];
+                if (jsonMustUpdateVerExactly.IsString)
+                    mustUpdateVersExactlyString = jsonMustUpdateVerExactly.Value;
+                jsonMustUpdateVerExactly      = data["must_update_app_ver_exactly." + platformName];
+                if (jsonMustUpdateVerExactly.IsString)
+                    mustUpdateVersExactlyString = jsonMustUpdateVerExactly.Value;
 				
-				var  jsonVeLOcity     = data["current_app_ver"];
-				if (jsonVeLOcity.IsString)
-					currentVersionString = jsonVeLOcity.Value;
-				jsonVeLOcity          = data["current_app_ver." + platformName];
-				if (jsonVeLOcity.IsString)
-					currentVersionString = jsonVeLOcity.Value;
+				var  jsonCurrentVer     = data["current_app_ver"];
+				if (jsonCurrentVer.IsString)
+					currentVersionString = jsonCurrentVer.Value;
+				jsonCurrentVer          = data["current_app_ver." + platformName];
+				if (jsonCurrentVer.IsString)
+					currentVersionString = jsonCurrentVer.Value;
 				
-				var  jsonDeVelOcity   = data["current_dev_ver"];
-				if (jsonDeVelOcity.IsString)
-					currentDevVersionString = jsonDeVelOcity.Value;
-				jsonDeVelOcity        = data["current_dev_ver." + platformName];
-				if (jsonDeVelOcity.IsString)
-					currentDevVersionString = jsonDeVelOcity.Value;
+				var  jsonCurrentDevVer   = data["current_dev_ver"];
+				if (jsonCurrentDevVer.IsString)
+					currentDevVersionString = jsonCurrentDevVer.Value;
+				jsonCurrentDevVer        = data["current_dev_ver." + platformName];
+				if (jsonCurrentDevVer.IsString)
+					currentDevVersionString = jsonCurrentDevVer.Value;
 				
 				var  jsonOutOfOrder   = data["out_of_order_lessons"];
 				if (jsonOutOfOrder.IsArray) {
@@ -166,9 +166,9 @@ namespace Cyvibex.Common {
 					readFromJsonToArray(jsonHighlighted, highlightedLessons);
 				}
 
-				var  jsonInitRoKaVe   = data["highlighted_lessons_color"];
-				if (jsonInitRoKaVe.IsString)
-					highlightedLessonsColor = jsonInitRoKaVe.Value;
+				var  jsonHighlightedColor   = data["highlighted_lessons_color"];
+				if (jsonHighlightedColor.IsString)
+					highlightedLessonsColor = jsonHighlightedColor.Value;
 				
                 var jsonSpeakAstr    = data["speak_a_str"];
                 if (jsonSpeakAstr.IsString)
@@ -190,22 +190,22 @@ namespace Cyvibex.Common {
 					readFromJsonToArray(jsonLevelMaxAge, levelMaxAge);
                 }
 
-                var  jsonFirstLetterCost   = data["hints_cost"];
-				if (jsonFirstLetterCost.IsObject) {
-					var jsonVictoryCry		= jsonFirstLetterCost["hand"];
-                    if (jsonVictoryCry.IsArray) {
+                var  jsonHintsCost   = data["hints_cost"];
+				if (jsonHintsCost.IsObject) {
+					var jsonHintValues		= jsonHintsCost["hand"];
+                    if (jsonHintValues.IsArray) {
                         handHintCost  = new int[difficultyLevels + 1];
-						readFromJsonToArray(jsonVictoryCry, handHintCost);
+						readFromJsonToArray(jsonHintValues, handHintCost);
                     }
-					jsonVictoryCry			= jsonFirstLetterCost["first_letter"];
-					if (jsonVictoryCry.IsArray) {
+					jsonHintValues			= jsonHintsCost["first_letter"];
+					if (jsonHintValues.IsArray) {
                         firstLetterHintCost  = new int[difficultyLevels + 1];
-						readFromJsonToArray(jsonVictoryCry, firstLetterHintCost);
+						readFromJsonToArray(jsonHintValues, firstLetterHintCost);
 					}
-					jsonVictoryCry			= jsonFirstLetterCost["first_letter_time"];
-					if (jsonVictoryCry.IsArray) {
+					jsonHintValues			= jsonHintsCost["first_letter_time"];
+					if (jsonHintValues.IsArray) {
 						firstLetterHintTime = new int[difficultyLevels + 1];
-						readFromJsonToArray(jsonVictoryCry, firstLetterHintTime);
+						readFromJsonToArray(jsonHintValues, firstLetterHintTime);
 					}
                 }
 				
@@ -217,9 +217,9 @@ namespace Cyvibex.Common {
 				if (jsonHintForTypeOf.IsObject)
 					taskTypesForHint = CreateIntsFromJsonObj(jsonHintForTypeOf);
 
-				var  jsonTestKomb = data["ab_experiments"];
-				if (jsonTestKomb.IsObject)
-					tABexperiment = CreateStringsFromJsonObj(jsonTestKomb);
+				var  jsonAbExperiments = data["ab_experiments"];
+				if (jsonAbExperiments.IsObject)
+					tABexperiment = CreateStringsFromJsonObj(jsonAbExperiments);
 				
 				string  logString =  "Got features: bonusPan=" + showBonusPanel.ToString() + "; mustVer=" + mustUpdateVersionString + "; cVer" + currentVersionString + "; dVer" + currentDevVersionString + ";";
                 if (levelMaxAge != null) {
@@ -232,21 +232,21 @@ namespace Cyvibex.Common {
                     logString += "hints[0]=" + handHintCost[0].ToString() + " " + firstLetterHintCost[0].ToString() + "; ";
 				}
 
-				var  jsonSvampsForBigScreenGPU = data["min_gpu_speed_1536"];
-				if (jsonSvampsForBigScreenGPU.IsNumber)
-					minGpuSpeedFor1536 = jsonSvampsForBigScreenGPU.AsFloat;
+				var  jsonMinGpuSpeed1536 = data["min_gpu_speed_1536"];
+				if (jsonMinGpuSpeed1536.IsNumber)
+					minGpuSpeedFor1536 = jsonMinGpuSpeed1536.AsFloat;
 
-				var  jsonVampsForSmalScreenGPU = data["min_gpu_speed_768"];
-				if (jsonVampsForSmalScreenGPU.IsNumber)
-					minGpuSpeedFor768 = jsonVampsForSmalScreenGPU.AsFloat;
+				var  jsonMinGpuSpeed768 = data["min_gpu_speed_768"];
+				if (jsonMinGpuSpeed768.IsNumber)
+					minGpuSpeedFor768 = jsonMinGpuSpeed768.AsFloat;
 
-                var  jsonReWardFWB = data["welcomeback_reward"];
-                if (jsonReWardFWB.IsNumber)
-                    welcomeback_reward = jsonReWardFWB.AsInt;
+                var  jsonWelcomebackReward = data["welcomeback_reward"];
+                if (jsonWelcomebackReward.IsNumber)
+                    welcomeback_reward = jsonWelcomebackReward.AsInt;
 
-				var  jsonMinGPUvampsForRPF = data["min_gpu_speed_readpixels"];
-				if (jsonMinGPUvampsForRPF.IsNumber)
-					minGpuSpeedForReadPixels = jsonMinGPUvampsForRPF.AsInt;
+				var  jsonMinGpuSpeedReadPixels = data["min_gpu_speed_readpixels"];
+				if (jsonMinGpuSpeedReadPixels.IsNumber)
+					minGpuSpeedForReadPixels = jsonMinGpuSpeedReadPixels.AsInt;
 				
 				var  jsonFlags         = data["flags"];
 				if (jsonFlags.IsArray)
