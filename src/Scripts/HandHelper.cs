@@ -399,8 +399,7 @@ namespace Cyvibex.Utils
 								if (returnToStartAndHide && _NavigationBar != null)
 								{
 										var point = new SimPoint();
-										var hintTransf = _NavigationBar.HintButtonPos;
-										point.position = hintTransf;
+										point.position = _NavigationBar.HintButtonPos;
 										point.moveDuraton = moveDuration;
 										point.action = PointAction.hide;
 										points.Add(point);
