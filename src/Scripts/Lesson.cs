@@ -625,7 +625,7 @@ public class Lesson
 		Dictionary<string, object> eventParams = new Dictionary<string, object>();
 		eventParams.Add("count", deletedCount.ToString());
 		eventParams.Add("lessonIDs", string.Join(",", deletedNumbers) + (tagsMusicSize > 0 ? ",TagsMusic" : ""));
-		eventParams.Add("erased_MB", ((float)(totalDeletedSize + tagsMusicSize) / 1048576f).ToString("f2"));
+		eventParams.Add("erased_MB", ((totalDeletedSize + tagsMusicSize) / 1048576f).ToString("f2"));
 		eventParams.Add("freeSpaceBefore_MB", (freeSpaceBefore / 1048576f).ToString("f2"));
 		eventParams.Add("freeSpaceAfter_MB", (Storage.FreeSpace / 1048576f).ToString("f2"));
 		Main.SendEvent("assetsCleared", eventParams);
@@ -1926,8 +1926,7 @@ public class Lesson
             Task task = null; // default null for ones not defined
             JSONNode node = tasksArray.AsArray[i];
             string taskType = Task.LegacyTaskRenaming(somePropertiesOfTasks[i].type);
-            int taskId = -1;
-            taskId = node["id"].AsInt;
+            int taskId = node["id"].AsInt;
             bool isMusicScene = false;
             bool isSpheresScene = false;
             bool isAtmospheresScene = false;
