@@ -263,8 +263,7 @@ public class PlatformAPIs : MonoBehaviour
 	{
 		const float minVol = 0.2f;
 		float ov = outputVolume ();
-		bool isLow = (ov <= minVol);
-		return isLow;
+		return (ov <= minVol);
 	}
 
 	// For Native playback
@@ -365,8 +364,7 @@ public class PlatformAPIs : MonoBehaviour
 
 	public static bool isPushNotificationsPermissionGiven ()
 	{
-		bool isPermitted = true;
-		return isPermitted;
+		return true;
 	}
 
 	public static void RegisterForNotifications ()
@@ -403,8 +401,8 @@ public class PlatformAPIs : MonoBehaviour
 
 	public static void CheckNotifications ()
 	{
-		int count3 = remoteNotificationsCount ();
-		if (count3 <= 0) {
+		int remoteCount = remoteNotificationsCount ();
+		if (remoteCount <= 0) {
 			localNotificationsCount ();
 		}
 	}
