@@ -370,7 +370,7 @@ namespace Cyvibex.Handlers
 					//sometimes both networks work simultaneously (mouse motion comes together with Touch), we use the one that was activated
 					var touchPosition = _parentTrf != null
 						? _parentTrf.InverseTransformPoint(Camera.main.ScreenToWorldPoint(touch.position))
-						: (Vector3)Camera.main.ScreenToWorldPoint(touch.position);
+						: Camera.main.ScreenToWorldPoint(touch.position);
 
 					var diff = new Vector2(touchPosition.x - pastTouchPosition.x, touchPosition.y - pastTouchPosition.y);
 
@@ -379,7 +379,7 @@ namespace Cyvibex.Handlers
 					if (doCheckIsScrollArea)
 					{
 						if (touchPosition.x >= viewRightPosition - viewWidth && touchPosition.x <= viewRightPosition && touchPosition.y >= viewTopPosition - viewHeight && touchPosition.y <= viewTopPosition)
-							isScrollArea = true; // FTO-2774
+							isScrollArea = true;
 					}
 					else
 						isScrollArea = true;
@@ -417,7 +417,7 @@ namespace Cyvibex.Handlers
 								}
 
 								if (scrollDeltasAbs >= 7)
-								{ //was using 4, FTO-8117
+								{
 									didScrolling = true;
 									stationaryCountForEdgeSpring = 0;
 								}
@@ -533,12 +533,11 @@ namespace Cyvibex.Handlers
 				onScrollToEdgesFired = false;
 			}
 
-			//FTO-8132
-			var prevPos = _Horizontal ? scrollPosition.x - lastScrollPosition.x : scrollPosition.y - lastScrollPosition.y;
-			if (Mathf.Abs(prevPos) > 0)
+			var posDelta = _Horizontal ? scrollPosition.x - lastScrollPosition.x : scrollPosition.y - lastScrollPosition.y;
+			if (Mathf.Abs(posDelta) > 0)
 			{
 				stableFramesCnt = 0;
-				lastDirection = prevPos > 0 ? 1 : -1;
+				lastDirection = posDelta > 0 ? 1 : -1;
 			}
 			else
 			{
@@ -673,7 +672,6 @@ namespace Cyvibex.Handlers
 
 			newPosition += stepDelta;
 
-			// FTO-8019
 			if (lastPos != newPosition)
 			{
 				isSpringing = true;
