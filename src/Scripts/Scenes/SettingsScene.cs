@@ -328,7 +328,7 @@ namespace Cyvibex.Scenes
                 DevPanel.Instance.CreatePanel();
         }
 
-        private CyvibexController.ButtonColors btnListColor = (CyvibexController.ButtonColors)(AppConfig.flavor == AppConfig.Flavor.God4Kids ? 4 : 2);
+        private CyvibexController.ButtonColors btnListColor = AppConfig.flavor == AppConfig.Flavor.God4Kids ? CyvibexController.ButtonColors.Green : CyvibexController.ButtonColors.Blue;
 
         float pressTimeout= 2.0f;
         float clickTimeout= 0.5f;
@@ -397,8 +397,8 @@ namespace Cyvibex.Scenes
 
         float timestamp= 0f;
         float timestampS= 0f;
-        float timestamp1= 0;
-        float timestamp2= 0;
+        float musicClickTime= 0;
+        float soundClickTime= 0;
         bool clickedHome= false;
         bool clickedMusic= false;
         bool clickedSound= false;
@@ -447,7 +447,7 @@ namespace Cyvibex.Scenes
                 else
                     if(hit.collider.name == "MusicLabel")
                     {
-                        timestamp1= Time.time;
+                        musicClickTime= Time.time;
                         clickedMusic= true;
                         clickedSound= false;
                         numberMusicClick++;
@@ -460,7 +460,7 @@ namespace Cyvibex.Scenes
                     else
                         if(hit.collider.name == "SoundLabel")
                         {
-                            timestamp2= Time.time;
+                            soundClickTime= Time.time;
                             clickedSound= true;
                             clickedMusic= false;
                             numberSoundClick++;
@@ -510,7 +510,7 @@ namespace Cyvibex.Scenes
                         return;
                     }
 
-            if(clickedMusic && Time.time - timestamp1 > clickTimeout)
+            if(clickedMusic && Time.time - musicClickTime > clickTimeout)
             {
                 clickedMusic= false;
                 numberMusicClick= 0;
@@ -518,7 +518,7 @@ namespace Cyvibex.Scenes
                 return;
             }
 
-            if(clickedSound && Time.time - timestamp2 > clickTimeout)
+            if(clickedSound && Time.time - soundClickTime > clickTimeout)
             {
                 clickedSound= false;
                 numberSoundClick= 0;
