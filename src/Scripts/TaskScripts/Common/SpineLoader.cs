@@ -133,7 +133,7 @@ namespace Cyvibex.TaskScripts.Common
 
        
 
-        private GameObject LoadAnimatedSkeleton(cSkeleton skeleton, SpineAtlasAsset atlasAsset, SkeletonDataAsset skeletonDataAssets, GameObject goSkeleton)
+        private GameObject LoadAnimatedSkeleton(cSkeleton skeleton, SpineAtlasAsset atlasAsset, SkeletonDataAsset skeletonDataAsset, GameObject goSkeleton)
         {
             for (int j = 0; j < skeleton.atlasTextures.Length; j++)
             {
@@ -159,24 +159,24 @@ namespace Cyvibex.TaskScripts.Common
                     }
                 }
 
-                mat.mainTexture = (Texture)skeleton.atlasTextures[j];
+                mat.mainTexture = skeleton.atlasTextures[j];
                 atlasAsset.materials[j] = mat;
             }
 
-			skeletonDataAssets.rawJsonData = skeleton.jsonSpine;
-			skeletonDataAssets.fromAnimation = new string[0];
-			skeletonDataAssets.toAnimation = new string[0];
-			skeletonDataAssets.duration = new float[0];
-			skeletonDataAssets.atlasAssets = new SpineAtlasAsset[1];
-			skeletonDataAssets.atlasAssets[0] = atlasAsset;
-            skeletonDataAssets.scale = skeleton.scale;
+			skeletonDataAsset.rawJsonData = skeleton.jsonSpine;
+			skeletonDataAsset.fromAnimation = new string[0];
+			skeletonDataAsset.toAnimation = new string[0];
+			skeletonDataAsset.duration = new float[0];
+			skeletonDataAsset.atlasAssets = new SpineAtlasAsset[1];
+			skeletonDataAsset.atlasAssets[0] = atlasAsset;
+            skeletonDataAsset.scale = skeleton.scale;
 
             goSkeleton = new GameObject(skeleton.names[0], typeof(MeshFilter), typeof(MeshRenderer), typeof(SkeletonAnimation));
             goSkeleton.transform.parent = transform;
             goSkeleton.transform.localPosition = new Vector3(0f, 0f, 100);
 
             SkeletonAnimation skeletonAnimation = goSkeleton.GetComponent<SkeletonAnimation>();
-            skeletonAnimation.skeletonDataAsset = skeletonDataAssets;
+            skeletonAnimation.skeletonDataAsset = skeletonDataAsset;
             sLog += skeletonAnimation.skeletonDataAsset.sLog;
             sLog += "CreateInstance time: " + (Time.realtimeSinceStartup - loadStart).ToString("f6") + "\n";
 
@@ -482,7 +482,7 @@ namespace Cyvibex.TaskScripts.Common
 					skeletons[i].atlasTextures[j].name = Path.GetFileNameWithoutExtension(textureGet.url);
 
 					Material mat = new Material(Shader.Find("Spine/Skeleton"));
-					mat.mainTexture = (Texture)skeletons[i].atlasTextures[j];
+					mat.mainTexture = skeletons[i].atlasTextures[j];
 
 
 
