@@ -111,9 +111,9 @@ namespace Cyvibex.TaskScripts
             if (!string.IsNullOrEmpty(gameImage))
             {
                 Storage.GetTexture(task.lesson.rasterImagesPath + gameImage, (tex) => {
-                    var whRam = (float)tex.width / (float)tex.height;
+                    var whRatio = (float)tex.width / (float)tex.height;
                     var imgH = arSize.y / 2f - padding - btnUpperPosY - padding * 2;
-                    var gameImageSize = new Vector2(imgH * whRam, imgH);
+                    var gameImageSize = new Vector2(imgH * whRatio, imgH);
                     var spr = SunSprite.CreateSpriteFromTexture("gameSpr", workArea2.oArea.transform, gameImageSize, tex);
                     spr.transform.localPosition = new Vector3(0, arSize.y / 2f - gameImageSize.y * 0.5f - padding, -1);
                 }, false, false);
