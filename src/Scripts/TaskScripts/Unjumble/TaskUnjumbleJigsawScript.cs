@@ -213,12 +213,12 @@ public class TaskUnjumbleJigsawScript : TaskScript
 
 	private Rect BoundsToScreenRect(Bounds bounds)
 	{
-		Vector3 mn = bounds.center, mx = bounds.extents;
+		Vector3 center = bounds.center, extents = bounds.extents;
 		Vector3[] vertices = new Vector3[4];
-		vertices[0] = mn + new Vector3(-mx.x, mx.y, 0);
-		vertices[1] = mn + new Vector3(mx.x, mx.y, 0);
-		vertices[2] = mn + new Vector3(mx.x, -mx.y, 0);
-		vertices[3] = mn + new Vector3(-mx.x, -mx.y, 0);
+		vertices[0] = center + new Vector3(-extents.x, extents.y, 0);
+		vertices[1] = center + new Vector3(extents.x, extents.y, 0);
+		vertices[2] = center + new Vector3(extents.x, -extents.y, 0);
+		vertices[3] = center + new Vector3(-extents.x, -extents.y, 0);
 
 		for (var i = 0; i < vertices.Length; i++)
 		{
@@ -241,8 +241,7 @@ public class TaskUnjumbleJigsawScript : TaskScript
 		textObj.FontSize(80, 35); textObj.alignment = TextAnchor.MiddleCenter; textObj.color = textColor; textObj.text = task.text;
 		jigsawImage.transform.localPosition = new Vector3(0f, 0f, 4f);
 
-		var textBounds = jigsawImage.SprRenderer.bounds;
-		Rect screenPosRect = BoundsToScreenRect(textBounds);
+		Rect screenPosRect = BoundsToScreenRect(jigsawImage.SprRenderer.bounds);
 
 		if (currStatus != TaskResult.Status.Done)
 		{
@@ -840,14 +839,14 @@ public class TaskUnjumbleJigsawScript : TaskScript
 
 		List<string> jigsawState = new List<string>();
 		var jigsawItems = oWorkArea.GetComponentsInChildren<JigsawItem>();
-		foreach (var itemTrfm in jigsawItems)
+		foreach (var jigItem in jigsawItems)
 		{
-			string itemState = itemTrfm.id.ToString() + ";";
-			Vector3 itemPosition = itemTrfm.transform.position;
+			string itemState = jigItem.id.ToString() + ";";
+			Vector3 itemPosition = jigItem.transform.position;
 			itemPosition.x = Mathf.Round(itemPosition.x * 100);
 			itemPosition.y = Mathf.Round(itemPosition.y * 100);
 			itemState += $"({itemPosition.x},{itemPosition.y});";
-			itemState += ((int)itemTrfm.transform.eulerAngles.z).ToString();
+			itemState += ((int)jigItem.transform.eulerAngles.z).ToString();
 
 			jigsawState.Add(itemState);
 		}
@@ -876,10 +875,10 @@ public class TaskUnjumbleJigsawScript : TaskScript
 					int id;
 					if (int.TryParse(strItem[0], out id))
 					{
-						var all_item = jigsawItems.FindIndex(a => a.id == id);
-						if (all_item >= 0)
+						var itemIdx = jigsawItems.FindIndex(a => a.id == id);
+						if (itemIdx >= 0)
 						{
-							var jig = jigsawItems[all_item];
+							var jig = jigsawItems[itemIdx];
 							jig.transform.SetParent(oWorkArea.transform);
 							jig.transform.position = ParseVector2(strItem[1]);
 							jig.transform.eulerAngles = new Vector3(0f, 0f, int.Parse(strItem[2]));
@@ -1007,9 +1006,7 @@ public class TaskUnjumbleJigsawScript : TaskScript
 					move1 = item.transform.position;
 					move2 = item.homePos;
 
-					string animKey = "";
-
-					animKey = "move1(0.5);down(0.1);move2(0.3);up(0.1);call(check);";
+					string animKey = "move1(0.5);down(0.1);move2(0.3);up(0.1);call(check);";
 					HandHelper.Instance.AnimHelper(move1, move2, pos0, animKey,
 														cb: s =>
 														{
