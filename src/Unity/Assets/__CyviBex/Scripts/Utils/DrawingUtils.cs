@@ -43,7 +43,7 @@ namespace Cyvibex.Utils
             for( int i = 0; i < num; i++ )
             {
                 float indexCoeff = i * 360f / (num - 1);
-                float angle = (float)Mathf.Deg2Rad * indexCoeff + (float)Mathf.Deg2Rad * rotationDeg;
+                float angle = Mathf.Deg2Rad * indexCoeff + Mathf.Deg2Rad * rotationDeg;
                 float x = Mathf.Sin(angle) * radius;
                 float y = Mathf.Cos(angle) * radius;
                 linePosList.Add(new Vector3(x, y, -0.1f));
@@ -80,9 +80,9 @@ namespace Cyvibex.Utils
             line.SetPositions(linePosList.ToArray());
             line.useWorldSpace = false;
 
-            var blackColorTexture = TaskUtils.CreateTexture2x2(Color.white);
+            var whiteColorTexture = TaskUtils.CreateTexture2x2(Color.white);
             var whiteMaterial = new Material(Shader.Find("Sprites/Default"));
-            whiteMaterial.SetTexture("_MainTex", blackColorTexture);
+            whiteMaterial.SetTexture("_MainTex", whiteColorTexture);
             whiteMaterial.SetColor("_Color", Color.white);
             line.material = whiteMaterial;
             line.startColor = color;
@@ -105,7 +105,7 @@ namespace Cyvibex.Utils
             int max = 8;
             if( gradientColors.Count > max )
             {
-                Debug.Log("Warning! _CreateGradient: number of colors=" + cnt + " reduced to " + 8);
+                Debug.Log("Warning! _CreateGradient: number of colors=" + cnt + " reduced to " + max);
                 gradientColors.RemoveRange(max, cnt - max);
                 cnt = max;
             }
