@@ -668,7 +668,7 @@ namespace Cyvibex.TaskScripts
                     {
                         float flyTime = 1f;
 
-                        BestResult scorePrefab = Instantiate(counter, transform) as BestResult;
+                        BestResult scorePrefab = Instantiate(counter, transform);
                         scorePrefab.transform.position = counter.transform.position; //StartPos
                         scorePrefab.transform.localScale = Vector3.one * 1.2f;
                         scorePrefab.transform.DOMove(DiamondScorePanel.Instance.transform.position, flyTime).SetEase(Ease.OutCubic);
