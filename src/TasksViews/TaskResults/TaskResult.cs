@@ -144,21 +144,21 @@ namespace Cyvibex.Models.Results
             {
                 if (dataJSON["sel_answer"].IsNumber)
                 {
-                    this.selectedAnswCount = (int)dataJSON["sel_answer"].AsInt;
+                    this.selectedAnswCount = dataJSON["sel_answer"].AsInt;
                 }
             }
             if (dataJSON["sel_tn_answer"] != null)
             {
                 if (dataJSON["sel_tn_answer"].IsNumber)
                 {
-                    this.selectedThumbStarsCount = (int)dataJSON["sel_tn_answer"].AsInt;
+                    this.selectedThumbStarsCount = dataJSON["sel_tn_answer"].AsInt;
                 }
             }
             if (dataJSON["correct_answer"] != null)
             {
                 if (dataJSON["correct_answer"].IsNumber)
                 {
-                    this.correctAnswCount = (int)dataJSON["correct_answer"].AsInt;
+                    this.correctAnswCount = dataJSON["correct_answer"].AsInt;
                 }
             }
             if (dataJSON["task_json_hash"] != null && dataJSON["task_json_hash"].IsString)
