@@ -195,7 +195,7 @@ namespace Cyvibex.TaskScripts
                 lineSize = 0;
                 for (int i = wordObjsLst.Length - 1; i >= 0; i--)
                 {
-                    float lineWidth = (float)areaRct.width - wordsInfo[i].rowWidth;
+                    float lineWidth = areaRct.width - wordsInfo[i].rowWidth;
                     var ltrPosition = wordObjsLst[i].transform.localPosition;
                     if (wordsInfo[i].rowIdx != prevRowIdx)
                     {
