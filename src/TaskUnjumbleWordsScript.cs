@@ -216,7 +216,7 @@ namespace Cyvibex.TaskScripts
             {
                 iListWord.Add(a);
 
-                wordObjs[a] = (GameObject)Instantiate(parentGO, Vector3.zero, Quaternion.identity);
+                wordObjs[a] = Instantiate(parentGO, Vector3.zero, Quaternion.identity);
                 wordObjs[a].name = "word_" + a;
                 wordObjs[a].transform.parent = parentArea.transform;
                 wordObjs[a].AddComponent<WordScript>().inxWord = a;
@@ -275,19 +275,19 @@ namespace Cyvibex.TaskScripts
                 }
 
                 //work text upper
-                ISunText textToudText = UTextCreate.CreateUiTextGO(topSpr.gameObject, "tMesh", true);
-                textToudText.transf.localPosition = new Vector3(0, 0, -2);
-                textToudText.transf.localRotation = Quaternion.identity;
-                textToudText.color = (workAreaType == 0) ? ColorUtils.HexToColor("#6E3000FF") : ColorUtils.HexToColor("#281E37FF");
-                textToudText.TextContainerSize = topSpr.GetComponent<tk2dSlicedSprite>().dimensions;
-                textToudText.horizontalOverflow = HorizontalWrapMode.Overflow;
-                textToudText.FontSize(40);
-                textToudText.canvasOverrideSorting = true;
+                ISunText topText = UTextCreate.CreateUiTextGO(topSpr.gameObject, "tMesh", true);
+                topText.transf.localPosition = new Vector3(0, 0, -2);
+                topText.transf.localRotation = Quaternion.identity;
+                topText.color = (workAreaType == 0) ? ColorUtils.HexToColor("#6E3000FF") : ColorUtils.HexToColor("#281E37FF");
+                topText.TextContainerSize = topSpr.GetComponent<tk2dSlicedSprite>().dimensions;
+                topText.horizontalOverflow = HorizontalWrapMode.Overflow;
+                topText.FontSize(40);
+                topText.canvasOverrideSorting = true;
 
-                textToudText.text = wordText.text;
-                posFaceText = textToudText.transf.localPosition;
+                topText.text = wordText.text;
+                posFaceText = topText.transf.localPosition;
                 posFaceText.y = 3;
-                textToudText.transf.localPosition = posFaceText;
+                topText.transf.localPosition = posFaceText;
             }
             Vector2[] objPosHolder = new Vector2[countWords];
 
@@ -353,7 +353,7 @@ namespace Cyvibex.TaskScripts
 
                 if (Physics.Raycast(MainCamera.ScreenPointToRay(posMouse), out hit, CyvibexController.RayDistance))
                 {
-                    m_wordScript = hit.collider.transform.parent != null ? (hit.collider.transform.parent.GetComponent<WordScript>() as WordScript) : null;
+                    m_wordScript = hit.collider.transform.parent != null ? hit.collider.transform.parent.GetComponent<WordScript>() : null;
 
                     if (m_wordScript != null && (!m_wordScript.isMarkDef || improvingUX_moveYellow))
                     {
@@ -376,7 +376,7 @@ namespace Cyvibex.TaskScripts
 
                             dragPosLast = dragObj.transform.localPosition;
 
-                            setTmpUJbj(dragObj, newPosLocal); //включаем рамку   
+                            SetTmpUObj(dragObj, newPosLocal); //включаем рамку   
                             dragObj.GetComponent<BoxCollider>().enabled = false;
                         }
                         else if (improvingUX_moveYellow)
@@ -646,7 +646,7 @@ namespace Cyvibex.TaskScripts
                 }
                 else
                 {
-                    setTmpUJbj(wordObjs[iListWord[n]], newPos);
+                    SetTmpUObj(wordObjs[iListWord[n]], newPos);
                     wordObjs[iListWord[n]].transform.localScale = Vector3.one * currentDefScale * 1.2f;
                 }
                 wordObjs[iListWord[n]].GetComponent<ItemAnim>().startPosition = newPos;
@@ -658,7 +658,7 @@ namespace Cyvibex.TaskScripts
         {
             GameObject objPrefab = (workAreaType == 0) ? unjumObj : unjum1Obj;
 
-            tmpUObj = (GameObject)Instantiate(objPrefab, Vector3.zero, Quaternion.identity);
+            tmpUObj = Instantiate(objPrefab, Vector3.zero, Quaternion.identity);
             tmpUObj.transform.parent = oWorkArea.transform;
             tmpUObj.name = "tmpUObj";
 
@@ -674,7 +674,7 @@ namespace Cyvibex.TaskScripts
             face_text.FontSize(40);
             face_text.canvasOverrideSorting = true;
         }
-        void setTmpUJbj(GameObject wordObj, Vector3 pos)
+        void SetTmpUObj(GameObject wordObj, Vector3 pos)
         {
             ISunText f = (tmpUObj.transform.Find("tmpSpr").GetComponentInChildren<ISunText>());
             f.horizontalOverflow = HorizontalWrapMode.Overflow;
