@@ -10,7 +10,7 @@ namespace Cyvibex.TaskScripts.Common
             Mesh meshIn = TaskUtils.BuildQuad(Size.x, Size.y);
             gameObject.AddComponent<MeshFilter>().mesh = meshIn;
 
-            Material cusMatt = (Material)Instantiate(cusMat);
+            Material cusMatt = Instantiate(cusMat);
 
             cusMatt.mainTexture = texIn;
             gameObject.AddComponent<MeshRenderer>().material = cusMatt;
