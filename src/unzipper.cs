@@ -81,7 +81,7 @@ public class Unzipper {
     byte[] data = new byte[size];
 
     bool success = true;
-    int bytesReadCount = 0, bytesWritten = 0, readSize = 0;
+    int filesReadCount = 0, bytesWritten = 0, readSize = 0;
     bool setAFileName = !String.IsNullOrEmpty(aFileName);
     filePathsLst = new List<string>();
     do {
@@ -104,7 +104,7 @@ public class Unzipper {
             Directory.CreateDirectory(dirName);
           }
           using (FileStream streamWriter = File.Create(filePath)) {
-            bytesReadCount++;
+            filesReadCount++;
             try {
               while (true) {
                 readSize = s.Read(data, 0, data.Length);
@@ -140,7 +140,7 @@ public class Unzipper {
         break;
       }
     } while (!setAFileName);
-    logTxt = "Unzipped into " + bytesWritten.ToString() + " bytes of " + bytesReadCount.ToString() + " files, success=" + success.ToString();
+    logTxt = "Unzipped into " + bytesWritten.ToString() + " bytes of " + filesReadCount.ToString() + " files, success=" + success.ToString();
     return success;
   }
 
