@@ -318,7 +318,7 @@ namespace Cyvibex.TaskScripts {
                 Rect rectWordActiveArea = new Rect (-hWordObjs[i].GetComponent<BoxCollider>().size.x/2, -hWordObjs[i].GetComponent<BoxCollider>().size.y/2, 
                     hWordObjs[i].GetComponent<BoxCollider>().size.x, hWordObjs[i].GetComponent<BoxCollider>().size.y);
 
-                WordRowScript2 wordScript =  hWordObjs[i].AddComponent<WordRowScript2>();
+                WordRowScript wordScript =  hWordObjs[i].AddComponent<WordRowScript>();
                 wordScript.CreateLetters(rectWordActiveArea, prefLetter, words [i], 
                     wordsU [i], wordsColor[0], 0, lettersPadding, letterSize.y,  rowPosZ, i, inxWordGroup, scaleForce);
               
@@ -474,14 +474,14 @@ namespace Cyvibex.TaskScripts {
 
         private void Check() {
 
-            if (task.wordGroups [inxWordGroup].wordObjs [iRowSelected].GetComponent<WordRowScript2> ().CheckCorrect ()) {
+            if (task.wordGroups [inxWordGroup].wordObjs [iRowSelected].GetComponent<WordRowScript> ().CheckCorrect ()) {
                 SetViewed ();
                 SaveResult ();
                 StopHintHelper();
 
                 bool bCorrect = true;
                 foreach (GameObject goWord in task.wordGroups [inxWordGroup].wordObjs) {
-                    if (goWord.GetComponent<WordRowScript2> ().isCorrect == false) {
+                    if (goWord.GetComponent<WordRowScript> ().isCorrect == false) {
                         bCorrect = false;
                         break;
                     }
@@ -489,7 +489,7 @@ namespace Cyvibex.TaskScripts {
 
                 if (bCorrect) {
 
-                    task.wordGroups [inxWordGroup].wordObjs [iRowSelected].GetComponent<WordRowScript2> ().EffectShow ();
+                    task.wordGroups [inxWordGroup].wordObjs [iRowSelected].GetComponent<WordRowScript> ().EffectShow ();
                     PlayAnimSpine(inxWordGroup, 1);
                     CyvibexController.soundControl.PlayNewAudioOnce(CyvibexController.soundControl.successClip);
 

@@ -7,7 +7,7 @@ using UnityEngine;
 
 namespace Cyvibex.TaskScripts.UnjumbleLetters
 {
-    public class WordRowScript2 : CyvibexController
+    public class WordRowScript : CyvibexController
     {
         private GameObject[] letterObjects;
 

@@ -184,7 +184,7 @@ namespace Cyvibex.TaskScripts
 
                 var objSize = (Vector2)wordObjsLst[i].GetComponent<BoxCollider>().size;
                 var objRct = new Rect(-objSize.x / 2, -objSize.y / 2, objSize.x, objSize.y);
-                wordObjsLst[i].AddComponent<WordRowScript2>().CreateLetters(objRct, letterObj, wordsInfo[i].word, wordRes, string.Empty, 0f, lettersPadding, itemSize.y, rowPosZ, i, 0,scaleOl);
+                wordObjsLst[i].AddComponent<WordRowScript>().CreateLetters(objRct, letterObj, wordsInfo[i].word, wordRes, string.Empty, 0f, lettersPadding, itemSize.y, rowPosZ, i, 0,scaleOl);
             }
 
 
@@ -354,7 +354,7 @@ namespace Cyvibex.TaskScripts
 
         void Check()
         {
-            bool isWordCorrect = wordObjs[iRowSelected].GetComponent<WordRowScript2>().CheckCorrect(true);
+            bool isWordCorrect = wordObjs[iRowSelected].GetComponent<WordRowScript>().CheckCorrect(true);
             if (isWordCorrect)
             {
                 StopHintHelper();
