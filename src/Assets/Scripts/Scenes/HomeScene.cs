@@ -1811,7 +1811,7 @@ namespace Cyvibex.Scenes {
                   if (AutoTest.Instance.CheckNotDoneLessons()) {
                     return;
                   }
-                  if (AutoTest.СheckToChangeLanguage()) {
+                  if (AutoTest.CheckToChangeLanguage()) {
                     Dbg.Log(" ------ AutoTest changes language", Color.magenta);
                     helperShown = true; // if show...
                     helperScrolled = false;

@@ -216,7 +216,7 @@ namespace Cyvibex.Utils
             return result;
         }
 
-        public static bool СheckToChangeLanguage()
+        public static bool CheckToChangeLanguage()
         {
             if(isAllLangTested() || isDebug)
             {
