@@ -17,7 +17,7 @@ using Xunit;
 
 namespace Cyvibex.Tests
 {
-	// Word and letter tasks (issue 13), played with the player's taps, drags and typed text. Each is reached as the lesson
+	// Word and letter tasks, played with the player's taps, drags and typed text. Each is reached as the lesson
 	// screen's star line reaches it in developer mode (the app's rule: a child reaches it after the tasks before it).
 	public class WordTasksTests
 	{
