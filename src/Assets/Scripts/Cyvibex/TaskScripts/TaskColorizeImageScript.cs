@@ -691,17 +691,7 @@ namespace Cyvibex.TaskScripts
 
 				if (texsPaint[lp].name == "web")
 				{
-					int i;
-					bool isPot = false;
-					for (i = 7; i <= 13; i++)
-					{
-						if (texsPaint[lp].width == Mathf.Pow(2, i))
-						{
-							isPot = true;
-						}
-					}
 					Debug.Log(texsPaint[lp].width + " x " + texsPaint[lp].height);
-					bool noMipmap = (isPot && texsPaint[lp].width == texsPaint[lp].height) ? false : true;
 					texsPaint[lp] = new Texture2D(texsPaint[lp].width, texsPaint[lp].height, TextureFormat.ARGB32, false, false);
 					texsPaint[lp].filterMode = FilterMode.Bilinear;
 					texsPaint[lp].wrapMode = TextureWrapMode.Clamp;
