@@ -146,8 +146,7 @@ namespace Cyvibex.TaskScripts.Common
 		/// you can ignore this function.
 		/// </summary>
 		public delegate void TimerEnd();
-		public static event TimerEnd _onEndTimer;
-		private TimerEnd onEndTimerLocal;
+		public event TimerEnd _onEndTimer;
 
 		/// <summary>
 		/// Function callback. Событие по окончанию таймера
@@ -157,7 +156,7 @@ namespace Cyvibex.TaskScripts.Common
 		/// <param name="callback"></param>
 		public void OnEndTimer(TimerEnd callback)
 		{
-			onEndTimerLocal += callback;
+			_onEndTimer += callback;
 		}
 		private void ClearBuffers()
 		{
@@ -400,11 +399,6 @@ namespace Cyvibex.TaskScripts.Common
 			{
 				_onEndTimer();
 				_onEndTimer = null;
-			}
-			if (onEndTimerLocal != null)
-			{
-				onEndTimerLocal();
-				onEndTimerLocal = null;
 			}
 			parentButton = transform.parent.GetComponent<ButtonS_UI>();
 			if (parentButton!=null && _setBtnTypeOnEnd != CyvibexController.ButtonTypes.NoIcon) {

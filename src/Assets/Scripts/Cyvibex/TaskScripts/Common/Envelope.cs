@@ -116,12 +116,10 @@ namespace Cyvibex.TaskScripts.Common
 
         public delegate void AnimEnd();
 
-        public static event AnimEnd _OnAnimEnd;
-
-        private AnimEnd onAnimEnd;
+        public event AnimEnd _OnAnimEnd;
 
         public void OnEnd(AnimEnd callback) {
-            this.onAnimEnd += callback;
+            _OnAnimEnd += callback;
         }
 
         public Envelope FinishAnimation()
@@ -200,13 +198,6 @@ namespace Cyvibex.TaskScripts.Common
             {
                 _OnAnimEnd();
                 _OnAnimEnd = null;
-            }
-
-            if (this.onAnimEnd != null)
-            {
-                var callback = this.onAnimEnd;
-                this.onAnimEnd = null;
-                callback();
             }
         }
     }
