@@ -63,8 +63,8 @@ namespace Cyvibex.Tests
 			}
 		}
 
-		// a link naming a server of its own, a language, a level and lesson 2: the app asks, GoTo opens the lesson; the
-		// app's analytics (AmplitudeS, its SDK's log switched on as a developer does) record the start, the link and the lesson
+		// a link naming a server of its own, a language, a level and lesson 2: the app, not a developer's, keeps its own server,
+		// asks, and GoTo opens the lesson; the app's analytics (AmplitudeS, its SDK's log switched on as a developer does) record the start, the link and the lesson
 		[Fact]
 		public void ADeepLinkOpensTheLessonItNamesAndTheAnalyticsRecordIt()
 		{
@@ -83,6 +83,8 @@ namespace Cyvibex.Tests
 				Assert.True(App.WaitFor(() => GameObject.Find("LessonScreen") != null), "the lesson did not open");
 				App.Run("wait 60");
 				Assert.Matches("Ноев ковчег|Noah's Ark", GameObject.Find("LessonScreen/TitleArea/BubbleObjUI/bubbleSprite/titleText").GetComponent<ISunText>().text);
+				Assert.Equal(Settings.ApiServerEnum.Local, Settings.ApiServer);
+				Assert.Null(Cyvibex.IO.Storage.tempServerFromDeepLink);
 
 				string log = output.ToString();
 				Assert.Matches("\\[Amplitude\\] user properties \\{.*setLanguage: ru", log);
@@ -94,7 +96,7 @@ namespace Cyvibex.Tests
 			{
 				Console.SetOut(stdout);
 				AmplitudeSDK.Amplitude.Instance.logging = false;
-				// the link switched the app to its own server (a static, as in one app process): back to none for the next tests
+				// a developer's link switches the app to its own server (a static, as in one app process): back to none for the next tests
 				Environment.SetEnvironmentVariable("CYVIBEX_URL", null);
 				Cyvibex.IO.Storage.tempServerFromDeepLink = null;
 				Cyvibex.Player.Program.StopServer(server);

@@ -188,7 +188,7 @@ namespace Cyvibex.Tests
 				}
 				finally
 				{
-					// the link switched the app to its own server (a static, as in one app process): back to none
+					// a developer's link switches the app to its own server (a static, as in one app process): back to none
 					Environment.SetEnvironmentVariable("CYVIBEX_URL", null);
 					Cyvibex.IO.Storage.tempServerFromDeepLink = null;
 					Program.StopServer(server);

@@ -221,7 +221,7 @@ namespace Cyvibex.Tests
 
 		static void StopLinkedServer(ContentServer.Server server)
 		{
-			// the link switched the app to its own server (a static, as in one app process): back to none for the next tests
+			// a developer's link switches the app to its own server (a static, as in one app process): back to none for the next tests
 			Environment.SetEnvironmentVariable("CYVIBEX_URL", null);
 			Cyvibex.IO.Storage.tempServerFromDeepLink = null;
 			Program.StopServer(server);

@@ -141,6 +141,12 @@ namespace Cyvibex.Controllers
                             serverLinkStr = null;
                             break;
                         default:
+                            if (!Settings.DevApp && !Settings.DeveloperMode) // a host of its own only in a developer's app or mode
+                            {
+                                serverLink = Settings.ApiServer;
+                                serverLinkStr = null;
+                                break;
+                            }
                             serverLink = Settings.ApiServerEnum.Temp;
                             isDiffServerLink = !serverLinkStr.Equals(Storage.tempServerFromDeepLink);
                             break;
