@@ -314,10 +314,12 @@ public class EncourageData : CyvibexController
                         voiceOver4Answers.audioSource.Destroy();
 
                     voiceOver4Answers.audioSource = audioSource;
-                    voiceOver4Answers.audioSource.outputGroup = soundControl.voiceGroup2;
+                    if (audioSource != null)
+                        voiceOver4Answers.audioSource.outputGroup = soundControl.voiceGroup2;
                     voiceOver4Answers.PlayAudio(false);
                     isL = true;
-                    playDur = !float.IsNaN(voiceOver4Answers.audioSource.duration) ? voiceOver4Answers.audioSource.duration : 1f;
+                    if (audioSource != null)
+                        playDur = !float.IsNaN(voiceOver4Answers.audioSource.duration) ? voiceOver4Answers.audioSource.duration : 1f;
                 });
 
                 int n = 0;
@@ -359,10 +361,12 @@ public class EncourageData : CyvibexController
                         voiceOver4Answers.audioSource.Destroy();
 
                     voiceOver4Answers.audioSource = audioSource;
-                    voiceOver4Answers.audioSource.outputGroup = soundControl.voiceGroup2;
+                    if (audioSource != null)
+                        voiceOver4Answers.audioSource.outputGroup = soundControl.voiceGroup2;
                     voiceOver4Answers.PlayAudio(false);
                     isL = true;
-                    playDur = !float.IsNaN(voiceOver4Answers.audioSource.duration) ? voiceOver4Answers.audioSource.duration : 1f;
+                    if (audioSource != null)
+                        playDur = !float.IsNaN(voiceOver4Answers.audioSource.duration) ? voiceOver4Answers.audioSource.duration : 1f;
                 });
                 int n = 0;
                 while (!isL && n++ < 500) {
