@@ -38,6 +38,21 @@ namespace Cyvibex.Tests
 			App.Run("wait 120");
 		}
 
+		// a picture kept as a PVR (version 2 header: height, then width) is made at its own size
+		[Fact]
+		public void APvrPictureThatIsNotSquareKeepsItsSize()
+		{
+			byte[] bytes = new byte[52 + 4 * 2 * 4];
+			bytes[0] = 52;
+			bytes[4] = 2;
+			bytes[8] = 4;
+			bytes[24] = 32;
+			System.Text.Encoding.ASCII.GetBytes("PVR!").CopyTo(bytes, 44);
+			Texture2D texture = Cyvibex.IO.Storage.GetTextureFromByte(bytes);
+			Assert.Equal(4, texture.width);
+			Assert.Equal(2, texture.height);
+		}
+
 		[Fact]
 		public void PictureTasksPlayInARowFromTheForwardButton()
 		{

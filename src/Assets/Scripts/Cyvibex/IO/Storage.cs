@@ -391,11 +391,11 @@ namespace Cyvibex.IO {
 			int dataPos = BitConverter.ToInt32 (headerBytes, 0);
 			
 			headerBytes = new byte [4];
-			Buffer.BlockCopy(pvrByte, 4, headerBytes, 0, 4);
+			Buffer.BlockCopy(pvrByte, 8, headerBytes, 0, 4);
 			int texWidth = BitConverter.ToInt32 (headerBytes, 0);
 			
 			headerBytes = new byte [4];
-			Buffer.BlockCopy(pvrByte, 8, headerBytes, 0, 4);
+			Buffer.BlockCopy(pvrByte, 4, headerBytes, 0, 4);
 			int texHeight = BitConverter.ToInt32 (headerBytes, 0);
 			
 			headerBytes = new byte [4];
