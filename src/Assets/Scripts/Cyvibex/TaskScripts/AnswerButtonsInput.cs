@@ -185,9 +185,9 @@ namespace Cyvibex.TaskScripts
 
                         buttonAnim.IsEnabled = true;
                     }
-                    buttonCoreDown = false;
-                    buttonCoreUp = false;
                 }
+                buttonCoreDown = false;
+                buttonCoreUp = false;
                 if (dragBegan)
                 {
                     dragEnd = true;
