@@ -303,11 +303,10 @@ namespace Cyvibex.TaskScripts {
                     
                     // calc original size
                     wordsSize[i] = new Vector2 ((letterHeight + lettersPadding.x) * words [i].Length + lettersPadding.x, letterHeight);
-
-                    BoxCollider wordBCollider = hWordObjs[i].AddComponent<BoxCollider>();
-                    wordBCollider.size = wordsSize[i];
-
                 }
+
+                BoxCollider wordBCollider = hWordObjs[i].AddComponent<BoxCollider>();
+                wordBCollider.size = wordsSize[i];
             }
 
             for (int i = 0; i < hWordObjs.Length; i++) {
