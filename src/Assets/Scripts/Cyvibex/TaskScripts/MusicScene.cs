@@ -490,7 +490,7 @@ namespace Cyvibex.TaskScripts {
 				}
 				else {
 					if(!isStory && !CyvibexController.backgroundAudio.audioSource.isPausing && !isSetStop 
-						&& !CyvibexController.backgroundAudio.audioSource.loop) {
+						&& !CyvibexController.backgroundAudio.audioSource.loop && clip != null) {
 							CyvibexController.backgroundAudio.audioSource.clip = clip;
 							CyvibexController.backgroundAudio.audioSource.loop = true;
 							clip = null;
