@@ -134,6 +134,7 @@ namespace Cyvibex.TaskScripts.Common
 
 
             GetComponent<RawImage>().texture = texTimer;
+            tCircleTimer = transform;
         }
 
         public void UpdateProgress(float progress)
