@@ -89,16 +89,16 @@ namespace Cyvibex.Controllers
 			string layoutKey = sunText.text + "|" + sunText.TextContainerSize + "|" + sunText.fontSize + "|" + sunText.Pivot;
 			if (layoutKey == builtFor)
 				return;
-			builtFor = layoutKey;
-
-			ClearLinkObjs();
-			if (ownCollider)
-				sunText.AddBoxCollider();
 			Transform trf = sunText.transf;
 			Vector3 offset = trf.localPosition;
 			Vector3 scale = trf.localScale;
 			if (scale.x == 0 || scale.y == 0)
 				return;
+			builtFor = layoutKey;
+
+			ClearLinkObjs();
+			if (ownCollider)
+				sunText.AddBoxCollider();
 			string plainText = sunText.GetParsedText();
 			foreach (Link link in links)
 			{
