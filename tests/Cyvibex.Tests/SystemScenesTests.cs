@@ -279,6 +279,31 @@ namespace Cyvibex.Tests
 			}
 		}
 
+		// a link to lesson 2, its download cancelled (the downloading dialog's Cancel): Home comes, and a link tapped next
+		// (as Main hands it on) is still followed: its dialog shows lesson 3
+		[Fact]
+		public void ALinkTappedAfterALinksDownloadWasCancelledIsFollowed()
+		{
+			Environment.SetEnvironmentVariable("CYVIBEX_URL", "https://lessons.example/#localhost:3000/ru-ru/level1/2");
+			var server = App.Boot("cancel", true);
+			try
+			{
+				App.FirstRun();
+				Assert.True(App.WaitFor(() => GameObject.Find("DialogM/Buttons Container/Button_1") != null), "the link's dialog did not show");
+				App.Run("tap Button_1", "wait 2");
+				Assert.Matches("^(Урок загружается|The lesson is downloading)", TextOf("DialogM/Description"));
+				App.Run("tap Button_0");
+				Assert.True(App.WaitFor(() => GameObject.Find("DialogM") == null && GameObject.Find("Home/BottomBar/Button_groupIcon") != null), "Home did not come");
+				Main.deepLinkCtrl.Goto("localhost:3000/ru-ru/level1/3", false, true);
+				Assert.True(App.WaitFor(() => GameObject.Find("DialogM/Buttons Container/Button_1") != null), "the next link's dialog did not show");
+				Assert.Matches("Авраам|Abraham", TextOf("DialogM/Description"));
+			}
+			finally
+			{
+				StopLinkedServer(server);
+			}
+		}
+
 		// the scenes below each boot in a class of their own, so that tests/run runs them in a process of their own (a
 		// second boot in one process meets the first one's statics, e.g. the achievements' list)
 		public class SettingsScenes

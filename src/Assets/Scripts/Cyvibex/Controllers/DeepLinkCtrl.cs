@@ -361,6 +361,7 @@ namespace Cyvibex.Controllers
                 isComplete = false;
                 for (int i = 0; i < lessonsList.Count; i++)
                 {
+                    int idx = i;
                     GetLessonAndIconCtrl(language, level, lessonsList[i], (main.jumpToTaskId > -1), (isSucsessTmp, tType, lc) =>
                     {
                         taskType = tType;
@@ -368,7 +369,7 @@ namespace Cyvibex.Controllers
                         {
                             isSucsess = isSucsessTmp;
                         }
-                        iconsCtrls[i] = lc;
+                        iconsCtrls[idx] = lc;
 
                         isComplete = true;
                     });
@@ -588,6 +589,7 @@ namespace Cyvibex.Controllers
                     {
                         DownloadLessonAssetsController.CancelDownload(iconController.Lesson);
                     }
+                    Goto2Co = null; // a cancelled download does not call back
                     DialogM.Destroy();
 
                     CyvibexController.LoadHome(false);
