@@ -208,10 +208,10 @@ namespace Cyvibex.Tests
 			return GameObject.Find("Home/BottomBar/Button_groupIcon") != null && GameObject.Find("LessonScene/Task/TaskAnimatedStory") == null;
 		}
 
-		// a link to a task of lesson 3, as a tapped link opens the app; the link's dialog's GoTo opens it
-		static ContentServer.Server BootAtLessonThreeTask(string name, int taskId)
+		// a link to a lesson (LESSON or LESSON/TASK), as a tapped link opens the app; the link's dialog's GoTo opens it
+		static ContentServer.Server BootAtLink(string name, string lessonAndTask)
 		{
-			Environment.SetEnvironmentVariable("CYVIBEX_URL", "https://lessons.example/#localhost:3000/ru-ru/level1/3/" + taskId);
+			Environment.SetEnvironmentVariable("CYVIBEX_URL", "https://lessons.example/#localhost:3000/ru-ru/level1/" + lessonAndTask);
 			var server = App.Boot(name, true);
 			App.FirstRun();
 			Assert.True(App.WaitFor(() => GameObject.Find("DialogM/Buttons Container/Button_1") != null), "the link's dialog did not show");
@@ -231,7 +231,7 @@ namespace Cyvibex.Tests
 		[Fact]
 		public void LessonThreesMusicViewPlaysATrackAndPausesIt()
 		{
-			var server = BootAtLessonThreeTask("music", 340);
+			var server = BootAtLink("music", "3/340");
 			try
 			{
 				const string tracks = "TaskChooseAnswers/workArea/IconsConteinerObj/content/";
@@ -261,7 +261,7 @@ namespace Cyvibex.Tests
 		[Fact]
 		public void LessonThreesVideoViewPlaysItsVideoToTheEnd()
 		{
-			var server = BootAtLessonThreeTask("video", 341);
+			var server = BootAtLink("video", "3/341");
 			try
 			{
 				Assert.True(App.WaitFor(() => GameObject.Find("TaskChooseAnswers/workArea/IconsConteinerObj/content/icon_0/Title") != null), "the video view did not show");
@@ -284,13 +284,10 @@ namespace Cyvibex.Tests
 		[Fact]
 		public void ALinkTappedAfterALinksDownloadWasCancelledIsFollowed()
 		{
-			Environment.SetEnvironmentVariable("CYVIBEX_URL", "https://lessons.example/#localhost:3000/ru-ru/level1/2");
-			var server = App.Boot("cancel", true);
+			var server = BootAtLink("cancel", "2");
 			try
 			{
-				App.FirstRun();
-				Assert.True(App.WaitFor(() => GameObject.Find("DialogM/Buttons Container/Button_1") != null), "the link's dialog did not show");
-				App.Run("tap Button_1", "wait 2");
+				App.Run("wait 2");
 				Assert.Matches("^(Урок загружается|The lesson is downloading)", TextOf("DialogM/Description"));
 				App.Run("tap Button_0");
 				Assert.True(App.WaitFor(() => GameObject.Find("DialogM") == null && GameObject.Find("Home/BottomBar/Button_groupIcon") != null), "Home did not come");
